@@ -1,0 +1,198 @@
+using System;
+using System.Drawing;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace CALVOLIO
+{
+	internal class FilesPanel : System.Windows.Forms.UserControl
+	{
+		private System.ComponentModel.Container components = null;
+		private System.Windows.Forms.MenuItem listSeparatorItem;
+		private System.Windows.Forms.ContextMenu listMenu;
+		private System.Windows.Forms.ContextMenu folderMenu;
+		private System.Windows.Forms.MenuItem folderSeparatorItem;
+		private System.Windows.Forms.MenuItem listSetupItem;
+		private System.Windows.Forms.MenuItem folderSetupItem;
+		private IrcControl.ClientContext context;
+
+		internal FileListView fileList;
+		public CALVOLIO.TabPageHost DockPane;
+
+		protected override void Dispose( bool A_0 )
+		{
+			// The docking host is disposed with the panel and cleared so later handlers see null.
+			if (DockPane != null) ( ( System.ComponentModel.Component )DockPane ).Dispose();
+			DockPane = null;
+			Tag = null;
+			if( A_0 && components != null )
+				components.Dispose();
+			base.Dispose( A_0 );
+		}
+
+		#region Component Designer generated code
+		//Required method for Designer support - do not modify
+		//the contents of this method with the code editor
+		private void InitializeComponent()
+		{
+			this.fileList = new FileListView();
+			this.listMenu = new System.Windows.Forms.ContextMenu();
+			this.listSetupItem = new System.Windows.Forms.MenuItem();
+			this.listSeparatorItem = new System.Windows.Forms.MenuItem();
+			this.folderMenu = new System.Windows.Forms.ContextMenu();
+			this.folderSetupItem = new System.Windows.Forms.MenuItem();
+			this.folderSeparatorItem = new System.Windows.Forms.MenuItem();
+			this.SuspendLayout();
+			// 
+			// fx_files
+			// 
+			this.fileList.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.fileList.SetListMenu(this.listMenu);
+			this.fileList.Location = new System.Drawing.Point(0, 0);
+			this.fileList.Name = "fx_files";
+			this.fileList.Size = new System.Drawing.Size(600, 376);
+			this.fileList.TabIndex = 0;
+			this.fileList.SetFolderMenu(this.folderMenu);
+			this.fileList.ListKeyDown += new System.Windows.Forms.KeyEventHandler(this.HandleKeyDown);
+			this.fileList.ListMouseDown += new System.Windows.Forms.MouseEventHandler(this.HandleMouseDown);
+			this.fileList.ListKeyPress += new System.Windows.Forms.KeyPressEventHandler(this.HandleKeyPress);
+			this.fileList.FolderChanged += new FileListView.FileActionHandler(this.HandleFolderChanged);
+			// 
+			// contextMenu1
+			// 
+			this.listMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																			   this.listSetupItem,
+																			   this.listSeparatorItem});
+			this.listMenu.Popup += new System.EventHandler(this.HandleMenuPopup);
+			// 
+			// menuItem1
+			// 
+			this.listSetupItem.Index = 0;
+			this.listSetupItem.Text = "Setup";
+			// 
+			// menuItem2
+			// 
+			this.listSeparatorItem.Index = 1;
+			this.listSeparatorItem.Text = "-";
+			// 
+			// contextMenu2
+			// 
+			this.folderMenu.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																			   this.folderSetupItem,
+																			   this.folderSeparatorItem});
+			this.folderMenu.Popup += new System.EventHandler(this.HandleMenuPopup);
+			// 
+			// menuItem3
+			// 
+			this.folderSetupItem.Index = 0;
+			this.folderSetupItem.Text = "Setup";
+			// 
+			// menuItem4
+			// 
+			this.folderSeparatorItem.Index = 1;
+			this.folderSeparatorItem.Text = "-";
+			// 
+			// IRCFiles
+			// 
+			this.Controls.Add(this.fileList);
+			this.Name = "IRCFiles";
+			this.Size = new System.Drawing.Size(600, 376);
+			this.Enter += new System.EventHandler(this.HandleEnter);
+			this.ResumeLayout(false);
+
+		}
+		#endregion
+
+		public void LoadFiles()
+		{
+		}
+
+		private void HandleActivated(object A_0, System.EventArgs A_1)
+		{
+			// Keeps the tree selection on this transfer's node when the panel becomes active.
+			if (context.IsDcc && context.IsAttached() && context.Irc.treeWindow != null) 
+				context.Irc.treeWindow.SelectNode(context.Dcc.Node);
+		}
+
+		private void HandleEnter(object A_0, System.EventArgs A_1)
+		{
+			LoadFiles();
+		}
+
+		private void CloseWindow(object A_0, System.EventArgs A_1)
+		{
+			if (context.IsDcc && context.IsAttached()) context.Irc.SendCommand(context, "/close");
+		}
+
+		private void UpdateTabIcon(object A_0, System.EventArgs A_1)
+		{
+			if (context.IsDcc && context.IsAttached() && DockPane != null && DockPane.GetHostPage() != null && context.Dcc.Node != null)
+			{
+				context.Dcc.Node.ImageIndex = context.Dcc.Node.SelectedImageIndex = DockPane.GetHostPage().ImageIndex;
+				if (DockPane.GetHostPage().ImageIndex == DockPane.GetFocusedImageIndex())
+					context.Dcc.Node.ForeColor = Color.FromArgb(212, 0, 0);
+				else if (context.Dcc.Node.ForeColor != Color.Empty)
+					context.Dcc.Node.ForeColor = Color.Empty;
+			}
+		}
+
+		private void HandleFolderChanged(object A_0, FileListView.FileActionArgs A_1)
+		{
+			// The tab title follows the folder being shown.
+			DockPane.Text = "Files: " + A_1.GetEntry().GetName();
+		}
+
+		private void HandleMouseDown(object A_0, System.Windows.Forms.MouseEventArgs A_1)
+		{
+			if (A_1.Button == MouseButtons.XButton1)
+				DockPane.SelectPrevious();
+			else if (A_1.Button == MouseButtons.XButton2)
+				DockPane.SelectNext();
+		}
+
+		private void HandleKeyDown(object A_0, System.Windows.Forms.KeyEventArgs A_1)
+		{
+			if (A_1.KeyCode == Keys.Escape)
+			{
+				if (context.IsDcc && context.IsAttached())
+				{
+					// Escape toggles docking: a pane that needs detaching is freed, otherwise it
+					// is docked.
+					if (DockPane.NeedsDetach()) 
+						context.Irc.SendCommand(context, "/free");
+					else context.Irc.SendCommand(context, "/dock");
+					A_1.Handled = true;
+				}
+			}
+			else if (A_1.KeyCode == Keys.F4 && A_1.Control && !A_1.Shift && !A_1.Alt)
+			{ A_1.Handled = true; CloseWindow(null, null); }
+		}
+
+		private void HandleKeyPress(object A_0, System.Windows.Forms.KeyPressEventArgs A_1)
+		{
+			// Escape is marked handled here so the list does not act on it; KeyDown does the
+			// docking.
+			if (A_1.KeyChar == 27) A_1.Handled = true;
+		}
+
+		private void HandleMenuPopup(object A_0, System.EventArgs A_1)
+		{
+			// Both menus share this handler; the "Files" menu section is matched without case and
+			// fills in under the first item of whichever menu opened.
+			if (A_0.Equals(folderMenu) || A_0.Equals(listMenu))
+			{
+				if (context.IsDcc && context.IsAttached())
+				{
+					foreach (IrcControl.MenuSection section in context.Irc.MenuServers)
+					{
+						if (String.Compare(section.SectionName, "Files", true) == 0)
+						{
+							section.Show2(context, ((ContextMenu) A_0).MenuItems[0]);
+							break;
+						}
+					}
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,961 @@
+using System;
+using System.Text;
+using System.Windows.Forms;
+using System.Net;
+using System.Net.Sockets;
+
+namespace CALVOLIO
+{
+	public partial class IrcControl : UserControl
+	{
+	  /// <summary>
+    /// IRC Chat
+    /// </summary>
+    public partial class ButtonItem
+    {
+      /// <summary>
+      /// Shared counter across all chats, used to tag reverse requests so that a peer's answer can
+      /// be matched.
+      /// </summary>
+      public static int nextChatId = 1;
+		  internal IrcControl Owner;
+			internal IrcControl.IrcConnection Request;
+
+			public string Target = null;
+			public string ServerName = null;
+			public string Channel = null;
+			public string Nick = null;
+			public string UserName = null;
+			public string HostName = null;
+			public bool IsOutgoing;
+			public string RemoteHost = null;
+			public int Port;
+			public int ChatId;
+			public bool IsListening;
+			public bool IsIncoming;
+			public bool ReplyPending;
+			public int State;
+			public bool LogEnabled;
+			public int LogLimit;
+			internal string LogFileName = null;
+		 	internal string LogPath = null;
+
+			public System.IO.StreamWriter LogWriter = null;
+
+			internal IrcControl.InputHistory Transcript = null;
+
+			// ------------------------------------------------------------- //
+			// State
+
+			public class ChatStates
+			{
+			  public const int Requesting = 0;
+			  public const int Connecting = 1;
+			  public const int Connected = 2;
+			  public const int Disconnected = 3;
+			}
+
+			/// <summary>
+			/// Server host when the chat came from a server session, otherwise the target set by
+			/// the constructor.
+			/// </summary>
+			public string GetDisplayName()
+			{
+				if (this.Request != null)
+				{
+					return this.Request.Host;
+				}
+
+				return this.Target;
+			}
+
+			public bool IsConnected()
+			{
+				if (this.Connection != null && this.Connection.State == 2)
+				{
+					return true;
+				}
+
+				return false;
+			}
+
+			// ------------------------------------------------------------- //
+			// Constructor 1 : local ( DCC )
+
+			public ButtonItem(IrcControl.IrcConnection A_0, bool A_1, string A_2, int cport, int id, string nick, string user, string host)
+			{
+				this.Owner = A_0.Owner;
+				this.Request = A_0;
+
+				this.ServerName = A_0.Session.RemoteHost;
+				this.Channel = A_0.Nick;
+
+				this.Target = A_0.Host;
+				this.Nick = nick;
+				this.UserName = user;
+				this.HostName = host;
+				this.IsOutgoing = A_1;
+				this.RemoteHost = A_2;
+				this.Port = cport;
+				this.ChatId = id;
+				// IsListening is true here when we connect to RemoteHost:Port, not when we open a
+				// port.
+				this.IsListening = cport==0 ? false : true;
+				this.IsIncoming = false;
+
+				this.Initialize();
+
+				this.State = ChatStates.Requesting;
+
+				if (this.IsListening)
+				{
+					if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetAnimated())
+					{
+						this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+					}
+					else
+					{
+						this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
+					}
+
+					// Passive start (false, false): connect directly, or through the proxy when
+					// proxying is on.
+					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+				}
+				else
+				{
+				  if (A_1)
+					{
+						// Reverse request when going through a proxy, or when no host address is
+						// configured and our socket address differs from the address the server
+						// reported. The peer is then asked to open the port.
+						if ((this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) || (this.Owner.Config.GetHostAddress() == null && !((IPEndPoint)A_0.Session.DataSocket.LocalEndPoint).Address.Equals(A_0.ResolvedAddress)))
+						{
+							this.ChatId = nextChatId++;
+
+							this.IsListening = true;
+
+							IPAddress A_3 = null;
+
+							// For Socks4/5, the address advertised to the peer is the proxy's own.
+							if (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2))
+							{
+								if (CALVOLIO.SocketConnection.IsIpAddress(this.Owner.Config.FontName))
+								{
+									try
+									{
+										A_3 =  IPAddress.Parse(this.Owner.Config.FontName);
+									}
+									catch
+									{
+										A_3 = null;
+									}
+									// Unreachable after a successful Parse; A_3 stays null only
+									// when Parse threw.
+									if (A_3 == null)
+									{
+										this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.FontName);
+										this.State = ChatStates.Disconnected;
+									}
+								}
+								else
+								{
+									// The request is sent later by OnProxyAddress, once the proxy
+									// name resolves.
+									Dns.BeginResolve(this.Owner.Config.FontName, new AsyncCallback(this.OnProxyResolved), null);
+								}
+							}
+							else if (A_0.ResolvedAddress != null)
+							{
+								A_3 = A_0.ResolvedAddress;
+							}
+							else
+							{
+								A_3 = ((IPEndPoint)A_0.Session.DataSocket.LocalEndPoint).Address;
+							}
+
+							if (A_3 != null)
+							{
+								// Port 0 plus the chat id asks the peer to listen and reply with
+								// that id.
+								A_0.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} 0 {2}\u0001", nick, IrcControl.ToDccAddress(A_3), this.ChatId.ToString());
+								A_0.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} 0 {2}", nick, IrcControl.ToDccAddress(A_3), this.ChatId.ToString());
+
+								this.PrintStatus(20, "*** Requesting connection");
+							}
+						}
+						else
+						{
+							// Listens on the first free port in the range; the last argument is
+							// the count, e.g. 1024..1034 gives 10.
+							this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
+						}
+					}
+					else
+					{
+						if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetAnimated())
+						{
+						  if (this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2)
+							{
+								this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+							}
+						}
+
+						this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
+					}
+				}
+
+				if (this.Owner.treeWindow != null)
+				{
+					this.TreeNode = this.Owner.treeWindow.AddNode(this);
+				}
+				else
+				{
+					this.TreeNode = null;
+				}
+
+				this.UpdateTitle();
+			}
+
+			internal SocketConnection Connection = null;
+		  internal CALVOLIO.ChatForm Window;
+
+			internal TreeNode TreeNode = null;
+
+			// ------------------------------------------------------------- //
+			// Constructor 2 : remote ( DCC / reverse DCC )
+
+			public ButtonItem(IrcControl A_0, Socket A_1, string A_2)
+			{
+				this.Owner = A_0;
+				this.Request = null;
+
+			  this.ServerName = null;
+				this.Channel = null;
+
+				this.Target = A_0.Config.GetNickname();
+				this.Nick = A_2;
+				this.UserName = null;
+				this.HostName = ((IPEndPoint)A_1.RemoteEndPoint).Address.ToString();
+				this.IsOutgoing = false;
+				this.RemoteHost = this.HostName;
+				this.Port = ((IPEndPoint)A_1.RemoteEndPoint).Port;
+				this.ChatId = 0;
+				this.IsListening = true;
+				this.IsIncoming = true;
+
+				this.Initialize();
+
+				this.State = ChatStates.Connected;
+
+				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, A_1);
+
+				if (this.Owner.treeWindow != null)
+				{
+					this.TreeNode = this.Owner.treeWindow.AddNode(this);
+				}
+				else
+				{
+					this.TreeNode = null;
+				}
+
+				this.UpdateTitle();
+			}
+
+			// ------------------------------------------------------------- //
+			// Constructor 3 : Chat Servers
+
+			public ButtonItem(IrcControl A_0, string A_1, int A_2)
+			{
+				this.Owner = A_0;
+				this.Request = null;
+			  this.ServerName = null;
+				this.Channel = null;
+				this.Target = A_0.Config.GetNickname();
+				this.Nick = A_1;
+				this.UserName = null;
+				this.HostName = null;
+				this.IsOutgoing = true;
+				this.RemoteHost = A_1;
+				this.Port = A_2;
+				this.ChatId = 0;
+				this.IsListening = true;
+				this.IsIncoming = true;
+
+				this.Initialize();
+
+				this.State = ChatStates.Requesting;
+
+				if (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy)
+				{
+					this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+				}
+				else
+				{
+					this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
+				}
+
+				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+
+				if (this.Owner.treeWindow != null)
+				{
+					this.TreeNode = this.Owner.treeWindow.AddNode(this);
+				}
+				else
+				{
+					this.TreeNode = null;
+				}
+
+				this.UpdateTitle();
+			}
+
+			// ------------------------------------------------------------- //
+			// Initialize
+
+			private void Initialize()
+			{
+			  this.ReplyPending = false;
+				this.LogEnabled = this.Owner.Config.GetUseColors();
+				this.LogLimit = this.Owner.Config.GetPageCount();
+
+				this.LogWriter = null;
+				this.LogFileName = null;
+				this.LogPath = null;
+				this.Transcript = new IrcControl.InputHistory(this.Owner.Config.GetMaxItems());
+				this.Connection = null;
+
+				this.Window = new CALVOLIO.ChatForm(new CALVOLIO.IrcControl.ClientContext(this));
+				
+				// 0 = left, 1 = bottom, 2 = right, 3 = left then floated. Any other value adds the
+				// tab nowhere.
+				if (this.Owner.Config.DefaultPanelChat == 1)
+				{
+				  this.Owner.BottomDock.AddTab(this.Window.Tab);
+				}
+				else if (this.Owner.Config.DefaultPanelChat == 2)
+				{
+					this.Owner.RightDock.AddTab(this.Window.Tab);
+				}
+				else if (this.Owner.Config.DefaultPanelChat == 0)
+				{
+					this.Owner.LeftDock.AddTab(this.Window.Tab);
+				}
+				else if (this.Owner.Config.DefaultPanelChat == 3)
+				{
+					this.Owner.LeftDock.AddTab(this.Window.Tab);
+					this.Window.Tab.Undock();
+				}
+
+				// Groups new chat tabs with the first existing chat. The very first chat floats
+				// unless it is already floated (3).
+				if (this.Owner.Config.AutoAway2)
+				{
+					if (this.Owner.DccChats.Count > 0)
+					{
+						this.Window.Tab.SetGroup(((ButtonItem)this.Owner.DccChats[0]).Window.Tab.Group);
+						this.Window.Tab.Activate();
+					}
+					else if (this.Owner.Config.DefaultPanelChat != 3)
+					{
+						this.Window.Tab.Undock();
+					}
+				}
+				else
+				{
+					this.Window.Tab.Activate();
+				}
+			}
+
+			// ------------------------------------------------------------- //
+			// Close
+
+			public void Close11()
+			{
+				if (this.LogWriter != null)
+				{
+					CALVOLIO.IrcControl.CloseLogWriter(this.LogWriter);
+					this.LogWriter = null;
+				}
+
+			  if (this.Connection != null)
+				{
+					this.Connection.Disconnect();
+					this.Connection = null;
+				}
+
+				this.Window.Dispose();
+				this.Window = null;
+
+				if(this.Owner.treeWindow != null)
+				{
+					this.Owner.treeWindow.RemoveNode(this);
+				}
+
+				this.Transcript = null;
+				this.Owner = null;
+				this.Request = null;
+			}
+
+			// ------------------------------------------------------------- //
+			// Update title
+
+			public void UpdateTitle()
+			{
+			  StringBuilder A_0 = new StringBuilder();
+
+				A_0.Append("Chat: ");
+				A_0.Append(this.Nick);
+
+				if (this.HostName != null)
+				{
+					A_0.Append(" (");
+					if (this.UserName != null)
+					{
+						A_0.Append(this.UserName);
+						A_0.Append('@');
+					}
+					A_0.Append(this.HostName);
+					A_0.Append(')');
+				}
+
+				if (this.State == ChatStates.Requesting)
+				{
+					A_0.Append(" (Requesting)");
+				}
+				else if (this.State == ChatStates.Connecting)
+				{
+					A_0.Append(!this.IsListening ? " (Waiting connection)" : " (Connecting)");
+				}
+				else if (this.State == ChatStates.Connected)
+				{
+					// A server chat still waiting for its 101/150/151 reply shows as Requesting.
+					A_0.Append(this.IsIncoming && this.ReplyPending ? " (Requesting)" : " (Connected)");
+				}
+				else if (this.State == ChatStates.Disconnected)
+				{
+					A_0.Append(" (Disconnected)");
+				}
+
+				this.Window.Tab.Text = A_0.ToString();
+
+				this.Window.Tab.SetCaption(this.Nick);
+
+				if (this.TreeNode != null)
+				{
+					this.TreeNode.Text = this.Nick;
+				}
+			}
+
+			// ------------------------------------------------------------- //
+			// Refuse
+
+			public bool RefuseChat()
+			{
+				// Refusal applies only while a request from us is still pending, or while a server
+				// chat awaits its reply.
+				if ((!this.IsIncoming && this.IsOutgoing && ((this.IsListening && this.State==ChatStates.Requesting) || (!this.IsListening && this.State==ChatStates.Connecting))) ||
+						(this.IsIncoming && this.IsOutgoing && this.State==ChatStates.Connected))
+				{
+					this.PrintStatus(20, "*** Chat refused");
+
+					this.Disconnect();
+
+				  return true;
+				}
+
+				return false;
+			}
+
+			// ------------------------------------------------------------- //
+			// Connect
+
+			public void SetTarget(string A_0, int A_1)
+			{
+				// Accepted only while our reverse request is pending; the peer's reply supplies
+				// the address to connect to.
+				if (!this.IsIncoming && this.IsOutgoing && this.IsListening && this.State==ChatStates.Requesting)
+				{
+					this.RemoteHost = A_0;
+					this.Port = A_1;
+
+				  if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetAnimated())
+					{
+						this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+					}
+					else
+					{
+						this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
+					}
+
+					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+				}
+			}
+
+			// ------------------------------------------------------------- //
+			// Not connected
+
+			public void WarnIfNotConnected()
+			{
+				if (!this.IsIncoming)
+				{
+					if ((this.IsListening && this.State==ChatStates.Requesting) || (!this.IsListening && this.State==ChatStates.Connecting))
+					{
+						this.PrintStatus(18, "*** {0} is not connected !", this.Nick);
+
+						this.Disconnect();
+					}
+				}
+			}
+
+			// ------------------------------------------------------------- //
+			// Nick / id
+
+			public void SetIdentity(string A_0, string A_1, string A_2)
+			{
+				this.Nick = A_0;
+				this.UserName = A_1;
+				this.HostName = A_2;
+
+				this.UpdateTitle();
+			}
+
+			// ------------------------------------------------------------- //
+			// Send
+
+			public void SendChatText(string A_0)
+			{
+				if (this.State == ChatStates.Connected && (!this.IsIncoming || !this.ReplyPending))
+				{
+					this.Connection.SendFormatted(A_0);
+
+					if (this.GetDisplayName() != null)
+					{
+						// "\x01ACTION " is 8 chars. "\x01ACTION waves\x01" (length 14) gives
+						// Substring(8, 5) = "waves".
+						if (A_0.StartsWith("\x01" + "ACTION " ) && A_0.EndsWith("\x01"))
+						{
+						  this.PrintStatus(8, "* {0} {1}", this.GetDisplayName(), A_0.Substring(8, A_0.Length - 9));
+						}
+						else
+						{
+						  this.PrintStatus(8, "<{0}> {1}", this.GetDisplayName(), A_0);
+						}
+					}
+				}
+				else
+				{
+				  this.PrintStatus(20, "*** Not connected !");
+				}
+			}
+
+			// ------------------------------------------------------------- //
+			// Msg
+
+			public void PrintLine(bool A_0, string A_1, params object[] o)
+			{
+				if (A_1 == null || A_1 == "")
+				{
+					return;
+				}
+
+			  if (o == null)
+				{
+					if (A_1.IndexOf('{') != -1)
+					{
+						o = new object[] { "" };
+					}
+					else
+					{
+						o = new object[] {};
+					}
+				}
+
+				// Same empty-argument rule as the server console. Lines not starting with '/' go
+				// to the peer.
+				string A_2 = o.Length == 0 ? A_1 : String.Format(A_1, o);
+
+				if (A_2 != "")
+				{
+					this.LogFileName = null;
+					this.LogPath = null;
+
+					this.Owner.mouseMovedRecently = true;
+					this.Transcript.Add(A_2);
+
+					if (A_0)
+					{
+						int A_3 = A_2.Length;
+
+						if ((A_3 > 2) && (A_2[0] == '/') && (A_2[1] == '/'))
+						{
+							if (!Char.IsDigit(A_2[2]) || (A_3 < 4) || (A_2[3] != '/'))
+							{
+								this.Owner.SendMessage(null, new IrcControl.ClientContext(this), A_2.Substring(1));
+								return;
+							}
+						}
+
+						if ((A_3 > 1) && (A_2[0] == '/'))
+						{
+							this.Owner.SendCommand(new ClientContext(this), A_2);
+
+							return;
+						}
+
+						this.SendChatText(A_2);
+					}
+					else
+					{
+						this.SendChatText(A_2);
+					}
+				}
+			}
+
+			// ------------------------------------------------------------- //
+			// Disconnect
+
+			public void Disconnect()
+			{
+				if (this.Owner.Config.GetRecursive() && this.LogWriter != null)
+				{
+					CALVOLIO.IrcControl.CloseLogWriter(this.LogWriter);
+					this.LogWriter = null;
+				}
+
+			  if (this.Connection != null)
+				{
+					// The state is read before Disconnect so the message can tell an open chat
+					// from a cancelled attempt.
+					int A_0 = this.Connection.State;
+
+				  this.Connection.Disconnect();
+					this.Connection = null;
+
+				  if (A_0 == 2)
+					{
+						this.PrintStatus(20, "*** Disconnected");
+					}
+					else
+					{
+						this.PrintStatus(20, "*** Canceled");
+					}
+				}
+
+				if (this.State != ChatStates.Disconnected)
+				{
+					this.State = ChatStates.Disconnected;
+					this.UpdateTitle();
+				}
+			}
+
+			// ------------------------------------------------------------- //
+			// Event
+
+			private void OnSocketEvent()
+			{
+				if (this.Connection == null)
+				{
+				  return;
+				}
+
+				if (this.Connection.StatusCode == 0)
+				{
+					this.PrintStatus(20, "*** Unable to resolve {0}", this.Connection.StatusText);
+
+					this.Connection.Disconnect();
+					this.Connection = null;
+					this.State = ChatStates.Disconnected;
+				}
+				else if (this.Connection.StatusCode == 1)
+				{
+					this.PrintStatus(20, "*** Unable to set socket option: {0}", this.Connection.StatusText);
+				}
+				else if (this.Connection.StatusCode == 2)
+				{
+					this.PrintStatus(20, "*** Unable to bind port (check port range)");
+					this.Connection.Disconnect();
+					this.Connection = null;
+					this.State = ChatStates.Disconnected;
+				}
+				else if (this.Connection.StatusCode == 3)
+				{
+					this.PrintStatus(20, "*** Unable to listen");
+					this.Connection.Disconnect();
+					this.Connection = null;
+					this.State = ChatStates.Disconnected;
+				}
+				else if (this.Connection.StatusCode == 4)
+				{
+					this.PrintStatus(20, "*** Unable to accept connection");
+					this.Connection.Disconnect();
+					this.Connection = null;
+					this.State = ChatStates.Disconnected;
+				}
+				else if (this.Connection.StatusCode == 5)
+				{
+					this.PrintStatus(20, "*** Unable to connect to {0}", this.Connection.StatusText);
+					this.Connection.Disconnect();
+					this.Connection = null;
+					this.State = ChatStates.Disconnected;
+				}
+				else if (this.Connection.StatusCode == 8)
+				{
+					if (!this.IsListening)
+					{
+				    this.PrintStatus(20, "*** Requesting bind");
+					}
+					else
+					{
+				    this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
+					}
+				}
+				else if (this.Connection.StatusCode == 9)
+				{
+					if (this.Connection.StatusText == null)
+					{
+						this.PrintStatus(20, "*** Proxy disconnected");
+					}
+					else
+					{
+				    this.PrintStatus(20, "*** Proxy disconnected ({0})", this.Connection.StatusText);
+					}
+
+					this.Connection.Disconnect();
+					this.Connection = null;
+					this.State = ChatStates.Disconnected;
+				}
+				else if (this.Connection.StatusCode == 10)
+				{
+					// The port is open. When we listen, we now advertise the address and port
+					// through the server.
+					this.State = ChatStates.Connecting;
+
+					if (!this.IsListening)
+					{
+						if (this.Request != null)
+						{
+						  IPAddress A_0 = null;
+
+							// Address choice order: proxy bind address (unless Any), configured
+							// host address, address the server reported, our socket's local
+							// address.
+							if (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2))
+							{
+								if (!this.Connection.LocalEndPoint.Address.Equals(IPAddress.Any))
+								{
+									A_0 = this.Connection.LocalEndPoint.Address;
+								}
+							}
+							else if (this.Owner.Config.GetHostAddress() != null)
+							{
+								try
+								{
+									A_0 = IPAddress.Parse(this.Owner.Config.GetHostAddress());
+								}
+								catch
+								{
+									A_0 = null;
+								}
+							}
+
+							if (A_0 == null)
+							{
+								if (this.Request.ResolvedAddress != null)
+								{
+							    A_0 = this.Request.ResolvedAddress;
+							  }
+							  else
+							  {
+							    A_0 = ((IPEndPoint)this.Request.Session.DataSocket.LocalEndPoint).Address;
+							  }
+							}
+
+							this.Port = this.Connection.LocalEndPoint.Port;
+
+							// A chat id of 0 is left out of the request.
+							this.Request.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} {2}{3}\u0001", this.Nick, IrcControl.ToDccAddress(A_0), this.Port, this.ChatId==0 ? null : ' ' + this.ChatId.ToString());
+							this.Request.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} {2}{3}", this.Nick, IrcControl.ToDccAddress(A_0), this.Port, this.ChatId==0 ? null : ' ' + this.ChatId.ToString());
+							this.PrintStatus(20, "*** Waiting for connection at {0} ({1})", A_0.ToString(), this.Port);
+							this.UpdateTitle();
+						}
+						else
+						{
+							this.PrintStatus(20, "*** Disconnected from server");
+						  this.Connection.Disconnect();
+						  this.Connection = null;
+							this.State = ChatStates.Disconnected;
+						}
+					}
+					else
+					{
+						this.UpdateTitle();
+					}
+				}
+				else if (this.Connection.StatusCode == 11)
+				{
+					this.State = ChatStates.Connected;
+
+					if ((this.IsIncoming && !this.IsOutgoing) || (!this.IsIncoming && !this.IsListening))
+					{
+						this.PrintStatus(20, "*** Connected to {0} ({1})", ((IPEndPoint)this.Connection.DataSocket.RemoteEndPoint).Address.ToString(), ((IPEndPoint)this.Connection.DataSocket.RemoteEndPoint).Port);
+					}
+					else
+					{
+						this.PrintStatus(20, "*** Connected");
+					}
+
+					// Server chats announce themselves with "100 <name>" and block sending until
+					// the reply.
+					if (this.IsIncoming && this.IsOutgoing)
+					{
+						this.PrintStatus(20, "*** Requesting chat");
+						
+						this.Connection.SendFormatted("100 " + this.GetDisplayName());
+
+						this.ReplyPending = true;
+					}
+
+					this.UpdateTitle();
+				}
+				else if (this.Connection.StatusCode == 12)
+				{
+					if (this.IsIncoming && this.IsOutgoing && this.ReplyPending)
+					{
+						IrcControl.CommandLine A_0 = new IrcControl.CommandLine(this.Connection.StatusText, false, 0);
+
+						// 101 carries the accepting nick in the second word; 150 and 151 end the
+						// chat.
+						if (A_0.Words[0] == "101")
+						{
+							this.PrintStatus(20, "*** Accepted by {0}", A_0.Words[1]);
+
+							this.Nick = A_0.Words[1];
+							this.HostName = this.RemoteHost;
+
+							this.UpdateTitle();
+						}
+						else
+						{
+							if (A_0.Words[0] == "150")
+							{
+								this.PrintStatus(20, "*** Unavailable");
+							}
+							else if (A_0.Words[0] == "151")
+							{
+								this.PrintStatus(20, "*** Rejected");
+							}
+							else
+							{
+								this.PrintStatus(20, "*** Unknown DCC server reply ({0})", A_0.Words[0]);
+							}
+
+							this.Disconnect();
+						}
+
+						A_0.Clear();
+
+						this.ReplyPending = false;
+					}
+					else
+					{
+						if (this.Connection.StatusText.StartsWith("\x01" + "ACTION ") && this.Connection.StatusText.EndsWith("\x01"))
+						{
+						  this.PrintStatus(7, "* {0} {1}", this.Nick, this.Connection.StatusText.Substring(8, this.Connection.StatusText.Length - 9));
+						}
+						else
+						{
+						  this.PrintStatus(0, "<{0}> {1}", this.Nick, this.Connection.StatusText);
+						}
+
+						if (this.Owner.Config.AutoCollapse)
+						{
+							this.Owner.Config.CatchUrls(this.Nick, this.Connection.StatusText);
+						}
+					}
+				}
+				else if (this.Connection.StatusCode == 13)
+				{
+					if (this.Owner.Config.GetRecursive() && this.LogWriter != null)
+					{
+						CALVOLIO.IrcControl.CloseLogWriter(this.LogWriter);
+						this.LogWriter = null;
+					}
+
+					if (this.Connection.StatusText == null)
+					{
+						this.PrintStatus(20, "*** Disconnected");
+					}
+					else
+					{
+						this.PrintStatus(20, "*** Disconnected ({0})", this.Connection.StatusText);
+					}
+
+					this.Connection.Disconnect();
+					this.Connection = null;
+					this.State = ChatStates.Disconnected;
+
+				  if (CALVOLIO.IrcControl.ConfigStore.AlarmKind.HasSideFlag(this.Owner.Config.AlarmChatDisconnected))
+				  {
+						this.Window.Tab.Flash(true);
+					}
+
+					if (CALVOLIO.IrcControl.ConfigStore.AlarmKind.HasStyle(this.Owner.Config.AlarmChatDisconnected))
+					{
+						this.Owner.PlaySoundForEvent(CALVOLIO.IrcControl.ConfigStore.AlarmKind.GetStyle(this.Owner.Config.AlarmChatDisconnected));
+					}
+				}
+
+				// Any branch that cleared the connection refreshes the title here.
+				if (this.Connection == null)
+				{
+					this.UpdateTitle();
+				}
+			}
+
+			internal delegate void ResolvedAddressHandler(System.Net.IPAddress A_0);
+
+			/// <summary>
+			/// Runs on a pool thread; failure yields null, which OnProxyAddress reports.
+			/// </summary>
+			internal void OnProxyResolved(IAsyncResult A_0)
+			{
+				IPHostEntry A_1 = null;
+
+				try
+				{
+					A_1 = Dns.EndResolve(A_0);
+				}
+				catch
+				{
+					A_1 = null;
+				}
+
+				this.Owner.Invoke(new ResolvedAddressHandler(this.OnProxyAddress), new object[] { A_1 == null ? null : A_1.AddressList[0] });
+			}
+
+			internal void OnProxyAddress(System.Net.IPAddress A_0)
+			{
+				// The chat may have been closed, or the session lost, while the lookup ran.
+				if (this.Owner != null && this.Owner.DccChats.Contains(this))
+				{
+					if (this.Request != null && this.Request.IsRegistered())
+					{
+						if (A_0 == null)
+						{
+							this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.FontName);
+							this.State = ChatStates.Disconnected;
+
+					    this.UpdateTitle();
+						}
+						else
+						{
+							this.Request.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} 0 {2}\u0001", this.Nick, IrcControl.ToDccAddress(A_0), this.ChatId.ToString());
+							this.Request.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} 0 {2}", this.Nick, IrcControl.ToDccAddress(A_0), this.ChatId.ToString());
+							this.PrintStatus(20, "*** Requesting connection");
+						}
+					}
+				}
+			}
+		}
+	}
+}
