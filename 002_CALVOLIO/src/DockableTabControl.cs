@@ -482,7 +482,7 @@ namespace CALVOLIO
 		{
 			ReleaseAll(true);
 		}
-		public TabPageHost CreatePage(TabPageHost.DockKind ff, int mousex, int mousey, int noneImageIndex, string title, string text, Control control)
+		public TabPageHost CreatePage(TabPageHost.ImageIndexSelector ff, int mousex, int mousey, int noneImageIndex, string title, string text, Control control)
 		{
 			TabPageHost ftab = new TabPageHost(ff, mousex, mousey, noneImageIndex, title, text, control);
 			this.AddPage(ftab); return ftab;

@@ -15,7 +15,7 @@ namespace CALVOLIO
     {
         public partial class ServerView
         {
-            public TreeNode AddNode(UserEntry entry)
+            public TreeNode AddNode(DialogView entry)
             {
                 TreeNode node = new TreeNode(entry.x31.x18.GetTitle(), entry.x31.x18.GetEffectiveImageIndex(), entry.x31.x18.GetEffectiveImageIndex());
                 node.Tag = new ClientContext(entry);
@@ -86,7 +86,7 @@ namespace CALVOLIO
                 }
             }
 
-            public void RemoveNode(MemberItem item)
+            public void RemoveNode(LogPanel item)
             {
                 if (item.x9 != null)
                 {
@@ -148,7 +148,7 @@ namespace CALVOLIO
                 }
             }
 
-            public void RemoveNode(ChannelListItem item)
+            public void RemoveNode(ChannelListWindow item)
             {
                 if (item.x58 != null)
                 {
@@ -200,7 +200,7 @@ namespace CALVOLIO
                 }
             }
 
-            public void RemoveNode(LogNode item)
+            public void RemoveNode(ChannelList item)
             {
                 if (item.x34 != null)
                 {
@@ -240,7 +240,7 @@ namespace CALVOLIO
                 }
             }
 
-            public void RemoveNode(UserEntry item)
+            public void RemoveNode(DialogView item)
             {
                 if (item.x9 != null)
                 {

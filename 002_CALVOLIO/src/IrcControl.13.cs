@@ -6,6 +6,8 @@ using System.IO;
 using System.Net.Sockets;
 using Microsoft.Win32;
 
+namespace CALVOLIO
+{
 public partial class IrcControl : UserControl
 {
     #region ChatNode
@@ -1361,4 +1363,5 @@ public partial class IrcControl : UserControl
         }
     }
     #endregion
+}
 }

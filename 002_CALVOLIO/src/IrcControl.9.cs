@@ -1040,7 +1040,7 @@ namespace CALVOLIO
 				return node;
 			}
 
-			public TreeNode AddNode(MemberItem window)
+			public TreeNode AddNode(LogPanel window)
 			{
 				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
@@ -1156,7 +1156,7 @@ namespace CALVOLIO
 				return node;
 			}
 
-			public TreeNode AddNode(ChannelListItem window)
+			public TreeNode AddNode(ChannelListWindow window)
 			{
 				if (NotifyNode == null)
 				{
@@ -1258,7 +1258,7 @@ namespace CALVOLIO
 				return node;
 			}
 
-			public TreeNode AddNode(LogNode window)
+			public TreeNode AddNode(ChannelList window)
 			{
 				if (LogsNode == null)
 				{

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using CALVOLIO.IRC;
+using static CALVOLIO.IrcControl;
 
 namespace CALVOLIO
 {
@@ -260,7 +260,7 @@ namespace CALVOLIO
 				if(this.context.IsAttached())
 				{
 					// find dialog
-					CALVOLIO.IRC.DialogQueue.Enqueue(
+					CALVOLIO.IrcControl.DialogQueue.Enqueue(
 						this.context, 
 						"Enter Text", 
 						"",

@@ -13,7 +13,7 @@ namespace IrcClient
 	/// </summary>
 	public class MainForm : System.Windows.Forms.Form
 	{
-		private CALVOLIO.IRC irc;
+		private CALVOLIO.IrcControl irc;
 		private System.Windows.Forms.StatusBar sb_main;
 		private System.Windows.Forms.ToolBar tb_main;
 		private System.Windows.Forms.Label lb_border;
@@ -56,7 +56,7 @@ namespace IrcClient
 			this.sb_main = new System.Windows.Forms.StatusBar();
 			this.lb_border = new System.Windows.Forms.Label();
 			this.lb_margin = new System.Windows.Forms.Label();
-			this.irc = new CALVOLIO.IRC();
+			this.irc = new CALVOLIO.IrcControl();
 			this.SuspendLayout();
 			// 
 			// lb_border2

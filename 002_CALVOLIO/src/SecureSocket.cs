@@ -1,0 +1,9 @@
+using System;
+using System.Net.Sockets;
+
+namespace CALVOLIO
+{
+	public class SecureSocket
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Windows.Forms;
+
+namespace CALVOLIO
+{
+	internal partial class ServerHost : UserControl
+	{
+	}
+}
