@@ -2,3 +2,4 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 
 [assembly: AssemblyTitle("dotIRC")]
+[assembly: InternalsVisibleTo("IrcClient.Tests")]

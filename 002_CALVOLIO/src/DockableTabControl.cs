@@ -412,7 +412,7 @@ namespace CALVOLIO
 			if (ContainsPage(ft)) { return; }
 
 			if (ft.GetHostPage() == null) { ft.SetHostPage(new TabPage(ft.GetTitle())); }
-			if (ft.parentJTC == null) { ft.parentJTC = this; }
+			if (ft.primaryGroup == null) { ft.primaryGroup = this; }
 			ft.currentGroup = this;
 
 			tc.TabPages.Add(ft.GetHostPage());
@@ -467,7 +467,7 @@ namespace CALVOLIO
 					}
 					else
 					{
-						removeTab(jtp);
+						RemovePage(jtp);
 					}
 				}
 				otabs.Clear();
@@ -924,9 +924,9 @@ namespace CALVOLIO
 			if (this.ctabItem == null || !ContainsPage(this.ctabItem)) { return; }
 			if (sender.Equals(this.cmc_i1))
 			{
-				if (this.ctabItem.ftm != null)
+				if (this.ctabItem.CloseRequested != null)
 				{
-					this.ctabItem.ftm.Invoke(this.ctabItem, e);
+					this.ctabItem.CloseRequested.Invoke(this.ctabItem, e);
 					ActivateCurrentPage();
 				}
 			}
