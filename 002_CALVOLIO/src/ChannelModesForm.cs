@@ -49,30 +49,30 @@ namespace CALVOLIO
 			context = channelContext;
 			// Each tab style is copied from LeftDock only when it differs, which avoids a needless
 			// re-layout of the tab control.
-			if (tabControl.Padding != channelContext.Irc.LeftDock.x64())
+			if (tabControl.Padding != channelContext.Irc.LeftDock.GetPadding())
 			{
-				tabControl.Padding = channelContext.Irc.LeftDock.x64();
+				tabControl.Padding = channelContext.Irc.LeftDock.GetPadding();
 			}
-			if (tabControl.Alignment != channelContext.Irc.LeftDock.x544())
+			if (tabControl.Alignment != channelContext.Irc.LeftDock.GetAlignment())
 			{
-				tabControl.Alignment = channelContext.Irc.LeftDock.x544();
+				tabControl.Alignment = channelContext.Irc.LeftDock.GetAlignment();
 			}
-			if (tabControl.Appearance != channelContext.Irc.LeftDock.x8())
+			if (tabControl.Appearance != channelContext.Irc.LeftDock.GetAppearance())
 			{
-				tabControl.Appearance = channelContext.Irc.LeftDock.x8();
+				tabControl.Appearance = channelContext.Irc.LeftDock.GetAppearance();
 			}
 			if (tabControl.Font != channelContext.Irc.LeftDock.Font)
 			{
 				tabControl.Font = channelContext.Irc.LeftDock.Font;
 			}
-			tabControl.ImageList = channelContext.Irc.ih;
+			tabControl.ImageList = channelContext.Irc.ToolImages;
 			modesTabPage.ImageIndex = 19;
 			bansTabPage.ImageIndex = 20;
 			this.Text = channelContext.Channel.pp + " " + channelContext.Channel.x68() + ((channelContext.Channel.x43.Count > 0) ? (" (" + channelContext.Channel.x43.Count + " bans)") : "");
-			this.topicTextBox.Text = IrcControl.x9(channelContext.Channel.x0());
+			this.topicTextBox.Text = IrcControl.StripFormatCodes(channelContext.Channel.x0());
 			foreach (string str in channelContext.Channel.x3)
 			{
-				topicComboBox.Items.Add((str == null) ? "" : IrcControl.x9(str));
+				topicComboBox.Items.Add((str == null) ? "" : IrcControl.StripFormatCodes(str));
 			}
 			// This assumes x3 has at least one entry; an empty list makes index 0 out of range.
 			// Setting the index also raises SelectedIndexChanged, which overwrites the topic box
@@ -90,7 +90,7 @@ namespace CALVOLIO
 			{
 				this.limitTextBox.Text = channelContext.Channel.pr.ToString();
 			}
-			this.keyTextBox.Text = channelContext.Channel.x35;
+			this.keyTextBox.Text = channelContext.Channel.Key;
 			if (channelContext.Channel.x12 != null)
 			{
 				this.otherTextBox.Text = channelContext.Channel.x12;
@@ -449,13 +449,13 @@ namespace CALVOLIO
 				// Apply still resets the title.
 				if (context.IsAttached())
 				{
-					string topic = IrcControl.x9(context.Channel.x0());
+					string topic = IrcControl.StripFormatCodes(context.Channel.x0());
 					if (topic == null)
 					{
 						topic = "";
 					}
 					// The topic command is sent only when the box differs from the current topic
-					// after the same x9 conversion used to fill it. A topic with no change sends
+					// after the same StripFormatCodes conversion used to fill it. A topic with no change sends
 					// no command.
 					if (this.topicTextBox.Text != topic)
 					{
@@ -561,7 +561,7 @@ namespace CALVOLIO
 						// The key is re-sent when the text differs from the stored key or 'k' is
 						// off. An empty key box with 'k' checked still appends 'k' with an empty
 						// argument.
-						if ((this.keyTextBox.Text != context.Channel.x35) || !context.Channel.x4('k'))
+						if ((this.keyTextBox.Text != context.Channel.Key) || !context.Channel.x4('k'))
 						{
 							addModes.Append('k');
 							modeArgs.Append(' ');

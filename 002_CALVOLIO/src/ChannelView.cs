@@ -209,12 +209,12 @@ namespace CALVOLIO
                     // on.
                     if(InputBox.Text == "/")
                     {
-                        InputBox.Text = ircOwner.Channel.InputHistory.Backward("");
+                        InputBox.Text = ircOwner.Channel.InputHistory.Next("");
                         InputBox.Select(InputBox.TextLength, 0);
                     }
                     else if(InputBox.Text == "/!")
                     {
-                        InputBox.Text = ircOwner.Channel.InputHistory.Last();
+                        InputBox.Text = ircOwner.Channel.InputHistory.Latest();
                         InputBox.Select(InputBox.TextLength, 0);
                     }
                     else
@@ -405,7 +405,7 @@ namespace CALVOLIO
                 {
           if(ircOwner.IsChannel && ircOwner.IsAttached())
           {
-          InputBox.Text = ircOwner.Channel.InputHistory.Backward(InputBox.Text);
+          InputBox.Text = ircOwner.Channel.InputHistory.Next(InputBox.Text);
           InputBox.Select(InputBox.TextLength, 0);
           }
                   e.Handled = true;
@@ -417,7 +417,7 @@ namespace CALVOLIO
                 {
           if(ircOwner.IsChannel && ircOwner.IsAttached())
           {
-          InputBox.Text = ircOwner.Channel.InputHistory.Forward(InputBox.Text);
+          InputBox.Text = ircOwner.Channel.InputHistory.Previous(InputBox.Text);
           InputBox.Select(InputBox.TextLength, 0);
           }
                   e.Handled = true;
@@ -462,7 +462,7 @@ namespace CALVOLIO
             {
                 if(ircOwner.IsChannel && ircOwner.IsAttached())
                 {
-                    if(ircOwner.Irc.Config.KeyBindings != null)
+                    if(ircOwner.Irc.Config.Fallback != null)
                     {
                         // The binding key is built as "/" plus optional "s" for Shift, then "c"
                         // for Ctrl, then "f" and the key number. Shift+Ctrl+F3 gives "/scf3". The
@@ -479,7 +479,7 @@ namespace CALVOLIO
           key.Append('f');
                         key.Append(((int)e.KeyCode - (int)Keys.F1 + 1).ToString());
 
-                        string alias = ircOwner.Irc.Config.GetKeyBinding(key.ToString());
+                        string alias = ircOwner.Irc.Config.GetAliasTarget(key.ToString());
                         if(alias != null)
                         {
               ircOwner.Irc.SendMessage(null, ircOwner, alias);
@@ -591,7 +591,7 @@ namespace CALVOLIO
         {
             if(ircOwner.IsChannel && ircOwner.IsAttached() && ircOwner.Irc.treeWindow != null)
             {
-                ircOwner.Irc.treeWindow.UpdateNode(ircOwner.Channel.TreeItem);
+                ircOwner.Irc.treeWindow.SelectNode(ircOwner.Channel.TreeItem);
             }
         }
 
@@ -656,7 +656,7 @@ namespace CALVOLIO
         // The height allows the configured number of input lines, each font height plus 1, and a
         // 6-pixel border. The early return keeps a height that is already correct from being set
         // again.
-        int height = (InputBox.Font.Height + 1) * this.ircOwner.Irc.Config.GetInputLines() + 6;
+        int height = (InputBox.Font.Height + 1) * this.ircOwner.Irc.Config.GetItemHeightFactor() + 6;
         if(InputBox.Height != height)
         {
           InputBox.Height = height;
@@ -717,21 +717,21 @@ namespace CALVOLIO
                     this.nickHelpWindow = null;
                 }
             }
-            if(ircOwner.Irc.Config.UserListFocusMove && UserList.Visible && UserList.Focused)
+            if(ircOwner.Irc.Config.CloseToTray && UserList.Visible && UserList.Focused)
             {
                 FocusInput();
             }
         }
         private void OnLstUserToFocus(object sender, EventArgs e)
         {
-            if(ircOwner.Irc.Config.UserListFocusMove && UserList.Visible && this.ContainsFocus)
+            if(ircOwner.Irc.Config.CloseToTray && UserList.Visible && this.ContainsFocus)
             {
                 UserList.Focus();
             }
         }
         private void OnLstUserIdle(object sender, EventArgs e)
         {
-            if(!hovering && ircOwner.Irc.Config.NickBalloonHelp)
+            if(!hovering && ircOwner.Irc.Config.NickListBalloon)
             {
                 // The timestamp is set 501 ms in the past so the hover counts as past the delay at
                 // once.

@@ -21,6 +21,26 @@ namespace CALVOLIO
 		private bool skipFocus;
 
 		/// <summary>
+		/// The status window of one session: its tab page carries the context in Tag, which the
+		/// sorted docks read through GetNodeKey. Closing the tab quits the session.
+		/// </summary>
+		public ChatControl( IrcControl.ClientContext ctx )
+		{
+			InitializeComponent();
+			context = ctx;
+			tree = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 0, 18, 19, "Status", "Status", this );
+			tree.Tag = ctx;
+			tree.CloseRequested += new EventHandler( OnQuit );
+			tree.ImageIndexChanged += new EventHandler( UpdateTreeNodeImage );
+			tree.Deactivated += new EventHandler( OnSelectTreeNode );
+			ctx.Irc.Config.ApplyFont( output, "Status" );
+			ctx.Irc.Config.ApplyColor( output, "StatusFill" );
+			ctx.Irc.Config.ApplyFont( inputBox, "Input" );
+			ctx.Irc.Config.ApplyColor( inputBox, "InputFill" );
+			ctx.Irc.Config.ApplyColor( inputBox, "InputText" );
+		}
+
+		/// <summary>
 		/// The tree host is disposed and Tag cleared on every call, including finalizer calls where
 		/// disposing is false.
 		/// </summary>
@@ -122,19 +142,19 @@ namespace CALVOLIO
 					// object and the caret moves to the end.
 					if ( inputBox.Text == "/" )
 					{
-						inputBox.Text = context.x6().qo.x54( "" );
+						inputBox.Text = context.x6().Transcript.Next( "" );
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 					else if ( inputBox.Text == "/!" )
 					{
-						inputBox.Text = context.x6().qo.x5();
+						inputBox.Text = context.x6().Transcript.Latest();
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 					else
 					{
 						// Holding Shift alone passes false as the first argument; any other
 						// modifier state passes true.
-						context.x6().x67( Control.ModifierKeys != Keys.Shift, inputBox.Text, new object[0] );
+						context.x6().WriteLine3( Control.ModifierKeys != Keys.Shift, inputBox.Text, new object[0] );
         				inputBox.Text = null;
 					}
 				}
@@ -184,7 +204,7 @@ namespace CALVOLIO
 							// The leading slash is excluded: for "/jo" typed is "jo", with length
 							// wordLength - 1.
 							string typed = inputBox.Text.Substring( wordStart + 1, wordLength - 1 );
-							string completed = IrcControl.CommandTable.CycleCommandName( forward, context.x6().qn, context.x6().x22, typed );
+							string completed = IrcControl.CommandTable.CycleCommandName( forward, context.x6().PendingSource, context.x6().PendingTarget, typed );
 							if ( completed != null )
 							{
 								inputBox.SelectionStart = wordStart + 1;
@@ -193,11 +213,11 @@ namespace CALVOLIO
 								// x22 keeps the prefix the user typed; it is only replaced when
 								// the last completion differs from the current word, so repeated
 								// Tab presses keep cycling from the same prefix.
-								if ( context.x6().qn != typed )
+								if ( context.x6().PendingSource != typed )
 								{
-									context.x6().x22 = typed;
+									context.x6().PendingTarget = typed;
 								}
-								context.x6().qn = completed;
+								context.x6().PendingSource = completed;
 							}
 						}
 					}
@@ -289,7 +309,7 @@ namespace CALVOLIO
 					if ( context.IsSession && context.IsAttached() )
 					{
 						/** Last command from history */
-						inputBox.Text = context.x6().qo.x54( inputBox.Text );
+						inputBox.Text = context.x6().Transcript.Next( inputBox.Text );
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 
@@ -307,7 +327,7 @@ namespace CALVOLIO
 					if ( context.IsSession && context.IsAttached() )
 					{
 						/** Next command from history */
-						inputBox.Text = context.x6().qo.x0( inputBox.Text );
+						inputBox.Text = context.x6().Transcript.Previous( inputBox.Text );
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 
@@ -373,7 +393,7 @@ namespace CALVOLIO
 
 			if ( (Int32) e.KeyCode >= (Int32) Keys.F1 && (Int32) e.KeyCode <= (Int32) Keys.F12 )
 			{
-				if ( context.IsSession && context.IsAttached() && context.Irc.Config.x781 != null )
+				if ( context.IsSession && context.IsAttached() && context.Irc.Config.Fallback != null )
 				{
 					// Builds the binding key: for Ctrl+Shift+F5 it is "/scf5" (Shift before Ctrl,
 					// then the number 1 to 12).
@@ -383,7 +403,7 @@ namespace CALVOLIO
 					key.Append( 'f' );
 					key.Append( ( ( (Int32) e.KeyCode ) - ( (Int32) Keys.F1 ) + 1 ).ToString() );
 
-					string command = context.Irc.Config.x24( key.ToString() );
+					string command = context.Irc.Config.GetAliasTarget( key.ToString() );
 
 					if ( command != null )
 					{
@@ -429,7 +449,7 @@ namespace CALVOLIO
 			{
 				if ( context.IsAttached() )
 				{
-					IrcControl.DialogQueue.x5( context, "Enter Text", "", "Cancel", "Up", "Down", null, "/find -r $!", "/find $!" );
+					IrcControl.DialogQueue.Enqueue( context, "Enter Text", "", "Cancel", "Up", "Down", null, "/find -r $!", "/find $!" );
 					e.Handled = true;
 					return;
 				}
@@ -501,7 +521,7 @@ namespace CALVOLIO
 		{
 			if ( context.IsSession && context.IsAttached() && context.Irc.treeWindow != null )
 			{
-				context.Irc.treeWindow.x35( context.x6().x61 );
+				context.Irc.treeWindow.SelectNode( context.x6().x61 );
 			}
 		}
 
@@ -544,7 +564,7 @@ namespace CALVOLIO
 			{
 				// Input height fits the configured line count: a 15-pixel font with 2 lines gives
 				// (15 + 1) * 2 + 6 = 38.
-				int height = ( inputBox.Font.Height + 1 ) * context.Irc.Config.x29() + 6;
+				int height = ( inputBox.Font.Height + 1 ) * context.Irc.Config.GetItemHeightFactor() + 6;
 
 				if ( inputBox.Height != height )
 				{
@@ -611,9 +631,9 @@ namespace CALVOLIO
 								IrcControl.ChannelWindow channel = context.x6().x8( word );
 								if ( channel != null )
 								{
-									channel.x37.x20.x58();
+									channel.View.Node.FocusHostForm();
 								}
-								else if ( context.x6().x2() )
+								else if ( context.x6().IsRegistered() )
 								{
 									context.Irc.SendCommand( context, "/join " + word );
 								}
@@ -626,7 +646,7 @@ namespace CALVOLIO
 
 				/** DoubleClick on blank or invalid string */
 
-				string action = context.Irc.Config.x101( "Status" );
+				string action = context.Irc.Config.GetOptionValue( "Status" );
 				if ( action != null )
 				{
 					skipFocus = true;

@@ -24,10 +24,10 @@ namespace CALVOLIO
                 if (maxLines != A_0)
                 {
                     // The alignment, appearance and item-size changes are bracketed by
-                    // Begin/EndLayoutUpdate with repositioning on, so the tab strip is laid out
+                    // SaveTabs/RestoreTabs with suspension on, so the tab strip is laid out
                     // once at the end rather than after each step.
-                    owner.BottomDock.BeginLayoutUpdate();
-                    owner.BottomDock.SetWillReposition(true);
+                    owner.BottomDock.SaveTabs();
+                    owner.BottomDock.SetSuspended(true);
                     switch (A_0)
                     {
                         default:
@@ -36,43 +36,43 @@ namespace CALVOLIO
                             owner.BottomDock.SetAppearance(TabAppearance.Normal);
                             // Normal tabs use item size 5,4 and button styles use 5,3. The size is
                             // written only when it differs, to avoid a needless relayout.
-                            if (owner.BottomDock.GetItemSize() != new Point(5, 4)) owner.BottomDock.SetItemSize(new Point(5, 4));
+                            if (owner.BottomDock.GetPadding() != new Point(5, 4)) owner.BottomDock.SetPadding(new Point(5, 4));
                             break;
                         case 1:
                             owner.BottomDock.SetAlignment(TabAlignment.Bottom);
                             owner.BottomDock.SetAppearance(TabAppearance.Normal);
-                            if (owner.BottomDock.GetItemSize() != new Point(5, 4)) owner.BottomDock.SetItemSize(new Point(5, 4));
+                            if (owner.BottomDock.GetPadding() != new Point(5, 4)) owner.BottomDock.SetPadding(new Point(5, 4));
                             break;
                         case 2:
                             owner.BottomDock.SetAlignment(TabAlignment.Top);
                             owner.BottomDock.SetAppearance(TabAppearance.Buttons);
-                            if (owner.BottomDock.GetItemSize() != new Point(5, 3)) owner.BottomDock.SetItemSize(new Point(5, 3));
+                            if (owner.BottomDock.GetPadding() != new Point(5, 3)) owner.BottomDock.SetPadding(new Point(5, 3));
                             break;
                         case 3:
                             owner.BottomDock.SetAlignment(TabAlignment.Bottom);
                             owner.BottomDock.SetAppearance(TabAppearance.Buttons);
-                            if (owner.BottomDock.GetItemSize() != new Point(5, 3)) owner.BottomDock.SetItemSize(new Point(5, 3));
+                            if (owner.BottomDock.GetPadding() != new Point(5, 3)) owner.BottomDock.SetPadding(new Point(5, 3));
                             break;
                         case 4:
                             owner.BottomDock.SetAlignment(TabAlignment.Top);
                             owner.BottomDock.SetAppearance(TabAppearance.FlatButtons);
-                            if (owner.BottomDock.GetItemSize() != new Point(5, 3)) owner.BottomDock.SetItemSize(new Point(5, 3));
+                            if (owner.BottomDock.GetPadding() != new Point(5, 3)) owner.BottomDock.SetPadding(new Point(5, 3));
                             break;
                         case 5:
                             owner.BottomDock.SetAlignment(TabAlignment.Bottom);
                             owner.BottomDock.SetAppearance(TabAppearance.FlatButtons);
-                            if (owner.BottomDock.GetItemSize() != new Point(5, 3)) owner.BottomDock.SetItemSize(new Point(5, 3));
+                            if (owner.BottomDock.GetPadding() != new Point(5, 3)) owner.BottomDock.SetPadding(new Point(5, 3));
                             break;
                     }
-                    // The new index is stored before EndLayoutUpdate and RefreshLayout run, so
+                    // The new index is stored before RestoreTabs and RefreshLayout run, so
                     // anything those calls read already sees the new style.
                     maxLines = A_0;
-                    owner.BottomDock.SetWillReposition(false);
-                    owner.BottomDock.EndLayoutUpdate();
+                    owner.BottomDock.SetSuspended(false);
+                    owner.BottomDock.RestoreTabs();
                     // The tree window is optional. When it exists, its nodes are expanded again
                     // after the dock has been laid out.
                     if (owner.treeWindow != null)
-                        owner.treeWindow.View.Tree.ExpandAll();
+                        owner.treeWindow.View.ChannelTree.ExpandAll();
                     RefreshLayout();
                 }
             }
@@ -107,45 +107,45 @@ namespace CALVOLIO
                 // bottomTabStyleIndex. Indices outside 0..5 use the style for 0.
                 if (bottomTabStyleIndex != A_0)
                 {
-                    owner.RightDock.BeginLayoutUpdate();
-                    owner.RightDock.SetWillReposition(true);
+                    owner.RightDock.SaveTabs();
+                    owner.RightDock.SetSuspended(true);
                     switch (A_0)
                     {
                         default:
                         case 0:
                             owner.RightDock.SetAlignment(TabAlignment.Top);
                             owner.RightDock.SetAppearance(TabAppearance.Normal);
-                            if (owner.RightDock.GetItemSize() != new Point(5, 4)) owner.RightDock.SetItemSize(new Point(5, 4));
+                            if (owner.RightDock.GetPadding() != new Point(5, 4)) owner.RightDock.SetPadding(new Point(5, 4));
                             break;
                         case 1:
                             owner.RightDock.SetAlignment(TabAlignment.Bottom);
                             owner.RightDock.SetAppearance(TabAppearance.Normal);
-                            if (owner.RightDock.GetItemSize() != new Point(5, 4)) owner.RightDock.SetItemSize(new Point(5, 4));
+                            if (owner.RightDock.GetPadding() != new Point(5, 4)) owner.RightDock.SetPadding(new Point(5, 4));
                             break;
                         case 2:
                             owner.RightDock.SetAlignment(TabAlignment.Top);
                             owner.RightDock.SetAppearance(TabAppearance.Buttons);
-                            if (owner.RightDock.GetItemSize() != new Point(5, 3)) owner.RightDock.SetItemSize(new Point(5, 3));
+                            if (owner.RightDock.GetPadding() != new Point(5, 3)) owner.RightDock.SetPadding(new Point(5, 3));
                             break;
                         case 3:
                             owner.RightDock.SetAlignment(TabAlignment.Bottom);
                             owner.RightDock.SetAppearance(TabAppearance.Buttons);
-                            if (owner.RightDock.GetItemSize() != new Point(5, 3)) owner.RightDock.SetItemSize(new Point(5, 3));
+                            if (owner.RightDock.GetPadding() != new Point(5, 3)) owner.RightDock.SetPadding(new Point(5, 3));
                             break;
                         case 4:
                             owner.RightDock.SetAlignment(TabAlignment.Top);
                             owner.RightDock.SetAppearance(TabAppearance.FlatButtons);
-                            if (owner.RightDock.GetItemSize() != new Point(5, 3)) owner.RightDock.SetItemSize(new Point(5, 3));
+                            if (owner.RightDock.GetPadding() != new Point(5, 3)) owner.RightDock.SetPadding(new Point(5, 3));
                             break;
                         case 5:
                             owner.RightDock.SetAlignment(TabAlignment.Bottom);
                             owner.RightDock.SetAppearance(TabAppearance.FlatButtons);
-                            if (owner.RightDock.GetItemSize() != new Point(5, 3)) owner.RightDock.SetItemSize(new Point(5, 3));
+                            if (owner.RightDock.GetPadding() != new Point(5, 3)) owner.RightDock.SetPadding(new Point(5, 3));
                             break;
                     }
                     bottomTabStyleIndex = A_0;
-                    owner.RightDock.SetWillReposition(false);
-                    owner.RightDock.EndLayoutUpdate();
+                    owner.RightDock.SetSuspended(false);
+                    owner.RightDock.RestoreTabs();
                     RefreshLayout();
                 }
             }
@@ -549,7 +549,7 @@ namespace CALVOLIO
                         // example, a font height of 13 and a factor of 2 gives (13+1)*2+6 = 34
                         // pixels. Status, channel, query and DCC chat inputs all use the same
                         // formula.
-                        session.StatusView.InputBox.Height = (session.StatusView.InputBox.Font.Height + 1) * dragX + 6;
+                        session.View.inputBox.Height = (session.View.inputBox.Font.Height + 1) * dragX + 6;
                         foreach (ChannelWindow channel in session.Users)
                         {
                             channel.Body.InputBox.Height = (channel.Body.InputBox.Font.Height + 1) * dragX + 6;
@@ -890,8 +890,8 @@ namespace CALVOLIO
                 if (A_0 != filesShowLocation)
                 {
                     filesShowLocation = A_0;
-                    if (owner.FilesWindow != null)
-                        owner.FilesWindow.Content.FileList.SetShowLocation(filesShowLocation);
+                    if (owner.dccWindow != null)
+                        owner.dccWindow.Panel.fileList.SetShowLocation(filesShowLocation);
                 }
             }
             public bool GetDebugMode()
@@ -903,8 +903,8 @@ namespace CALVOLIO
                 if (A_0 != canClose)
                 {
                     canClose = A_0;
-                    if (owner.FilesWindow != null)
-                        owner.FilesWindow.Content.FileList.SetCanClose(canClose);
+                    if (owner.dccWindow != null)
+                        owner.dccWindow.Panel.fileList.SetCanClose(canClose);
                 }
             }
             public bool GetVerbose()
@@ -916,8 +916,8 @@ namespace CALVOLIO
                 if (A_0 != filesShowStatusBar)
                 {
                     filesShowStatusBar = A_0;
-                    if (owner.FilesWindow != null)
-                        owner.FilesWindow.Content.FileList.SetShowStatusBar(filesShowStatusBar);
+                    if (owner.dccWindow != null)
+                        owner.dccWindow.Panel.fileList.SetShowStatusBar(filesShowStatusBar);
                 }
             }
             public bool GetAutoReconnect()
@@ -929,12 +929,12 @@ namespace CALVOLIO
                 if (A_0 != autoReconnect)
                 {
                     autoReconnect = A_0;
-                    if (owner.FilesWindow != null)
+                    if (owner.dccWindow != null)
                     {
                         // The hub state and the auto-reconnect flag are both pushed to an open
                         // file list.
-                        owner.FilesWindow.Content.FileList.SetState(autoReconnect ? FileListView.HubState.Active : FileListView.HubState.Inactive);
-                        owner.FilesWindow.Content.FileList.SetAutoReconnect(autoReconnect);
+                        owner.dccWindow.Panel.fileList.SetState(autoReconnect ? FileListView.HubState.Active : FileListView.HubState.Inactive);
+                        owner.dccWindow.Panel.fileList.SetAutoReconnect(autoReconnect);
                     }
                 }
             }
@@ -948,8 +948,8 @@ namespace CALVOLIO
                 if (browserShowFavorites != A_0)
                 {
                     browserShowFavorites = A_0;
-                    if (owner.BrowserWindow != null)
-                        owner.BrowserWindow.Content.Browser.SetShowFavorites(A_0);
+                    if (owner.logWindow != null)
+                        owner.logWindow.Panel.Browser.SetShowFavorites(A_0);
                 }
             }
             public bool GetNotifyOnError()
@@ -961,8 +961,8 @@ namespace CALVOLIO
                 if (browserSortFavoritesByName != A_0)
                 {
                     browserSortFavoritesByName = A_0;
-                    if (owner.BrowserWindow != null)
-                        owner.BrowserWindow.Content.Browser.SetSortFavoritesByName(A_0);
+                    if (owner.logWindow != null)
+                        owner.logWindow.Panel.Browser.SetSortFavoritesByName(A_0);
                 }
             }
             public bool GetNotifyOnMessage()
@@ -974,8 +974,8 @@ namespace CALVOLIO
                 if (browserShowStatusBar != A_0)
                 {
                     browserShowStatusBar = A_0;
-                    if (owner.BrowserWindow != null)
-                        owner.BrowserWindow.Content.Browser.SetShowStatusBar(A_0);
+                    if (owner.logWindow != null)
+                        owner.logWindow.Panel.Browser.SetShowStatusBar(A_0);
                 }
             }
 

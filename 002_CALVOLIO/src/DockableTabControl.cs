@@ -317,6 +317,29 @@ namespace CALVOLIO
 		{
 			return bdc;
 		}
+		public void SetKeepSorted(bool value)
+		{
+			bdc = value;
+		}
+		/// <summary>
+		/// 2 when any page is pinned, else 1 when any page is active, else 0. A floating window
+		/// also refreshes its icon and title here, so it blinks with the flash phase.
+		/// </summary>
+		public int GetDocumentLevel()
+		{
+			int r = 0;
+			foreach (TabPageHost a in pages)
+			{
+				if (a.GetIsPinned()) { r = 2; break; }
+				if (a.GetIsActive()) { r = 1; }
+			}
+			if (hostForm != null)
+			{
+				SyncFormIconForAll();
+				SyncFormTextForAll();
+			}
+			return r;
+		}
 
 		public Size GetMinimumSize()
 		{
@@ -413,6 +436,7 @@ namespace CALVOLIO
 
 			if (ft.GetHostPage() == null) { ft.SetHostPage(new TabPage(ft.GetTitle())); }
 			if (ft.primaryGroup == null) { ft.primaryGroup = this; }
+			else if (ft.primaryGroup != this && hostForm == null) { ft.secondaryGroup = this; }
 			ft.currentGroup = this;
 
 			tc.TabPages.Add(ft.GetHostPage());
@@ -432,13 +456,12 @@ namespace CALVOLIO
 						// This stops SelectedIndexChanged from touching the rts history or
 						// activating pages while tabs are reordered.
 						isSwitchingTabs = true;
-						for (int i1 = pages.Count - 1; i1 > i; i1--)
-						{
-							pages[i1] = pages[i1 - 1];
-							tc.TabPages[i1] = tc.TabPages[i1 - 1];
-						}
-						pages[i] = ft;
-						tc.TabPages[i] = ft.GetHostPage();
+						// The page is moved by remove and insert: assigning a TabPage that is
+						// already in the collection to another index fails under Mono.
+						pages.Remove(ft);
+						pages.Insert(i, ft);
+						tc.TabPages.Remove(ft.GetHostPage());
+						tc.TabPages.Insert(i, ft.GetHostPage());
 						isSwitchingTabs = false;
 						// Reassigning TabPages can move the selection, so the tab selected
 						// beforehand is put back.
@@ -451,6 +474,31 @@ namespace CALVOLIO
 			if (pages.Count > 0 && !this.Visible)
 			{
 				this.Visible = true;
+			}
+		}
+		/// <summary>
+		/// The TabPage is only taken out, not disposed, so AttachToGroup can add it to another
+		/// group. An emptied floating window closes.
+		/// </summary>
+		public void RemovePage(TabPageHost ft)
+		{
+			if (!ContainsPage(ft)) { return; }
+			TabPage tp = ft.GetHostPage();
+			if (rts[0] == tp) { rts[0] = null; }
+			if (rts[1] == tp) { rts[1] = null; }
+			if (ctabItem == ft) { ctabItem = null; }
+			if (cstp == ft) { cstp = null; }
+			pages.Remove(ft);
+			tc.TabPages.Remove(tp);
+			ft.currentGroup = null;
+			if (pages.Count < 1)
+			{
+				if (si) { this.Visible = false; }
+				if (hostForm != null && !isDisposing) { hostForm.Close(); }
+			}
+			else
+			{
+				SyncFormTextForAll();
 			}
 		}
 		private void ReleaseAll(bool dispose)
@@ -480,6 +528,9 @@ namespace CALVOLIO
 		}
 		public void CloseAll()
 		{
+			// CloseAll runs while the host form closes and the control is disposed next, so
+			// RemovePage must not close the emptied form a second time.
+			isDisposing = true;
 			ReleaseAll(true);
 		}
 		public TabPageHost CreatePage(TabPageHost.ImageIndexSelector ff, int mousex, int mousey, int noneImageIndex, string title, string text, Control control)
@@ -715,6 +766,67 @@ namespace CALVOLIO
 					lcrMousePos = Control.MousePosition;
 					JTC.tc.MouseMove += new MouseEventHandler(tabControl_MouseMove);
 				}
+			}
+		}
+
+		/// <summary>
+		/// Past the drag size the targets are taken: every visible group (index i is instances[i]),
+		/// or for a ctrl-drag this edge and the opposite one. The frame under the mouse is drawn,
+		/// or, away from all targets, a frame of this control's size at the mouse.
+		/// </summary>
+		private void tabControl_MouseMove(object sender, MouseEventArgs e)
+		{
+			if (JTC == null || cstp == null) return;
+			Point mp = Control.MousePosition;
+			if (lcesec == 0)
+			{
+				Size ds = SystemInformation.DragSize;
+				if (Math.Abs(mp.X - lcrMousePos.X) <= ds.Width / 2 && Math.Abs(mp.Y - lcrMousePos.Y) <= ds.Height / 2) return;
+				lcesec = 1;
+				Point o = this.PointToScreen(Point.Empty);
+				ldm = new Point(lcrMousePos.X - o.X, lcrMousePos.Y - o.Y);
+				if (csmb == 2)
+				{
+					Rectangle b = this.Bounds;
+					Size ps = this.Parent.ClientSize;
+					Rectangle f = b;
+					if (this.Dock == DockStyle.Left) { f.X = ps.Width - b.Width; }
+					else if (this.Dock == DockStyle.Right) { f.X = 0; }
+					else if (this.Dock == DockStyle.Top) { f.Y = ps.Height - b.Height; }
+					else if (this.Dock == DockStyle.Bottom) { f.Y = 0; }
+					armb2 = new Rectangle[] { this.Parent.RectangleToScreen(b), this.Parent.RectangleToScreen(f) };
+					armb = armb2;
+				}
+				else
+				{
+					armb = new Rectangle[instances.Count];
+					armb2 = new Rectangle[instances.Count];
+					for (int i = 0; i < instances.Count; i++)
+					{
+						DockableTabControl d = (DockableTabControl)instances[i];
+						if (d.Visible)
+						{
+							armb[i] = armb2[i] = d.RectangleToScreen(d.ClientRectangle);
+						}
+					}
+				}
+			}
+			if (mp == oldPos) return;
+			oldPos = mp;
+			Rectangle nr = Rectangle.Empty;
+			for (int i = 0; i < armb.Length; i++)
+			{
+				if (armb[i].Contains(mp)) { nr = armb2[i]; break; }
+			}
+			if (nr == Rectangle.Empty && csmb != 2)
+			{
+				nr = new Rectangle(mp.X - ldm.X, mp.Y - ldm.Y, this.Width, this.Height);
+			}
+			if (nr != curRect)
+			{
+				if (curRect != Rectangle.Empty) ControlPaint.DrawReversibleFrame(curRect, Color.Black, FrameStyle.Thick);
+				curRect = nr;
+				if (curRect != Rectangle.Empty) ControlPaint.DrawReversibleFrame(curRect, Color.Black, FrameStyle.Thick);
 			}
 		}
 

@@ -281,7 +281,7 @@ namespace CALVOLIO
 					// A trigger that failed to compile is detached and never added to the list.
 					newTrigger.Detach(); return;
 				}
-				irc.triggers.Add(newTrigger);
+				irc.RegexTriggers.Add(newTrigger);
 			}
 			// Clearing eventEditor lets a later double-click open a new editor.
 			Dispose(); irc.eventEditor = null;

@@ -20,6 +20,20 @@ namespace CALVOLIO
 		public CALVOLIO.TabPageHost DockPane;
 		private bool suppressCheck;
 
+		public EventListControl( IrcControl.ClientContext A_0 )
+		{
+			InitializeComponent();
+			context = A_0;
+			A_0.Irc.Config.ApplyFont( eventList, "Events" );
+			A_0.Irc.Config.ApplyColor( eventList, "EventsFill" );
+			A_0.Irc.Config.ApplyColor( eventList, "EventsText" );
+			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 16, -1, -1, "Events", "Events", this );
+			DockPane.Tag = A_0;
+			DockPane.CloseRequested += new System.EventHandler( CloseWindow );
+			DockPane.ImageIndexChanged += new System.EventHandler( UpdateTabIcon );
+			DockPane.Deactivated += new System.EventHandler( HandleActivated );
+		}
+
 		protected override void Dispose( bool A_0 )
 		{
 			if (DockPane != null) ( ( System.ComponentModel.Component )DockPane ).Dispose();
@@ -180,9 +194,10 @@ namespace CALVOLIO
 					if (item.Tag != null) removed.Add(item.Tag);
 				foreach (IrcControl.RegexTrigger trigger in removed)
 				{
-					context.Irc.triggers.Remove(trigger);
+					context.Irc.RegexTriggers.Remove(trigger);
 					trigger.Detach();
 				}
+				context.Dialog.UpdateSummary();
 				A_1.Handled = true;
 			}
 		}

@@ -19,6 +19,20 @@ namespace CALVOLIO
 		internal FileListView fileList;
 		public CALVOLIO.TabPageHost DockPane;
 
+		public FilesPanel( IrcControl.ClientContext A_0 )
+		{
+			InitializeComponent();
+			context = A_0;
+			A_0.Irc.Config.ApplyFont( fileList, "Files" );
+			A_0.Irc.Config.ApplyColor( fileList, "FilesFill" );
+			A_0.Irc.Config.ApplyColor( fileList, "FilesText" );
+			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 11, -1, -1, "Files", "Files", this );
+			DockPane.Tag = A_0;
+			DockPane.CloseRequested += new System.EventHandler( CloseWindow );
+			DockPane.ImageIndexChanged += new System.EventHandler( UpdateTabIcon );
+			DockPane.Deactivated += new System.EventHandler( HandleActivated );
+		}
+
 		protected override void Dispose( bool A_0 )
 		{
 			// The docking host is disposed with the panel and cleared so later handlers see null.

@@ -17,14 +17,14 @@ namespace CALVOLIO
         {
             public TreeNode AddNode(DialogView entry)
             {
-                TreeNode node = new TreeNode(entry.x31.x18.GetTitle(), entry.x31.x18.GetEffectiveImageIndex(), entry.x31.x18.GetEffectiveImageIndex());
+                TreeNode node = new TreeNode(entry.ListPanel.DockPane.GetTitle(), entry.ListPanel.DockPane.GetEffectiveImageIndex(), entry.ListPanel.DockPane.GetEffectiveImageIndex());
                 node.Tag = new ClientContext(entry);
                 if (WatchNode == null)
                 {
                     // Without a watch node the new entry goes right after the lowest existing
                     // section node, checked from logs up to the always-present all node, so it
                     // stays below the fixed sections.
-                    View.x4.Nodes.Insert(LogsNode != null ? LogsNode.Index + 1 :
+                    View.ChannelTree.Nodes.Insert(LogsNode != null ? LogsNode.Index + 1 :
                                          IgnoreNode != null ? IgnoreNode.Index + 1 :
                                          NotifyNode != null ? NotifyNode.Index + 1 :
                                          DccNode != null ? DccNode.Index + 1 :
@@ -35,7 +35,7 @@ namespace CALVOLIO
                 {
                     // With a watch node the entry follows the raw window node when there is one,
                     // otherwise the watch node itself.
-                    View.x4.Nodes.Insert(Panel.rawWindow != null ? Panel.rawWindow.x4.Index + 1 : WatchNode.Index + 1, node);
+                    View.ChannelTree.Nodes.Insert(Panel.rawWindow != null ? Panel.rawWindow.Node.Index + 1 : WatchNode.Index + 1, node);
                 }
                 SelectNode(node);
                 return node;
@@ -43,11 +43,11 @@ namespace CALVOLIO
 
             public TreeNode AddNode(ChannelEntry entry)
             {
-                TreeNode node = new TreeNode(entry.view.x83.GetTitle(), entry.view.x83.GetEffectiveImageIndex(), entry.view.x83.GetEffectiveImageIndex());
+                TreeNode node = new TreeNode(entry.view.HostDock.GetTitle(), entry.view.HostDock.GetEffectiveImageIndex(), entry.view.HostDock.GetEffectiveImageIndex());
                 node.Tag = new ClientContext(entry);
                 if (WatchNode == null)
                 {
-                    View.x4.Nodes.Insert(LogsNode != null ? LogsNode.Index + 1 :
+                    View.ChannelTree.Nodes.Insert(LogsNode != null ? LogsNode.Index + 1 :
                                          IgnoreNode != null ? IgnoreNode.Index + 1 :
                                          NotifyNode != null ? NotifyNode.Index + 1 :
                                          DccNode != null ? DccNode.Index + 1 :
@@ -58,8 +58,8 @@ namespace CALVOLIO
                 {
                     // Channel entries go after the events window node first, then the raw window
                     // node, then the watch node, so they stay below those fixed entries.
-                    View.x4.Nodes.Insert(Panel.eventsWindow != null ? Panel.eventsWindow.x9.Index + 1 :
-                                         Panel.rawWindow != null ? Panel.rawWindow.x4.Index + 1 :
+                    View.ChannelTree.Nodes.Insert(Panel.eventsWindow != null ? Panel.eventsWindow.Node.Index + 1 :
+                                         Panel.rawWindow != null ? Panel.rawWindow.Node.Index + 1 :
                                          WatchNode.Index + 1, node);
                 }
                 SelectNode(node);
@@ -88,11 +88,11 @@ namespace CALVOLIO
 
             public void RemoveNode(LogPanel item)
             {
-                if (item.x9 != null)
+                if (item.Node != null)
                 {
-                    item.x9.Tag = null;
-                    item.x9.Remove();
-                    item.x9 = null;
+                    item.Node.Tag = null;
+                    item.Node.Remove();
+                    item.Node = null;
                 }
             }
 
@@ -108,21 +108,21 @@ namespace CALVOLIO
 
             public void RemoveNode(IrcConnection item)
             {
-                if (item.x61 != null)
+                if (item.TreeNode != null)
                 {
-                    item.x61.Tag = null;
-                    item.x61.Remove();
-                    item.x61 = null;
+                    item.TreeNode.Tag = null;
+                    item.TreeNode.Remove();
+                    item.TreeNode = null;
                 }
             }
 
             public void RemoveNode(ChannelWindow item)
             {
-                if (item.x89 != null)
+                if (item.TreeItem != null)
                 {
-                    item.x89.Tag = null;
-                    item.x89.Remove();
-                    item.x89 = null;
+                    item.TreeItem.Tag = null;
+                    item.TreeItem.Remove();
+                    item.TreeItem = null;
                     // Removing the last child also removes the now-empty queries section node and
                     // clears the field so a later add recreates it.
                     if (QueriesNode != null && QueriesNode.Nodes.Count == 0)
@@ -150,11 +150,11 @@ namespace CALVOLIO
 
             public void RemoveNode(ChannelListWindow item)
             {
-                if (item.x58 != null)
+                if (item.treeNode != null)
                 {
-                    item.x58.Tag = null;
-                    item.x58.Remove();
-                    item.x58 = null;
+                    item.treeNode.Tag = null;
+                    item.treeNode.Remove();
+                    item.treeNode = null;
                     if (NotifyNode != null && NotifyNode.Nodes.Count == 0)
                     {
                         NotifyNode.Remove();
@@ -165,11 +165,11 @@ namespace CALVOLIO
 
             public void RemoveNode(ChannelItem item)
             {
-                if (item.x5 != null)
+                if (item.treeNode != null)
                 {
-                    item.x5.Tag = null;
-                    item.x5.Remove();
-                    item.x5 = null;
+                    item.treeNode.Tag = null;
+                    item.treeNode.Remove();
+                    item.treeNode = null;
                     if (IgnoreNode != null && IgnoreNode.Nodes.Count == 0)
                     {
                         IgnoreNode.Remove();
@@ -202,11 +202,11 @@ namespace CALVOLIO
 
             public void RemoveNode(ChannelList item)
             {
-                if (item.x34 != null)
+                if (item.TreeNode != null)
                 {
-                    item.x34.Tag = null;
-                    item.x34.Remove();
-                    item.x34 = null;
+                    item.TreeNode.Tag = null;
+                    item.TreeNode.Remove();
+                    item.TreeNode = null;
                     if (LogsNode != null && LogsNode.Nodes.Count == 0)
                     {
                         LogsNode.Remove();
@@ -242,21 +242,21 @@ namespace CALVOLIO
 
             public void RemoveNode(DialogView item)
             {
-                if (item.x9 != null)
+                if (item.Node != null)
                 {
-                    item.x9.Tag = null;
-                    item.x9.Remove();
-                    item.x9 = null;
+                    item.Node.Tag = null;
+                    item.Node.Remove();
+                    item.Node = null;
                 }
             }
 
             public void RemoveNode(ChannelEntry item)
             {
-                if (item.x5 != null)
+                if (item.treeNode != null)
                 {
-                    item.x5.Tag = null;
-                    item.x5.Remove();
-                    item.x5 = null;
+                    item.treeNode.Tag = null;
+                    item.treeNode.Remove();
+                    item.treeNode = null;
                 }
             }
 
@@ -264,9 +264,9 @@ namespace CALVOLIO
             {
                 // Skips reassigning an already selected node so selection events are not raised
                 // again.
-                if (node != null && View.x4.SelectedNode != node)
+                if (node != null && View.ChannelTree.SelectedNode != node)
                 {
-                    View.x4.SelectedNode = node;
+                    View.ChannelTree.SelectedNode = node;
                 }
             }
         }
@@ -301,7 +301,7 @@ namespace CALVOLIO
                 // Each connected session is asked about the new nick right away with ISON.
                 foreach (IrcConnection connection in owner.Sessions)
                 {
-                    if (connection.x2() == true)
+                    if (connection.IsRegistered() == true)
                     {
                         connection.SendMessage("ISON " + name, new object[0]);
                     }
@@ -436,24 +436,24 @@ namespace CALVOLIO
                 // popped out; any other value docks nowhere.
                 if (owner.Config.DefaultPanelNotify == 1)
                 {
-                    owner.BottomDock.x30(Host.x6);
-                    owner.BottomDock.x65(Host.x6);
+                    owner.BottomDock.AddPage(Host.HostDock);
+                    owner.BottomDock.SelectPage(Host.HostDock);
                 }
                 else if (owner.Config.DefaultPanelNotify == 2)
                 {
-                    owner.RightDock.x30(Host.x6);
-                    owner.RightDock.x65(Host.x6);
+                    owner.RightDock.AddPage(Host.HostDock);
+                    owner.RightDock.SelectPage(Host.HostDock);
                 }
                 else if (owner.Config.DefaultPanelNotify == 0)
                 {
-                    owner.LeftDock.x30(Host.x6);
-                    owner.LeftDock.x65(Host.x6);
+                    owner.LeftDock.AddPage(Host.HostDock);
+                    owner.LeftDock.SelectPage(Host.HostDock);
                 }
                 else
                     if (owner.Config.DefaultPanelNotify == 3)
                     {
-                        owner.BottomDock.x30(Host.x6);
-                        Host.x6.PopOutAtHost();
+                        owner.BottomDock.AddPage(Host.HostDock);
+                        Host.HostDock.PopOutAtHost();
                     }
                 if (owner.treeWindow != null)
                 {
@@ -510,15 +510,15 @@ namespace CALVOLIO
             {
                 // Alerts only when the panel is not focused in its group: pin or activate it, then
                 // play the configured sound.
-                if (Host.x6.IsFocusedInGroup() == false)
+                if (Host.HostDock.IsFocusedInGroup() == false)
                 {
                     if (ConfigStore.AlarmKind.HasSideFlag(ViewId) == true)
                     {
-                        Host.x6.SetIsPinned(true);
+                        Host.HostDock.SetIsPinned(true);
                     }
                     else
                     {
-                        Host.x6.SetIsActive(true);
+                        Host.HostDock.SetIsActive(true);
                     }
                     if (ConfigStore.AlarmKind.HasStyle(ViewId) == true)
                     {
@@ -536,7 +536,7 @@ namespace CALVOLIO
                 // Every top-level node is counted offline first, then each group holding entries
                 // moves one count from offline to online, so online plus offline always equals
                 // total.
-                offline = total = Host.x0.Nodes.Count;
+                offline = total = Host.NotifyTree.Nodes.Count;
 
                 foreach (ChannelInfo group in Owner.nickLists)
                 {
@@ -552,13 +552,13 @@ namespace CALVOLIO
                     title = title + ": " + total.ToString() + "  on:" + online.ToString() + "  off:" + offline.ToString();
                 }
 
-                Host.x6.Text = title;
+                Host.HostDock.Text = title;
             }
 
             public void InsertGroup(ChannelInfo group, TreeNode node)
             {
                 int index = 0;
-                int count = Host.x0.Nodes.Count;
+                int count = Host.NotifyTree.Nodes.Count;
 
                 while (index < count)
                 {
@@ -566,9 +566,9 @@ namespace CALVOLIO
                     // goes before the first node whose text compares at or after the group name.
                     // Example: groups "b"(online), "a"(empty) insert "c"(online) at index 1,
                     // before "a".
-                    if ((group.Entries.Count != 0 || Host.x0.Nodes[index].Nodes.Count == 0) &&
-                       ((group.Entries.Count != 0 && Host.x0.Nodes[index].Nodes.Count == 0) ||
-                       TextUtil.x3(Host.x0.Nodes[index].Text, group.Name) >= 0))
+                    if ((group.Entries.Count != 0 || Host.NotifyTree.Nodes[index].Nodes.Count == 0) &&
+                       ((group.Entries.Count != 0 && Host.NotifyTree.Nodes[index].Nodes.Count == 0) ||
+                       TextUtil.CompareNames(Host.NotifyTree.Nodes[index].Text, group.Name) >= 0))
                     {
                         break;
                     }
@@ -576,11 +576,11 @@ namespace CALVOLIO
                 }
                 if (index >= count)
                 {
-                    Host.x0.Nodes.Add(node);
+                    Host.NotifyTree.Nodes.Add(node);
                 }
                 else
                 {
-                    Host.x0.Nodes.Insert(index, node);
+                    Host.NotifyTree.Nodes.Insert(index, node);
                 }
             }
 
@@ -594,7 +594,7 @@ namespace CALVOLIO
 
                 foreach (IrcConnection connection in Owner.Sessions)
                 {
-                    if (connection.x2() == true && string.Compare(entry.Nick, connection.Session.x45, true) == 0)
+                    if (connection.IsRegistered() == true && string.Compare(entry.Nick, connection.Session.RemoteHost, true) == 0)
                     {
                         break;
                     }
@@ -608,7 +608,7 @@ namespace CALVOLIO
                     nodeOrder = 0;
                     foreach (IrcConnection connection in Owner.Sessions)
                     {
-                        if (connection.x2() == true && string.Compare(child.Text, connection.Session.x45, true) == 0)
+                        if (connection.IsRegistered() == true && string.Compare(child.Text, connection.Session.RemoteHost, true) == 0)
                         {
                             break;
                         }
@@ -659,7 +659,7 @@ namespace CALVOLIO
 
             public void ClearNodes()
             {
-                Host.x0.Nodes.Clear();
+                Host.NotifyTree.Nodes.Clear();
             }
         }
 
@@ -794,24 +794,24 @@ namespace CALVOLIO
                 Host = new IgnoreHost(new ClientContext(this));
                 if (owner.Config.DefaultPanelIgnore == 1)
                 {
-                    owner.BottomDock.x30(Host.x3);
-                    owner.BottomDock.x65(Host.x3);
+                    owner.BottomDock.AddPage(Host.HostDock);
+                    owner.BottomDock.SelectPage(Host.HostDock);
                 }
                 else if (owner.Config.DefaultPanelIgnore == 2)
                 {
-                    owner.RightDock.x30(Host.x3);
-                    owner.RightDock.x65(Host.x3);
+                    owner.RightDock.AddPage(Host.HostDock);
+                    owner.RightDock.SelectPage(Host.HostDock);
                 }
                 else if (owner.Config.DefaultPanelIgnore == 0)
                 {
-                    owner.LeftDock.x30(Host.x3);
-                    owner.LeftDock.x65(Host.x3);
+                    owner.LeftDock.AddPage(Host.HostDock);
+                    owner.LeftDock.SelectPage(Host.HostDock);
                 }
                 else
                     if (owner.Config.DefaultPanelIgnore == 3)
                     {
-                        owner.BottomDock.x30(Host.x3);
-                        Host.x3.PopOutAtHost();
+                        owner.BottomDock.AddPage(Host.HostDock);
+                        Host.HostDock.PopOutAtHost();
                     }
 
                 if (owner.treeWindow != null)
@@ -856,15 +856,15 @@ namespace CALVOLIO
 
             public void RefreshState()
             {
-                if (Host.x3.IsFocusedInGroup() == false)
+                if (Host.HostDock.IsFocusedInGroup() == false)
                 {
                     if (ConfigStore.AlarmKind.HasSideFlag(ViewId) == true)
                     {
-                        Host.x3.SetIsPinned(true);
+                        Host.HostDock.SetIsPinned(true);
                     }
                     else
                     {
-                        Host.x3.SetIsActive(true);
+                        Host.HostDock.SetIsActive(true);
                     }
                     if (ConfigStore.AlarmKind.HasStyle(ViewId) == true)
                     {
@@ -876,23 +876,23 @@ namespace CALVOLIO
             public void UpdateTitle()
             {
                 string title = "Ignore";
-                int count = Host.x6.Items.Count;
+                int count = Host.IgnoreList.Items.Count;
                 if (count > 0)
                 {
                     title = title + ": " + count.ToString();
                 }
-                Host.x3.Text = title;
+                Host.HostDock.Text = title;
             }
             public ListViewItem AddItem(MaskFilter filter)
             {
                 ListViewItem item = new ListViewItem(new string[] { filter.MatchCount.ToString(), filter.Pattern });
-                Host.x6.Items.Add(item);
+                Host.IgnoreList.Items.Add(item);
 
                 return item;
             }
             public void ClearItems()
             {
-                Host.x6.Items.Clear();
+                Host.IgnoreList.Items.Clear();
             }
 
             public void Sort(int column)
@@ -904,21 +904,21 @@ namespace CALVOLIO
                 {
                     return;
                 }
-                if (Host.x6.Items.Count < 2)
+                if (Host.IgnoreList.Items.Count < 2)
                 {
                     return;
                 }
 
                 // The sorting marker is painted immediately and replaced by UpdateTitle once the
                 // items are re-added.
-                Host.x3.Text += "  [Sorting...]";
-                Host.x3.Update();
+                Host.HostDock.Text += "  [Sorting...]";
+                Host.HostDock.Update();
 
-                ListViewItem[] items = new ListViewItem[Host.x6.Items.Count];
-                Host.x6.Items.CopyTo(items, 0);
+                ListViewItem[] items = new ListViewItem[Host.IgnoreList.Items.Count];
+                Host.IgnoreList.Items.CopyTo(items, 0);
                 Array.Sort(items, Comparer);
-                Host.x6.Items.Clear();
-                Host.x6.Items.AddRange(items);
+                Host.IgnoreList.Items.Clear();
+                Host.IgnoreList.Items.AddRange(items);
                 items = null;
 
                 UpdateTitle();
@@ -1026,24 +1026,24 @@ namespace CALVOLIO
                 Panel = new ServerHost(new ClientContext(this));
                 if (owner.Config.DefaultPanelBrowser == 1)
                 {
-                    owner.BottomDock.x30(Panel.x9);
-                    owner.BottomDock.x65(Panel.x9);
+                    owner.BottomDock.AddPage(Panel.HostDock);
+                    owner.BottomDock.SelectPage(Panel.HostDock);
                 }
                 else if (owner.Config.DefaultPanelBrowser == 2)
                 {
-                    owner.RightDock.x30(Panel.x9);
-                    owner.RightDock.x65(Panel.x9);
+                    owner.RightDock.AddPage(Panel.HostDock);
+                    owner.RightDock.SelectPage(Panel.HostDock);
                 }
                 else if (owner.Config.DefaultPanelBrowser == 0)
                 {
-                    owner.LeftDock.x30(Panel.x9);
-                    owner.LeftDock.x65(Panel.x9);
+                    owner.LeftDock.AddPage(Panel.HostDock);
+                    owner.LeftDock.SelectPage(Panel.HostDock);
                 }
                 else
                     if (owner.Config.DefaultPanelBrowser == 3)
                     {
-                        owner.BottomDock.x30(Panel.x9);
-                        Panel.x9.PopOutAtHost();
+                        owner.BottomDock.AddPage(Panel.HostDock);
+                        Panel.HostDock.PopOutAtHost();
                     }
 
                 if (owner.treeWindow != null)
@@ -1071,7 +1071,7 @@ namespace CALVOLIO
 
             public void AppendText(string text)
             {
-                Panel.x7.x4(text);
+                Panel.Browser.AppendText(text);
             }
         }
         public class DccView
@@ -1087,23 +1087,23 @@ namespace CALVOLIO
                 Panel = new FilesPanel(new ClientContext(this));
                 if (owner.Config.DefaultPanelFiles == 1)
                 {
-                    owner.BottomDock.x30(Panel.DockPane);
-                    owner.BottomDock.x65(Panel.DockPane);
+                    owner.BottomDock.AddPage(Panel.DockPane);
+                    owner.BottomDock.SelectPage(Panel.DockPane);
                 }
                 else if (owner.Config.DefaultPanelFiles == 2)
                 {
-                    owner.RightDock.x30(Panel.DockPane);
-                    owner.RightDock.x65(Panel.DockPane);
+                    owner.RightDock.AddPage(Panel.DockPane);
+                    owner.RightDock.SelectPage(Panel.DockPane);
                 }
                 else if (owner.Config.DefaultPanelFiles == 0)
                 {
-                    owner.LeftDock.x30(Panel.DockPane);
-                    owner.LeftDock.x65(Panel.DockPane);
+                    owner.LeftDock.AddPage(Panel.DockPane);
+                    owner.LeftDock.SelectPage(Panel.DockPane);
                 }
                 else
                     if (owner.Config.DefaultPanelFiles == 3)
                     {
-                        owner.BottomDock.x30(Panel.DockPane);
+                        owner.BottomDock.AddPage(Panel.DockPane);
                         Panel.DockPane.PopOutAtHost();
                     }
 

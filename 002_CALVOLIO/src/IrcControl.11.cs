@@ -35,27 +35,25 @@ namespace CALVOLIO
 
 				//
 
-				if		(owner.Config.DefaultPanelUserWindow==1)		owner.BottomDock.AddPane		(Session.HostDock);
-				else if	(owner.Config.DefaultPanelUserWindow==2)		owner.RightDock.AddPane			(Session.HostDock);
-				else if	(owner.Config.DefaultPanelUserWindow==0)		owner.LeftDock.AddPane			(Session.HostDock);
-				else if	(owner.Config.DefaultPanelUserWindow==3)		{owner.LeftDock.AddPane			(Session.HostDock);Session.HostDock.StartGroup ();}
+				if		(owner.Config.DefaultPanelUserWindow==1)		owner.BottomDock.AddPage		(Session.HostDock);
+				else if	(owner.Config.DefaultPanelUserWindow==2)		owner.RightDock.AddPage			(Session.HostDock);
+				else if	(owner.Config.DefaultPanelUserWindow==0)		owner.LeftDock.AddPage			(Session.HostDock);
+				else if	(owner.Config.DefaultPanelUserWindow==3)		{owner.LeftDock.AddPage			(Session.HostDock);Session.HostDock.PopOutAtHost ();}
 
 				//
 
 				if		(owner.Config.GroupUserWindow)
 				{
-					// Joining reads userWindows[0], so this branch needs userWindows to hold at
-					// least one ChannelList whenever DccChats is non-empty.
-					if		(owner.DccChats.Count>0)
+					if		(owner.userWindows.Count>0)
 					{
 						// The new pane joins the group of the first user window's pane and is then
 						// displayed inside it.
-						Session.HostDock.JoinGroup				((((ChannelList)(owner.userWindows[0])).Session.HostDock).Group);
-						Session.HostDock.Display				();
+						Session.HostDock.AttachToGroup				((((ChannelList)(owner.userWindows[0])).Session.HostDock).currentGroup);
+						Session.HostDock.FocusTab				();
 					}
-					else if	(owner.Config.DefaultPanelUserWindow!=3)	Session.HostDock.StartGroup				();
+					else if	(owner.Config.DefaultPanelUserWindow!=3)	Session.HostDock.PopOutAtHost				();
 				}
-				else	Session.HostDock.Display ();
+				else	Session.HostDock.FocusTab ();
 
 				//
 
@@ -63,7 +61,7 @@ namespace CALVOLIO
 
 				//
 
-				if		(owner.Config.GetRecursive())		Log=IrcControl.OpenLog		(new ClientContext (this));
+				if		(owner.Config.GetRecursive())		Log=IrcControl.OpenLogFile	(new ClientContext (this));
 			}
 			/// <summary>
 			/// Removes the tree node first, while Owner is still set. Afterwards Session and Owner
@@ -72,6 +70,7 @@ namespace CALVOLIO
 			public void Close5 ()
 			{
 				if		(null!=Owner.treeWindow)		Owner.treeWindow.RemoveNode		(this);
+				if		(null!=Log)						{IrcControl.CloseLogFile (Log);Log=null;}
 				Session				.Dispose		();
 				Session				= null;
 				Owner				= null;
@@ -106,7 +105,7 @@ namespace CALVOLIO
 
 				//
 
-				Session.TextView.AppendText(color is Color? (Color)color:IrcControl.ColorPalette.GetColor ((int)color),0==Session.TextView.GetTextLength()?line:'\n'+line);
+				Session.DataView.AppendColoredText(color is Color? (Color)color:IrcControl.ColorPalette.GetColor ((int)color),0==Session.DataView.GetTextEnd()?line:'\n'+line);
 
 				// file logging
 
@@ -119,12 +118,12 @@ namespace CALVOLIO
 
 				//
 
-				if		(!Session.HostDock.IsSelected())
+				if		(!Session.HostDock.IsFocusedInGroup())
 				{
 					// Only panes that are not selected are flagged. A window with the side flag is
 					// marked as an alert; any other window is marked only as active.
-					if		(IrcControl.ConfigStore.AlarmKind.HasSideFlag(WindowIndex))		Session.HostDock.SetAlert	(true);
-					else																	Session.HostDock.SetActivity	(true);
+					if		(IrcControl.ConfigStore.AlarmKind.HasSideFlag(WindowIndex))		Session.HostDock.SetIsPinned	(true);
+					else																	Session.HostDock.SetIsActive	(true);
 					// A sound plays only when a style is set for this window index, and it plays
 					// in addition to the flag set above.
 					if		(IrcControl.ConfigStore.AlarmKind.HasStyle(WindowIndex))			Owner.PlaySoundForEvent		(IrcControl.ConfigStore.AlarmKind.GetStyle	(WindowIndex));
@@ -269,10 +268,10 @@ namespace CALVOLIO
 						{
 													if	(null==text)				{	text 					= new StringBuilder ()	;	}
 													else											text	.Append		("  ")						;
-													text			.Append			(connection.Host)					;
+													text			.Append			(connection.MyNick)					;
 													text			.Append			(' ')						;
-							if		(connection.IsSecure)	text		.Append			('$')						;
-													text			.Append			(connection.Session.Nick)				;
+							if		(connection.ServerOption)	text		.Append			('$')						;
+													text			.Append			(connection.Session.RemoteHost)				;
 						}
 					}
 				}

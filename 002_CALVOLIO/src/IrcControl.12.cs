@@ -27,14 +27,16 @@ namespace CALVOLIO
 							return;
 						}
 						if( session.DisplayName != null) {
-							session.Reconnect(session.ServerOption, session.DisplayName, session.ServerPort, session.ServerPassword);
+							session.Connect(session.ServerOption, session.DisplayName, session.ServerPort, session.ServerPassword);
 							return;
 						}
 						IrcControl.ConfigStore.ConfigValue recent = Owner.Config.FindGroup("RecentServers");
 						// The check for an empty group means Items[0] is read only when at least
-						// one entry exists.
+						// one entry exists. Entries are "label server port [password]"; the label
+						// is left out.
 						if( recent != null && recent.Items.Count > 0) {
-							Owner.SendCommand(new IrcControl.ClientContext(session), "/server " + (string)recent.Items[0]);
+							string entry = (string)recent.Items[0];
+							Owner.SendCommand(new IrcControl.ClientContext(session), "/server " + entry.Substring(entry.IndexOf(' ') + 1));
 							return;
 						}
 						Owner.SendCommand(new IrcControl.ClientContext(session), "/server");
@@ -53,7 +55,7 @@ namespace CALVOLIO
 							return;
 						}
 						if( session.ListWindow != null) {
-							session.ListWindow.view.DockPane.FocusHostForm();
+							session.ListWindow.view.HostDock.FocusHostForm();
 							return;
 						}
 						MessageBox.Show("You are not connected !");
@@ -70,7 +72,7 @@ namespace CALVOLIO
 							return;
 						}
 						if( session.LinksWindow != null) {
-							session.LinksWindow.view.DockPane.FocusHostForm();
+							session.LinksWindow.view.HostDock.FocusHostForm();
 							return;
 						}
 						MessageBox.Show("You are not connected !");
@@ -103,13 +105,13 @@ namespace CALVOLIO
 				}
 
 				if( A_1.Button == LockButton) {
-					// Sequence 0 means this click starts the restrict flow. Any other value
-					// unlocks instead.
+					// Sequence 0 means this click starts the restrict flow. Any other value locks the
+					// program at once.
 					if( Owner.Config.Sequence == 0) {
 						Owner.SendCommand("/config Restrict");
 						return;
 					}
-					Owner.Unlock();
+					Owner.Lock();
 					return;
 				}
 
@@ -147,7 +149,7 @@ namespace CALVOLIO
 				}
 
 				if( A_1.Button == ShowNamesButton) {
-					Owner.Config.SetShowNames(A_1.Button.Pushed);
+					Owner.Config.SetTimeStamp(A_1.Button.Pushed);
 					return;
 				}
 
@@ -157,47 +159,47 @@ namespace CALVOLIO
 				}
 
 				if( A_1.Button == AutoJoinButton) {
-					Owner.Config.SetAutoJoin(A_1.Button.Pushed);
+					Owner.Config.SetShowTree(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == IgnoreButton2) {
-					Owner.Config.SetIgnore2(A_1.Button.Pushed);
+					Owner.Config.SetShowNotify(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == IgnoreButton) {
-					Owner.Config.SetIgnore(A_1.Button.Pushed);
+					Owner.Config.SetShowIgnore(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == BrowserButton) {
-					Owner.Config.SetBrowser(A_1.Button.Pushed);
+					Owner.Config.SetShowBrowser(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == FilesButton) {
-					Owner.Config.SetFiles(A_1.Button.Pushed);
+					Owner.Config.SetShowFiles(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == BeepButton) {
-					Owner.Config.SetBeep(A_1.Button.Pushed);
+					Owner.Config.SetShowTransfers(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == RawButton) {
-					Owner.Config.SetRaw(A_1.Button.Pushed);
+					Owner.Config.SetShowRaw(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == EventsButton) {
-					Owner.Config.SetEvents(A_1.Button.Pushed);
+					Owner.Config.SetShowEvents(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == TrayButton) {
-					Owner.Config.SetTray(A_1.Button.Pushed);
+					Owner.Config.SetShowUrl(A_1.Button.Pushed);
 					return;
 				}
 
@@ -208,7 +210,7 @@ namespace CALVOLIO
 						A_1.Button.Pushed = true;
 						return;
 					}
-					Owner.Config.SetTreeDock(DockStyle.Left);
+					Owner.Config.SetVerticalPanelDocking(DockStyle.Left);
 					return;
 				}
 
@@ -217,7 +219,7 @@ namespace CALVOLIO
 						A_1.Button.Pushed = true;
 						return;
 					}
-					Owner.Config.SetTreeDock(DockStyle.Right);
+					Owner.Config.SetVerticalPanelDocking(DockStyle.Right);
 					return;
 				}
 
@@ -226,7 +228,7 @@ namespace CALVOLIO
 						A_1.Button.Pushed = true;
 						return;
 					}
-					Owner.Config.SetPanelDock(DockStyle.Top);
+					Owner.Config.SetHorizontalPanelDocking(DockStyle.Top);
 					return;
 				}
 
@@ -235,7 +237,7 @@ namespace CALVOLIO
 						A_1.Button.Pushed = true;
 						return;
 					}
-					Owner.Config.SetPanelDock(DockStyle.Bottom);
+					Owner.Config.SetHorizontalPanelDocking(DockStyle.Bottom);
 					return;
 				}
 
@@ -269,17 +271,17 @@ namespace CALVOLIO
 				}
 
 				if( A_1.Button == ShowStatusButton) {
-					Owner.Config.SetShowStatus(A_1.Button.Pushed);
+					Owner.Config.SetShowStatusBar(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == ShowInTaskBarButton) {
-					Owner.Config.SetShowInTaskbar(A_1.Button.Pushed);
+					Owner.Config.SetShowInTaskBar(A_1.Button.Pushed);
 					return;
 				}
 
 				if( A_1.Button == ShowMenuButton) {
-					Owner.Config.SetShowMenu(A_1.Button.Pushed);
+					Owner.Config.SetTrayIcon(A_1.Button.Pushed);
 					return;
 				}
 
@@ -303,6 +305,8 @@ namespace CALVOLIO
 		{
 			/// Parent of this object
 			public IrcControl Irc = null;
+			/// The same parent under the name the options dialog uses
+			public IrcControl Client { get { return Irc; } }
 			
 			private IrcControl.IrcConnection session = null;
 			public IrcControl.ChannelWindow Channel = null;
@@ -1269,11 +1273,11 @@ namespace CALVOLIO
 			public CALVOLIO.TabPageHost GetControl() {
 				
 				if( IsSession == true) {
-					return this.GetSession().Window.DockPane;
+					return this.GetSession().View.tree;
 				}
 				
 				if( IsChannel == true) {
-					return this.Channel.View.DockPane;
+					return this.Channel.View.Node;
 				}
 				
 				if( IsUser == true) {
@@ -1281,11 +1285,11 @@ namespace CALVOLIO
 				}
 				
 				if( IsQuery == true) {
-					return Query.view.DockPane;
+					return Query.view.HostDock;
 				}
 				
 				if( IsItem == true) {
-					return Item.view.DockPane;
+					return Item.view.HostDock;
 				}
 				
 				if( IsGroup == true) {
@@ -1293,23 +1297,23 @@ namespace CALVOLIO
 				}
 				
 				if( IsList == true) {
-					return List.Session.DockPane;
+					return List.Session.HostDock;
 				}
 				
 				if( IsServer == true) {
-					return Server.View.DockPane;
+					return Server.View.HostDock;
 				}
 				
 				if( IsPanel == true) {
-					return Panel.Host.DockPane;
+					return Panel.Host.HostDock;
 				}
 				
 				if( this.IsStatus == true) {
-					return this.Status.Host.DockPane;
+					return this.Status.Host.HostDock;
 				}
 				
 				if( IsMain == true) {
-					return this.Main.Panel.DockPane;
+					return this.Main.Panel.HostDock;
 				}
 				
 				if( IsDcc == true) {
@@ -1317,11 +1321,11 @@ namespace CALVOLIO
 				}
 
 				if( IsLog == true) {
-					return Log.ListPanel.DockPane;
+					return Log.ListPanel.tree;
 				}
 				
 				if( IsOptions == true) {
-					return this.Options.Tab.DockPane;
+					return this.Options.Tab.HostDock;
 				}
 				
 				if( IsDialog == true) {
@@ -1329,7 +1333,7 @@ namespace CALVOLIO
 				}
 				
 				if( IsScript == true) {
-					return Script.view.DockPane;
+					return Script.view.HostDock;
 				}
 				
 				return null;

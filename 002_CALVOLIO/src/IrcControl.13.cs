@@ -23,22 +23,22 @@ public partial class IrcControl : UserControl
             // value adds the tab to no dock.
             if (owner.Config.DefaultPanelRaw == 1)
             {
-                owner.BottomDock.AddTab(this.Tab.HostDock);
-                owner.BottomDock.SelectTab(this.Tab.HostDock);
+                owner.BottomDock.AddPage(this.Tab.HostDock);
+                owner.BottomDock.SelectPage(this.Tab.HostDock);
             }
             else if (owner.Config.DefaultPanelRaw == 2)
             {
-                owner.RightDock.AddTab(this.Tab.HostDock);
-                owner.RightDock.SelectTab(this.Tab.HostDock);
+                owner.RightDock.AddPage(this.Tab.HostDock);
+                owner.RightDock.SelectPage(this.Tab.HostDock);
             }
             else if (owner.Config.DefaultPanelRaw == 0)
             {
-                owner.LeftDock.AddTab(this.Tab.HostDock);
-                owner.LeftDock.SelectTab(this.Tab.HostDock);
+                owner.LeftDock.AddPage(this.Tab.HostDock);
+                owner.LeftDock.SelectPage(this.Tab.HostDock);
             }
             else if (owner.Config.DefaultPanelRaw == 3)
             {
-                owner.RightDock.AddTab(this.Tab.HostDock);
+                owner.RightDock.AddPage(this.Tab.HostDock);
                 this.Tab.HostDock.PopOutAtHost();
             }
 
@@ -89,8 +89,8 @@ public partial class IrcControl : UserControl
 
             // Every line is built with a leading newline, which is dropped for the first line so
             // the display does not start blank.
-            this.Tab.Display.AppendLine(ColorPalette.GetColor(important ? 11 : 8),
-                this.Tab.Display.GetLineCount() == 0 ? str.ToString(1, str.Length - 1) : str.ToString());
+            this.Tab.DataView.AppendColoredText(ColorPalette.GetColor(important ? 11 : 8),
+                this.Tab.DataView.GetLineCount() == 0 ? str.ToString(1, str.Length - 1) : str.ToString());
 
             // Unseen output marks the tab, pinned or active depending on the alarm setting, and
             // may play the configured sound. Nothing happens when the tab already has focus in its
@@ -134,22 +134,22 @@ public partial class IrcControl : UserControl
 
             if (owner.Config.DefaultPanelUrl == 1)
             {
-                owner.BottomDock.AddTab(this.view.HostDock);
-                owner.BottomDock.SelectTab(this.view.HostDock);
+                owner.BottomDock.AddPage(this.view.HostDock);
+                owner.BottomDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelUrl == 2)
             {
-                owner.RightDock.AddTab(this.view.HostDock);
-                owner.RightDock.SelectTab(this.view.HostDock);
+                owner.RightDock.AddPage(this.view.HostDock);
+                owner.RightDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelUrl == 0)
             {
-                owner.LeftDock.AddTab(this.view.HostDock);
-                owner.LeftDock.SelectTab(this.view.HostDock);
+                owner.LeftDock.AddPage(this.view.HostDock);
+                owner.LeftDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelUrl == 3)
             {
-                owner.RightDock.AddTab(this.view.HostDock);
+                owner.RightDock.AddPage(this.view.HostDock);
                 this.view.HostDock.PopOutAtHost();
             }
 
@@ -200,7 +200,7 @@ public partial class IrcControl : UserControl
         public void UpdateTitle()
         {
             string title = "URL";
-            int count = this.view.UrlList.Items.Count;
+            int count = this.view.UrlListView.Items.Count;
             if (count > 0)
             {
                 title += ": " + count.ToString();
@@ -237,18 +237,18 @@ public partial class IrcControl : UserControl
                 columns[2] = line;
             }
 
-            this.view.UrlList.Items.Add(new ListViewItem(columns));
+            this.view.UrlListView.Items.Add(new ListViewItem(columns));
         }
 
         public void RemoveUrl(string url)
         {
-            foreach (ListViewItem item in this.view.UrlList.Items)
+            foreach (ListViewItem item in this.view.UrlListView.Items)
             {
                 // Only the first matching item is removed; the break also avoids changing the
                 // collection while it is being enumerated.
-                if (IrcControl.MatchToken(url, item.SubItems[2].Text, ' ', true))
+                if (IrcControl.StartsWithWord(url, item.SubItems[2].Text, ' ', true))
                 {
-                    this.view.UrlList.Items.Remove(item);
+                    this.view.UrlListView.Items.Remove(item);
                     break;
                 }
             }
@@ -256,17 +256,17 @@ public partial class IrcControl : UserControl
 
         public void ClearUrls()
         {
-            this.view.UrlList.Items.Clear();
+            this.view.UrlListView.Items.Clear();
         }
 
         public void SelectLast()
         {
-            int count = this.view.UrlList.Items.Count;
+            int count = this.view.UrlListView.Items.Count;
             if (count > 0)
             {
-                this.view.UrlList.SelectedItems.Clear();
-                this.view.UrlList.Items[count - 1].EnsureVisible();
-                this.view.UrlList.Items[count - 1].Selected = true;
+                this.view.UrlListView.SelectedItems.Clear();
+                this.view.UrlListView.Items[count - 1].EnsureVisible();
+                this.view.UrlListView.Items[count - 1].Selected = true;
             }
         }
 
@@ -275,7 +275,7 @@ public partial class IrcControl : UserControl
             this.sorter.column = No;
 
             // The column is stored even when no sort happens, so later sorts reuse it.
-            if (No == 0 || this.view.UrlList.Items.Count < 2)
+            if (No == 0 || this.view.UrlListView.Items.Count < 2)
                 return;
 
             if (No == UrlComparer.SortColumns.BySecondColumn || No == UrlComparer.SortColumns.ByThirdColumn)
@@ -283,13 +283,13 @@ public partial class IrcControl : UserControl
                 this.view.HostDock.Text = this.view.HostDock.Text + "  [Sorting...]";
                 this.view.HostDock.Update();
 
-                ListViewItem[] iList = new ListViewItem[this.view.UrlList.Items.Count];
-                this.view.UrlList.Items.CopyTo(iList, 0);
+                ListViewItem[] iList = new ListViewItem[this.view.UrlListView.Items.Count];
+                this.view.UrlListView.Items.CopyTo(iList, 0);
 
                 Array.Sort(iList, this.sorter);
 
-                this.view.UrlList.Items.Clear();
-                this.view.UrlList.Items.AddRange(iList);
+                this.view.UrlListView.Items.Clear();
+                this.view.UrlListView.Items.AddRange(iList);
                 iList = null;
                 this.UpdateTitle();
                 return;
@@ -299,7 +299,7 @@ public partial class IrcControl : UserControl
             // instead of sorting.
             if (No == UrlComparer.SortColumns.ByFirstColumn)
             {
-                this.view.UrlList.Items.Clear();
+                this.view.UrlListView.Items.Clear();
                 ConfigStore.ConfigValue urls = this.owner.Config.FindGroup("URL");
                 if (urls != null)
                 {
@@ -335,14 +335,14 @@ public partial class IrcControl : UserControl
             s = s.ToLower();
 
             int y = 0;
-            int temp = this.view.UrlList.Items.Count;
+            int temp = this.view.UrlListView.Items.Count;
             int count = temp;
 
             // Same wrap-around search as the channel list: starting next to a single selected
             // item, each other item is checked once.
-            if (this.view.UrlList.SelectedIndices.Count == 1)
+            if (this.view.UrlListView.SelectedIndices.Count == 1)
             {
-                y = this.view.UrlList.SelectedIndices[0] + (down ? +1 : -1);
+                y = this.view.UrlListView.SelectedIndices[0] + (down ? +1 : -1);
                 temp--;
             }
 
@@ -357,12 +357,12 @@ public partial class IrcControl : UserControl
                     y = count - 1;
                 }
 
-                ListViewItem item = this.view.UrlList.Items[y];
+                ListViewItem item = this.view.UrlListView.Items[y];
                 if (item.SubItems[0].Text.ToLower().IndexOf(s) != -1 || item.SubItems[1].Text.ToLower().IndexOf(s) != -1 || item.SubItems[2].Text.ToLower().IndexOf(s) != -1)
                 {
-                    this.view.UrlList.SelectedItems.Clear();
-                    this.view.UrlList.Items[y].EnsureVisible();
-                    this.view.UrlList.Items[y].Selected = true;
+                    this.view.UrlListView.SelectedItems.Clear();
+                    this.view.UrlListView.Items[y].EnsureVisible();
+                    this.view.UrlListView.Items[y].Selected = true;
                     break;
                 }
 
@@ -468,22 +468,22 @@ public partial class IrcControl : UserControl
             IrcControl owner = connection.Owner;
             if (owner.Config.ChannelLimit == 1)
             {
-                owner.BottomDock.AddTab(this.view.HostDock);
-                owner.BottomDock.SelectTab(this.view.HostDock);
+                owner.BottomDock.AddPage(this.view.HostDock);
+                owner.BottomDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.ChannelLimit == 2)
             {
-                owner.RightDock.AddTab(this.view.HostDock);
-                owner.RightDock.SelectTab(this.view.HostDock);
+                owner.RightDock.AddPage(this.view.HostDock);
+                owner.RightDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.ChannelLimit == 0)
             {
-                owner.LeftDock.AddTab(this.view.HostDock);
-                owner.LeftDock.SelectTab(this.view.HostDock);
+                owner.LeftDock.AddPage(this.view.HostDock);
+                owner.LeftDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.ChannelLimit == 3)
             {
-                owner.LeftDock.AddTab(this.view.HostDock);
+                owner.LeftDock.AddPage(this.view.HostDock);
                 this.view.HostDock.PopOutAtHost();
             }
 
@@ -756,22 +756,22 @@ public partial class IrcControl : UserControl
             IrcControl owner = connection.Owner;
             if (owner.Config.DefaultPanelChannelList == 1)
             {
-                owner.BottomDock.AddTab(this.view.HostDock);
-                owner.BottomDock.SelectTab(this.view.HostDock);
+                owner.BottomDock.AddPage(this.view.HostDock);
+                owner.BottomDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelChannelList == 2)
             {
-                owner.RightDock.AddTab(this.view.HostDock);
-                owner.RightDock.SelectTab(this.view.HostDock);
+                owner.RightDock.AddPage(this.view.HostDock);
+                owner.RightDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelChannelList == 0)
             {
-                owner.LeftDock.AddTab(this.view.HostDock);
-                owner.LeftDock.SelectTab(this.view.HostDock);
+                owner.LeftDock.AddPage(this.view.HostDock);
+                owner.LeftDock.SelectPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelChannelList == 3)
             {
-                owner.LeftDock.AddTab(this.view.HostDock);
+                owner.LeftDock.AddPage(this.view.HostDock);
                 this.view.HostDock.PopOutAtHost();
             }
 
@@ -1064,19 +1064,19 @@ public partial class IrcControl : UserControl
 
             if (owner.Config.DefaultPanelQuery == 1)
             {
-                owner.BottomDock.AddTab(this.view.HostDock);
+                owner.BottomDock.AddPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelQuery == 2)
             {
-                owner.RightDock.AddTab(this.view.HostDock);
+                owner.RightDock.AddPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelQuery == 0)
             {
-                owner.LeftDock.AddTab(this.view.HostDock);
+                owner.LeftDock.AddPage(this.view.HostDock);
             }
             else if (owner.Config.DefaultPanelQuery == 3)
             {
-                owner.LeftDock.AddTab(this.view.HostDock);
+                owner.LeftDock.AddPage(this.view.HostDock);
                 if (owner.Config.NewQueryToBack)
                 {
                     // The form active before the pop-out is re-activated afterwards, so a new
@@ -1294,6 +1294,55 @@ public partial class IrcControl : UserControl
                 this.SendText(s);
             }
         }
+
+        /// <summary>
+        /// Writes one line to the window, the log and the activity flags. Color is either a Color
+        /// or an int palette index; a null format writes nothing.
+        /// </summary>
+        public void WriteLine(object color, string txt, params object[] o)
+        {
+            if (txt == null)
+                return;
+
+            object[] objArray1 = o;
+            if (objArray1 == null)
+            {
+                if (-1 != txt.IndexOf('{'))
+                {
+                    objArray1 = new object[] { "" };
+                }
+                else
+                {
+                    objArray1 = new object[0];
+                }
+            }
+
+            // With timestamps on, a line reads "[09:05] text".
+            string line = IrcControl.FilterText(objArray1.Length == 0 ? txt : string.Format(txt, objArray1));
+            if (this.logEnabled)
+                line = string.Format("[{0:00}:{1:00}] {2}", DateTime.Now.Hour, DateTime.Now.Minute, line);
+
+            this.view.output.AppendColoredText(color is System.Drawing.Color ? (System.Drawing.Color)color : ColorPalette.GetColor((int)color), this.view.output.GetTextEnd() == 0 ? line : "\n" + line);
+
+            if (this.logWriter != null)
+                IrcControl.WriteLog(this.logWriter, line);
+
+            if (!this.view.HostDock.IsFocusedInGroup())
+            {
+                if (ConfigStore.AlarmKind.HasSideFlag(this.windowId))
+                    this.view.HostDock.SetIsPinned(true);
+                else
+                    this.view.HostDock.SetIsActive(true);
+
+                if (ConfigStore.AlarmKind.HasStyle(this.windowId))
+                    this.connection.Owner.PlaySoundForEvent(ConfigStore.AlarmKind.GetStyle(this.windowId));
+            }
+        }
+
+        public void WriteColored(int color, string txt, params object[] o)
+        {
+            this.WriteLine(color, txt, o);
+        }
     }
     #endregion
 
@@ -1320,10 +1369,10 @@ public partial class IrcControl : UserControl
                 {
                     // The lowest set bit wins, so when several prefix flags are set the one
                     // earliest in the prefix string is shown.
-                    for (int i = 0, len = this.serverInfo.Connection.Owner.MinInputWidth.Length; i < len; i++)
+                    for (int i = 0, len = this.serverInfo.Connection.x97.Length; i < len; i++)
                     {
                         if ((prefixFlags & (1 << i)) != 0)
-                            return this.serverInfo.Connection.Owner.MinInputWidth[i] + nick;
+                            return this.serverInfo.Connection.x97[i] + nick;
                     }
                 }
                 return nick;
@@ -1338,7 +1387,7 @@ public partial class IrcControl : UserControl
                     // e.g. if that character sits at index 2, prefixFlags becomes 4 and the
                     // character is dropped from the stored nick. An empty or null value leaves
                     // prefixFlags at 0 and the nick is stored as given.
-                    int num = this.serverInfo.Connection.Owner.MinInputWidth.IndexOf(value[0]);
+                    int num = this.serverInfo.Connection.x97.IndexOf(value[0]);
                     if (num != -1)
                     {
                         prefixFlags = 1 << num;

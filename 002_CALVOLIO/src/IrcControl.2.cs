@@ -45,7 +45,7 @@ namespace CALVOLIO {
 				{
 					if(channel.View.hovering)
 					{
-						channel.View.OnHoverMouseMove(channel.View.hoverSource, null);
+						channel.View.OnLstUserIdled(channel.View.UserList, null);
 					}
 				}
 				if(Config.IsVisible && !Config.IsLoaded)
@@ -57,7 +57,7 @@ namespace CALVOLIO {
 					if(t.TotalSeconds>60)
 					{
 						lastKeepAlive = DateTime.Now;
-						connection.SendQueued(21, KeepAliveText + '\n');
+						connection.WriteLine(21, KeepAliveText + '\n');
 					}
 				}
 				if(connection.NickRetryPending && Config.GetNickname()!=null && connection.IsConnected())
@@ -116,7 +116,7 @@ namespace CALVOLIO {
 					{
 						// This tick does not reset LastActivity, so the PING repeats every tick
 						// until something else updates it.
-						connection.SendMessage("PING "+connection.Session.Nick);
+						connection.SendMessage("PING "+connection.Session.RemoteHost);
 					}
 				}
 				if(connection.ResendCount>0)
@@ -127,7 +127,7 @@ namespace CALVOLIO {
 					if(t.TotalSeconds>Config.ConnectionRetryTimeout && connection.DisplayName != null)
 					{
 						connection.LastResend = DateTime.Now;
-						connection.Requeue(connection.PendingKind,connection.DisplayName,connection.PendingArgs,connection.PendingFlags);
+						connection.Requeue(connection.ServerOption,connection.DisplayName,connection.ServerPort,connection.ServerPassword);
 						connection.ResendCount--;
 					}
 				}
@@ -173,7 +173,7 @@ namespace CALVOLIO {
 								{
 									// The nick comparison ignores case. Only entries left inactive
 									// since the previous pass are reported.
-									if(string.Compare(connection.Session.Nick,entry.Nick,true)==0 && !entry.IsActive)
+									if(string.Compare(connection.Session.RemoteHost,entry.Nick,true)==0 && !entry.IsActive)
 									{
 										// killqueue is shared across connections, so an entry is
 										// listed once, by the first connected session that matches
@@ -217,7 +217,7 @@ namespace CALVOLIO {
 									{
 										entry.Group.Node.Remove();
 										notifyWindow.InsertGroup(entry.Group,entry.Group.Node);
-										if(ConfigStore.AlarmKind.HasSideFlag(Config.AlarmNotifyOffline)) notifyWindow.Host.Page.SetIsPinned(true);
+										if(ConfigStore.AlarmKind.HasSideFlag(Config.AlarmNotifyOffline)) notifyWindow.Host.HostDock.SetIsPinned(true);
 									}
 								}
 								if(ConfigStore.AlarmKind.HasStyle(Config.AlarmNotifyOffline)) PlaySoundForEvent(ConfigStore.AlarmKind.GetStyle(Config.AlarmNotifyOffline));
@@ -238,7 +238,7 @@ namespace CALVOLIO {
 						if(connection.IsConnected())
 						{
 							// The check is skipped while the channels window is retrieving.
-							if(connection.ChannelsWindow == null || !connection.ChannelsWindow.isRetrieving)
+							if(connection.ListWindow == null || !connection.ListWindow.isRetrieving)
 							{
 								foreach(ChannelInfo info in nickLists)
 								{
@@ -247,7 +247,7 @@ namespace CALVOLIO {
 										// Matching entries are marked inactive before
 										// CheckNotifyList runs. Any entry still inactive at the
 										// next 30-second pass is reported offline and removed.
-										if(string.Compare(connection.Session.Nick,entry.Nick,true)==0)
+										if(string.Compare(connection.Session.RemoteHost,entry.Nick,true)==0)
 										{
 											entry.IsActive=false;
 										}
@@ -400,7 +400,7 @@ namespace CALVOLIO {
 				int theTransfers = 0;
 				foreach(IrcConnection c in Sessions)
 				{
-					if(c.IsLoggedIn()) theCount++;
+					if(c.IsRegistered()) theCount++;
 				}
 				foreach(ButtonItem chat in DccChats)
 				{
@@ -477,11 +477,11 @@ namespace CALVOLIO {
 		{
 			if(sender.Equals(BottomDock))
 			{
-				Config.SetBottomDock(BottomDock.Dock);
+				Config.SetVerticalPanelDocking(BottomDock.Dock);
 			}
 			else if(sender.Equals(RightDock))
 			{
-				Config.SetRightDock(RightDock.Dock);
+				Config.SetHorizontalPanelDocking(RightDock.Dock);
 				// Moving the right dock to top or bottom swaps the bottom tab style and the style,
 				// but only from the matching pair of values.
 				if(RightDock.Dock==DockStyle.Top)
@@ -524,15 +524,15 @@ namespace CALVOLIO {
 
 			// The prefix "*" marks a pinned page and "+" an active one. A null prefix concatenates
 			// as an empty string.
-			menu.AddEntry(((treeWindow!=null && treeWindow.View.Page.GetIsPinned())?"*":(treeWindow!=null && treeWindow.View.Page.GetIsActive())?"+":null)+"Tree /show Tree");
-			menu.AddEntry(((notifyWindow!=null && notifyWindow.Host.Page.GetIsPinned())?"*":(notifyWindow!=null && notifyWindow.Host.Page.GetIsActive())?"+":null)+"Notify /show Notify");
-			menu.AddEntry(((ignoreWindow!=null && ignoreWindow.Host.Page.GetIsPinned())?"*":(ignoreWindow!=null && ignoreWindow.Host.Page.GetIsActive())?"+":null)+"Ignore /show Ignore");
+			menu.AddEntry(((treeWindow!=null && treeWindow.View.HostDock.GetIsPinned())?"*":(treeWindow!=null && treeWindow.View.HostDock.GetIsActive())?"+":null)+"Tree /show Tree");
+			menu.AddEntry(((notifyWindow!=null && notifyWindow.Host.HostDock.GetIsPinned())?"*":(notifyWindow!=null && notifyWindow.Host.HostDock.GetIsActive())?"+":null)+"Notify /show Notify");
+			menu.AddEntry(((ignoreWindow!=null && ignoreWindow.Host.HostDock.GetIsPinned())?"*":(ignoreWindow!=null && ignoreWindow.Host.HostDock.GetIsActive())?"+":null)+"Ignore /show Ignore");
 			menu.AddEntry("Browser /show Browser");
 			menu.AddEntry("Files /show Files");
-			menu.AddEntry(((transferWindow != null && transferWindow.ListPanel.Page.GetIsPinned())?"*":(transferWindow != null && transferWindow.ListPanel.Page.GetIsActive())?"+":null)+"Transfers /show Transfers");
-			menu.AddEntry(((rawWindow!=null && rawWindow.Tab.Page.GetIsPinned())?"*":(rawWindow!=null && rawWindow.Tab.Page.GetIsActive())?"+":null)+"Raw /show Raw");
-			menu.AddEntry(((eventsWindow != null && eventsWindow.ListPanel.Page.GetIsPinned())?"*":(eventsWindow != null && eventsWindow.ListPanel.Page.GetIsActive())?"+":null)+"Events /show Events");
-			menu.AddEntry(((urlWindow != null && urlWindow.view.Page.GetIsPinned())?"*":(urlWindow != null && urlWindow.view.Page.GetIsActive())?"+":null)+"URL /show URL");
+			menu.AddEntry(((transferWindow != null && transferWindow.ListPanel.tree.GetIsPinned())?"*":(transferWindow != null && transferWindow.ListPanel.tree.GetIsActive())?"+":null)+"Transfers /show Transfers");
+			menu.AddEntry(((rawWindow!=null && rawWindow.Tab.HostDock.GetIsPinned())?"*":(rawWindow!=null && rawWindow.Tab.HostDock.GetIsActive())?"+":null)+"Raw /show Raw");
+			menu.AddEntry(((eventsWindow != null && eventsWindow.ListPanel.DockPane.GetIsPinned())?"*":(eventsWindow != null && eventsWindow.ListPanel.DockPane.GetIsActive())?"+":null)+"Events /show Events");
+			menu.AddEntry(((urlWindow != null && urlWindow.view.HostDock.GetIsPinned())?"*":(urlWindow != null && urlWindow.view.HostDock.GetIsActive())?"+":null)+"URL /show URL");
 			menu.AddEntry("-");
 
 			int n = 1;
@@ -540,10 +540,10 @@ namespace CALVOLIO {
 			{
 				// "//n/" ties each entry to the connection's 1-based position in Sessions. Entries
 				// indented with a space belong under that connection.
-				menu.AddEntry(((c.IsLoggedIn())?c.DisplayName:"Status")+" //"+n.ToString()+"/show Status");
-				if(c.Users.Count>0 || c.Queries.Count>0 || c.IsConnected() || c.ChannelsWindow!=null || c.LinksWindow!=null)
+				menu.AddEntry(((c.IsRegistered())?c.DisplayName:"Status")+" //"+n.ToString()+"/show Status");
+				if(c.Users.Count>0 || c.Queries.Count>0 || c.IsConnected() || c.ListWindow!=null || c.LinksWindow!=null)
 				{
-					menu.AddEntry(" "+((c.StatusView.Page.GetIsPinned())?"*":(c.StatusView.Page.GetIsActive())?"+":null)+"Status //"+n.ToString()+"/show Status");
+					menu.AddEntry(" "+((c.View.tree.GetIsPinned())?"*":(c.View.tree.GetIsActive())?"+":null)+"Status //"+n.ToString()+"/show Status");
 					menu.AddEntry(" -");
 				}
 				if(c.Users.Count>0)
@@ -558,10 +558,10 @@ namespace CALVOLIO {
 						menu.AddEntry(" "+((query.view.Page.GetIsPinned())?"*":(query.view.Page.GetIsActive())?"+":null)+query.nick+" //"+n.ToString()+"/show Query "+query.nick);
 					menu.AddEntry(" -");
 				}
-				if(c.IsConnected() || c.ChannelsWindow!=null)
-					menu.AddEntry(" "+((c.ChannelsWindow!=null && c.ChannelsWindow.view.Page.GetIsPinned())?"*":(c.ChannelsWindow!=null && c.ChannelsWindow.view.Page.GetIsActive())?"+":null)+"Channels //"+n.ToString()+"/show Channels");
+				if(c.IsConnected() || c.ListWindow!=null)
+					menu.AddEntry(" "+((c.ListWindow!=null && c.ListWindow.view.HostDock.GetIsPinned())?"*":(c.ListWindow!=null && c.ListWindow.view.HostDock.GetIsActive())?"+":null)+"Channels //"+n.ToString()+"/show Channels");
 				if(c.IsConnected() || c.LinksWindow!=null)
-					menu.AddEntry(" "+((c.LinksWindow!=null && c.LinksWindow.view.Page.GetIsPinned())?"*":(c.LinksWindow!=null && c.LinksWindow.view.Page.GetIsActive())?"+":null)+"Links //"+n.ToString()+"/show Links");
+					menu.AddEntry(" "+((c.LinksWindow!=null && c.LinksWindow.view.HostDock.GetIsPinned())?"*":(c.LinksWindow!=null && c.LinksWindow.view.HostDock.GetIsActive())?"+":null)+"Links //"+n.ToString()+"/show Links");
 
 				n++;
 			}
@@ -578,7 +578,7 @@ namespace CALVOLIO {
 			{
 				foreach(ChannelList uw in userWindows)
 				{
-					menu.AddEntry(((uw.Session.Page.GetIsPinned())?"*":(uw.Session.Page.GetIsActive())?"+":null)+uw.Target+" /show UserWindow "+uw.Target);
+					menu.AddEntry(((uw.Session.HostDock.GetIsPinned())?"*":(uw.Session.HostDock.GetIsActive())?"+":null)+uw.Target+" /show UserWindow "+uw.Target);
 				}
 				menu.AddEntry("-");
 			}

@@ -33,7 +33,7 @@ static ColorPalette(){
 	normal[IrcControl.ColorPalette.StatusIndex]=System.Drawing.Color.DarkBlue;
 	normal[13]=System.Drawing.Color.Red;
 	normal[IrcControl.ColorPalette.InviteIndex]=System.Drawing.Color.DarkGreen;
-	normal[IrcControl.x62]=System.Drawing.Color.FromArgb(127,0,0);
+	normal[IrcControl.ColorPalette.MAROON]=System.Drawing.Color.FromArgb(127,0,0);
 	normal[IrcControl.ColorPalette.DnsIndex]=System.Drawing.Color.FromArgb(159,0,159);
 	normal[IrcControl.ColorPalette.ErrorIndex]=System.Drawing.Color.Red;
 	normal[IrcControl.ColorPalette.ImportantIndex]=System.Drawing.Color.Red;
@@ -58,7 +58,7 @@ static ColorPalette(){
 	alt[IrcControl.ColorPalette.StatusIndex]=System.Drawing.Color.DarkBlue;
 	alt[13]=System.Drawing.Color.Red;
 	alt[IrcControl.ColorPalette.InviteIndex]=System.Drawing.Color.DarkGreen;
-	alt[IrcControl.x62]=System.Drawing.Color.FromArgb(127,0,0);
+	alt[IrcControl.ColorPalette.MAROON]=System.Drawing.Color.FromArgb(127,0,0);
 	alt[IrcControl.ColorPalette.DnsIndex]=System.Drawing.Color.FromArgb(159,0,159);
 	alt[IrcControl.ColorPalette.ErrorIndex]=System.Drawing.Color.Red;
 	alt[IrcControl.ColorPalette.ImportantIndex]=System.Drawing.Color.Red;
@@ -153,21 +153,21 @@ public static int ResolveCommand(CALVOLIO.IrcControl.ClientContext context,int p
 			// The minimum count is checked before the state checks. For example, "msg" with one
 			// parameter reports "Not enough parameters" even when the client is offline.
 			if(paramCount<entry.MinParams) {
-				context.x6().x98(12,"*** Not enough parameters !",new object[0]);
+				context.x6().WriteLine(12,"*** Not enough parameters !",new object[0]);
 				return -2;
 			}
 			// Flag 2 needs a connection and flag 4 needs a login. Flag 8 waives either check, but
 			// only when the context is a group whose State is 2. For example, "say" has flags 10
 			// (2|8), so it can still run inside such a group while offline.
-			if((entry.Flags&2)!=0&&!context.x6().x6()) {
+			if((entry.Flags&2)!=0&&!context.x6().IsConnected()) {
 				if(!context.IsGroup||(entry.Flags&8)==0||context.Group.State!=2) {
-					context.x6().x98(12,"*** Not connected !",new object[0]);
+					context.x6().WriteLine(12,"*** Not connected !",new object[0]);
 					return -2;
 				}
 			}
-			if((entry.Flags&4)!=0&&!context.x6().x2()) {
+			if((entry.Flags&4)!=0&&!context.x6().IsRegistered()) {
 				if(!context.IsGroup||(entry.Flags&8)==0||context.Group.State!=2) {
-					context.x6().x98(12,"*** Not logged !",new object[0]);
+					context.x6().WriteLine(12,"*** Not logged !",new object[0]);
 					return -2;
 				}
 			}
@@ -601,7 +601,7 @@ public void SetKey(string value) {
 				// Message boxes appear only when IsUpdating is set and IsBusy is not, so setting
 				// the key silently during loading shows nothing.
 				if(!IsBusy&&IsUpdating) {
-					x536(IrcControl.NamesText);
+					WriteConfig(IrcControl.NamesText);
 					MessageBox.Show(IrcControl.ErrorText);
 				}
 			}
@@ -619,14 +619,13 @@ public string GetAltNickname() {
 }
 /// <summary>
 /// The value must be null, empty, or accepted by x8. A value equal to the current nickname,
-/// ignoring case, is ignored. A null or empty value assigns a default text to the field that
-/// GetNickname returns and does not change the alternate.
+/// ignoring case, is ignored. A null or empty value assigns the default text to the alternate.
 /// </summary>
 public void SetAltNickname(string value) {
 	if(altNickName!=value) {
 		if(value==null||value==""||IrcControl.x8(value,true)) {
 			if(value==null||value=="") {
-				label=IrcControl.KickText;
+				altNickName=IrcControl.KickText;
 			}
 			else {
 				if(String.Compare(value,GetNickname(),true)!=0) {
@@ -702,75 +701,75 @@ public int GetStyle() {
 /// </summary>
 public void SetStyle(int style) {
 	if(mainPanelStyle!=style) {
-		owner.LeftDock.x41();
-		// The layout changes are bracketed by x70(true) before them and x70(false) after them.
-		owner.LeftDock.x70(true);
+		owner.LeftDock.SaveTabs();
+		// The layout changes are bracketed by SetSuspended(true) before them and SetSuspended(false) after them.
+		owner.LeftDock.SetSuspended(true);
 		switch(style) {
 		default:
-			owner.LeftDock.x1(TabAlignment.Top);
-			owner.LeftDock.x9(TabAppearance.Normal);
-			owner.LeftDock.x62(TabSizeMode.FillToRight);
+			owner.LeftDock.SetAlignment(TabAlignment.Top);
+			owner.LeftDock.SetAppearance(TabAppearance.Normal);
+			owner.LeftDock.SetSizeMode(TabSizeMode.FillToRight);
 			// The point is set only when it differs, so repeating the same layout does not
 			// re-apply it. Normal tabs use (5,4) and the button styles use (5,3).
-			if(owner.LeftDock.x64().X!=5||owner.LeftDock.x64().Y!=4) {
-				owner.LeftDock.x71(new Point(5,4));
+			if(owner.LeftDock.GetPadding().X!=5||owner.LeftDock.GetPadding().Y!=4) {
+				owner.LeftDock.SetPadding(new Point(5,4));
 			}
 			break;
 		case 0:
-			owner.LeftDock.x1(TabAlignment.Top);
-			owner.LeftDock.x9(TabAppearance.Normal);
-			owner.LeftDock.x62(TabSizeMode.FillToRight);
-			if(owner.LeftDock.x64().X!=5||owner.LeftDock.x64().Y!=4) {
-				owner.LeftDock.x71(new Point(5,4));
+			owner.LeftDock.SetAlignment(TabAlignment.Top);
+			owner.LeftDock.SetAppearance(TabAppearance.Normal);
+			owner.LeftDock.SetSizeMode(TabSizeMode.FillToRight);
+			if(owner.LeftDock.GetPadding().X!=5||owner.LeftDock.GetPadding().Y!=4) {
+				owner.LeftDock.SetPadding(new Point(5,4));
 			}
 			break;
 		case 1:
-			owner.LeftDock.x1(TabAlignment.Bottom);
-			owner.LeftDock.x9(TabAppearance.Normal);
-			owner.LeftDock.x62(TabSizeMode.FillToRight);
-			if(owner.LeftDock.x64().X!=5||owner.LeftDock.x64().Y!=4) {
-				owner.LeftDock.x71(new Point(5,4));
+			owner.LeftDock.SetAlignment(TabAlignment.Bottom);
+			owner.LeftDock.SetAppearance(TabAppearance.Normal);
+			owner.LeftDock.SetSizeMode(TabSizeMode.FillToRight);
+			if(owner.LeftDock.GetPadding().X!=5||owner.LeftDock.GetPadding().Y!=4) {
+				owner.LeftDock.SetPadding(new Point(5,4));
 			}
 			break;
 		case 2:
-			owner.LeftDock.x1(TabAlignment.Top);
-			owner.LeftDock.x9(TabAppearance.Buttons);
-			owner.LeftDock.x62(TabSizeMode.Normal);
-			if(owner.LeftDock.x64().X!=5||owner.LeftDock.x64().Y!=3) {
-				owner.LeftDock.x71(new Point(5,3));
+			owner.LeftDock.SetAlignment(TabAlignment.Top);
+			owner.LeftDock.SetAppearance(TabAppearance.Buttons);
+			owner.LeftDock.SetSizeMode(TabSizeMode.Normal);
+			if(owner.LeftDock.GetPadding().X!=5||owner.LeftDock.GetPadding().Y!=3) {
+				owner.LeftDock.SetPadding(new Point(5,3));
 			}
 			break;
 		case 3:
-			owner.LeftDock.x1(TabAlignment.Bottom);
-			owner.LeftDock.x9(TabAppearance.Buttons);
-			owner.LeftDock.x62(TabSizeMode.Normal);
-			if(owner.LeftDock.x64().X!=5||owner.LeftDock.x64().Y!=3) {
-				owner.LeftDock.x71(new Point(5,3));
+			owner.LeftDock.SetAlignment(TabAlignment.Bottom);
+			owner.LeftDock.SetAppearance(TabAppearance.Buttons);
+			owner.LeftDock.SetSizeMode(TabSizeMode.Normal);
+			if(owner.LeftDock.GetPadding().X!=5||owner.LeftDock.GetPadding().Y!=3) {
+				owner.LeftDock.SetPadding(new Point(5,3));
 			}
 			break;
 		case 4:
-			owner.LeftDock.x1(TabAlignment.Top);
-			owner.LeftDock.x9(TabAppearance.FlatButtons);
-			owner.LeftDock.x62(TabSizeMode.Normal);
-			if(owner.LeftDock.x64().X!=5||owner.LeftDock.x64().Y!=3) {
-				owner.LeftDock.x71(new Point(5,3));
+			owner.LeftDock.SetAlignment(TabAlignment.Top);
+			owner.LeftDock.SetAppearance(TabAppearance.FlatButtons);
+			owner.LeftDock.SetSizeMode(TabSizeMode.Normal);
+			if(owner.LeftDock.GetPadding().X!=5||owner.LeftDock.GetPadding().Y!=3) {
+				owner.LeftDock.SetPadding(new Point(5,3));
 			}
 			break;
 		case 5:
-			owner.LeftDock.x1(TabAlignment.Bottom);
-			owner.LeftDock.x9(TabAppearance.FlatButtons);
-			owner.LeftDock.x62(TabSizeMode.Normal);
-			if(owner.LeftDock.x64().X!=5||owner.LeftDock.x64().Y!=3) {
-				owner.LeftDock.x71(new Point(5,3));
+			owner.LeftDock.SetAlignment(TabAlignment.Bottom);
+			owner.LeftDock.SetAppearance(TabAppearance.FlatButtons);
+			owner.LeftDock.SetSizeMode(TabSizeMode.Normal);
+			if(owner.LeftDock.GetPadding().X!=5||owner.LeftDock.GetPadding().Y!=3) {
+				owner.LeftDock.SetPadding(new Point(5,3));
 			}
 			break;
 		}
-		// The style is stored before x70(false), x51 and x260 run, so those calls already see the
+		// The style is stored before SetSuspended(false), RestoreTabs and RefreshLayout run, so those calls already see the
 		// new value.
 		mainPanelStyle=style;
-		owner.LeftDock.x70(false);
-		owner.LeftDock.x51();
-		x260();
+		owner.LeftDock.SetSuspended(false);
+		owner.LeftDock.RestoreTabs();
+		RefreshLayout();
 	}
 }
 public int GetMaxLines() {

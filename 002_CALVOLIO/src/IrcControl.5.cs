@@ -427,7 +427,7 @@ namespace CALVOLIO
 					FileSoundOne=value;
 				} else if(String.Compare(name,"FileSoundTwo",true)==0) {
 					AwayMessage=value;
-				} else if(String.Compare(name,"FileSoundTree",true)==0) {
+				} else if(String.Compare(name,"FileSoundThree",true)==0) {
 					FileSoundThree=value;
 				} else if(String.Compare(name,"FileSoundFour",true)==0) {
 					BanMask=value;

@@ -38,14 +38,14 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "VerticalPanelStyle", true) == 0)
                SetTabLayout (0);
             if (option == null || String.Compare (option, "VerticalPanelDocking", true) == 0)
-               SetVerticalDocking (DockStyle.Left);
+               SetVerticalPanelDocking (DockStyle.Left);
             if (option == null || String.Compare (option, "VerticalPanelWidth", true) == 0)
                SetPanelWidth (144);
 
             if (option == null || String.Compare (option, "HorizontalPanelStyle", true) == 0)
                SetBottomTabStyle (1);
             if (option == null || String.Compare (option, "HorizontalPanelDocking", true) == 0)
-               SetHorizontalDocking (DockStyle.Bottom);
+               SetHorizontalPanelDocking (DockStyle.Bottom);
             if (option == null || String.Compare (option, "HorizontalPanelHeight", true) == 0)
                SetPanelHeight (114);
 
@@ -146,7 +146,7 @@ namespace CALVOLIO
                SetTrayIcon (true);
 
             if (option == null || String.Compare (option, "Proxy", true) == 0)
-               SetProxyEnabled (false);
+               SetUseProxy (false);
             if (option == null || String.Compare (option, "ProxyType", true) == 0)
                FontSize = 0;
             if (option == null || String.Compare (option, "ProxyHost", true) == 0)
@@ -173,7 +173,7 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "ConnectionRetry", true) == 0)
                ConnectionRetry = 100;
             if (option == null || String.Compare (option, "ConnectionRetryTimeout", true) == 0)
-               ConnectionRetryTimeout = IrcControl.RetryTimeoutDefault;
+               ConnectionRetryTimeout = IrcControl.DefaultRetryTimeout;
             if (option == null || String.Compare (option, "AutoReconnect", true) == 0)
                AutoReconnect = true;
             if (option == null || String.Compare (option, "AutoAway", true) == 0)
@@ -258,7 +258,7 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "RecallLines", true) == 0)
                SetMaxItems (50);
             if (option == null || String.Compare (option, "BufferedLines", true) == 0)
-               SetBufferedLines (IrcControl.BufferedLinesDefault);
+               SetBufferedLines (IrcControl.DefaultBufferedLines);
             if (option == null || String.Compare (option, "AutoLog", true) == 0)
                SetAutoLog (false);
             if (option == null || String.Compare (option, "DirectoryLog", true) == 0)
@@ -494,8 +494,10 @@ namespace CALVOLIO
                   if (item != null && item.Length > 0)
                      group.Items.Add (item);
 
-               // Every item of the Disable group is passed to DisableCommand after the list has
-               // been rebuilt.
+               // Every command is enabled again, then every item of the Disable group is passed
+               // to DisableCommand after the list has been rebuilt.
+               if (String.Compare (label, "Disable", true) == 0)
+                  IrcControl.CommandTable.DisableCommand (null);
                if (String.Compare (label, "Disable", true) == 0)
                   foreach (string item in group.Items)
                      IrcControl.CommandTable.DisableCommand (item);
@@ -634,12 +636,12 @@ namespace CALVOLIO
 
             // The bottom and right docks are only touched when they are visible. The left dock is
             // touched whenever it has pages.
-            if (owner.BottomDock.Visible && owner.BottomDock.Pages.Count > 0)
-               owner.BottomDock.SelectPage ((CALVOLIO.TabPageHost) owner.BottomDock.Pages [0]);
-            if (owner.RightDock.Visible && owner.RightDock.Pages.Count > 0)
-               owner.RightDock.SelectPage ((CALVOLIO.TabPageHost) owner.RightDock.Pages [0]);
-            if (owner.LeftDock.Pages.Count > 0)
-               owner.LeftDock.SelectPage ((CALVOLIO.TabPageHost) owner.LeftDock.Pages [0]);
+            if (owner.BottomDock.Visible && owner.BottomDock.pages.Count > 0)
+               owner.BottomDock.SelectPage ((CALVOLIO.TabPageHost) owner.BottomDock.pages [0]);
+            if (owner.RightDock.Visible && owner.RightDock.pages.Count > 0)
+               owner.RightDock.SelectPage ((CALVOLIO.TabPageHost) owner.RightDock.pages [0]);
+            if (owner.LeftDock.pages.Count > 0)
+               owner.LeftDock.SelectPage ((CALVOLIO.TabPageHost) owner.LeftDock.pages [0]);
          }
 
          /// <summary>
@@ -762,12 +764,12 @@ namespace CALVOLIO
 
             // Event ..
 
-            if (owner.BottomDock.Visible && owner.BottomDock.Pages.Count > 0)
-               owner.BottomDock.SelectPage ((CALVOLIO.TabPageHost) owner.BottomDock.Pages [0]);
-            if (owner.RightDock.Visible && owner.RightDock.Pages.Count > 0)
-               owner.RightDock.SelectPage ((CALVOLIO.TabPageHost) owner.RightDock.Pages [0]);
-            if (owner.LeftDock.Pages.Count > 0)
-               owner.LeftDock.SelectPage ((CALVOLIO.TabPageHost) owner.LeftDock.Pages [0]);
+            if (owner.BottomDock.Visible && owner.BottomDock.pages.Count > 0)
+               owner.BottomDock.SelectPage ((CALVOLIO.TabPageHost) owner.BottomDock.pages [0]);
+            if (owner.RightDock.Visible && owner.RightDock.pages.Count > 0)
+               owner.RightDock.SelectPage ((CALVOLIO.TabPageHost) owner.RightDock.pages [0]);
+            if (owner.LeftDock.pages.Count > 0)
+               owner.LeftDock.SelectPage ((CALVOLIO.TabPageHost) owner.LeftDock.pages [0]);
 
             return true;
          }

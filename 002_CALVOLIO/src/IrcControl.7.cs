@@ -346,7 +346,7 @@ namespace CALVOLIO
 				// Names starting with "Message" pass their remaining suffix to the palette. For
 				// example, "MessageJoin" looks up "Join". The prefix is compared
 				// case-insensitively.
-				if(string.Compare(name, 0, "Message", 0, 7, true) == 0) return ColorPalette.GetMessageColor(name.Substring(7));
+				if(string.Compare(name, 0, "Message", 0, 7, true) == 0) return ColorPalette.GetSysColor(name.Substring(7));
 				if(string.Compare(name, "TitleFill", true) == 0) return SystemColors.Control;
 				string[] whiteFills = new string[] { "InputFill", "StatusFill", "ChannelFill", "NickListFill", "QueryFill", "ChannelListFill", "LinkListFill", "ChatFill", "UserWindowFill", "TreeFill", "NotifyFill", "IgnoreFill", "FilesFill", "TransfersFill", "RawFill", "EventsFill", "URLFill" };
 				foreach(string fill in whiteFills) {

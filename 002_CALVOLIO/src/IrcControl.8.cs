@@ -356,9 +356,9 @@ namespace CALVOLIO
 
 				if( pending == null ) pending = new ArrayList();
 
-				// Once the queue holds MaxQueued requests, further requests are silently
+				// Once the queue holds QueueLimit requests, further requests are silently
 				// discarded, but processing is still attempted.
-				if( pending.Count < DialogQueue.MaxQueued ) pending.Add( new DialogQueue.DialogRequest(owner, kind, title, text, b1, b2, b3, arg, cmd1, off1, cmd2, off2, cmd3, off3) );
+				if( pending.Count < DialogQueue.QueueLimit ) pending.Add( new DialogQueue.DialogRequest(owner, kind, title, text, b1, b2, b3, arg, cmd1, off1, cmd2, off2, cmd3, off3) );
 
 				DialogQueue.ProcessQueue();
 			}
@@ -383,7 +383,9 @@ namespace CALVOLIO
 
 						switch( request.Kind )
 						{
+							case 0:	// buttons only
 							case 1:	// textbox
+							case 6:	// prompt
 								// The text prompt is not modal, so this returns at once. The form
 								// is expected to finish the request, which calls ProcessQueue
 								// again.
@@ -429,15 +431,16 @@ namespace CALVOLIO
 
 							case 2:	// file save dialog blocks
 							case 4:	// mulit-file open blocks
+							case 5:	// file open blocks
 							{
 								OpenFileDialog dialog;
 								dialog = new OpenFileDialog();
 								// Kind 2 (save) also uses an OpenFileDialog. With CheckFileExists
 								// false, a name that does not exist yet can still be entered.
 								dialog.RestoreDirectory = true;
-								if( request.Kind == 4 )
+								if( request.Kind != 2 )
 								{
-									dialog.Multiselect = true;
+									dialog.Multiselect = request.Kind == 4;
 									dialog.CheckFileExists = true;
 								}
 								else
@@ -489,8 +492,6 @@ namespace CALVOLIO
 								break;
 							}
 						}
-						// Kinds not handled above (0, 5, 6) stay marked Done and remain at the
-						// head, which holds the queue until they are completed elsewhere.
 						break;
 					}
 				}

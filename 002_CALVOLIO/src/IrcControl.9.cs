@@ -923,13 +923,13 @@ namespace CALVOLIO
 		public class PendingRequest
 		{
 			public string File;
-			public DateTime DateTime;
+			public DateTime ExpiresAt;
 			public string Size;
 
 			public PendingRequest(string file, string size, int DateTimeNow)
 			{
 				// Set date and time (use minimum value if specified zero)
-				DateTime = (DateTimeNow ==
+				ExpiresAt = (DateTimeNow ==
 							0 ? DateTime.MinValue : DateTime.Now +
 							TimeSpan.FromSeconds(DateTimeNow));
 				File = file;
@@ -940,7 +940,7 @@ namespace CALVOLIO
 			{
 				File = file;
 				Size = size;
-				DateTime = DateTime.MinValue;
+				ExpiresAt = DateTime.MinValue;
 			}
 
 			/// <summary>
@@ -976,25 +976,25 @@ namespace CALVOLIO
 		{
 			public string ip;
 
-			public int flagtype;
-			public int threshold;
-			public int wait;
+			public int Limited;
+			public int RemainingRuns;
+			public int Interval;
 
-			public DateTime dt;			// initial time
+			public DateTime LastRun;			// initial time
 
-			public string cmd;
+			public string Command;
 
 			public TimedCommand(string a, int type, int w, string cmd)
 			{
 				ip = a;
-				flagtype = type;
+				Limited = type;
 				// A type of zero gives a threshold of zero; any other type is copied into the
 				// threshold as is.
-				threshold = (type == 0 ? 0 : type);
-				wait = w;
-				this.cmd = cmd;
+				RemainingRuns = (type == 0 ? 0 : type);
+				Interval = w;
+				this.Command = cmd;
 
-				dt = DateTime.Now;
+				LastRun = DateTime.Now;
 			}
 		};
 
@@ -1015,12 +1015,12 @@ namespace CALVOLIO
 
 			public TreeNode AddNode(NotifyPanel window)
 			{
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.Host.HostDock.GetTitle(), window.Host.HostDock.GetImageIndex(), window.Host.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				// Goes right after TempNode at the top level, so TempNode must already be in the
 				// tree.
-				View.Tree.Nodes.Insert(TempNode.Index + 1, node);
+				View.ChannelTree.Nodes.Insert(TempNode.Index + 1, node);
 
 				SelectNode(node);
 				return node;
@@ -1028,12 +1028,12 @@ namespace CALVOLIO
 
 			public TreeNode AddNode(IgnorePanel window)
 			{
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.Host.HostDock.GetTitle(), window.Host.HostDock.GetImageIndex(), window.Host.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				// The ignore window goes below the notify window when one exists, keeping the
 				// fixed top-level order: temp, notify, ignore, member.
-				View.Tree.Nodes.Insert(
+				View.ChannelTree.Nodes.Insert(
 					Panel.notifyWindow != null ? Panel.notifyWindow.Node.Index + 1 : TempNode.Index + 1, node);
 
 				SelectNode(node);
@@ -1042,10 +1042,10 @@ namespace CALVOLIO
 
 			public TreeNode AddNode(LogPanel window)
 			{
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.Panel.HostDock.GetTitle(), window.Panel.HostDock.GetImageIndex(), window.Panel.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
-				View.Tree.Nodes.Insert(
+				View.ChannelTree.Nodes.Insert(
 					Panel.ignoreWindow != null ? Panel.ignoreWindow.Node.Index + 1 : Panel.notifyWindow !=
 					null ? Panel.notifyWindow.Node.Index + 1 : TempNode.Index + 1, node);
 
@@ -1055,7 +1055,7 @@ namespace CALVOLIO
 
 			public TreeNode AddNode(IrcConnection window)
 			{
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.View.tree.GetTitle(), window.View.tree.GetImageIndex(), window.View.tree.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				// Children are kept sorted by GetOrder. The new node goes before the first sibling
@@ -1092,10 +1092,10 @@ namespace CALVOLIO
 					// already exists, so the groups keep a fixed order whichever one is created
 					// first.
 					QueriesNode = new TreeNode("Channel", 1, 1);
-					View.Tree.Nodes.Insert(AllNode.Index + 1, QueriesNode);
+					View.ChannelTree.Nodes.Insert(AllNode.Index + 1, QueriesNode);
 				}
 
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.View.Node.GetTitle(), window.View.Node.GetImageIndex(), window.View.Node.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				int id = ((ClientContext)node.Tag).GetOrder();
@@ -1126,7 +1126,7 @@ namespace CALVOLIO
 				if (DccNode == null)
 				{
 					DccNode = new TreeNode("Query", 2, 2);
-					View.Tree.Nodes.Insert(
+					View.ChannelTree.Nodes.Insert(
 						QueriesNode != null ? QueriesNode.Index + 1 : AllNode.Index + 1, DccNode);
 				}
 
@@ -1161,12 +1161,12 @@ namespace CALVOLIO
 				if (NotifyNode == null)
 				{
 					NotifyNode = new TreeNode("Channels", 3, 3);
-					View.Tree.Nodes.Insert(
+					View.ChannelTree.Nodes.Insert(
 						DccNode != null ? DccNode.Index + 1 : QueriesNode !=
 						null ? QueriesNode.Index + 1 : AllNode.Index + 1, NotifyNode);
 				}
 
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.view.HostDock.GetTitle(), window.view.HostDock.GetImageIndex(), window.view.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				int id = ((ClientContext)node.Tag).GetOrder();
@@ -1197,12 +1197,12 @@ namespace CALVOLIO
 				if (IgnoreNode == null)
 				{
 					IgnoreNode = new TreeNode("Links", 4, 4);
-					View.Tree.Nodes.Insert(
+					View.ChannelTree.Nodes.Insert(
 						NotifyNode != null ? NotifyNode.Index + 1 : DccNode !=
 						null ? DccNode.Index + 1 : QueriesNode != null ? QueriesNode.Index + 1 : AllNode.Index + 1, IgnoreNode);
 				}
 
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.view.HostDock.GetTitle(), window.view.HostDock.GetImageIndex(), window.view.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				int id = ((ClientContext)node.Tag).GetOrder();
@@ -1233,7 +1233,7 @@ namespace CALVOLIO
 				if (WatchNode == null)
 				{
 					WatchNode = new TreeNode("DCC", 14, 14);
-					View.Tree.Nodes.Insert(
+					View.ChannelTree.Nodes.Insert(
 						IgnoreNode != null ? IgnoreNode.Index + 1 : NotifyNode !=
 						null ? NotifyNode.Index + 1 : DccNode != null ? DccNode.Index + 1 : QueriesNode !=
 						null ? QueriesNode.Index + 1 : AllNode.Index + 1, WatchNode);
@@ -1263,13 +1263,13 @@ namespace CALVOLIO
 				if (LogsNode == null)
 				{
 					LogsNode = new TreeNode("User Window", 6, 6);
-					View.Tree.Nodes.Insert(
+					View.ChannelTree.Nodes.Insert(
 						WatchNode != null ? WatchNode.Index + 1 : IgnoreNode != null ? IgnoreNode.Index + 1 : NotifyNode !=
 						null ? NotifyNode.Index + 1 : DccNode != null ? DccNode.Index + 1 : QueriesNode !=
 						null ? QueriesNode.Index + 1 : AllNode.Index + 1, LogsNode);
 				}
 
-				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.Session.HostDock.GetTitle(), window.Session.HostDock.GetImageIndex(), window.Session.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				LogsNode.Nodes.Add(node);
@@ -1288,13 +1288,13 @@ namespace CALVOLIO
 					// When created here, the "DCC" group goes after the logs group if one exists,
 					// whereas AddNode(ButtonItem) puts it before the logs group. The final order
 					// therefore depends on which one is created first.
-					View.Tree.Nodes.Insert(
+					View.ChannelTree.Nodes.Insert(
 						LogsNode != null ? LogsNode.Index + 1 : IgnoreNode != null ? IgnoreNode.Index + 1 : NotifyNode !=
 						null ? NotifyNode.Index + 1 : DccNode != null ? DccNode.Index + 1 : QueriesNode !=
 						null ? QueriesNode.Index + 1 : AllNode.Index + 1, WatchNode);
 				}
 
-				TreeNode node = new TreeNode(window.ListPanel.HostDock.GetTitle(), window.ListPanel.HostDock.GetImageIndex(), window.ListPanel.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.ListPanel.tree.GetTitle(), window.ListPanel.tree.GetImageIndex(), window.ListPanel.tree.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				WatchNode.Nodes.Add(node);
@@ -1313,12 +1313,12 @@ namespace CALVOLIO
 				// after the "DCC" group, or after the last group that exists if there is no "DCC"
 				// group yet.
 				if (WatchNode == null)
-					View.Tree.Nodes.Insert(
+					View.ChannelTree.Nodes.Insert(
 						LogsNode != null ? LogsNode.Index + 1 : IgnoreNode != null ? IgnoreNode.Index + 1 : NotifyNode !=
 						null ? NotifyNode.Index + 1 : DccNode != null ? DccNode.Index + 1 : QueriesNode !=
 						null ? QueriesNode.Index + 1 : AllNode.Index + 1, node);
 				else
-					View.Tree.Nodes.Insert(WatchNode.Index + 1, node);
+					View.ChannelTree.Nodes.Insert(WatchNode.Index + 1, node);
 
 				SelectNode(node);
 				return node;

@@ -20,6 +20,7 @@ public int ViewId;                             // The id of the view this DCC ma
 internal TransferSorter Sorter;                // Only internal use.
 internal CALVOLIO.TransferListControl ListPanel;   // Only internal use.
 internal TreeNode Node;
+internal TreeNode x5 { get { return this.Node; } }   // Name used by the transfers view.
 
 /// <summary>
 /// You don't need this constructor.
@@ -35,20 +36,20 @@ public DccFileItem(IrcControl owner) {
 	// DefaultPanelTransfers: 0 is left, 1 is bottom, 2 is right, 3 is right dock but popped out.
 	// Any other value adds the pane nowhere.
 	if(owner.Config.DefaultPanelTransfers==1) {
-	    owner.BottomDock.AddPage(this.ListPanel.DockPane);
-		owner.BottomDock.ShowPage(this.ListPanel.DockPane);
+	    owner.BottomDock.AddPage(this.ListPanel.tree);
+		owner.BottomDock.SelectPage(this.ListPanel.tree);
     } 
 	else if(owner.Config.DefaultPanelTransfers==2) {
-	    owner.RightDock.AddPage(this.ListPanel.DockPane);
-		owner.RightDock.ShowPage(this.ListPanel.DockPane);
+	    owner.RightDock.AddPage(this.ListPanel.tree);
+		owner.RightDock.SelectPage(this.ListPanel.tree);
     } 
     else if(owner.Config.DefaultPanelTransfers==0) {
-	    owner.LeftDock.AddPage(this.ListPanel.DockPane);
-		owner.LeftDock.ShowPage(this.ListPanel.DockPane);
+	    owner.LeftDock.AddPage(this.ListPanel.tree);
+		owner.LeftDock.SelectPage(this.ListPanel.tree);
 	} 
 	else if(owner.Config.DefaultPanelTransfers==3) {
-	    owner.RightDock.AddPage(this.ListPanel.DockPane);
-		this.ListPanel.DockPane.PopOutAtHost();
+	    owner.RightDock.AddPage(this.ListPanel.tree);
+		this.ListPanel.tree.PopOutAtHost();
 	}
 	
 	if(owner.treeWindow!=null) {
@@ -92,18 +93,18 @@ public ListViewItem AddItem(IrcControl.DccTransfer transfer) {
 	string[] columns=new string[9];
     item=new ListViewItem(columns);
 	item.Tag=transfer;
-    this.ListPanel.listView.Items.Add(item);
+    this.ListPanel.transferList.Items.Add(item);
 	return item;
 }
 public void UpdateState() {
 	// Draws attention only when the pane is not focused: it is pinned or activated depending on
 	// the view's flag, and a sound plays if a style is set.
-	if(this.ListPanel.DockPane.IsFocusedInGroup()==false) {
+	if(this.ListPanel.tree.IsFocusedInGroup()==false) {
      	if(IrcControl.ConfigStore.AlarmKind.HasSideFlag(this.ViewId)==true) {
-			this.ListPanel.DockPane.SetIsPinned(true);
+			this.ListPanel.tree.SetIsPinned(true);
 		}
 		else {
-			this.ListPanel.DockPane.SetIsActive(true);
+			this.ListPanel.tree.SetIsActive(true);
 		}
 		if(IrcControl.ConfigStore.AlarmKind.HasStyle(this.ViewId)==true) {
 			this.Owner.PlaySoundForEvent(IrcControl.ConfigStore.AlarmKind.GetStyle(this.ViewId));
@@ -164,22 +165,25 @@ public void UpdateSummary() {
 	}
 	
 	string title=text.ToString();
-	this.ListPanel.DockPane.Text=title;
+	this.ListPanel.tree.Text=title;
+}
+public void x6(int column) {
+	this.SortBy(column);
 }
 public void SortBy(int column) {
 	this.Sorter.Column=column;
 	// Column 0 turns sorting off, and fewer than two rows need no sorting; the column is still
 	// recorded.
-	if(column==0 || this.ListPanel.listView.Items.Count<2) {
+	if(column==0 || this.ListPanel.transferList.Items.Count<2) {
 		return;
 	}
 
-	ListViewItem[] items=new ListViewItem[this.ListPanel.listView.Items.Count];
-	this.ListPanel.listView.Items.CopyTo(items, 0);
+	ListViewItem[] items=new ListViewItem[this.ListPanel.transferList.Items.Count];
+	this.ListPanel.transferList.Items.CopyTo(items, 0);
 	System.Array.Sort(items, this.Sorter);
 	// The rows are sorted in an array and added back, because the list is not given the comparer.
-	this.ListPanel.listView.Items.Clear();
-	this.ListPanel.listView.Items.AddRange(items);
+	this.ListPanel.transferList.Items.Clear();
+	this.ListPanel.transferList.Items.AddRange(items);
 	items=null;
 }
 public class TransferSorter: IComparer {

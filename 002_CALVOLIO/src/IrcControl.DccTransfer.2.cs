@@ -98,8 +98,8 @@ void ProcessState() {
 				}
 				// The last fallback is the local end of the session's own data socket.
 				if(address==null) {
-					if(this.Session.LocalAddress!=null) {
-						address=this.Session.LocalAddress;
+					if(this.Session.ResolvedAddress!=null) {
+						address=this.Session.ResolvedAddress;
 					}
 					else {
 						address=((IPEndPoint) this.Session.Session.DataSocket.LocalEndPoint).Address;

@@ -131,12 +131,12 @@ namespace CALVOLIO
 					}
 					else if (!isDownload)
 					{
-						if ((Owner.Config.GetAnimated() && Owner.Config.ChatThroughProxy) || (Owner.Config.GetHostAddress() == null && !((IPEndPoint)(connection.Session.DataSocket.LocalEndPoint)).Address.Equals(connection.LocalAddress)))
+						if ((Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) || (Owner.Config.GetHostAddress() == null && !((IPEndPoint)(connection.Session.DataSocket.LocalEndPoint)).Address.Equals(connection.ResolvedAddress)))
 						{
 							BytesTotal = NextId++;
 							IsPassive = true;
 							IPAddress ip = null;
-							if (Owner.Config.GetAnimated() && Owner.Config.ChatThroughProxy && ((Owner.Config.FontSize == 1) || (Owner.Config.FontSize == 2)))
+							if (Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar && ((Owner.Config.FontSize == 1) || (Owner.Config.FontSize == 2)))
 							{
 								if (SocketConnection.IsIpAddress(Owner.Config.FontName))
 								{
@@ -159,9 +159,9 @@ namespace CALVOLIO
 									Dns.BeginResolve(Owner.Config.FontName, new AsyncCallback(OnHostResolved), null);
 								}
 							}
-							else if (connection.LocalAddress != null)
+							else if (connection.ResolvedAddress != null)
 							{
-								ip = connection.LocalAddress;
+								ip = connection.ResolvedAddress;
 							}
 							else
 							{
@@ -170,8 +170,8 @@ namespace CALVOLIO
 
 							if (ip != null)
 							{
-								connection.SendMessage("PRIVMSG {0} :\u0001DCC SEND {1} {2} 0 {3} {4}\u0001", new object[5] { nick, FileName.Replace(' ', '_'), IrcControl.FormatDccAddress(ip), FileSize, BytesTotal.ToString() });
-								connection.PrintLine(Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC SEND {1} {2} 0 {3} {4}", new object[5] { nick, FileName.Replace(' ', '_'), IrcControl.FormatDccAddress(ip), FileSize, BytesTotal.ToString() });
+								connection.SendMessage("PRIVMSG {0} :\u0001DCC SEND {1} {2} 0 {3} {4}\u0001", new object[5] { nick, FileName.Replace(' ', '_'), IrcControl.ToDccAddress(ip), FileSize, BytesTotal.ToString() });
+								connection.PrintLine(Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC SEND {1} {2} 0 {3} {4}", new object[5] { nick, FileName.Replace(' ', '_'), IrcControl.ToDccAddress(ip), FileSize, BytesTotal.ToString() });
 							}
 
 						}
@@ -680,7 +680,7 @@ namespace CALVOLIO
 				if ((IsDownload && ConfigStore.AlarmKind.HasSideFlag(Owner.Config.AlarmReceiveDone)) ||
 					(!IsDownload && ConfigStore.AlarmKind.HasSideFlag(Owner.Config.AlarmSendDone)))
 				{
-					if (Owner.transferWindow != null) Owner.transferWindow.ListPanel.Indicator.SetBlinking(true);
+					if (Owner.transferWindow != null) Owner.transferWindow.ListPanel.tree.SetIsPinned(true);
 				}
 
 				if (IsDownload && ConfigStore.AlarmKind.HasStyle(Owner.Config.AlarmReceiveDone))

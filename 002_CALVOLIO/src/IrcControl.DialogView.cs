@@ -31,15 +31,15 @@ public DialogView(IrcControl owner) {
 	// other value adds the pane nowhere.
 	if(owner.Config.DefaultPanelEvents==1) {
 	    owner.BottomDock.AddPage(this.ListPanel.DockPane);
-		owner.BottomDock.ShowPage(this.ListPanel.DockPane);
+		owner.BottomDock.SelectPage(this.ListPanel.DockPane);
     } 
 	else if(owner.Config.DefaultPanelEvents==2) {
 	    owner.RightDock.AddPage(this.ListPanel.DockPane);
-		owner.RightDock.ShowPage(this.ListPanel.DockPane);
+		owner.RightDock.SelectPage(this.ListPanel.DockPane);
     } 
     else if(owner.Config.DefaultPanelEvents==0) {
 	    owner.LeftDock.AddPage(this.ListPanel.DockPane);
-		owner.LeftDock.ShowPage(this.ListPanel.DockPane);
+		owner.LeftDock.SelectPage(this.ListPanel.DockPane);
 	} 
 	else if(owner.Config.DefaultPanelEvents==3) {
 	    owner.RightDock.AddPage(this.ListPanel.DockPane);
@@ -96,7 +96,7 @@ public void UpdateSummary() {
 	string title="Events";
 	int count;
 	// The count shown is the number of rows in the list, not the number of triggers.
-	if((count=this.ListPanel.listView.Items.Count)>0) {
+	if((count=this.ListPanel.eventList.Items.Count)>0) {
 		title+=": "+count.ToString();
 	}
 	
@@ -116,7 +116,7 @@ public ListViewItem AddItem(IrcControl.RegexTrigger trigger) {
     item=new ListViewItem(columns);
 	item.Checked=trigger.IsEnabled;
 	item.Tag=trigger;
-    this.ListPanel.listView.Items.Add(item);
+    this.ListPanel.eventList.Items.Add(item);
 	return item;
 }
 /// <summary>
@@ -135,11 +135,11 @@ public void RefreshItem(IrcControl.RegexTrigger trigger) {
 /// Private.
 /// </summary>
 public void ClearItems() {
-	this.ListPanel.listView.Items.Clear();
+	this.ListPanel.eventList.Items.Clear();
 }
 public void SortBy(int column) {
 	Sorter.Column=column;
-	if(column==0 || this.ListPanel.listView.Items.Count<2) {
+	if(column==0 || this.ListPanel.eventList.Items.Count<2) {
 		return;
 	}
 
@@ -149,11 +149,11 @@ public void SortBy(int column) {
 		ListPanel.DockPane.Text+="  [Sorting...]";
 		ListPanel.DockPane.Update();
 		
-		ListViewItem[] items=new ListViewItem[this.ListPanel.listView.Items.Count];
-		this.ListPanel.listView.Items.CopyTo(items, 0);
+		ListViewItem[] items=new ListViewItem[this.ListPanel.eventList.Items.Count];
+		this.ListPanel.eventList.Items.CopyTo(items, 0);
 		System.Array.Sort(items, Sorter);
-		this.ListPanel.listView.Items.Clear();
-		this.ListPanel.listView.Items.AddRange(items);
+		this.ListPanel.eventList.Items.Clear();
+		this.ListPanel.eventList.Items.AddRange(items);
 		items=null;
 		this.UpdateSummary();
 	}

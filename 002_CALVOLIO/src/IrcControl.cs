@@ -57,21 +57,21 @@ namespace CALVOLIO
 				// Sessions[0] is assumed to exist and to be an IrcConnection; all title bar
 				// styling below depends on it. The font and colours are only set when they differ
 				// from the current ones.
-				if (newFont != null && ((IrcConnection)Sessions[0]).TitleBar.Bar.GetFont() != newFont)
-					((IrcConnection)Sessions[0]).TitleBar.Bar.SetFont(newFont);
+				if (newFont != null && ((IrcConnection)Sessions[0]).TitleBar.tree.GetLabelFont() != newFont)
+					((IrcConnection)Sessions[0]).TitleBar.tree.SetLabelFont(newFont);
 				Color newColor = this.Config.GetCustomColor("TitleFill");
-				if (newColor != Color.Empty && (((IrcConnection)Sessions[0]).TitleBar.Bar.GetBackColor() != newColor))
-					((IrcConnection)Sessions[0]).TitleBar.Bar.SetBackColor(newColor);
+				if (newColor != Color.Empty && (((IrcConnection)Sessions[0]).TitleBar.tree.GetNormalBackColor() != newColor))
+					((IrcConnection)Sessions[0]).TitleBar.tree.SetNormalBackColor(newColor);
 				newColor = this.Config.GetCustomColor("TitleText");
-				if (newColor != Color.Empty && (((IrcConnection)Sessions[0]).TitleBar.Bar.GetForeColor() != newColor))
-					((IrcConnection)Sessions[0]).TitleBar.Bar.SetForeColor(newColor);
+				if (newColor != Color.Empty && (((IrcConnection)Sessions[0]).TitleBar.tree.GetNormalForeColor() != newColor))
+					((IrcConnection)Sessions[0]).TitleBar.tree.SetNormalForeColor(newColor);
 
 
-				this.Config.ApplyFont(((IrcConnection)Sessions[0]).TitleBar.Status, "Status");
-				this.Config.ApplyColor(((IrcConnection)Sessions[0]).TitleBar.Status, "StatusFill");
-				this.Config.ApplyFont(((IrcConnection)Sessions[0]).TitleBar.Input, "Input");
-				this.Config.ApplyColor(((IrcConnection)Sessions[0]).TitleBar.Input, "InputFill");
-				this.Config.ApplyColor(((IrcConnection)Sessions[0]).TitleBar.Input, "InputText");
+				this.Config.ApplyFont(((IrcConnection)Sessions[0]).TitleBar.output, "Status");
+				this.Config.ApplyColor(((IrcConnection)Sessions[0]).TitleBar.output, "StatusFill");
+				this.Config.ApplyFont(((IrcConnection)Sessions[0]).TitleBar.inputBox, "Input");
+				this.Config.ApplyColor(((IrcConnection)Sessions[0]).TitleBar.inputBox, "InputFill");
+				this.Config.ApplyColor(((IrcConnection)Sessions[0]).TitleBar.inputBox, "InputText");
 
 				((IrcConnection)Sessions[0]).InitializeTitleBar();
 
@@ -99,6 +99,8 @@ namespace CALVOLIO
 				}
 			}
 			Config.ApplySettings();
+			// Tab completion walks the command names in sorted order.
+			CommandTable.SortCommandTable();
 			// Only one ident server is created, and only when the minimum width setting equals 1.
 			if (Config.GetMinimumWidth() == 1 && IdentServer == null)
 				IdentServer = new IdentServer2(this, new MethodInvoker(this.HandleIdentEvent), this.Config.GetUserName());
@@ -170,7 +172,7 @@ namespace CALVOLIO
 				}
 				form.Update();
 			}
-			((IrcConnection)Sessions[0]).TitleBar.Bar.Redraw();
+			((IrcConnection)Sessions[0]).TitleBar.tree.FocusTab();
 
 			// Colours are turned off while the startup notice is written and restored from config
 			// afterwards.
@@ -189,7 +191,7 @@ namespace CALVOLIO
 					// repaint and playing sound 4, so the notice stays up before startup
 					// continues.
 					first.WriteLine(21, AwayHeader + "\n", new object[0]);
-					first.TitleBar.Status.Update();
+					first.TitleBar.output.Update();
 					this.PlayNotification(4);
 					System.Threading.Thread.Sleep(RetryDelayMs);
 				}
@@ -433,7 +435,7 @@ namespace CALVOLIO
 					{
 						menu.AddEntry("  Part");
 						foreach (ChannelWindow channel in session.Users)
-							menu.AddEntry("   " + channel.ChannelName + " " + prefix + "/part " + channel.ChannelName);
+							menu.AddEntry("   " + channel.Name + " " + prefix + "/part " + channel.Name);
 					}
 					menu.AddEntry(" -");
 					menu.AddEntry(" List");
@@ -528,14 +530,14 @@ namespace CALVOLIO
 			// Send to current window
 			foreach (IrcConnection client in Sessions)
 			{
-				if (client.TitleBar.Bar.IsCurrentTab() == true)
+				if (client.TitleBar.tree.IsFocusedInGroup() == true)
 				{
 					client.WriteLine(theAction, line, parameters);
 					return;
 				}
 				foreach (ChannelWindow channel in client.Users)
 				{
-					if (channel.View.Page.IsCurrentTab() == true)
+					if (channel.View.Node.IsFocusedInGroup() == true)
 					{
 						channel.WriteLine(theAction, line, parameters);
 						return;
@@ -543,7 +545,7 @@ namespace CALVOLIO
 				}
 				foreach (QueryWindow query in client.Queries)
 				{
-					if (query.view.Page.IsCurrentTab() == true)
+					if (query.view.Page.IsFocusedInGroup() == true)
 					{
 						query.WriteLine(theAction, line, parameters);
 						return;
@@ -552,7 +554,7 @@ namespace CALVOLIO
 			}
 			foreach (ButtonItem chat in this.DccChats)
 			{
-				if (chat.Window.Page.IsCurrentTab() == true)
+				if (chat.Window.Page.IsFocusedInGroup() == true)
 				{
 					chat.WriteLine(theAction, line, parameters);
 					return;
@@ -566,17 +568,17 @@ namespace CALVOLIO
 		{
 			foreach (IrcConnection client in Sessions)
 			{
-				if (client.TitleBar.Bar.IsCurrentTab() == true)
+				if (client.TitleBar.tree.IsFocusedInGroup() == true)
 					return (client);
 				foreach (ChannelWindow channel in client.Users)
-					if (channel.View.Page.IsCurrentTab() == true)
+					if (channel.View.Node.IsFocusedInGroup() == true)
 						return (client);
 				foreach (QueryWindow query in client.Queries)
-					if (query.view.Page.IsCurrentTab() == true)
+					if (query.view.Page.IsFocusedInGroup() == true)
 						return (client);
-				if (client.ListWindow != null && client.ListWindow.view.Page.IsCurrentTab() == true)
+				if (client.ListWindow != null && client.ListWindow.view.HostDock.IsFocusedInGroup() == true)
 					return (client);
-				if (client.ServerListWindow != null && client.ServerListWindow.view.Page.IsCurrentTab() == true)
+				if (client.LinksWindow != null && client.LinksWindow.view.HostDock.IsFocusedInGroup() == true)
 					return (client);
 			}
 			// When no tab of any session is current, the most recently added session is used. Null

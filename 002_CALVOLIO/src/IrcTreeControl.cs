@@ -27,6 +27,21 @@ namespace CALVOLIO
 		// represents the user control
 		public TabPageHost HostDock;
 
+		public IrcTreeControl(ClientContext ctx)
+		{
+			InitializeComponent();
+			this.context = ctx;
+			this.ChannelTree.ImageList = ctx.Irc.ToolImages;
+			ctx.Irc.Config.ApplyFont(this.ChannelTree, "Tree");
+			ctx.Irc.Config.ApplyColor(this.ChannelTree, "TreeFill");
+			ctx.Irc.Config.ApplyColor(this.ChannelTree, "TreeText");
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), 12, -1, -1, "Tree", "Tree", this);
+			this.HostDock.Tag = ctx;
+			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
+			this.HostDock.ImageIndexChanged += new EventHandler(this.UpdateTabImage);
+			this.HostDock.Deactivated += new EventHandler(this.HandleActivate);
+		}
+
 		/// <summary>
 		/// HostDock is disposed and cleared even when disposing is false; only the components
 		/// container depends on the flag.
@@ -369,21 +384,21 @@ namespace CALVOLIO
 					{
 						if(this.HostDock.GetHostPage() != null)
 						{
-							if(this.context.Server.Node != null)
+							if(this.context.Server.TempNode != null)
 							{
 								// The server node's icon copies the tab image; it is drawn red
 								// while that image equals the focused image index.
-								this.context.Server.Node.ImageIndex = this.context.Server.Node.SelectedImageIndex = this.HostDock.GetHostPage().ImageIndex;
+								this.context.Server.TempNode.ImageIndex = this.context.Server.TempNode.SelectedImageIndex = this.HostDock.GetHostPage().ImageIndex;
 								if(this.HostDock.GetHostPage().ImageIndex == this.HostDock.GetFocusedImageIndex())
 								{
-									this.context.Server.Node.ForeColor = Color.FromArgb(212, 0, 0);
+									this.context.Server.TempNode.ForeColor = Color.FromArgb(212, 0, 0);
 								}
 								else
 								{
 									// ForeColor is reset only when it differs from Color.Empty.
-									if(this.context.Server.Node.ForeColor != Color.Empty)
+									if(this.context.Server.TempNode.ForeColor != Color.Empty)
 									{
-										this.context.Server.Node.ForeColor = Color.Empty;
+										this.context.Server.TempNode.ForeColor = Color.Empty;
 									}
 								}
 							}

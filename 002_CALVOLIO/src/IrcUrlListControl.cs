@@ -24,6 +24,20 @@ namespace CALVOLIO
 		// represents the user control
 		public TabPageHost HostDock;
 
+		public IrcUrlListControl(ClientContext ctx)
+		{
+			InitializeComponent();
+			this.context = ctx;
+			ctx.Irc.Config.ApplyFont(this.UrlListView, "URL");
+			ctx.Irc.Config.ApplyColor(this.UrlListView, "URLFill");
+			ctx.Irc.Config.ApplyColor(this.UrlListView, "URLText");
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), 17, -1, -1, "URL", "URL", this);
+			this.HostDock.Tag = ctx;
+			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
+			this.HostDock.ImageIndexChanged += new EventHandler(this.UpdateTabImage);
+			this.HostDock.Deactivated += new EventHandler(this.SelectTreeNode);
+		}
+
 		protected override void Dispose( bool disposing  )
 		{
 			// Control Dispose
@@ -129,7 +143,7 @@ namespace CALVOLIO
 					if(this.context.Irc.treeWindow != null)
 					{
 						// do the search!
-						context.Irc.treeWindow.SelectNode(this.context.Script.Node);
+						context.Irc.treeWindow.SelectNode(this.context.Script.treeNode);
 					}
 				}
 			}
@@ -168,7 +182,7 @@ namespace CALVOLIO
 						string command;
 						// The "URL" config value holds the command to run; null means none is
 						// configured and the double click is ignored.
-						command = this.context.Irc.Config.GetValue("URL");
+						command = this.context.Irc.Config.GetOptionValue("URL");
 						if(command != null)
 						{
 							CommandLine line;
@@ -339,17 +353,17 @@ namespace CALVOLIO
 					if(this.UrlListView.Columns[e.Column].Equals(this.DateColumn))
 					{
 						// date
-						this.context.Script.Sort(1);
+						this.context.Script.SortBy(1);
 					}
 					else if(this.UrlListView.Columns[e.Column].Equals(this.FromColumn))
 					{
 						// from
-						this.context.Script.Sort(2);
+						this.context.Script.SortBy(2);
 					}
 					else if(this.UrlListView.Columns[e.Column].Equals(this.UrlColumn))
 					{
 						// url
-						this.context.Script.Sort(3);
+						this.context.Script.SortBy(3);
 					}
 				}
 			}
@@ -366,20 +380,20 @@ namespace CALVOLIO
 					{
 						if(this.HostDock.GetHostPage() != null)
 						{
-							if(this.context.Script.Node != null)
+							if(this.context.Script.treeNode != null)
 							{
 								// The script node's icon copies the tab image, drawn red while
 								// that image is the focused one.
-								this.context.Script.Node.ImageIndex = this.context.Script.Node.SelectedImageIndex = this.HostDock.GetHostPage().ImageIndex;
+								this.context.Script.treeNode.ImageIndex = this.context.Script.treeNode.SelectedImageIndex = this.HostDock.GetHostPage().ImageIndex;
 								if(this.HostDock.GetHostPage().ImageIndex == this.HostDock.GetFocusedImageIndex())
 								{
-									this.context.Script.Node.ForeColor = Color.FromArgb(212, 0, 0);
+									this.context.Script.treeNode.ForeColor = Color.FromArgb(212, 0, 0);
 								}
 								else
 								{
-									if(this.context.Script.Node.ForeColor != Color.Empty)
+									if(this.context.Script.treeNode.ForeColor != Color.Empty)
 									{
-										this.context.Script.Node.ForeColor = Color.Empty;
+										this.context.Script.treeNode.ForeColor = Color.Empty;
 									}
 								}
 							}

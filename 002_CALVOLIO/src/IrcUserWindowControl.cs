@@ -22,6 +22,25 @@ namespace CALVOLIO
 		// represents the user control
 		public TabPageHost HostDock;
 
+		/// <summary>
+		/// The raw window (IsOptions) and a user window (IsList) share this view; the title, image
+		/// and style names follow the kind.
+		/// </summary>
+		public IrcUserWindowControl(ClientContext ctx)
+		{
+			InitializeComponent();
+			this.context = ctx;
+			string name = ctx.IsOptions ? "Raw" : "UserWindow";
+			string title = ctx.IsOptions ? "Raw" : ctx.List.Target;
+			ctx.Irc.Config.ApplyFont(this.DataView, name);
+			ctx.Irc.Config.ApplyColor(this.DataView, name + "Fill");
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), ctx.IsOptions ? RawImageIndex : 6, -1, -1, title, title, this);
+			this.HostDock.Tag = ctx;
+			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
+			this.HostDock.ImageIndexChanged += new EventHandler(this.UpdateTabImage);
+			this.HostDock.Deactivated += new EventHandler(this.SelectTreeNode);
+		}
+
 		protected override void Dispose( bool disposing  )
 		{
 			// Control Dispose
@@ -165,7 +184,7 @@ namespace CALVOLIO
 					else if(this.context.IsList)
 					{
 						// userwin
-						context.Irc.treeWindow.SelectNode(this.context.List.Node);
+						context.Irc.treeWindow.SelectNode(this.context.List.TreeNode);
 					}
 				}
 			}
@@ -353,18 +372,18 @@ namespace CALVOLIO
 					{
 						if(this.HostDock.GetHostPage() != null)
 						{
-							if(this.context.List.Node != null)
+							if(this.context.List.TreeNode != null)
 							{
-								this.context.List.Node.ImageIndex = this.context.List.Node.SelectedImageIndex = this.HostDock.GetHostPage().ImageIndex;
+								this.context.List.TreeNode.ImageIndex = this.context.List.TreeNode.SelectedImageIndex = this.HostDock.GetHostPage().ImageIndex;
 								if(this.HostDock.GetHostPage().ImageIndex == this.HostDock.GetFocusedImageIndex())
 								{
-									this.context.List.Node.ForeColor = Color.FromArgb(212, 0, 0);
+									this.context.List.TreeNode.ForeColor = Color.FromArgb(212, 0, 0);
 								}
 								else
 								{
-									if(this.context.List.Node.ForeColor != Color.Empty)
+									if(this.context.List.TreeNode.ForeColor != Color.Empty)
 									{
-										this.context.List.Node.ForeColor = Color.Empty;
+										this.context.List.TreeNode.ForeColor = Color.Empty;
 									}
 								}
 							}
@@ -402,7 +421,7 @@ namespace CALVOLIO
 								string command;
 								// The config key follows the kind: "Raw" or "UserWindow". A null
 								// value means no command is configured.
-								command = this.context.Irc.Config.GetValue(this.context.IsOptions ? "Raw" : "UserWindow");
+								command = this.context.Irc.Config.GetOptionValue(this.context.IsOptions ? "Raw" : "UserWindow");
 								if(command != null)
 								{
 									// No CommandLine is built here; the command is sent with a

@@ -546,6 +546,11 @@ namespace CALVOLIO
 				dialog.Title = "Save Scheme File";
 				dialog.Filter = "Text Files (*.txt)|*.txt";
 
+				if( dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK )
+				{
+					owner.Client.Config.SaveOptions( dialog.FileName );
+				}
+
 				dialog.Dispose();
 			}
 			else if( sender.Equals( reloadButton ) )
@@ -594,47 +599,47 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetMaximizable() != maximizableCheck.Checked )
 				{
-					owner.Client.Config.SetMaximizable( maximizableCheck.Checked );
+					owner.Client.Config.SetShowTree( maximizableCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetShowInTaskbar() != showInTaskbarCheck.Checked )
 				{
-					owner.Client.Config.SetShowInTaskbar( showInTaskbarCheck.Checked );
+					owner.Client.Config.SetShowNotify( showInTaskbarCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetControlBox() != controlBoxCheck.Checked )
 				{
-					owner.Client.Config.SetControlBox( controlBoxCheck.Checked );
+					owner.Client.Config.SetShowIgnore( controlBoxCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetAutoScroll() != autoScrollCheck.Checked )
 				{
-					owner.Client.Config.SetAutoScroll( autoScrollCheck.Checked );
+					owner.Client.Config.SetShowBrowser( autoScrollCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetDraggable() != draggableCheck.Checked )
 				{
-					owner.Client.Config.SetDraggable( draggableCheck.Checked );
+					owner.Client.Config.SetShowFiles( draggableCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetLocked() != lockedCheck.Checked )
 				{
-					owner.Client.Config.SetLocked( lockedCheck.Checked );
+					owner.Client.Config.SetShowTransfers( lockedCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetVisibleFlag() != visibleCheck.Checked )
 				{
-					owner.Client.Config.SetVisibleFlag( visibleCheck.Checked );
+					owner.Client.Config.SetShowRaw( visibleCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetEnabledFlag() != enabledCheck.Checked )
 				{
-					owner.Client.Config.SetEnabledFlag( enabledCheck.Checked );
+					owner.Client.Config.SetShowEvents( enabledCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetFocusable() != focusableCheck.Checked )
 				{
-					owner.Client.Config.SetFocusable( focusableCheck.Checked );
+					owner.Client.Config.SetShowUrl( focusableCheck.Checked );
 				}
 
 				if( owner.Client.Config.AlwaysOnTop != alwaysOnTopCheck.Checked )
@@ -659,22 +664,22 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetShowHeader() != showHeaderCheck.Checked )
 				{
-					owner.Client.Config.SetShowHeader( showHeaderCheck.Checked );
+					owner.Client.Config.SetPanelLinked( showHeaderCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetShowFooter() != showFooterCheck.Checked )
 				{
-					owner.Client.Config.SetShowFooter( showFooterCheck.Checked );
+					owner.Client.Config.SetPanelSorted( showFooterCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetAllowResize() != allowResizeCheck.Checked )
 				{
-					owner.Client.Config.SetAllowResize( allowResizeCheck.Checked );
+					owner.Client.Config.SetPanelMultiLine( allowResizeCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetSizable() != sizableCheck.Checked )
 				{
-					owner.Client.Config.SetSizable( sizableCheck.Checked );
+					owner.Client.Config.SetPanelBalloon( sizableCheck.Checked );
 				}
 
 				if( SecondLevelCombo.SelectedIndex == 0 && owner.Client.Config.GetStyle() != 0 )
@@ -713,11 +718,11 @@ namespace CALVOLIO
 
 				if( ExtraCombo.SelectedIndex == 0 && owner.Client.Config.GetTabDock() != System.Windows.Forms.DockStyle.Left )
 				{
-					owner.Client.Config.SetTabDock( System.Windows.Forms.DockStyle.Left );
+					owner.Client.Config.SetVerticalPanelDocking( System.Windows.Forms.DockStyle.Left );
 				}
 				else if( ExtraCombo.SelectedIndex == 1 && owner.Client.Config.GetTabDock() != System.Windows.Forms.DockStyle.Right)
 				{
-					owner.Client.Config.SetTabDock( System.Windows.Forms.DockStyle.Right);
+					owner.Client.Config.SetVerticalPanelDocking( System.Windows.Forms.DockStyle.Right);
 				}
 
 				if( owner.Client.Config.GetPanelWidth() != (int)panelWidthUpDown.Value )
@@ -744,11 +749,11 @@ namespace CALVOLIO
 
 				if( ModeCombo.SelectedIndex == 0 && owner.Client.Config.GetBottomDock() != System.Windows.Forms.DockStyle.Top )
 				{
-					owner.Client.Config.SetBottomDock( System.Windows.Forms.DockStyle.Top );
+					owner.Client.Config.SetHorizontalPanelDocking( System.Windows.Forms.DockStyle.Top );
 				}
 				else if( ModeCombo.SelectedIndex == 1 && owner.Client.Config.GetBottomDock() != System.Windows.Forms.DockStyle.Bottom )
 				{
-					owner.Client.Config.SetBottomDock( System.Windows.Forms.DockStyle.Bottom );
+					owner.Client.Config.SetHorizontalPanelDocking( System.Windows.Forms.DockStyle.Bottom );
 				}
 
 				if( owner.Client.Config.GetPanelHeight() != (int)panelHeightUpDown.Value )
@@ -866,27 +871,27 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetShadow() != shadowCheck.Checked )
 				{
-					owner.Client.Config.SetShadow( shadowCheck.Checked );
+					owner.Client.Config.SetShowToolBar( shadowCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetRounded() != roundedCheck.Checked )
 				{
-					owner.Client.Config.SetRounded( roundedCheck.Checked );
+					owner.Client.Config.SetShowStatusBar( roundedCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetGradient() != gradientCheck.Checked )
 				{
-					owner.Client.Config.SetGradient( gradientCheck.Checked );
+					owner.Client.Config.SetShowInTaskBar( gradientCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetFlat() != flatCheck.Checked )
 				{
-					owner.Client.Config.SetFlat( flatCheck.Checked );
+					owner.Client.Config.SetTrayIcon( flatCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetMinimumWidth() != minimumWidthCombo.SelectedIndex )
 				{
-					owner.Client.Config.SetMinimumWidth( minimumWidthCombo.SelectedIndex );
+					owner.Client.Config.SetIdentMode( minimumWidthCombo.SelectedIndex );
 				}
 
 				if( owner.Client.Config.GetRefreshInterval() != (int)refreshIntervalUpDown.Value )
@@ -916,7 +921,7 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetAnimated() != animatedCheck.Checked )
 				{
-					owner.Client.Config.SetAnimated( animatedCheck.Checked );
+					owner.Client.Config.SetUseProxy( animatedCheck.Checked );
 				}
 
 				if( owner.Client.Config.ServerThroughProxy != serverProxyCheck.Checked )
@@ -1036,7 +1041,7 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetPinned() != pinnedCheck.Checked )
 				{
-					owner.Client.Config.SetPinned( pinnedCheck.Checked );
+					owner.Client.Config.SetRecoverNick( pinnedCheck.Checked );
 				}
 				
 				owner.Client.Config.SetGroup( "AutoConnect", autoConnectBox.Lines );
@@ -1068,7 +1073,7 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetColumnCount() != (int)columnCountUpDown.Value )
 				{
-					owner.Client.Config.SetColumnCount( (int)columnCountUpDown.Value );
+					owner.Client.Config.SetNickListWidth( (int)columnCountUpDown.Value );
 				}
 
 				owner.Client.Config.SetGroup( "NickListWidth", nickListWidthBox.Lines );
@@ -1163,12 +1168,12 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetSortOrder() != (int)sortOrderUpDown.Value )
 				{
-					owner.Client.Config.SetSortOrder( (int)sortOrderUpDown.Value );
+					owner.Client.Config.SetBufferedLines( (int)sortOrderUpDown.Value );
 				}
 
 				if( owner.Client.Config.GetRecursive() != recursiveCheck.Checked )
 				{
-					owner.Client.Config.SetRecursive( recursiveCheck.Checked );
+					owner.Client.Config.SetAutoLog( recursiveCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetLogFolder() != logFolderButton.Text )
@@ -1193,7 +1198,7 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetUseColors() != useColorsCheck.Checked )
 				{
-					owner.Client.Config.SetUseColors( useColorsCheck.Checked );
+					owner.Client.Config.SetTimeStamp( useColorsCheck.Checked );
 				}
 
 				if( owner.Client.Config.CompactMode != compactModeCheck.Checked )
@@ -1664,7 +1669,7 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetPageCount() != IrcControl.ConfigStore.AlarmKind.WithSideFlag( pageAlarmCombo.SelectedIndex, pageAlarmSideCheck.Checked ) )
 				{
-					owner.Client.Config.SetPageCount( IrcControl.ConfigStore.AlarmKind.WithSideFlag( pageAlarmCombo.SelectedIndex, pageAlarmSideCheck.Checked ) );
+					owner.Client.Config.SetAlarmNewData( IrcControl.ConfigStore.AlarmKind.WithSideFlag( pageAlarmCombo.SelectedIndex, pageAlarmSideCheck.Checked ) );
 				}
 
 				if( owner.Client.Config.AlarmHighlight != IrcControl.ConfigStore.AlarmKind.WithSideFlag( highlightAlarmCombo.SelectedIndex, highlightAlarmSideCheck.Checked ) )
@@ -1764,12 +1769,12 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetSecureMode() != secureModeCheck.Checked )
 				{
-					owner.Client.Config.SetSecureMode( secureModeCheck.Checked );
+					owner.Client.Config.SetDccServerChat( secureModeCheck.Checked );
 				}
 
 				if( owner.Client.Config.GetCompressed() != compressedCheck.Checked )
 				{
-					owner.Client.Config.SetCompressed( compressedCheck.Checked );
+					owner.Client.Config.SetDccServerSend( compressedCheck.Checked );
 				}
 
 				if( owner.Client.Config.ActionReceiveRequest != receiveRequestActionCombo.SelectedIndex )
@@ -1908,6 +1913,8 @@ namespace CALVOLIO
 				{
 					owner.Client.Config.Step = (int)stepUpDown.Value;
 				}
+
+				owner.Client.Config.WriteConfig( IrcControl.NamesText );
 
 				if( closeAfterSave )
 				{

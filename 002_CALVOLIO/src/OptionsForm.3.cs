@@ -8,7 +8,7 @@ namespace CALVOLIO
 	{
 		private void HandleFormClosing(object A_0, System.ComponentModel.CancelEventArgs A_1)
 		{
-			owner.Irc.optionsForm = null;
+			owner.Irc.optionsWindow = null;
 		}
 
 		private void HandleSelectionChanged(object A_0, System.EventArgs A_1)
@@ -82,7 +82,7 @@ namespace CALVOLIO
 			if (A_1.KeyChar == 27)
 			{
 				A_1.Handled = true;
-				Dispose(); owner.Irc.optionsForm = null;
+				Dispose(); owner.Irc.optionsWindow = null;
 			}
 		}
 	}

@@ -1003,6 +1003,7 @@ namespace CALVOLIO {
 				if (UseSsl) {	// SSL negotiation.
 					int result;
 					try {
+						SecureSocket.TargetHost = RemoteHost;	// Server name for the TLS negotiation.
 						result = SecureSocket.Negotiate();
 						// A negative result is an SSL error code, turned into text for the status
 						// event.
@@ -1033,6 +1034,7 @@ namespace CALVOLIO {
 						}
 						return;
 					}
+					DataSocket = SecureSocket.Socket;	// DCC reads the local address from DataSocket.
 				}
 
 				State = 2;	// "CONNECTED".

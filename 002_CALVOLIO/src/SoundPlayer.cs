@@ -140,6 +140,8 @@ internal class SoundPlayer
                 {
                     // A new thread passes the initially signalled event, so no Set is needed here.
                     t = new Thread(new ThreadStart(SoundPlayer.thread));
+                    // A background worker does not keep the process alive after the window closes.
+                    t.IsBackground = true;
                     t.Start();
                     return;
                 }
@@ -177,6 +179,7 @@ internal class SoundPlayer
                 if (t == null)
                 {
                     t = new Thread(new ThreadStart(SoundPlayer.thread));
+                    t.IsBackground = true;
                     t.Start();
                     return;
                 }
@@ -195,6 +198,7 @@ internal class SoundPlayer
             {
                 // Load the sound thread if not loaded
                 t = new Thread(new ThreadStart(SoundPlayer.thread));
+                t.IsBackground = true;
                 t.Name = "Sound";
                 t.Start();
             }

@@ -149,7 +149,6 @@ namespace CALVOLIO
         private void InitializeComponent() 
         {
             components = new System.ComponentModel.Container();
-            System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(TabPageHost));
             pn_text = new System.Windows.Forms.Panel();
             titleLabel = new System.Windows.Forms.Label();
             closeButton = new System.Windows.Forms.Button();
@@ -202,7 +201,8 @@ namespace CALVOLIO
             // imagebutton
             // 
             imagebutton.ImageSize = new System.Drawing.Size(11, 11);
-            imagebutton.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("imagebutton.ImageStream")));
+            // Blank placeholder: the close-button art is missing.
+            imagebutton.Images.Add(new System.Drawing.Bitmap(11, 11));
             imagebutton.TransparentColor = System.Drawing.Color.Silver;
             // 
             // JTabPage

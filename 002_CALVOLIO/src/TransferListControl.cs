@@ -26,6 +26,20 @@ namespace CALVOLIO
 
 		private System.Windows.Forms.ContextMenu contextMenu;
 
+		public TransferListControl( IrcControl.ClientContext ctx )
+		{
+			InitializeComponent();
+			context = ctx;
+			ctx.Irc.Config.ApplyFont( transferList, "Transfers" );
+			ctx.Irc.Config.ApplyColor( transferList, "TransfersFill" );
+			ctx.Irc.Config.ApplyColor( transferList, "TransfersText" );
+			tree = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 7, -1, -1, "Transfers", "Transfers", this );
+			tree.Tag = ctx;
+			tree.CloseRequested += new EventHandler( OnClose );
+			tree.ImageIndexChanged += new EventHandler( UpdateTreeNodeImage );
+			tree.Deactivated += new EventHandler( OnSelectTreeNode );
+		}
+
 		protected override void Dispose( bool disposing )
 		{
 			if ( tree != null )
@@ -173,7 +187,7 @@ namespace CALVOLIO
 		{
 			if ( context.IsLog && context.IsAttached() && context.Irc.treeWindow != null )
 			{
-				context.Irc.treeWindow.x35( context.Log.x5 );
+				context.Irc.treeWindow.SelectNode( context.Log.Node );
 			}
 		}
 
@@ -244,7 +258,7 @@ namespace CALVOLIO
 			else if ( e.KeyCode == Keys.Delete && context.IsLog && context.IsAttached() && transferList.SelectedItems.Count > 0 )
 			{
 				// Each selected transfer is removed from the client's collection and then closed;
-				// x15 runs once after the loop.
+				// UpdateSummary runs once after the loop.
 				foreach ( ListViewItem item in transferList.SelectedItems )
 				{
 					IrcControl.DccTransfer transfer = (IrcControl.DccTransfer) item.Tag;
@@ -252,7 +266,7 @@ namespace CALVOLIO
 					transfer.Close3();
 				}
 
-				context.Log.x15();
+				context.Log.UpdateSummary();
 				e.Handled = true;
 			}
 		}
@@ -289,54 +303,54 @@ namespace CALVOLIO
 				// the user move them; keys 1 to 9 follow the original column order.
 				if ( transferList.Columns[ e.Column ] == columnIo )
 				{
-					context.Log.x6( 1 );
+					context.Log.SortBy( 1 );
 					return;
 				}
 
 				if (transferList.Columns[e.Column] == columnNick)
 				{
-					context.Log.x6( 2 );
+					context.Log.SortBy( 2 );
 					return;
 				}
 
 				if (transferList.Columns[e.Column] == columnFile)
 				{
-					context.Log.x6( 3 );
+					context.Log.SortBy( 3 );
 					return;
 				}
 
 				if (transferList.Columns[e.Column] == columnSize)
 				{
-					context.Log.x6( 4 );
+					context.Log.SortBy( 4 );
 					return;
 				}
 				if (transferList.Columns[e.Column] == columnStatus)
 				{
-					context.Log.x6( 5 );
+					context.Log.SortBy( 5 );
 					return;
 				}
 
 				if (transferList.Columns[e.Column] == columnProgress)
 				{
-					context.Log.x6( 6 );
+					context.Log.SortBy( 6 );
 					return;
 				}
 
 				if (transferList.Columns[e.Column] == columnRate)
 				{
-					context.Log.x6( 7 );
+					context.Log.SortBy( 7 );
 					return;
 				}
 
 				if (transferList.Columns[e.Column] == columnTime)
 				{
-					context.Log.x6( 8 );
+					context.Log.SortBy( 8 );
 					return;
 				}
 
 				if (transferList.Columns[e.Column] == columnLeft)
 				{
-					context.Log.x6( 9 );
+					context.Log.SortBy( 9 );
 					return;
 				}
 			}
@@ -344,19 +358,19 @@ namespace CALVOLIO
 
 		private void UpdateTreeNodeImage( object sender, EventArgs e )
 		{
-			if ( context.IsLog && context.IsAttached() && tree != null && tree.GetHostPage() != null && context.Log.x5 != null )
+			if ( context.IsLog && context.IsAttached() && tree != null && tree.GetHostPage() != null && context.Log.Node != null )
 			{
-				context.Log.x5.ImageIndex = context.Log.x5.SelectedImageIndex = tree.GetHostPage().ImageIndex;
+				context.Log.Node.ImageIndex = context.Log.Node.SelectedImageIndex = tree.GetHostPage().ImageIndex;
 
 				if ( tree.GetHostPage().ImageIndex == tree.GetFocusedImageIndex() )
 				{
-					context.Log.x5.ForeColor = System.Drawing.Color.FromArgb( 212, 0, 0 );
+					context.Log.Node.ForeColor = System.Drawing.Color.FromArgb( 212, 0, 0 );
 				}
 				else
 				{
-					if ( context.Log.x5.ForeColor != System.Drawing.Color.Empty )
+					if ( context.Log.Node.ForeColor != System.Drawing.Color.Empty )
 					{
-						context.Log.x5.ForeColor = System.Drawing.Color.Empty;
+						context.Log.Node.ForeColor = System.Drawing.Color.Empty;
 					}
 				}
 			}
@@ -382,7 +396,7 @@ namespace CALVOLIO
 			// The double-click action runs only for exactly one selected item.
 			if ( transferList.SelectedItems.Count == 1 && context.IsLog && context.IsAttached() )
 			{
-				string action = context.Irc.Config.x101( "Transfers" );
+				string action = context.Irc.Config.GetOptionValue( "Transfers" );
 
 				if ( action != null )
 				{

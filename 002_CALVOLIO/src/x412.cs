@@ -96,7 +96,7 @@ namespace CALVOLIO
 
 				// The address is captured only once, and only when the name matches our own host
 				// name, ignoring case.
-				if ((this.ResolvedAddress == null) && (String.Compare(A_8, this.Host, true) == 0))
+				if ((this.ResolvedAddress == null) && (String.Compare(A_8, this.MyNick, true) == 0))
 				{
 					A_11 = true;
 
@@ -188,7 +188,7 @@ namespace CALVOLIO
 			{
 				if (!A_0)
 				{
-					this.PrintStatus(A_1, A_2, o);
+					this.WriteLine(A_1, A_2, o);
 				}
 				else
 				{
@@ -215,7 +215,7 @@ namespace CALVOLIO
 				}
 				else
 				{
-				  this.PrintStatus(12, "*** Not connected !");
+				  this.WriteLine(12, "*** Not connected !");
 				}
 			}
 

@@ -63,7 +63,7 @@ namespace CALVOLIO
 			{
 				if (this.Request != null)
 				{
-					return this.Request.Host;
+					return this.Request.MyNick;
 				}
 
 				return this.Target;
@@ -90,7 +90,7 @@ namespace CALVOLIO
 				this.ServerName = A_0.Session.RemoteHost;
 				this.Channel = A_0.Nick;
 
-				this.Target = A_0.Host;
+				this.Target = A_0.MyNick;
 				this.Nick = nick;
 				this.UserName = user;
 				this.HostName = host;
@@ -330,20 +330,20 @@ namespace CALVOLIO
 				// tab nowhere.
 				if (this.Owner.Config.DefaultPanelChat == 1)
 				{
-				  this.Owner.BottomDock.AddTab(this.Window.Tab);
+				  this.Owner.BottomDock.AddPage(this.Window.Tab);
 				}
 				else if (this.Owner.Config.DefaultPanelChat == 2)
 				{
-					this.Owner.RightDock.AddTab(this.Window.Tab);
+					this.Owner.RightDock.AddPage(this.Window.Tab);
 				}
 				else if (this.Owner.Config.DefaultPanelChat == 0)
 				{
-					this.Owner.LeftDock.AddTab(this.Window.Tab);
+					this.Owner.LeftDock.AddPage(this.Window.Tab);
 				}
 				else if (this.Owner.Config.DefaultPanelChat == 3)
 				{
-					this.Owner.LeftDock.AddTab(this.Window.Tab);
-					this.Window.Tab.Undock();
+					this.Owner.LeftDock.AddPage(this.Window.Tab);
+					this.Window.Tab.PopOutAtHost();
 				}
 
 				// Groups new chat tabs with the first existing chat. The very first chat floats
@@ -352,17 +352,17 @@ namespace CALVOLIO
 				{
 					if (this.Owner.DccChats.Count > 0)
 					{
-						this.Window.Tab.SetGroup(((ButtonItem)this.Owner.DccChats[0]).Window.Tab.Group);
-						this.Window.Tab.Activate();
+						this.Window.Tab.AttachToGroup(((ButtonItem)this.Owner.DccChats[0]).Window.Tab.currentGroup);
+						this.Window.Tab.FocusTab();
 					}
 					else if (this.Owner.Config.DefaultPanelChat != 3)
 					{
-						this.Window.Tab.Undock();
+						this.Window.Tab.PopOutAtHost();
 					}
 				}
 				else
 				{
-					this.Window.Tab.Activate();
+					this.Window.Tab.FocusTab();
 				}
 			}
 
@@ -373,7 +373,7 @@ namespace CALVOLIO
 			{
 				if (this.LogWriter != null)
 				{
-					CALVOLIO.IrcControl.CloseLogWriter(this.LogWriter);
+					CALVOLIO.IrcControl.CloseLogFile(this.LogWriter);
 					this.LogWriter = null;
 				}
 
@@ -438,7 +438,7 @@ namespace CALVOLIO
 
 				this.Window.Tab.Text = A_0.ToString();
 
-				this.Window.Tab.SetCaption(this.Nick);
+				this.Window.Tab.SetTitle(this.Nick);
 
 				if (this.TreeNode != null)
 				{
@@ -612,13 +612,76 @@ namespace CALVOLIO
 			}
 
 			// ------------------------------------------------------------- //
+			// Print
+
+			/// <summary>
+			/// Writes one line to the chat window, the log and the activity flags. Color is either a
+			/// Color or an int palette index; a null format writes nothing.
+			/// </summary>
+			public void WriteLine(object A_0, string A_1, params object[] o)
+			{
+				if (A_1 == null)
+				{
+					return;
+				}
+
+				if (o == null)
+				{
+					if (A_1.IndexOf('{') != -1)
+					{
+						o = new object[] { "" };
+					}
+					else
+					{
+						o = new object[] {};
+					}
+				}
+
+				// With timestamps on, a line reads "[09:05] text".
+				string A_2 = IrcControl.FilterText(o.Length == 0 ? A_1 : String.Format(A_1, o));
+				if (this.LogEnabled)
+				{
+					A_2 = String.Format("[{0:00}:{1:00}] {2}", DateTime.Now.Hour, DateTime.Now.Minute, A_2);
+				}
+
+				this.Window.output.AppendColoredText(A_0 is System.Drawing.Color ? (System.Drawing.Color)A_0 : IrcControl.ColorPalette.GetColor((int)A_0), this.Window.output.GetTextEnd() == 0 ? A_2 : "\n" + A_2);
+
+				if (this.LogWriter != null)
+				{
+					IrcControl.WriteLog(this.LogWriter, A_2);
+				}
+
+				if (!this.Window.HostDock.IsFocusedInGroup())
+				{
+					if (IrcControl.ConfigStore.AlarmKind.HasSideFlag(this.LogLimit))
+					{
+						this.Window.HostDock.SetIsPinned(true);
+					}
+					else
+					{
+						this.Window.HostDock.SetIsActive(true);
+					}
+
+					if (IrcControl.ConfigStore.AlarmKind.HasStyle(this.LogLimit))
+					{
+						this.Owner.PlaySoundForEvent(IrcControl.ConfigStore.AlarmKind.GetStyle(this.LogLimit));
+					}
+				}
+			}
+
+			public void PrintStatus(int A_0, string A_1, params object[] o)
+			{
+				this.WriteLine(A_0, A_1, o);
+			}
+
+			// ------------------------------------------------------------- //
 			// Disconnect
 
 			public void Disconnect()
 			{
 				if (this.Owner.Config.GetRecursive() && this.LogWriter != null)
 				{
-					CALVOLIO.IrcControl.CloseLogWriter(this.LogWriter);
+					CALVOLIO.IrcControl.CloseLogFile(this.LogWriter);
 					this.LogWriter = null;
 				}
 
@@ -795,6 +858,13 @@ namespace CALVOLIO
 				{
 					this.State = ChatStates.Connected;
 
+					// With AutoLog on, the chat is logged from the moment it connects; the log is
+					// closed again on disconnect.
+					if (this.Owner.Config.GetRecursive() && this.LogWriter == null)
+					{
+						this.LogWriter = CALVOLIO.IrcControl.OpenLogFile(new IrcControl.ClientContext(this));
+					}
+
 					if ((this.IsIncoming && !this.IsOutgoing) || (!this.IsIncoming && !this.IsListening))
 					{
 						this.PrintStatus(20, "*** Connected to {0} ({1})", ((IPEndPoint)this.Connection.DataSocket.RemoteEndPoint).Address.ToString(), ((IPEndPoint)this.Connection.DataSocket.RemoteEndPoint).Port);
@@ -877,7 +947,7 @@ namespace CALVOLIO
 				{
 					if (this.Owner.Config.GetRecursive() && this.LogWriter != null)
 					{
-						CALVOLIO.IrcControl.CloseLogWriter(this.LogWriter);
+						CALVOLIO.IrcControl.CloseLogFile(this.LogWriter);
 						this.LogWriter = null;
 					}
 
@@ -896,7 +966,7 @@ namespace CALVOLIO
 
 				  if (CALVOLIO.IrcControl.ConfigStore.AlarmKind.HasSideFlag(this.Owner.Config.AlarmChatDisconnected))
 				  {
-						this.Window.Tab.Flash(true);
+						this.Window.Tab.SetIsPinned(true);
 					}
 
 					if (CALVOLIO.IrcControl.ConfigStore.AlarmKind.HasStyle(this.Owner.Config.AlarmChatDisconnected))

@@ -1,0 +1,66 @@
+using System;
+using System.Windows.Forms;
+
+namespace CALVOLIO
+{
+	public partial class IrcControl : UserControl
+	{
+		/// <summary>
+		/// Locks the program at once (the Lock button, the Options Restrict page, /lock): the window
+		/// is hidden, menus and queued dialogs are blocked, and the lock password is asked until
+		/// it is given. Then the window comes back.
+		/// </summary>
+		public void Lock()
+		{
+			Form form = this.FindForm();
+			trayMenuState = this;
+			if (form != null)
+				form.Hide();
+			DialogResult result;
+			do
+			{
+				ConnectDialog dialog = new ConnectDialog(this);
+				if (form != null)
+				{
+					dialog.Text = form.Text;
+					dialog.Icon = form.Icon;
+				}
+				result = dialog.ShowDialog();
+				dialog.Dispose();
+			} while (result != DialogResult.OK);
+			trayMenuState = null;
+			if (form != null)
+				form.Show();
+		}
+
+		/// <summary>
+		/// True for a nickname as RFC 2812 defines it: a letter or one of []\`_^{|} first, then
+		/// letters, digits, those and '-'. With first false the first character may also be a
+		/// digit or '-'.
+		/// </summary>
+		internal static bool x8(string nick, bool first)
+		{
+			if (nick == null || nick == "")
+				return false;
+			for (int i = 0; i < nick.Length; i++)
+			{
+				char c = nick[i];
+				if ((c >= 'a' && c <= 'z') || (c >= 'A' && c <= 'Z') || "[]\\`_^{|}".IndexOf(c) != -1)
+					continue;
+				if ((c >= '0' && c <= '9') || c == '-')
+				{
+					if (i > 0 || !first)
+						continue;
+				}
+				return false;
+			}
+			return true;
+		}
+
+		/// <summary>True for a user name (ident) as RFC 2812 defines it: no NUL, CR, LF, space or '@'.</summary>
+		internal static bool x3(string user)
+		{
+			return user != null && user != "" && user.IndexOfAny(new char[] { '\0', '\r', '\n', ' ', '@' }) == -1;
+		}
+	}
+}

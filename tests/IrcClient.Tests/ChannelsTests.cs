@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using CALVOLIO;
+using Xunit;
+
+namespace IrcClient.Tests
+{
+	/// <summary>
+	/// Channel windows against ngircd on 127.0.0.1: the program joins a channel where a second,
+	/// raw-socket client already sits as operator.
+	/// </summary>
+	public class ChannelsTests
+	{
+		/// <summary>A raw IRC client on its own socket; every line it reads is kept.</summary>
+		sealed class RawClient : IDisposable
+		{
+			readonly TcpClient tcp = new TcpClient(Harness.Host, Harness.Port);
+			readonly List<string> lines = new List<string>();
+			public readonly string Nick;
+
+			public RawClient(string nick)
+			{
+				Nick = nick;
+				new Thread(Read) { IsBackground = true }.Start();
+				Send("NICK " + nick);
+				Send("USER " + nick + " 0 * :raw client");
+				Assert.True(Wait(" 001 "));
+			}
+
+			void Read()
+			{
+				try
+				{
+					StreamReader reader = new StreamReader(tcp.GetStream());
+					for (string line; (line = reader.ReadLine()) != null; )
+					{
+						if (line.StartsWith("PING "))
+							Send("PONG " + line.Substring(5));
+						lock (lines)
+							lines.Add(line);
+					}
+				}
+				catch (IOException) { }
+				catch (ObjectDisposedException) { }
+			}
+
+			public void Send(string line)
+			{
+				byte[] data = Encoding.UTF8.GetBytes(line + "\r\n");
+				tcp.GetStream().Write(data, 0, data.Length);
+			}
+
+			/// <summary>Pumps the program's message loop until a line read contains text.</summary>
+			public bool Wait(string text)
+			{
+				return Harness.Pump(() => { lock (lines) return lines.Exists(l => l.Contains(text)); });
+			}
+
+			public void Dispose()
+			{
+				tcp.Close();
+			}
+		}
+
+		static int count;
+
+		static string Unique(string prefix)
+		{
+			return prefix + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count);
+		}
+
+		/// <summary>
+		/// Connects the program as a new nick and joins a fresh channel where other is operator;
+		/// returns the channel window once NAMES and the modes have arrived.
+		/// </summary>
+		static IrcControl.ChannelWindow Join(IrcControl irc, RawClient other, string channel, string myNick)
+		{
+			other.Send("JOIN " + channel);
+			Assert.True(other.Wait(" 366 " + other.Nick + " " + channel));
+			irc.Config.SetNickname(myNick);
+			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
+			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
+			Assert.True(Harness.Pump(() => session.IsRegistered()));
+			irc.SendCommand(new IrcControl.ClientContext(session), "/join " + channel);
+			IrcControl.ChannelWindow window = null;
+			Assert.True(Harness.Pump(() => (window = session.x8(channel)) != null && window.GetUserCount() == 2));
+			Assert.True(other.Wait(" JOIN :" + channel));
+			return window;
+		}
+
+		static object Field(object o, string name)
+		{
+			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		}
+
+		static void Type(IrcControl.ChannelWindow window, string text, char key)
+		{
+			window.View.InputBox.Text = text;
+			window.View.InputBox.Select(text.Length, 0);
+			typeof(ChannelView).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { window.View.InputBox, new KeyPressEventArgs(key) });
+		}
+
+		[Fact]
+		public void JoinShowsNickListTopicLinesAndModes()
+		{
+			IrcControl irc = Harness.Start();
+			string channel = Unique("#chan"), me = Unique("me");
+			using (RawClient other = new RawClient(Unique("op")))
+			{
+				other.Send("JOIN " + channel);
+				other.Send("TOPIC " + channel + " :a topic for the test");
+				other.Send("MODE " + channel + " +tl 42");
+				Assert.True(other.Wait("MODE " + channel));
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+
+				Assert.True(Harness.Pump(() => window.x4('l')));
+				Assert.Equal("a topic for the test", window.x0());
+				Assert.Equal(new string[] { "@" + other.Nick, me }, new string[] { ((IrcControl.TextUtil)window.View.UserList.Items[0]).PrefixedNick, ((IrcControl.TextUtil)window.View.UserList.Items[1]).PrefixedNick });
+
+				other.Send("PRIVMSG " + channel + " :hello from the other side");
+				Assert.True(Harness.Pump(() => window.View.OutputView.Text.Contains("<" + other.Nick + "> hello from the other side")));
+
+				Type(window, "hello back", '\r');
+				Assert.True(other.Wait("PRIVMSG " + channel + " :hello back"));
+				Assert.Contains("<" + me + "> hello back", window.View.OutputView.Text);
+
+				irc.SendCommand(new IrcControl.ClientContext(window), "/chanctrl");
+				ChannelModesForm form = irc.x268;
+				Assert.NotNull(form);
+				Assert.Equal("a topic for the test", ((TextBox)Field(form, "topicTextBox")).Text);
+				Assert.True(((CheckBox)Field(form, "topicCheckBox")).Checked);
+				Assert.True(((CheckBox)Field(form, "limitCheckBox")).Checked);
+				Assert.False(((CheckBox)Field(form, "secretCheckBox")).Checked);
+				Assert.Equal("42", ((TextBox)Field(form, "limitTextBox")).Text);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void MeActionReachesTheChannel()
+		{
+			IrcControl irc = Harness.Start();
+			string channel = Unique("#chan"), me = Unique("me");
+			using (RawClient other = new RawClient(Unique("op")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				Type(window, "/me waves", '\r');
+				Assert.True(other.Wait("PRIVMSG " + channel + " :\x01" + "ACTION waves\x01"));
+				Assert.Contains("* " + me + " waves", window.View.OutputView.Text);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void NickListFollowsModeNickPartAndKick()
+		{
+			IrcControl irc = Harness.Start();
+			string channel = Unique("#chan"), me = Unique("me"), renamed = Unique("nn");
+			using (RawClient other = new RawClient(Unique("op")))
+			using (RawClient third = new RawClient(Unique("th")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				third.Send("JOIN " + channel);
+				Assert.True(Harness.Pump(() => window.GetUserCount() == 3));
+
+				// A voiced member moves up between the operator and the plain nicks.
+				other.Send("MODE " + channel + " +v " + third.Nick);
+				Assert.True(Harness.Pump(() => window.FindMember(third.Nick).PrefixedNick == "+" + third.Nick));
+				Assert.Equal(1, window.Members.IndexOf(window.FindMember(third.Nick)));
+
+				third.Send("NICK " + renamed);
+				Assert.True(Harness.Pump(() => window.FindMember(renamed) != null && window.FindMember(third.Nick) == null));
+
+				third.Send("PART " + channel);
+				Assert.True(Harness.Pump(() => window.GetUserCount() == 2));
+
+				other.Send("KICK " + channel + " " + me + " :out");
+				Assert.True(Harness.Pump(() => window.IsParted));
+				Assert.Contains(me + " was kicked by " + other.Nick, window.View.OutputView.Text);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void BanListFollowsModeAndTheDialogRemovesBans()
+		{
+			IrcControl irc = Harness.Start();
+			string channel = Unique("#chan"), me = Unique("me");
+			using (RawClient other = new RawClient(Unique("op")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				other.Send("MODE " + channel + " +o " + me);
+				other.Send("MODE " + channel + " +b bad!*@*");
+				Assert.True(Harness.Pump(() => window.x43.Count == 1 && window.FindMember(me).prefixFlags != 0));
+				Assert.Equal(other.Nick, ((IrcControl.BanEntry)window.x43[0]).x50);
+
+				// Removing the row and pressing OK sends "-b mask"; the server's MODE empties the list.
+				irc.SendCommand(new IrcControl.ClientContext(window), "/chanctrl");
+				ChannelModesForm form = irc.x268;
+				((ListView)Field(form, "banListView")).Items.Clear();
+				typeof(ChannelModesForm).GetMethod("Button_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { Field(form, "okButton"), EventArgs.Empty });
+				Assert.True(other.Wait("MODE " + channel + " -b bad!*@*"));
+				Assert.True(Harness.Pump(() => window.x43.Count == 0));
+				Assert.Null(irc.x268);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void TabCompletesNicksAndSlashRecallsTheLastLine()
+		{
+			IrcControl irc = Harness.Start();
+			string channel = Unique("#chan"), me = Unique("me");
+			using (RawClient other = new RawClient(Unique("op")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+
+				// "op" and "me" both start members; Tab on "o" gives the operator, a second Tab on
+				// the completed nick wraps back to it as the only match.
+				Type(window, "hi o", '\t');
+				Assert.Equal("hi " + other.Nick, window.View.InputBox.Text);
+				typeof(ChannelView).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { window.View.InputBox, new KeyPressEventArgs('\t') });
+				Assert.Equal("hi " + other.Nick, window.View.InputBox.Text);
+
+				Type(window, "first line", '\r');
+				Assert.True(other.Wait(":first line"));
+				Type(window, "/", '\r');
+				Assert.Equal("first line", window.View.InputBox.Text);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void PartLeavesTheWindowOpenAndAutoLogWritesTheChannelLog()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			irc.Config.SetAutoLog(true);
+			string channel = Unique("#chan"), me = Unique("me");
+			using (RawClient other = new RawClient(Unique("op")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				other.Send("PRIVMSG " + channel + " :logged line");
+				Assert.True(Harness.Pump(() => window.View.OutputView.Text.Contains("logged line")));
+
+				Type(window, "/part", '\r');
+				Assert.True(other.Wait(" PART " + channel));
+				Assert.True(Harness.Pump(() => window.IsParted));
+				Assert.Same(window, ((IrcControl.IrcConnection)irc.Sessions[0]).x8(channel));
+			}
+			Harness.Stop(irc);
+			string[] logs = Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories);
+			// The log may still be open for writing.
+			Assert.Contains(logs, f => new StreamReader(new FileStream(f, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)).ReadToEnd().Contains("logged line"));
+		}
+	}
+}

@@ -1,0 +1,342 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using CALVOLIO;
+using Xunit;
+
+namespace IrcClient.Tests
+{
+	/// <summary>
+	/// Queries, DCC chats and DCC transfers against ngircd on 127.0.0.1: the other end is a
+	/// raw-socket IRC client, whose DCC side is a plain socket on 127.0.0.1, or the program itself.
+	/// </summary>
+	public class ChatTests
+	{
+		/// <summary>A raw IRC client on its own socket; every line it reads is kept.</summary>
+		sealed class RawClient : IDisposable
+		{
+			readonly TcpClient tcp = new TcpClient(Harness.Host, Harness.Port);
+			readonly List<string> lines = new List<string>();
+			public readonly string Nick;
+
+			public RawClient(string nick)
+			{
+				Nick = nick;
+				new Thread(Read) { IsBackground = true }.Start();
+				Send("NICK " + nick);
+				Send("USER " + nick + " 0 * :raw client");
+				Assert.True(Wait(" 001 "));
+			}
+
+			void Read()
+			{
+				try
+				{
+					StreamReader reader = new StreamReader(tcp.GetStream());
+					for (string line; (line = reader.ReadLine()) != null; )
+					{
+						if (line.StartsWith("PING "))
+							Send("PONG " + line.Substring(5));
+						lock (lines)
+							lines.Add(line);
+					}
+				}
+				catch (IOException) { }
+				catch (ObjectDisposedException) { }
+			}
+
+			public void Send(string line)
+			{
+				byte[] data = Encoding.UTF8.GetBytes(line + "\r\n");
+				tcp.GetStream().Write(data, 0, data.Length);
+			}
+
+			/// <summary>Pumps the program's message loop until a line read contains text.</summary>
+			public bool Wait(string text)
+			{
+				return Harness.Pump(() => { lock (lines) return lines.Exists(l => l.Contains(text)); });
+			}
+
+			/// <summary>The first line read that contains text, or null.</summary>
+			public string Find(string text)
+			{
+				lock (lines)
+					return lines.Find(l => l.Contains(text));
+			}
+
+			public void Dispose()
+			{
+				tcp.Close();
+			}
+		}
+
+		static int count;
+
+		static string Unique(string prefix)
+		{
+			return prefix + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count);
+		}
+
+		static IrcControl.IrcConnection Connect(IrcControl irc, string myNick)
+		{
+			irc.Config.SetNickname(myNick);
+			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
+			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
+			Assert.True(Harness.Pump(() => session.IsRegistered()));
+			return session;
+		}
+
+		/// <summary>Types text into a query or chat window and presses key.</summary>
+		static void Type(ChatForm view, string text, char key)
+		{
+			view.InputBox.Text = text;
+			view.InputBox.Select(text.Length, 0);
+			typeof(ChatForm).GetMethod("OnInputKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { view.InputBox, new KeyPressEventArgs(key) });
+		}
+
+		/// <summary>Accepts the program's connection on listener, pumping while it comes.</summary>
+		static TcpClient Accept(TcpListener listener)
+		{
+			Assert.True(Harness.Pump(() => listener.Pending()));
+			TcpClient peer = listener.AcceptTcpClient();
+			peer.ReceiveTimeout = 10000;
+			return peer;
+		}
+
+		static TcpListener Listen()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			return listener;
+		}
+
+		static int PortOf(TcpListener listener)
+		{
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
+		}
+
+		static byte[] RandomBytes(int n)
+		{
+			byte[] data = new byte[n];
+			new Random(n).NextBytes(data);
+			return data;
+		}
+
+		static string Ctcp(string nick, string text)
+		{
+			return "PRIVMSG " + nick + " :\x01" + text + "\x01";
+		}
+
+		[Fact]
+		public void PrivateMessageOpensAQueryWhereTypedTextGoesOutAndCloseClosesIt()
+		{
+			IrcControl irc = Harness.Start();
+			string me = Unique("me");
+			using (RawClient other = new RawClient(Unique("qp")))
+			{
+				IrcControl.IrcConnection session = Connect(irc, me);
+				other.Send("PRIVMSG " + me + " :hello in private");
+				IrcControl.QueryWindow query = null;
+				Assert.True(Harness.Pump(() => session.Queries.Count == 1 && (query = (IrcControl.QueryWindow)session.Queries[0]).view.output.Text.Contains("<" + other.Nick + "> hello in private")));
+				Assert.Equal(other.Nick, query.nick);
+
+				Type(query.view, "hello back", '\r');
+				Assert.True(other.Wait("PRIVMSG " + other.Nick + " :hello back"));
+				Assert.Contains("<" + me + "> hello back", query.view.output.Text);
+
+				Type(query.view, "/close", '\r');
+				Assert.True(Harness.Pump(() => session.Queries.Count == 0));
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void AcceptedDccChatCarriesLinesBothWaysAndIsLogged()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			irc.Config.ActionChatRequest = 1;
+			irc.Config.SetAutoLog(true);
+			string me = Unique("me");
+			using (RawClient other = new RawClient(Unique("dc")))
+			{
+				Connect(irc, me);
+				TcpListener listener = Listen();
+				other.Send(Ctcp(me, "DCC CHAT chat 2130706433 " + PortOf(listener)));
+				using (TcpClient peer = Accept(listener))
+				{
+					IrcControl.ButtonItem chat = (IrcControl.ButtonItem)irc.DccChats[0];
+					Assert.True(Harness.Pump(() => chat.IsConnected()));
+					Assert.Equal(other.Nick, chat.Nick);
+
+					byte[] line = Encoding.ASCII.GetBytes("hello over dcc\n");
+					peer.GetStream().Write(line, 0, line.Length);
+					Assert.True(Harness.Pump(() => chat.Window.output.Text.Contains("<" + other.Nick + "> hello over dcc")));
+
+					Type(chat.Window, "hi back", '\r');
+					Assert.Equal("hi back", new StreamReader(peer.GetStream()).ReadLine());
+					Assert.Contains("<" + me + "> hi back", chat.Window.output.Text);
+				}
+				// The peer hung up: the chat ends and its log is closed with both lines in it.
+				IrcControl.ButtonItem ended = (IrcControl.ButtonItem)irc.DccChats[0];
+				Assert.True(Harness.Pump(() => ended.State == IrcControl.ButtonItem.ChatStates.Disconnected));
+				string log = File.ReadAllText(Path.Combine(folder, "Logs", other.Nick + ".log"));
+				Assert.Contains("hello over dcc", log);
+				Assert.Contains("hi back", log);
+				listener.Stop();
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void PassiveDccChatOfferMakesTheProgramListenAndAnswer()
+		{
+			IrcControl irc = Harness.Start();
+			irc.Config.ActionChatRequest = 1;
+			string me = Unique("me");
+			using (RawClient other = new RawClient(Unique("pc")))
+			{
+				Connect(irc, me);
+				// Port 0 with an id asks the program to listen; it answers with its port and the id.
+				other.Send(Ctcp(me, "DCC CHAT chat 2130706433 0 77"));
+				Assert.True(other.Wait(" 77\x01"));
+				string[] answer = other.Find(" 77\x01").TrimEnd('\x01').Split(' ');
+				Assert.Equal("2130706433", answer[answer.Length - 3]);
+				using (TcpClient peer = new TcpClient(Harness.Host, int.Parse(answer[answer.Length - 2])))
+				{
+					IrcControl.ButtonItem chat = (IrcControl.ButtonItem)irc.DccChats[0];
+					Assert.True(Harness.Pump(() => chat.IsConnected()));
+					byte[] line = Encoding.ASCII.GetBytes("reverse works\n");
+					peer.GetStream().Write(line, 0, line.Length);
+					Assert.True(Harness.Pump(() => chat.Window.output.Text.Contains("<" + other.Nick + "> reverse works")));
+				}
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void RefusedChatOfferIsAnsweredWithRejectAndOpensNoChat()
+		{
+			IrcControl irc = Harness.Start();
+			irc.Config.ActionChatRequest = 2;
+			string me = Unique("me");
+			using (RawClient other = new RawClient(Unique("rc")))
+			{
+				Connect(irc, me);
+				other.Send(Ctcp(me, "DCC CHAT chat 2130706433 5999"));
+				Assert.True(other.Wait("NOTICE " + other.Nick + " :\x01" + "DCC REJECT CHAT chat\x01"));
+				Assert.Empty(irc.DccChats);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void OwnChatOfferEndsWhenThePeerRejectsIt()
+		{
+			IrcControl irc = Harness.Start();
+			string me = Unique("me");
+			using (RawClient other = new RawClient(Unique("oc")))
+			{
+				IrcControl.IrcConnection session = Connect(irc, me);
+				irc.SendCommand(new IrcControl.ClientContext(session), "/dcc chat " + other.Nick);
+				Assert.True(other.Wait(":\x01" + "DCC CHAT chat "));
+				IrcControl.ButtonItem chat = (IrcControl.ButtonItem)irc.DccChats[0];
+
+				other.Send("NOTICE " + me + " :\x01" + "DCC REJECT CHAT chat\x01");
+				Assert.True(Harness.Pump(() => chat.State == IrcControl.ButtonItem.ChatStates.Disconnected));
+				Assert.Contains("*** Chat refused", chat.Window.output.Text);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void DccSendToItselfDeliversEqualBytesAndTheTransfersPanelShowsBothEnds()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			irc.Config.ActionReceiveRequest = 1;
+			irc.Config.SetShowTransfers(true);
+			byte[] data = RandomBytes(200000);
+			string source = Path.Combine(folder, "Out", "data.bin");
+			File.WriteAllBytes(source, data);
+			string me = Unique("me");
+
+			IrcControl.IrcConnection session = Connect(irc, me);
+			irc.SendCommand(new IrcControl.ClientContext(session), "/dcc send " + me + " \"" + source + "\"");
+			Assert.True(Harness.Pump(() => irc.DccTransfers.Count == 2 && ((IrcControl.DccTransfer)irc.DccTransfers[0]).Phase == 3 && ((IrcControl.DccTransfer)irc.DccTransfers[1]).Phase == 3, 20000));
+
+			foreach (IrcControl.DccTransfer transfer in irc.DccTransfers)
+				Assert.Equal(0, transfer.ErrorCode);
+			Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "In", "data.bin")));
+
+			ListView list = irc.transferWindow.ListPanel.transferList;
+			Assert.Equal(2, list.Items.Count);
+			Assert.Equal(new string[] { "IN", "OUT" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text).OrderBy(t => t));
+			foreach (ListViewItem item in list.Items)
+			{
+				Assert.Equal("Done", item.SubItems[4].Text);
+				Assert.Equal("100%", item.SubItems[5].Text);
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void PartialFileIsResumedThroughResumeAndAccept()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			irc.Config.ActionReceiveRequest = 1;
+			byte[] data = RandomBytes(50000);
+			string target = Path.Combine(folder, "In", "part.bin");
+			using (FileStream partial = File.Create(target))
+				partial.Write(data, 0, 20000);
+			string me = Unique("me");
+			using (RawClient other = new RawClient(Unique("rs")))
+			{
+				Connect(irc, me);
+				TcpListener listener = Listen();
+				int port = PortOf(listener);
+				other.Send(Ctcp(me, "DCC SEND part.bin 2130706433 " + port + " 50000"));
+				Assert.True(other.Wait("DCC RESUME file.ext " + port + " 20000"));
+				other.Send(Ctcp(me, "DCC ACCEPT file.ext " + port + " 20000"));
+
+				IrcControl.DccTransfer transfer = (IrcControl.DccTransfer)irc.DccTransfers[0];
+				using (TcpClient peer = Accept(listener))
+				{
+					peer.GetStream().Write(data, 20000, 30000);
+					Assert.True(Harness.Pump(() => transfer.AckedBytes == 50000));
+				}
+				Assert.True(Harness.Pump(() => transfer.Phase == 3));
+				Assert.Equal(0, transfer.ErrorCode);
+				listener.Stop();
+			}
+			Harness.Stop(irc);
+			Assert.Equal(data, File.ReadAllBytes(target));
+		}
+
+		[Fact]
+		public void OfferOfAFileAlreadyCompleteIsRejected()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			irc.Config.ActionReceiveRequest = 1;
+			File.WriteAllBytes(Path.Combine(folder, "In", "done.bin"), RandomBytes(1000));
+			string me = Unique("me");
+			using (RawClient other = new RawClient(Unique("dn")))
+			{
+				Connect(irc, me);
+				other.Send(Ctcp(me, "DCC SEND done.bin 2130706433 5999 1000"));
+				Assert.True(other.Wait("NOTICE " + other.Nick + " :\x01" + "DCC REJECT SEND done.bin\x01"));
+				Assert.Empty(irc.DccTransfers);
+			}
+			Harness.Stop(irc);
+		}
+	}
+}

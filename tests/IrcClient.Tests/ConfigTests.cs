@@ -1,0 +1,245 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using CALVOLIO;
+using Xunit;
+
+namespace IrcClient.Tests
+{
+	/// <summary>
+	/// The configuration (issue 9): settings by command, the configuration file written and read
+	/// at the next start, colours and fonts, the groups, the menu file and the lock prompt.
+	/// </summary>
+	public class ConfigTests
+	{
+		/// <summary>The text of the status window, where /getconf prints.</summary>
+		static string Status(IrcControl irc)
+		{
+			return ((IrcControl.IrcConnection)irc.Sessions[0]).View.output.Text;
+		}
+
+		[Fact]
+		public void SetconfSaveconfAndANewStartReadTheSameBack()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			try
+			{
+				irc.SendCommand("/setconf Nick cfgnick");
+				irc.SendCommand("/setconf ConnectionRetry 37");
+				irc.SendCommand("/setconf AutoAwayTimeout 4321");
+				irc.SendCommand("/setconf FileSoundThree three.wav");
+				irc.SendCommand("/setconf VerticalPanelDocking Right");
+				irc.SendCommand("/saveconf");
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+
+			irc = Harness.Start(folder);
+			try
+			{
+				foreach (string name in new string[] { "Nick", "ConnectionRetry", "AutoAwayTimeout", "FileSoundThree" })
+					irc.SendCommand("/getconf " + name);
+				string text = Status(irc);
+				Assert.Contains("cfgnick", text);
+				Assert.Contains("37", text);
+				Assert.Contains("4321", text);
+				Assert.Contains("three.wav", text);
+				// The loaded dock side is on the window, not only in the store.
+				Assert.Equal(DockStyle.Right, irc.BottomDock.Dock);
+				Assert.Equal(DockStyle.Right, irc.Splitter.Dock);
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void SetconfTakesEffectAtOnceAndTheToolbarFollows()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				Assert.NotNull(irc.treeWindow);
+				irc.SendCommand("/setconf ShowTree Off");
+				Assert.Null(irc.treeWindow);
+				Assert.False(irc.ToolBarHelperInstance.AutoJoinButton.Pushed);
+				irc.SendCommand("/setconf ShowTree Toggle");
+				Assert.NotNull(irc.treeWindow);
+				Assert.True(irc.ToolBarHelperInstance.AutoJoinButton.Pushed);
+
+				irc.SendCommand("/setconf HorizontalPanelDocking Top");
+				Assert.Equal(DockStyle.Top, irc.RightDock.Dock);
+				Assert.Equal(DockStyle.Top, irc.rightSplitter.Dock);
+				Assert.True(irc.ToolBarHelperInstance.HorizontalTopButton.Pushed);
+				Assert.False(irc.ToolBarHelperInstance.BottomDockButton.Pushed);
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void ResetconfRestoresTheDefaultAndKeepsTheNick()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				irc.SendCommand("/setconf Nick keepnick");
+				irc.SendCommand("/setconf AltNick othernick");
+				irc.SendCommand("/setconf ConnectionRetry 37");
+				irc.SendCommand("/resetconf ConnectionRetry");
+				irc.SendCommand("/resetconf AltNick");
+				Assert.Equal("100", irc.Config.GetSetting("ConnectionRetry"));
+				Assert.Equal(IrcControl.KickText, irc.Config.GetAltNickname());
+				Assert.Equal("keepnick", irc.Config.GetNickname());
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void AColourAndAFontGoThroughSetColorAndParseColorAndBack()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				IrcControl.ConfigStore config = irc.Config;
+				Color color = Color.FromArgb(255, 10, 20, 30);
+				config.SetColor(color, "MessageJoin");
+				string entry = (string)config.FindGroup("Colors").Items[0];
+				Assert.Equal("MessageJoin 255 10 20 30", entry);
+				Assert.Equal(color, IrcControl.ConfigStore.ParseColor(entry.Substring("MessageJoin ".Length)));
+				Assert.Equal(color, IrcControl.ColorPalette.GetColor("Join"));
+				config.ResetColor("MessageJoin");
+				Assert.Equal(IrcControl.ColorPalette.GetSysColor("Join"), IrcControl.ColorPalette.GetColor("Join"));
+				Assert.Null(config.FindGroup("Colors"));
+
+				Font font = new Font(FontFamily.GenericSansSerif, 11.5f, FontStyle.Bold | FontStyle.Italic);
+				config.SetFont(font, "Channel");
+				Font back = config.GetCustomFont("Channel");
+				Assert.Equal(font.FontFamily.Name, back.FontFamily.Name);
+				Assert.Equal(11.5f, back.SizeInPoints);
+				Assert.Equal(FontStyle.Bold | FontStyle.Italic, back.Style);
+				Assert.Null(IrcControl.ConfigStore.ParseFont("Arial 9 R 0"));
+				Assert.Equal(Color.Empty, IrcControl.ConfigStore.ParseColor("1 2 x 4"));
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void ASchemeIsSavedResetAndLoaded()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			try
+			{
+				Color highlight = Color.FromArgb(255, 1, 2, 3);
+				irc.Config.SetColor(highlight, "Highlight");
+				irc.SendCommand("/savescheme scheme.txt");
+				irc.SendCommand("/resetscheme");
+				Assert.Equal(Color.Blue, irc.Config.ActionColor);
+				irc.SendCommand("/loadscheme scheme.txt");
+				Assert.Equal(highlight, irc.Config.ActionColor);
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void TheGroupsAndTheListsSurviveASaveAndALoad()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			try
+			{
+				irc.Config.AddAlias("/hi /say hi");
+				irc.Config.SetGroup("Highlight", new string[] { "needle" });
+				irc.RegexTriggers.Add(new IrcControl.RegexTrigger(irc, true, "*", "ping(ed)?", "/echo pinged"));
+				irc.Triggers.Add(new IrcControl.MaskFilter(irc, "*!*@spam.example"));
+				irc.nickLists.Add(new IrcControl.ChannelInfo(irc, "buddy"));
+				irc.SendCommand("/saveconf");
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+
+			irc = Harness.Start(folder);
+			try
+			{
+				Assert.Equal("/say hi", irc.Config.GetAliasTarget("/hi"));
+				Assert.Same(irc.Config.FindGroup("Highlight"), irc.Config.FirstServer);
+				Assert.Equal("ping(ed)?", ((IrcControl.RegexTrigger)Assert.Single(irc.RegexTriggers)).Pattern);
+				Assert.Equal("*!*@spam.example", ((IrcControl.MaskFilter)Assert.Single(irc.Triggers)).Pattern);
+				Assert.Equal("buddy", ((IrcControl.ChannelInfo)Assert.Single(irc.nickLists)).Name);
+				// The lists are read into the live lists, not kept as groups as well.
+				Assert.Null(irc.Config.FindGroup("Events"));
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void TheMainMenuShowsTheMenuFilesMainSections()
+		{
+			string folder = Harness.NewFolder();
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, IrcControl.MenuName), Path.Combine(folder, IrcControl.MenuName));
+			IrcControl irc = Harness.Start(folder);
+			try
+			{
+				Menu.MenuItemCollection items = irc.FindForm().Menu.MenuItems;
+				Assert.Equal(new string[] { "&Server", "&View", "&Tools", "&Help" }, new string[] { items[0].Text, items[1].Text, items[2].Text, items[3].Text });
+				foreach (string name in new string[] { "Tray", "Status", "Channel", "NickList", "Query", "ChannelList", "LinkList", "Chat", "UserWindow", "Transfers", "Raw", "Events", "URL", "Tree", "Notify", "Ignore", "Files" })
+					Assert.Contains(irc.MenuServers.ToArray(), s => string.Compare(((IrcControl.MenuSection)s).SectionName, name, true) == 0);
+
+				// Opening a menu of the bar fills it from its section.
+				typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(items[1], new object[] { EventArgs.Empty });
+				Assert.Equal(9, items[1].MenuItems.Count);
+				Assert.Equal("&Tree", items[1].MenuItems[0].Text);
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void TheLockPromptTakesOnlyThePasswordThatWasSet()
+		{
+			IrcControl irc = Harness.Start();
+			ConnectDialog dialog = new ConnectDialog(irc);
+			try
+			{
+				irc.Config.Sequence = "secret".GetHashCode();
+				dialog.Show();
+				dialog.passwordBox.Text = "wrong";
+				dialog.okButton.PerformClick();
+				Assert.Equal(DialogResult.None, dialog.DialogResult);
+				dialog.passwordBox.Text = "secret";
+				dialog.okButton.PerformClick();
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
+			}
+			finally
+			{
+				dialog.Dispose();
+				Harness.Stop(irc);
+			}
+		}
+	}
+}

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using CALVOLIO;
+using Xunit;
+
+namespace IrcClient.Tests
+{
+	/// <summary>The main window (issue 3): started as Main starts it, behind the licence check.</summary>
+	public class ShellTests
+	{
+		/// <summary>A data folder whose configuration file holds the given text.</summary>
+		static string FolderWith(string config)
+		{
+			string folder = Harness.NewFolder();
+			File.WriteAllText(Path.Combine(folder, IrcControl.NamesText), config);
+			return folder;
+		}
+
+		[Fact]
+		public void StartShowsTheStatusTabWithTheStartupLines()
+		{
+			// Behind the licence check LoadConf writes no notice (only when !IsVisible); the
+			// startup lines are those of the OnStart group.
+			IrcControl irc = Harness.Start(FolderWith("[OnStart]\n /echo started up\n"));
+			try
+			{
+				ChatControl status = ((IrcControl.IrcConnection)irc.Sessions[0]).View;
+				Assert.True(irc.LeftDock.ContainsPage(status.tree));
+				Assert.Contains("started up", status.output.Text);
+			}
+			finally { Harness.Stop(irc); }
+		}
+
+		[Fact]
+		public void TrayIconShowsWhenTheConfigurationAsksAndHidesOnClose()
+		{
+			IrcControl irc = Harness.Start();
+			Assert.True(irc.TrayIcon.Visible);
+			Harness.Stop(irc);
+			Assert.False(irc.TrayIcon.Visible);
+
+			irc = Harness.Start(FolderWith("[Options]\n WindowTrayIcon Off\n"));
+			try { Assert.False(irc.TrayIcon.Visible); }
+			finally { Harness.Stop(irc); }
+		}
+
+		[Fact]
+		public void LoadedSettingsPlaceTheSidePanelAndOpenOnlyTheShownPanels()
+		{
+			IrcControl irc = Harness.Start(FolderWith("[Options]\n VerticalPanelDocking Right\n ShowRaw Off\n"));
+			try
+			{
+				Assert.Equal(DockStyle.Right, irc.BottomDock.Dock);
+				Assert.Equal(DockStyle.Right, irc.Splitter.Dock);
+				Assert.NotNull(irc.treeWindow);
+				Assert.Null(irc.rawWindow);
+			}
+			finally { Harness.Stop(irc); }
+		}
+
+		[Fact]
+		public void AltDigitSelectsThatPageOfTheDock()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				irc.AddSession();
+				DockableTabControl dock = irc.LeftDock;
+				TabPageHost second = ((IrcControl.IrcConnection)irc.Sessions[1]).View.tree;
+				int n = dock.pages.IndexOf(second) + 1;
+				Assert.True(dock.ProcessKey(Keys.Alt | (Keys.D0 + n)));
+				Assert.Same(second, dock.GetSelectedPage());
+				// A digit past the last page is left to the normal key handling.
+				Assert.False(dock.ProcessKey(Keys.Alt | (Keys.D0 + dock.pages.Count + 1)));
+			}
+			finally { Harness.Stop(irc); }
+		}
+	}
+}
