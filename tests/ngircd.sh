@@ -17,6 +17,7 @@ cat > $dir/ngircd.conf <<CONF
 	Listen = 127.0.0.1
 	Ports = 6667
 [Limits]
+	MaxConnectionsIP = 0
 	MaxNickLength = 30
 [Options]
 	DNS = no

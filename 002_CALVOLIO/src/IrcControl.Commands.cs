@@ -421,6 +421,8 @@ namespace CALVOLIO
 					else if (String.Compare(w1, "send", true) == 0)
 						for (int n = 3; n < words.Count; n++)
 							DccTransfers.Add(new DccTransfer(session, false, null, 0, 0, words.Words[n], false, 0, w2, null, null));
+					else if (String.Compare(w1, "accept", true) == 0 && words.Count > 3)
+						session.HandleDcc(w2, null, null, words.Rest[3], true);	// the Accept button of an incoming DCC offer
 					return;
 				case 101: case 102:		// notify, ignore [-r] nick or mask; no name shows the panel
 				{

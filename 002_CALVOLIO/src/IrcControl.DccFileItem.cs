@@ -20,7 +20,6 @@ public int ViewId;                             // The id of the view this DCC ma
 internal TransferSorter Sorter;                // Only internal use.
 internal CALVOLIO.TransferListControl ListPanel;   // Only internal use.
 internal TreeNode Node;
-internal TreeNode x5 { get { return this.Node; } }   // Name used by the transfers view.
 
 /// <summary>
 /// You don't need this constructor.
@@ -166,9 +165,6 @@ public void UpdateSummary() {
 	
 	string title=text.ToString();
 	this.ListPanel.tree.Text=title;
-}
-public void x6(int column) {
-	this.SortBy(column);
 }
 public void SortBy(int column) {
 	this.Sorter.Column=column;

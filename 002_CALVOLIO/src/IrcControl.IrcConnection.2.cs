@@ -794,6 +794,11 @@ namespace CALVOLIO
 				if (A_0)
 				{
 					this.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "*** [{0}] {1} reply: {2}", A_1, A_7, A_8);
+					// A refusal of our DCC offer (DCC REJECT) comes back as a CTCP reply.
+					if (A_7 == "DCC")
+					{
+						this.HandleDcc(A_1, A_2, A_3, A_8, false);
+					}
 					return;
 				}
 

@@ -98,7 +98,7 @@ namespace CALVOLIO
 		internal const int DefaultNickListWidth = 120;
 		internal const int AutoAwayDefaultSeconds = 600;
 		internal const int DefaultIdleTimeout = 300;
-		internal static string DefaultFontSpec = "\"Microsoft Sans Serif\" 8 R 0";
+		internal const string DefaultFontSpec = "\"Microsoft Sans Serif\" 8.25 R 0";
 
 		#endregion
 
@@ -112,7 +112,7 @@ namespace CALVOLIO
 
 		/// <summary>
 		/// Clean up any resources being used. A tray icon left visible would stay in the tray
-		/// after the program ends, and the ident and DCC servers run on threads that would keep
+		/// after the program ends, and the servers and connections run on threads that would keep
 		/// the process alive.
 		/// </summary>
 		protected override void Dispose( bool disposing )
@@ -122,6 +122,9 @@ namespace CALVOLIO
 				TrayIcon.Visible = false;
 				if(IdentServer != null) IdentServer.Stop();
 				if(DccServer != null) DccServer.Stop();
+				foreach(IrcConnection c in Sessions) if(c.Session != null) c.Session.Disconnect();
+				foreach(ButtonItem d in DccChats) if(d.Connection != null) d.Connection.Disconnect();
+				foreach(DccTransfer t in DccTransfers) if(t.Connection != null) t.Connection.Disconnect();
 				// The docks let go of their pages undisposed, and a view left to its finalizer
 				// disposes its page on the finalizer thread, which fails once the display is
 				// gone. So every view (the control its page hosts in front) is disposed here.

@@ -53,7 +53,7 @@ namespace CALVOLIO
 				stream.AuthenticateAsClient(TargetHost != null ? TargetHost : ((IPEndPoint)Socket.RemoteEndPoint).Address.ToString(), null, SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12, false);
 				return 0;
 			} catch (Exception e) {
-				error = e.Message;
+				error = e.InnerException != null ? e.InnerException.Message : e.Message;
 				return -1;
 			}
 		}

@@ -84,6 +84,7 @@ namespace IrcClient.Tests
 			other.Send("JOIN " + channel);
 			Assert.True(other.Wait(" 366 " + other.Nick + " " + channel));
 			irc.Config.SetNickname(myNick);
+			irc.Config.SetUserName("tester");
 			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
 			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
 			Assert.True(Harness.Pump(() => session.IsRegistered()));
@@ -99,11 +100,17 @@ namespace IrcClient.Tests
 			return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 		}
 
+		/// <summary>Types text in the channel's input box and presses key there.</summary>
 		static void Type(IrcControl.ChannelWindow window, string text, char key)
 		{
 			window.View.InputBox.Text = text;
 			window.View.InputBox.Select(text.Length, 0);
-			typeof(ChannelView).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { window.View.InputBox, new KeyPressEventArgs(key) });
+			Press(window, key);
+		}
+
+		static void Press(IrcControl.ChannelWindow window, char key)
+		{
+			typeof(ChannelView).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(object), typeof(KeyPressEventArgs) }, null).Invoke(window.View, new object[] { window.View.InputBox, new KeyPressEventArgs(key) });
 		}
 
 		[Fact]
@@ -158,7 +165,7 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
-		public void NickListFollowsModeNickPartAndKick()
+		public void NickListAndTopicFollowChannelEvents()
 		{
 			IrcControl irc = Harness.Start();
 			string channel = Unique("#chan"), me = Unique("me"), renamed = Unique("nn");
@@ -179,6 +186,15 @@ namespace IrcClient.Tests
 
 				third.Send("PART " + channel);
 				Assert.True(Harness.Pump(() => window.GetUserCount() == 2));
+				third.Send("JOIN " + channel);
+				Assert.True(Harness.Pump(() => window.GetUserCount() == 3));
+				third.Send("QUIT :bye");
+				Assert.True(Harness.Pump(() => window.GetUserCount() == 2));
+
+				// A new topic goes first in the history the modes dialog offers.
+				other.Send("TOPIC " + channel + " :second topic");
+				Assert.True(Harness.Pump(() => window.x0() == "second topic"));
+				Assert.Equal(new object[] { "second topic", null }, window.x3.ToArray());
 
 				other.Send("KICK " + channel + " " + me + " :out");
 				Assert.True(Harness.Pump(() => window.IsParted));
@@ -225,7 +241,7 @@ namespace IrcClient.Tests
 				// the completed nick wraps back to it as the only match.
 				Type(window, "hi o", '\t');
 				Assert.Equal("hi " + other.Nick, window.View.InputBox.Text);
-				typeof(ChannelView).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { window.View.InputBox, new KeyPressEventArgs('\t') });
+				Press(window, '\t');
 				Assert.Equal("hi " + other.Nick, window.View.InputBox.Text);
 
 				Type(window, "first line", '\r');

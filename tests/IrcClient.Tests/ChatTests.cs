@@ -87,6 +87,7 @@ namespace IrcClient.Tests
 		static IrcControl.IrcConnection Connect(IrcControl irc, string myNick)
 		{
 			irc.Config.SetNickname(myNick);
+			irc.Config.SetUserName("tester");
 			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
 			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
 			Assert.True(Harness.Pump(() => session.IsRegistered()));
@@ -162,7 +163,7 @@ namespace IrcClient.Tests
 		{
 			string folder = Harness.NewFolder();
 			IrcControl irc = Harness.Start(folder);
-			irc.Config.ActionChatRequest = 1;
+			irc.Config.ApplyConfigSetting("ActionChatRequest", "Accept");
 			irc.Config.SetAutoLog(true);
 			string me = Unique("me");
 			using (RawClient other = new RawClient(Unique("dc")))
@@ -187,7 +188,7 @@ namespace IrcClient.Tests
 				// The peer hung up: the chat ends and its log is closed with both lines in it.
 				IrcControl.ButtonItem ended = (IrcControl.ButtonItem)irc.DccChats[0];
 				Assert.True(Harness.Pump(() => ended.State == IrcControl.ButtonItem.ChatStates.Disconnected));
-				string log = File.ReadAllText(Path.Combine(folder, "Logs", other.Nick + ".log"));
+				string log = File.ReadAllText(Path.Combine(irc.Config.GetLogFolder() ?? irc.Config.GetBaseFolder(), other.Nick + ".log"));
 				Assert.Contains("hello over dcc", log);
 				Assert.Contains("hi back", log);
 				listener.Stop();
@@ -199,7 +200,7 @@ namespace IrcClient.Tests
 		public void PassiveDccChatOfferMakesTheProgramListenAndAnswer()
 		{
 			IrcControl irc = Harness.Start();
-			irc.Config.ActionChatRequest = 1;
+			irc.Config.ApplyConfigSetting("ActionChatRequest", "Accept");
 			string me = Unique("me");
 			using (RawClient other = new RawClient(Unique("pc")))
 			{
@@ -225,7 +226,7 @@ namespace IrcClient.Tests
 		public void RefusedChatOfferIsAnsweredWithRejectAndOpensNoChat()
 		{
 			IrcControl irc = Harness.Start();
-			irc.Config.ActionChatRequest = 2;
+			irc.Config.ApplyConfigSetting("ActionChatRequest", "Refuse");
 			string me = Unique("me");
 			using (RawClient other = new RawClient(Unique("rc")))
 			{
@@ -261,7 +262,8 @@ namespace IrcClient.Tests
 		{
 			string folder = Harness.NewFolder();
 			IrcControl irc = Harness.Start(folder);
-			irc.Config.ActionReceiveRequest = 1;
+			irc.Config.ApplyConfigSetting("ActionReceiveRequest", "Accept");
+			irc.Config.ApplyConfigSetting("TransfersClearCompleted", "off");
 			irc.Config.SetShowTransfers(true);
 			byte[] data = RandomBytes(200000);
 			string source = Path.Combine(folder, "Out", "data.bin");
@@ -274,16 +276,17 @@ namespace IrcClient.Tests
 
 			foreach (IrcControl.DccTransfer transfer in irc.DccTransfers)
 				Assert.Equal(0, transfer.ErrorCode);
-			Assert.Equal(data, File.ReadAllBytes(Path.Combine(folder, "In", "data.bin")));
+			IrcControl.DccTransfer received = (IrcControl.DccTransfer)irc.DccTransfers[((IrcControl.DccTransfer)irc.DccTransfers[0]).IsDownload ? 0 : 1];
+			Assert.Equal(Path.Combine(irc.Config.GetInFolder() ?? irc.Config.GetBaseFolder(), "data.bin"), received.FullPath);
+			Assert.Equal(data, File.ReadAllBytes(received.FullPath));
 
+			// The rows follow on the next tick of the timer.
 			ListView list = irc.transferWindow.ListPanel.transferList;
 			Assert.Equal(2, list.Items.Count);
+			Assert.True(Harness.Pump(() => list.Items.Cast<ListViewItem>().All(i => i.SubItems[4].Text == "Done")));
 			Assert.Equal(new string[] { "IN", "OUT" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text).OrderBy(t => t));
 			foreach (ListViewItem item in list.Items)
-			{
-				Assert.Equal("Done", item.SubItems[4].Text);
 				Assert.Equal("100%", item.SubItems[5].Text);
-			}
 			Harness.Stop(irc);
 		}
 
@@ -292,9 +295,9 @@ namespace IrcClient.Tests
 		{
 			string folder = Harness.NewFolder();
 			IrcControl irc = Harness.Start(folder);
-			irc.Config.ActionReceiveRequest = 1;
+			irc.Config.ApplyConfigSetting("ActionReceiveRequest", "Accept");
 			byte[] data = RandomBytes(50000);
-			string target = Path.Combine(folder, "In", "part.bin");
+			string target = Path.Combine(irc.Config.GetInFolder() ?? irc.Config.GetBaseFolder(), "part.bin");
 			using (FileStream partial = File.Create(target))
 				partial.Write(data, 0, 20000);
 			string me = Unique("me");
@@ -326,8 +329,8 @@ namespace IrcClient.Tests
 		{
 			string folder = Harness.NewFolder();
 			IrcControl irc = Harness.Start(folder);
-			irc.Config.ActionReceiveRequest = 1;
-			File.WriteAllBytes(Path.Combine(folder, "In", "done.bin"), RandomBytes(1000));
+			irc.Config.ApplyConfigSetting("ActionReceiveRequest", "Accept");
+			File.WriteAllBytes(Path.Combine(irc.Config.GetInFolder() ?? irc.Config.GetBaseFolder(), "done.bin"), RandomBytes(1000));
 			string me = Unique("me");
 			using (RawClient other = new RawClient(Unique("dn")))
 			{

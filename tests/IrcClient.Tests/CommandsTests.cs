@@ -197,6 +197,7 @@ namespace IrcClient.Tests
 			string nick = "cmd" + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count), channel = "#" + nick;
 			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
 			irc.Config.SetNickname(nick);
+			irc.Config.SetUserName("tester");
 			irc.SendCommand(Status(irc), "/server " + Harness.Host + " " + Harness.Port);
 			Assert.True(Harness.Pump(() => session.IsRegistered()), Output(irc));
 			irc.SendCommand(Status(irc), "/join " + channel);

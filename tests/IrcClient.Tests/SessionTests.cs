@@ -84,38 +84,84 @@ namespace IrcClient.Tests
 			Stop(irc);
 		}
 
-		[Fact]
-		public void PingIsAnsweredWithPong()
+		/// <summary>
+		/// Plays the server on 127.0.0.1 for what ngircd does not show at once: takes one client,
+		/// reads up to its USER line, runs script, then reads on until the client leaves. Returns
+		/// the port (port 0: any free one).
+		/// </summary>
+		static int Fake(int port, Action<TcpClient, StreamReader, StreamWriter> script)
 		{
-			// ngircd pings only after minutes, so a listener on 127.0.0.1 plays the server.
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			TcpListener listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			string pong = null;
-			Thread server = new Thread(() =>
+			new Thread(() =>
 			{
 				using (TcpClient client = listener.AcceptTcpClient())
 				{
 					StreamReader reader = new StreamReader(client.GetStream());
 					StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
 					for (string line; (line = reader.ReadLine()) != null && !line.StartsWith("USER "); ) { }
-					writer.WriteLine(":irc.fake 001 pinged :Welcome");
-					writer.WriteLine("PING :tok42");
-					for (string line; (line = reader.ReadLine()) != null; )
-						if (line.StartsWith("PONG"))
-						{
-							pong = line;
-							break;
-						}
+					script(client, reader, writer);
+					while (reader.ReadLine() != null) { }
 				}
-			}) { IsBackground = true };
-			server.Start();
+				listener.Stop();
+			}) { IsBackground = true }.Start();
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
+		}
+
+		/// <summary>A port just freed, with no listener.</summary>
+		static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		[Fact]
+		public void PingIsAnsweredWithPong()
+		{
+			string pong = null;
+			int port = Fake(0, (client, reader, writer) =>
+			{
+				writer.WriteLine(":irc.fake 001 pinged :Welcome");
+				writer.WriteLine("PING :tok42");
+				for (string line; (line = reader.ReadLine()) != null && pong == null; )
+					if (line.StartsWith("PONG"))
+						pong = line;
+			});
 
 			IrcControl irc = Harness.Start();
 			Connect(irc, "pinged", Harness.Host + " " + port);
 			Assert.True(Harness.Pump(() => pong != null));
 			Assert.Equal("PONG :tok42", pong);
-			listener.Stop();
+			Stop(irc);
+		}
+
+		[Fact]
+		public void IdentOnConnectAnswersWhileConnectingAndStopsAtTheWelcome()
+		{
+			// A free port stands for 113; the fake server asks ident before its welcome.
+			int identPort = FreePort();
+			string reply = null;
+			int port = Fake(0, (client, reader, writer) =>
+			{
+				using (TcpClient ident = new TcpClient(Harness.Host, identPort))
+				{
+					StreamWriter query = new StreamWriter(ident.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+					query.WriteLine(((IPEndPoint)client.Client.RemoteEndPoint).Port + ", " + ((IPEndPoint)client.Client.LocalEndPoint).Port);
+					reply = new StreamReader(ident.GetStream()).ReadLine();
+				}
+				writer.WriteLine(":irc.fake 001 identified :Welcome");
+			});
+
+			IrcControl irc = Harness.Start();
+			irc.Config.SetRefreshInterval(identPort);
+			irc.Config.SetIdentMode(2);
+			Assert.Null(irc.IdentServer);
+			Connect(irc, "identified", Harness.Host + " " + port);
+			Assert.Contains(": USERID : WINDOWS : tester", reply);
+			Assert.Null(irc.IdentServer);
 			Stop(irc);
 		}
 
@@ -176,20 +222,21 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
-		public void FailedConnectArmsTheRetry()
+		public void FailedConnectIsRetriedUntilTheServerAnswers()
 		{
-			// A port just freed has no listener.
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-
+			int port = FreePort();
 			IrcControl irc = Harness.Start();
+			irc.Config.SetUserName("tester");
+			irc.Config.ConnectionRetryTimeout = 1;
 			IrcControl.IrcConnection session = Session(irc, 0);
 			irc.SendCommand("/server " + Harness.Host + " " + port);
 			Assert.True(Harness.Pump(() => Status(session).Contains("Unable to connect")));
 			Assert.Null(session.Session);
 			Assert.Equal(irc.Config.ConnectionRetry, session.ResendCount);
+
+			Fake(port, (client, reader, writer) => writer.WriteLine(":irc.fake 001 retried :Welcome"));
+			Assert.True(Harness.Pump(() => session.IsRegistered()));
+			Assert.Equal(0, session.ResendCount);
 			Stop(irc);
 		}
 

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Windows.Forms;
 using CALVOLIO;
 using Xunit;
@@ -75,6 +77,25 @@ namespace IrcClient.Tests
 				Assert.False(dock.ProcessKey(Keys.Alt | (Keys.D0 + dock.pages.Count + 1)));
 			}
 			finally { Harness.Stop(irc); }
+		}
+
+		[Fact]
+		public void ClosingTheWindowClosesTheConnections()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			IrcControl irc = Harness.Start();
+			irc.SendCommand("/server " + Harness.Host + " " + ((IPEndPoint)listener.LocalEndpoint).Port);
+			Assert.True(Harness.Pump(() => listener.Pending()));
+			using (TcpClient peer = listener.AcceptTcpClient())
+			{
+				Harness.Stop(irc);
+				// The registration lines, then the end of the stream; a live connection times out.
+				peer.ReceiveTimeout = 10000;
+				byte[] buffer = new byte[4096];
+				while (peer.GetStream().Read(buffer, 0, buffer.Length) > 0) { }
+			}
+			listener.Stop();
 		}
 	}
 }
