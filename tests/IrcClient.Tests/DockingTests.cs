@@ -92,6 +92,7 @@ namespace IrcClient.Tests
 		{
 			IrcControl irc = Start();
 			irc.Config.SetNickname("dock" + Math.Abs(Environment.TickCount % 100000));
+			irc.Config.SetUserName("tester");
 			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
 			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
 			Assert.True(Harness.Pump(() => session.IsRegistered()));
