@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -59,6 +60,11 @@ namespace IrcClient.Tests
 
 		public static void Stop(IrcControl irc)
 		{
+			// The dialog queue is static and holds at most QueueLimit requests: the prompts of this
+			// start are closed (each close shows the next) so they don't fill it for later tests.
+			TextPromptForm prompt;
+			while ((prompt = Application.OpenForms.OfType<TextPromptForm>().FirstOrDefault()) != null)
+				prompt.Close();
 			Form form = irc.FindForm();
 			if (form != null)
 				form.Dispose();
