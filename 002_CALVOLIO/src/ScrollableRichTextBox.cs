@@ -85,7 +85,7 @@ namespace CALVOLIO
 		} 
 		public void ClearText () 
 		{
-			richText.Clear();this.textEnd = lineCount = 0;
+			richText.Clear();this.textEnd = lineCount = 0;MeasureContents();
 		}
 		public void SelectRange (int start, int length) {richText.Select(start, length);}
 		public void AppendColoredText (Color color, string text)
@@ -140,7 +140,7 @@ namespace CALVOLIO
 			foreach(char chr in text)
 			{
 				if (chr=='\n') {lineCount++;}
-			}
+			}			MeasureContents();
 		}
 		public void CopySelection ()
 		{
@@ -259,6 +259,15 @@ namespace CALVOLIO
 		private bool lastIgnoreCase = true;
 		private bool lastSearchDown = true;
 		private bool dragging = false;
+		private bool contentsResizedRaised = false;
+		// Mono's RichTextBox raises no ContentsResized, so there the height of the text is
+		// measured and handed to the same handler.
+		private void MeasureContents ()
+		{
+			if (contentsResizedRaised) {return;}
+			if (lineHeight==0) {lineHeight = richText.Font.Height;}
+			RichTextContentsResized(null, new ContentsResizedEventArgs(new Rectangle(0, 0, richText.Width, richText.GetPositionFromCharIndex(richText.TextLength).Y-richText.GetPositionFromCharIndex(0).Y+lineHeight)));
+		}
 		private void PanelResize (object sender, EventArgs e) 
 		{
 			int x;
@@ -266,12 +275,14 @@ namespace CALVOLIO
 			{
 				x = panel.ClientSize.Width-scrollBar.Width;
 				if ( richText.Width!= x) {richText.Width = x;}
+				MeasureContents();
 				RichTextContentsResized(null,null);
 			}
 		}
 		private void RichTextContentsResized (object sender, ContentsResizedEventArgs e) 
 		{
 			int x,y;bool f;
+			if (sender!=null) {contentsResizedRaised = true;}
 			if (e!=null)
 			{
 				if (richText.Height!=e.NewRectangle.Height && panel.ClientSize.Width>=scrollBar.Width && richText.Width!= panel.ClientSize.Width-scrollBar.Width)

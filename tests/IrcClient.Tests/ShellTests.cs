@@ -35,6 +35,21 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
+		public void LongOutputGrowsTheTextAndKeepsTheNewestLineInView()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				ScrollableRichTextBox output = ((IrcControl.IrcConnection)irc.Sessions[0]).View.output;
+				for (int i = 0; i < 100; i++)
+					irc.SendCommand("/echo line " + i);
+				Assert.True(output.GetScrollMaximum() > 0);
+				Assert.Equal(output.GetScrollMaximum(), output.GetScrollValue());
+			}
+			finally { Harness.Stop(irc); }
+		}
+
+		[Fact]
 		public void TrayIconShowsWhenTheConfigurationAsksAndHidesOnClose()
 		{
 			IrcControl irc = Harness.Start();
