@@ -17,64 +17,6 @@ namespace IrcClient.Tests
 	/// </summary>
 	public class ChannelsTests
 	{
-		/// <summary>A raw IRC client on its own socket; every line it reads is kept.</summary>
-		sealed class RawClient : IDisposable
-		{
-			readonly TcpClient tcp = new TcpClient(Harness.Host, Harness.Port);
-			readonly List<string> lines = new List<string>();
-			public readonly string Nick;
-
-			public RawClient(string nick)
-			{
-				Nick = nick;
-				new Thread(Read) { IsBackground = true }.Start();
-				Send("NICK " + nick);
-				Send("USER " + nick + " 0 * :raw client");
-				Assert.True(Wait(" 001 "));
-			}
-
-			void Read()
-			{
-				try
-				{
-					StreamReader reader = new StreamReader(tcp.GetStream());
-					for (string line; (line = reader.ReadLine()) != null; )
-					{
-						if (line.StartsWith("PING "))
-							Send("PONG " + line.Substring(5));
-						lock (lines)
-							lines.Add(line);
-					}
-				}
-				catch (IOException) { }
-				catch (ObjectDisposedException) { }
-			}
-
-			public void Send(string line)
-			{
-				byte[] data = Encoding.UTF8.GetBytes(line + "\r\n");
-				tcp.GetStream().Write(data, 0, data.Length);
-			}
-
-			/// <summary>Pumps the program's message loop until a line read contains text.</summary>
-			public bool Wait(string text)
-			{
-				return Harness.Pump(() => { lock (lines) return lines.Exists(l => l.Contains(text)); });
-			}
-
-			public void Dispose()
-			{
-				tcp.Close();
-			}
-		}
-
-		static int count;
-
-		static string Unique(string prefix)
-		{
-			return prefix + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count);
-		}
-
 		/// <summary>
 		/// Connects the program as a new nick and joins a fresh channel where other is operator;
 		/// returns the channel window once NAMES and the modes have arrived.
@@ -83,11 +25,7 @@ namespace IrcClient.Tests
 		{
 			other.Send("JOIN " + channel);
 			Assert.True(other.Wait(" 366 " + other.Nick + " " + channel));
-			irc.Config.SetNickname(myNick);
-			irc.Config.SetUserName("tester");
-			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
-			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
-			Assert.True(Harness.Pump(() => session.IsRegistered()));
+			IrcControl.IrcConnection session = Harness.Connect(irc, myNick);
 			irc.SendCommand(new IrcControl.ClientContext(session), "/join " + channel);
 			IrcControl.ChannelWindow window = null;
 			Assert.True(Harness.Pump(() => (window = session.x8(channel)) != null && window.GetUserCount() == 2));
@@ -117,8 +55,8 @@ namespace IrcClient.Tests
 		public void JoinShowsNickListTopicLinesAndModes()
 		{
 			IrcControl irc = Harness.Start();
-			string channel = Unique("#chan"), me = Unique("me");
-			using (RawClient other = new RawClient(Unique("op")))
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
 			{
 				other.Send("JOIN " + channel);
 				other.Send("TOPIC " + channel + " :a topic for the test");
@@ -153,8 +91,8 @@ namespace IrcClient.Tests
 		public void MeActionReachesTheChannel()
 		{
 			IrcControl irc = Harness.Start();
-			string channel = Unique("#chan"), me = Unique("me");
-			using (RawClient other = new RawClient(Unique("op")))
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
 			{
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 				Type(window, "/me waves", '\r');
@@ -168,9 +106,9 @@ namespace IrcClient.Tests
 		public void NickListAndTopicFollowChannelEvents()
 		{
 			IrcControl irc = Harness.Start();
-			string channel = Unique("#chan"), me = Unique("me"), renamed = Unique("nn");
-			using (RawClient other = new RawClient(Unique("op")))
-			using (RawClient third = new RawClient(Unique("th")))
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me"), renamed = Harness.Unique("nn");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
+			using (RawClient third = new RawClient(Harness.Unique("th")))
 			{
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 				third.Send("JOIN " + channel);
@@ -207,8 +145,8 @@ namespace IrcClient.Tests
 		public void BanListFollowsModeAndTheDialogRemovesBans()
 		{
 			IrcControl irc = Harness.Start();
-			string channel = Unique("#chan"), me = Unique("me");
-			using (RawClient other = new RawClient(Unique("op")))
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
 			{
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 				other.Send("MODE " + channel + " +o " + me);
@@ -232,8 +170,8 @@ namespace IrcClient.Tests
 		public void TabCompletesNicksAndSlashRecallsTheLastLine()
 		{
 			IrcControl irc = Harness.Start();
-			string channel = Unique("#chan"), me = Unique("me");
-			using (RawClient other = new RawClient(Unique("op")))
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
 			{
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 
@@ -258,8 +196,8 @@ namespace IrcClient.Tests
 			string folder = Harness.NewFolder();
 			IrcControl irc = Harness.Start(folder);
 			irc.Config.SetAutoLog(true);
-			string channel = Unique("#chan"), me = Unique("me");
-			using (RawClient other = new RawClient(Unique("op")))
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
 			{
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 				other.Send("PRIVMSG " + channel + " :logged line");

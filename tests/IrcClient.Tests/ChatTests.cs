@@ -19,81 +19,6 @@ namespace IrcClient.Tests
 	/// </summary>
 	public class ChatTests
 	{
-		/// <summary>A raw IRC client on its own socket; every line it reads is kept.</summary>
-		sealed class RawClient : IDisposable
-		{
-			readonly TcpClient tcp = new TcpClient(Harness.Host, Harness.Port);
-			readonly List<string> lines = new List<string>();
-			public readonly string Nick;
-
-			public RawClient(string nick)
-			{
-				Nick = nick;
-				new Thread(Read) { IsBackground = true }.Start();
-				Send("NICK " + nick);
-				Send("USER " + nick + " 0 * :raw client");
-				Assert.True(Wait(" 001 "));
-			}
-
-			void Read()
-			{
-				try
-				{
-					StreamReader reader = new StreamReader(tcp.GetStream());
-					for (string line; (line = reader.ReadLine()) != null; )
-					{
-						if (line.StartsWith("PING "))
-							Send("PONG " + line.Substring(5));
-						lock (lines)
-							lines.Add(line);
-					}
-				}
-				catch (IOException) { }
-				catch (ObjectDisposedException) { }
-			}
-
-			public void Send(string line)
-			{
-				byte[] data = Encoding.UTF8.GetBytes(line + "\r\n");
-				tcp.GetStream().Write(data, 0, data.Length);
-			}
-
-			/// <summary>Pumps the program's message loop until a line read contains text.</summary>
-			public bool Wait(string text)
-			{
-				return Harness.Pump(() => { lock (lines) return lines.Exists(l => l.Contains(text)); });
-			}
-
-			/// <summary>The first line read that contains text, or null.</summary>
-			public string Find(string text)
-			{
-				lock (lines)
-					return lines.Find(l => l.Contains(text));
-			}
-
-			public void Dispose()
-			{
-				tcp.Close();
-			}
-		}
-
-		static int count;
-
-		static string Unique(string prefix)
-		{
-			return prefix + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count);
-		}
-
-		static IrcControl.IrcConnection Connect(IrcControl irc, string myNick)
-		{
-			irc.Config.SetNickname(myNick);
-			irc.Config.SetUserName("tester");
-			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
-			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
-			Assert.True(Harness.Pump(() => session.IsRegistered()));
-			return session;
-		}
-
 		/// <summary>Types text into a query or chat window and presses key.</summary>
 		static void Type(ChatForm view, string text, char key)
 		{
@@ -139,10 +64,10 @@ namespace IrcClient.Tests
 		public void PrivateMessageOpensAQueryWhereTypedTextGoesOutAndCloseClosesIt()
 		{
 			IrcControl irc = Harness.Start();
-			string me = Unique("me");
-			using (RawClient other = new RawClient(Unique("qp")))
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("qp")))
 			{
-				IrcControl.IrcConnection session = Connect(irc, me);
+				IrcControl.IrcConnection session = Harness.Connect(irc, me);
 				other.Send("PRIVMSG " + me + " :hello in private");
 				IrcControl.QueryWindow query = null;
 				Assert.True(Harness.Pump(() => session.Queries.Count == 1 && (query = (IrcControl.QueryWindow)session.Queries[0]).view.output.Text.Contains("<" + other.Nick + "> hello in private")));
@@ -165,10 +90,10 @@ namespace IrcClient.Tests
 			IrcControl irc = Harness.Start(folder);
 			irc.Config.ApplyConfigSetting("ActionChatRequest", "Accept");
 			irc.Config.SetAutoLog(true);
-			string me = Unique("me");
-			using (RawClient other = new RawClient(Unique("dc")))
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("dc")))
 			{
-				Connect(irc, me);
+				Harness.Connect(irc, me);
 				TcpListener listener = Listen();
 				other.Send(Ctcp(me, "DCC CHAT chat 2130706433 " + PortOf(listener)));
 				using (TcpClient peer = Accept(listener))
@@ -201,10 +126,10 @@ namespace IrcClient.Tests
 		{
 			IrcControl irc = Harness.Start();
 			irc.Config.ApplyConfigSetting("ActionChatRequest", "Accept");
-			string me = Unique("me");
-			using (RawClient other = new RawClient(Unique("pc")))
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("pc")))
 			{
-				Connect(irc, me);
+				Harness.Connect(irc, me);
 				// Port 0 with an id asks the program to listen; it answers with its port and the id.
 				other.Send(Ctcp(me, "DCC CHAT chat 2130706433 0 77"));
 				Assert.True(other.Wait(" 77\x01"));
@@ -227,10 +152,10 @@ namespace IrcClient.Tests
 		{
 			IrcControl irc = Harness.Start();
 			irc.Config.ApplyConfigSetting("ActionChatRequest", "Refuse");
-			string me = Unique("me");
-			using (RawClient other = new RawClient(Unique("rc")))
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("rc")))
 			{
-				Connect(irc, me);
+				Harness.Connect(irc, me);
 				other.Send(Ctcp(me, "DCC CHAT chat 2130706433 5999"));
 				Assert.True(other.Wait("NOTICE " + other.Nick + " :\x01" + "DCC REJECT CHAT chat\x01"));
 				Assert.Empty(irc.DccChats);
@@ -242,10 +167,10 @@ namespace IrcClient.Tests
 		public void OwnChatOfferEndsWhenThePeerRejectsIt()
 		{
 			IrcControl irc = Harness.Start();
-			string me = Unique("me");
-			using (RawClient other = new RawClient(Unique("oc")))
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("oc")))
 			{
-				IrcControl.IrcConnection session = Connect(irc, me);
+				IrcControl.IrcConnection session = Harness.Connect(irc, me);
 				irc.SendCommand(new IrcControl.ClientContext(session), "/dcc chat " + other.Nick);
 				Assert.True(other.Wait(":\x01" + "DCC CHAT chat "));
 				IrcControl.ButtonItem chat = (IrcControl.ButtonItem)irc.DccChats[0];
@@ -268,9 +193,9 @@ namespace IrcClient.Tests
 			byte[] data = RandomBytes(200000);
 			string source = Path.Combine(folder, "Out", "data.bin");
 			File.WriteAllBytes(source, data);
-			string me = Unique("me");
+			string me = Harness.Unique("me");
 
-			IrcControl.IrcConnection session = Connect(irc, me);
+			IrcControl.IrcConnection session = Harness.Connect(irc, me);
 			irc.SendCommand(new IrcControl.ClientContext(session), "/dcc send " + me + " \"" + source + "\"");
 			Assert.True(Harness.Pump(() => irc.DccTransfers.Count == 2 && ((IrcControl.DccTransfer)irc.DccTransfers[0]).Phase == 3 && ((IrcControl.DccTransfer)irc.DccTransfers[1]).Phase == 3, 20000));
 
@@ -300,10 +225,10 @@ namespace IrcClient.Tests
 			string target = Path.Combine(irc.Config.GetInFolder() ?? irc.Config.GetBaseFolder(), "part.bin");
 			using (FileStream partial = File.Create(target))
 				partial.Write(data, 0, 20000);
-			string me = Unique("me");
-			using (RawClient other = new RawClient(Unique("rs")))
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("rs")))
 			{
-				Connect(irc, me);
+				Harness.Connect(irc, me);
 				TcpListener listener = Listen();
 				int port = PortOf(listener);
 				other.Send(Ctcp(me, "DCC SEND part.bin 2130706433 " + port + " 50000"));
@@ -331,10 +256,10 @@ namespace IrcClient.Tests
 			IrcControl irc = Harness.Start(folder);
 			irc.Config.ApplyConfigSetting("ActionReceiveRequest", "Accept");
 			File.WriteAllBytes(Path.Combine(irc.Config.GetInFolder() ?? irc.Config.GetBaseFolder(), "done.bin"), RandomBytes(1000));
-			string me = Unique("me");
-			using (RawClient other = new RawClient(Unique("dn")))
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("dn")))
 			{
-				Connect(irc, me);
+				Harness.Connect(irc, me);
 				other.Send(Ctcp(me, "DCC SEND done.bin 2130706433 5999 1000"));
 				Assert.True(other.Wait("NOTICE " + other.Nick + " :\x01" + "DCC REJECT SEND done.bin\x01"));
 				Assert.Empty(irc.DccTransfers);

@@ -14,8 +14,6 @@ namespace IrcClient.Tests
 	/// </summary>
 	public class CommandsTests
 	{
-		static int count;
-
 		static IrcControl.ClientContext Status(IrcControl irc)
 		{
 			return new IrcControl.ClientContext((IrcControl.IrcConnection)irc.Sessions[0]);
@@ -194,12 +192,8 @@ namespace IrcClient.Tests
 		public void ServerJoinAndUnknownCommandsReachNgircd()
 		{
 			IrcControl irc = Harness.Start();
-			string nick = "cmd" + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count), channel = "#" + nick;
-			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
-			irc.Config.SetNickname(nick);
-			irc.Config.SetUserName("tester");
-			irc.SendCommand(Status(irc), "/server " + Harness.Host + " " + Harness.Port);
-			Assert.True(Harness.Pump(() => session.IsRegistered()), Output(irc));
+			string nick = Harness.Unique("cmd"), channel = "#" + nick;
+			IrcControl.IrcConnection session = Harness.Connect(irc, nick);
 			irc.SendCommand(Status(irc), "/join " + channel);
 			Assert.True(Harness.Pump(() => session.x8(channel) != null), Output(irc));
 			// A name the table does not know goes to the server as it is.

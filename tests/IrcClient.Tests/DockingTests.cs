@@ -91,11 +91,7 @@ namespace IrcClient.Tests
 		public void ChannelListAndLinksOpenInTheirDocks()
 		{
 			IrcControl irc = Start();
-			irc.Config.SetNickname("dock" + Math.Abs(Environment.TickCount % 100000));
-			irc.Config.SetUserName("tester");
-			irc.SendCommand("/server " + Harness.Host + " " + Harness.Port);
-			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
-			Assert.True(Harness.Pump(() => session.IsRegistered()));
+			IrcControl.IrcConnection session = Harness.Connect(irc, Harness.Unique("dock"));
 			OpenFreeDockClose(irc, "/list", irc.Config.DefaultPanelChannelList, () => session.ListWindow == null ? null : session.ListWindow.view.HostDock);
 			OpenFreeDockClose(irc, "/links", irc.Config.ChannelLimit, () => session.LinksWindow == null ? null : session.LinksWindow.view.HostDock);
 			Harness.Stop(irc);

@@ -35,6 +35,25 @@ namespace IrcClient.Tests
 			return irc;
 		}
 
+		static int count;
+
+		/// <summary>A nick or channel name no other test uses.</summary>
+		public static string Unique(string prefix)
+		{
+			return prefix + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count);
+		}
+
+		/// <summary>Sets the nick and a user name ngircd takes, and connects Sessions[0] until registered.</summary>
+		public static IrcControl.IrcConnection Connect(IrcControl irc, string nick)
+		{
+			irc.Config.SetNickname(nick);
+			irc.Config.SetUserName("tester");
+			irc.SendCommand("/server " + Host + " " + Port);
+			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
+			Assert.True(Pump(() => session.IsRegistered()));
+			return session;
+		}
+
 		/// <summary>A fresh data folder with the Logs, In and Out folders Main makes.</summary>
 		public static string NewFolder()
 		{

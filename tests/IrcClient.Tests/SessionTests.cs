@@ -14,13 +14,6 @@ namespace IrcClient.Tests
 	/// </summary>
 	public class SessionTests
 	{
-		static int count;
-
-		static string Unique(string prefix)
-		{
-			return prefix + Math.Abs(Environment.TickCount % 100000) + "x" + Interlocked.Increment(ref count);
-		}
-
 		static IrcControl.IrcConnection Session(IrcControl irc, int index)
 		{
 			return (IrcControl.IrcConnection)irc.Sessions[index];
@@ -54,7 +47,7 @@ namespace IrcClient.Tests
 		public void ServerConnectsRegistersAndShowsTheWelcome()
 		{
 			IrcControl irc = Harness.Start();
-			string me = Unique("me");
+			string me = Harness.Unique("me");
 			IrcControl.IrcConnection session = Connect(irc, me, Harness.Host + " " + Harness.Port);
 
 			Assert.Equal(me, session.MyNick);
@@ -71,7 +64,7 @@ namespace IrcClient.Tests
 		public void TakenNickMakesTheSecondSessionUseTheAltNick()
 		{
 			IrcControl irc = Harness.Start();
-			string me = Unique("me"), alt = Unique("alt");
+			string me = Harness.Unique("me"), alt = Harness.Unique("alt");
 			irc.Config.SetAltNickname(alt);
 			Connect(irc, me, Harness.Host + " " + Harness.Port);
 
@@ -169,8 +162,8 @@ namespace IrcClient.Tests
 		public void NickCommandChangesTheNick()
 		{
 			IrcControl irc = Harness.Start();
-			string renamed = Unique("nn");
-			IrcControl.IrcConnection session = Connect(irc, Unique("me"), Harness.Host + " " + Harness.Port);
+			string renamed = Harness.Unique("nn");
+			IrcControl.IrcConnection session = Connect(irc, Harness.Unique("me"), Harness.Host + " " + Harness.Port);
 
 			irc.SendCommand(new IrcControl.ClientContext(session), "/nick " + renamed);
 			Assert.True(Harness.Pump(() => session.MyNick == renamed));
@@ -182,11 +175,11 @@ namespace IrcClient.Tests
 		public void QuitSendsItsMessageAndReconnectRegistersAgain()
 		{
 			IrcControl irc = Harness.Start();
-			string me = Unique("me"), channel = Unique("#q");
+			string me = Harness.Unique("me"), channel = Harness.Unique("#q");
 			IrcControl.IrcConnection session = Connect(irc, me, Harness.Host + " " + Harness.Port);
 
 			// A second session, under the alternate nick, in the same channel sees the quit message.
-			irc.Config.SetAltNickname(Unique("w"));
+			irc.Config.SetAltNickname(Harness.Unique("w"));
 			irc.SendCommand("/newserver " + Harness.Host + " " + Harness.Port);
 			IrcControl.IrcConnection watcher = Session(irc, 1);
 			Assert.True(Harness.Pump(() => watcher.IsRegistered()));
@@ -211,7 +204,7 @@ namespace IrcClient.Tests
 		public void SslServerRegistersOverTls()
 		{
 			IrcControl irc = Harness.Start();
-			IrcControl.IrcConnection session = Connect(irc, Unique("me"), "-ssl " + Harness.Host + " " + Harness.SslPort);
+			IrcControl.IrcConnection session = Connect(irc, Harness.Unique("me"), "-ssl " + Harness.Host + " " + Harness.SslPort);
 
 			Assert.True(session.ServerOption);
 			Assert.True(session.Session.UseSsl);
