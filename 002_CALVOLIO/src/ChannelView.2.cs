@@ -19,7 +19,7 @@ namespace CALVOLIO
 
             IrcControl.ConfigStore config = ctx.Irc.Config;
             string name = ctx.Channel.Name;
-            Node = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 1, 13, 15, name, name, this);
+            Node = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 1, 21, 22, name, name, this);
             Node.Tag = ctx;
             Node.CloseRequested += new EventHandler(OnChannelClosed);
             Node.ImageIndexChanged += new EventHandler(UpdateTabImage);

@@ -28,7 +28,7 @@ namespace CALVOLIO
 		{
 			InitializeComponent();
 			context = ctx;
-			tree = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 0, 18, 19, "Status", "Status", this );
+			tree = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 0, 21, 22, "Status", "Status", this );
 			tree.Tag = ctx;
 			tree.CloseRequested += new EventHandler( OnQuit );
 			tree.ImageIndexChanged += new EventHandler( UpdateTreeNodeImage );

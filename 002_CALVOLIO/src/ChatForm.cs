@@ -35,7 +35,7 @@ namespace CALVOLIO
 
 			string name = context.IsUser ? "Query" : "Chat";
 
-			HostDock = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), context.IsUser ? 2 : 5, 18, 19, name, name, this );
+			HostDock = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), context.IsUser ? 2 : 5, 21, 22, name, name, this );
 			HostDock.Tag = context;
 			HostDock.CloseRequested += new EventHandler( OnClose );
 			HostDock.ImageIndexChanged += new EventHandler( UpdateTreeNodeImage );

@@ -27,7 +27,7 @@ namespace CALVOLIO
 			A_0.Irc.Config.ApplyFont( eventList, "Events" );
 			A_0.Irc.Config.ApplyColor( eventList, "EventsFill" );
 			A_0.Irc.Config.ApplyColor( eventList, "EventsText" );
-			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 16, -1, -1, "Events", "Events", this );
+			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 16, 21, 22, "Events", "Events", this );
 			DockPane.Tag = A_0;
 			DockPane.CloseRequested += new System.EventHandler( CloseWindow );
 			DockPane.ImageIndexChanged += new System.EventHandler( UpdateTabIcon );

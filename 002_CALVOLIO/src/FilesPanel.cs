@@ -26,7 +26,12 @@ namespace CALVOLIO
 			A_0.Irc.Config.ApplyFont( fileList, "Files" );
 			A_0.Irc.Config.ApplyColor( fileList, "FilesFill" );
 			A_0.Irc.Config.ApplyColor( fileList, "FilesText" );
-			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 11, -1, -1, "Files", "Files", this );
+			fileList.SetShowLocation( A_0.Irc.Config.GetLoggingEnabled() );
+			fileList.SetCanClose( A_0.Irc.Config.GetDebugMode() );
+			fileList.SetShowStatusBar( A_0.Irc.Config.GetVerbose() );
+			fileList.SetState( A_0.Irc.Config.GetAutoReconnect() ? FileListView.HubState.Active : FileListView.HubState.Inactive );
+			fileList.SetAutoReconnect( A_0.Irc.Config.GetAutoReconnect() );
+			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 11, 21, 22, "Files", "Files", this );
 			DockPane.Tag = A_0;
 			DockPane.CloseRequested += new System.EventHandler( CloseWindow );
 			DockPane.ImageIndexChanged += new System.EventHandler( UpdateTabIcon );

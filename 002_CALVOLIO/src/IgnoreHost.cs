@@ -35,7 +35,7 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont(this.IgnoreList, "Ignore");
 			ctx.Irc.Config.ApplyColor(this.IgnoreList, "IgnoreFill");
 			ctx.Irc.Config.ApplyColor(this.IgnoreList, "IgnoreText");
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 9, -1, -1, "Ignore", "Ignore", this);
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 9, 21, 22, "Ignore", "Ignore", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.Deactivated += new EventHandler(this.SelectTreeNode);

@@ -43,7 +43,7 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont(this.Channels, "ChannelList");
 			ctx.Irc.Config.ApplyColor(this.Channels, "ChannelListFill");
 			ctx.Irc.Config.ApplyColor(this.Channels, "ChannelListText");
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 3, -1, -1, "Channels", "Channels", this);
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 3, 21, 22, "Channels", "Channels", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.Deactivated += new EventHandler(this.SelectTreeNode);

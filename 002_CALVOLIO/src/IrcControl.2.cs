@@ -441,6 +441,9 @@ namespace CALVOLIO {
 					}
 				}
 			}
+			// SaveOnExit: the settings are written when the window really closes.
+			if(!e.Cancel && Config.Italic)
+				Config.WriteConfig(NamesText);
 		}
 		void RememberWindowState(object sender, EventArgs e)
 		{

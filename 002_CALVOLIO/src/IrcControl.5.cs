@@ -362,12 +362,12 @@ namespace CALVOLIO
 						SetViewMode(dockSide);
 					}
 				} else if(String.Compare(name,"NickListWidth",true)==0) {
-					// A width that is not a number falls back to DefaultNickListWidth instead of
+					// A width that is not a number falls back to DefaultColumnCount instead of
 					// keeping the old width.
 					try {
 						SetNickListWidth(Int32.Parse(value));
 					} catch (Exception) {
-						SetNickListWidth(IrcControl.DefaultNickListWidth);
+						SetNickListWidth(IrcControl.DefaultColumnCount);
 					}
 				} else if(String.Compare(name,"NickListColors",true)==0) {
 					SetOwnerDraw(ParseOnOff(GetOwnerDraw(),value));

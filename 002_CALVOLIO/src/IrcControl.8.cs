@@ -499,8 +499,8 @@ namespace CALVOLIO
 			public static void SendResult( DialogRequest request, int button, string text )
 			{
 				// Buttons are matched against RequestKind values: 3 (BrowseFolder) picks command
-				// 3, 2 (Save) picks command 2, and any other value picks command 1. Every caller
-				// here passes 1, so only Command1 and Offset1 are used from these dialogs.
+				// 3, 2 (Save) picks command 2, and any other value picks command 1. The folder and
+				// file dialogs here pass 1; TextPromptForm passes the number of its button.
 				request.Owner.Irc.ExecuteLines( request.Argument, request.Owner, text, (button == DialogRequest.RequestKind.BrowseFolder ? request.Command3 : ( button == DialogRequest.RequestKind.Save ? request.Command2 : request.Command1 )), (button == DialogRequest.RequestKind.BrowseFolder ? request.Offset3 : ( button == DialogRequest.RequestKind.Save ? request.Offset2 : request.Offset1 )) );
 			}
 			public static void Complete( DialogRequest request )

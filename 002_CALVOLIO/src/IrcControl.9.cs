@@ -988,8 +988,8 @@ namespace CALVOLIO
 			{
 				ip = a;
 				Limited = type;
-				// A type of zero gives a threshold of zero; any other type is copied into the
-				// threshold as is.
+				// A type of zero (no limit) gives RemainingRuns zero; any other type is copied
+				// into RemainingRuns as is.
 				RemainingRuns = (type == 0 ? 0 : type);
 				Interval = w;
 				this.Command = cmd;

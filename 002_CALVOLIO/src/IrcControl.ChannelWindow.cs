@@ -14,10 +14,11 @@ namespace CALVOLIO
 
 		/// <summary>
 		/// A joined channel: its view, its members (TextUtil entries), topic, modes and bans. The
-		/// session's parser creates it on the own JOIN, adds it to Users after the constructor, and
-		/// feeds it: 353 AddNames, 366 EndNames, 332 and TOPIC SetTopic, 324 and MODE ApplyModes,
-		/// 367 AddBan, JOIN AddMember, PART/KICK/QUIT RemoveMember, NICK RenameMember, and writes
-		/// the lines with WriteLine. An own PART or KICK, or a disconnect, sets IsParted.
+		/// session's parser creates it on the own JOIN, adds it to Users after the constructor,
+		/// calls Joined on every own JOIN, and feeds it: 353 AddNames, 366 EndNames, 332 and TOPIC
+		/// SetTopic, 324 and MODE ApplyModes, 367 AddBan, JOIN AddMember, PART/KICK/QUIT
+		/// RemoveMember, NICK RenameMember, and writes the lines with WriteLine. An own PART or
+		/// KICK, or a disconnect, sets IsParted.
 		/// </summary>
 		public partial class ChannelWindow
 		{
@@ -103,11 +104,21 @@ namespace CALVOLIO
 
 				if (owner.Config.GetRecursive())
 					this.Log = IrcControl.OpenLogFile(new ClientContext(this));
+			}
 
-				// The modes and the ban list are asked for at once; the replies fill x4, pr, Key
-				// and x43.
-				connection.SendMessage("MODE {0}", name);
-				connection.SendMessage("MODE {0} b", name);
+			/// <summary>
+			/// The own JOIN, the first or one after a part or a disconnect: the bans and the topic
+			/// of before are dropped, and the modes and the ban list are asked for at once; the
+			/// replies (and 332) fill x4, pr, Key, x43 and the topic.
+			/// </summary>
+			public void Joined()
+			{
+				IsParted = false;
+				x43.Clear();
+				if (x0() != null)
+					SetTopic(null);
+				Connection.SendMessage("MODE {0}", Name);
+				Connection.SendMessage("MODE {0} b", Name);
 			}
 
 			internal string pp { get { return Name; } }

@@ -110,25 +110,21 @@ namespace CALVOLIO
 					foreach (TimedCommand tc in session.TimedCommands)
 						me.SendCommand(9, "{0} {1} {2} {3}", tc.ip, tc.RemainingRuns, tc.Interval, tc.Command);
 					return;
-				case 12:		// timer name repetitions seconds command, timer name off, timer -r name
-				{
-					bool remove = w1 == "-r" || w2 == "off";
-					string timer = w1 == "-r" ? w2 : w1;
-					if (!remove && words.Count < 5)
+				case 12:		// timer name repetitions seconds command (0 repetitions: no end); timer name stops it
+					if (words.Count > 2 && words.Count < 5)
 					{
 						me.SendCommand(12, "*** Not enough parameters !");
 						return;
 					}
 					foreach (TimedCommand tc in session.TimedCommands)
-						if (String.Compare(tc.ip, timer, true) == 0)
+						if (String.Compare(tc.ip, w1, true) == 0)
 						{
 							session.TimedCommands.Remove(tc);
 							break;
 						}
-					if (!remove)
-						session.TimedCommands.Add(new TimedCommand(timer, ToInt(w2), ToInt(Arg(words, 3)), words.Rest[4]));
+					if (words.Count > 2)
+						session.TimedCommands.Add(new TimedCommand(w1, ToInt(w2), ToInt(Arg(words, 3)), words.Rest[4]));
 					return;
-				}
 				case 13:		// set [-uSECONDS] name value
 				{
 					if (words.Count < 2)
@@ -212,7 +208,7 @@ namespace CALVOLIO
 				case 37:		// join #a,#b [keys]
 					session.SendMessage("JOIN " + words.Rest[1]);
 					return;
-				case 38:		// dialog Text|Save|BrowseFolder|OpenFiles|OpenFile title command ($! is the answer)
+				case 38:		// dialog kind title command: kind a RequestKind name, $! the answer
 				{
 					int kind = Array.IndexOf(new string[] { "default", "text", "save", "browsefolder", "openfiles", "openfile", "prompt" }, w1.ToLower());
 					if (kind == -1)
@@ -221,7 +217,7 @@ namespace CALVOLIO
 						return;
 					}
 					bool file = kind >= DialogQueue.DialogRequest.RequestKind.Save && kind <= DialogQueue.DialogRequest.RequestKind.OpenFile;
-					DialogQueue.Enqueue(me, kind, w2, file ? null : "", "Cancel", null, "OK", words, file ? Tail(words, 3) : null, 0, null, 0, Tail(words, 3), 0);
+					DialogQueue.Enqueue(me, kind, w2, kind == DialogQueue.DialogRequest.RequestKind.Text || kind == DialogQueue.DialogRequest.RequestKind.Prompt ? "" : null, "Cancel", null, "OK", words, file ? Tail(words, 3) : null, 0, null, 0, Tail(words, 3), 0);
 					return;
 				}
 				case 39:		// partall
@@ -292,7 +288,9 @@ namespace CALVOLIO
 						query.Close14();
 					session.Queries.Clear();
 					return;
-				case 54:		// msg target text
+				case 54:		// msg target text; to a nick it opens the query as /query does
+					if (session.qg.IndexOf(w1[0]) == -1)
+						goto case 88;
 					session.SendMessage("PRIVMSG " + w1 + " :" + words.Rest[2]);
 					me.SendCommand(8, "-> *{0}* {1}", w1, words.Rest[2]);
 					return;
@@ -641,7 +639,7 @@ namespace CALVOLIO
 					SoundPlayer.PlayBeep(Math.Max(1, ToInt(w1)), 50);
 					return;
 				case 151:		// sound [times]: the default sound
-					SoundPlayer.PlayFile(null, Math.Max(1, ToInt(w1)), 100);
+					PlayNotification(Math.Max(1, ToInt(w1)));
 					return;
 				case 152:		// play file [times] [delay]
 					SoundPlayer.PlayFile(w1, Math.Max(1, ToInt(w2)), ToInt(Arg(words, 3)));
@@ -1005,7 +1003,8 @@ namespace CALVOLIO
 		}
 
 		/// <summary>
-		/// Expands an action before its lines run: "|" starts a new line, "$N" is word N of words,
+		/// Expands an action before its lines run: "|" after a space starts a new line (a "|" inside
+		/// a word, as in the nick "al|away", is kept), "$N" is word N of words,
 		/// "$N-" the text from word N on, "$!" the answer given to a dialog. "$?"prompt"" asks
 		/// through the DialogQueue, and "$$?"prompt"" asks and drops an empty answer: the action is
 		/// stored, expanded up to the question, and null is returned; the answer comes back as
@@ -1024,7 +1023,7 @@ namespace CALVOLIO
 				// A question, $?"prompt" or $$?"prompt", runs from i to close.
 				int open = i + (next == '$' ? 3 : 2);
 				int close = c == '$' && (next == '?' || (next == '$' && open - 1 < length && text[open - 1] == '?')) && open < length && text[open] == '"' ? text.IndexOf('"', open + 1) : -1;
-				if (c == '|')
+				if (c == '|' && (i == 0 || text[i - 1] == ' '))
 				{
 					// "/a | /b" gives the lines "/a" and "/b".
 					while (result.Length > 0 && result[result.Length - 1] == ' ')

@@ -58,10 +58,12 @@ namespace CALVOLIO
                 RefreshLayout();
             }
 
-            /// <summary>Stored only: nothing reads PanelLinked.</summary>
+            /// <summary>While on, the main window owns the panels' floating windows.</summary>
             public void SetPanelLinked(bool value)
             {
                 connecting = value;
+                foreach (DockableTabControl dock in DockableTabControl.instances)
+                    dock.ownerForm = value ? owner.FindForm() : null;
             }
 
             public void SetPanelSorted(bool value)

@@ -161,11 +161,11 @@ namespace CALVOLIO
 				}
 				else if (this.Owner.Config.ActionChatRequest == 0)
 				{
-					DialogQueue.Enqueue(new ClientContext(this), nick + " (" + ip.ToString() + ") wants to chat ?", null,
-						"Ignore", "Refuse", "Accept",
-						null,
-						"/ctcpreply " + nick + " DCC REJECT CHAT chat",
-						"/dcc accept " + nick + ' ' + text);
+					// The offer reaches the commands as words ($1 nick, $2- offer), never as
+					// template text, so a "|" or "$" in it stays plain text.
+					DialogQueue.Enqueue(new ClientContext(this), DialogQueue.DialogRequest.RequestKind.Default, nick + " (" + ip.ToString() + ") wants to chat ?", null,
+						"Ignore", "Refuse", "Accept", new CommandLine("- " + nick + ' ' + text, true, 0),
+						null, 0, "/ctcpreply $1 DCC REJECT CHAT chat", 0, "/dcc accept $1 $2-", 0);
 				}
 				else if (this.Owner.Config.ActionChatRequest == 2)
 				{
@@ -237,11 +237,9 @@ namespace CALVOLIO
 				}
 				else if (this.Owner.Config.ActionReceiveRequest == 0)
 				{
-					DialogQueue.Enqueue(new ClientContext(this), nick + " (" + ip.ToString() + ") wants to send you:\n\n" + words.Words[1] + " (" + size.ToString("n0", NumberFormatInfo.InvariantInfo) + " bytes)", null,
-						"Ignore", "Refuse", "Accept",
-						null,
-						"/ctcpreply " + nick + " DCC REJECT SEND " + words.Words[1],
-						"/dcc accept " + nick + ' ' + text);
+					DialogQueue.Enqueue(new ClientContext(this), DialogQueue.DialogRequest.RequestKind.Default, nick + " (" + ip.ToString() + ") wants to send you:\n\n" + words.Words[1] + " (" + size.ToString("n0", NumberFormatInfo.InvariantInfo) + " bytes)", null,
+						"Ignore", "Refuse", "Accept", new CommandLine("- " + nick + ' ' + text, true, 0),
+						null, 0, "/ctcpreply $1 DCC REJECT SEND $3", 0, "/dcc accept $1 $2-", 0);
 				}
 				else if (this.Owner.Config.ActionReceiveRequest == 2)
 				{

@@ -82,15 +82,11 @@ namespace CALVOLIO
 
 					this.Session.Disconnect();
 					this.Session = null;
-					this.Closed(null);
+					this.Closed();
 
-					if (A_2 && IrcControl.ConfigStore.AlarmKind.HasSideFlag(this.Owner.Config.AlarmDisconnected))
+					if (A_2)
 					{
-						this.View.tree.SetIsPinned(true);
-					}
-					if (A_2 && IrcControl.ConfigStore.AlarmKind.HasStyle(this.Owner.Config.AlarmDisconnected))
-					{
-						this.Owner.PlaySoundForEvent(IrcControl.ConfigStore.AlarmKind.GetStyle(this.Owner.Config.AlarmDisconnected));
+						this.Alarm(this.Owner.Config.AlarmDisconnected, this.View.tree);
 					}
 
 					// A failure before registration, or a lost connection with AutoReconnect, arms
@@ -105,7 +101,7 @@ namespace CALVOLIO
 			}
 
 			// Cleanup once the socket is gone.
-			private void Closed(string A_0)
+			private void Closed()
 			{
 				this.registered = false;
 				this.IsAway = false;
@@ -118,6 +114,32 @@ namespace CALVOLIO
 
 				this.StopIdent();
 				this.UpdateTitle();
+			}
+
+			// An event's alarm: the side flag marks the window's tab, the style plays its sound.
+			private void Alarm(int A_0, TabPageHost A_1)
+			{
+				if (IrcControl.ConfigStore.AlarmKind.HasSideFlag(A_0) && A_1 != null)
+				{
+					A_1.SetIsPinned(true);
+				}
+				if (IrcControl.ConfigStore.AlarmKind.HasStyle(A_0))
+				{
+					this.Owner.PlaySoundForEvent(IrcControl.ConfigStore.AlarmKind.GetStyle(A_0));
+				}
+			}
+
+			// Runs the lines of a group (OnConnect, AutoJoin, OnJoin) as if typed in the window.
+			private void RunGroup(string A_0, IrcControl.ClientContext A_1)
+			{
+				IrcControl.ConfigStore.ConfigValue A_2 = this.Owner.Config.FindGroup(A_0);
+				if (A_2 != null)
+				{
+					foreach (string A_3 in A_2.Items)
+					{
+						this.Owner.SendMessage(null, A_1, A_3);
+					}
+				}
 			}
 
 			private void StopIdent()
@@ -263,18 +285,8 @@ namespace CALVOLIO
 							this.SendMessage("JOIN {0} {1}", A_3[1], A_3[2]);
 						}
 
-						IrcControl.ClientContext A_4 = new IrcControl.ClientContext(this);
-						foreach (string A_5 in new string[] { "OnConnect", "AutoJoin" })
-						{
-							IrcControl.ConfigStore.ConfigValue A_6 = this.Owner.Config.FindGroup(A_5);
-							if (A_6 != null)
-							{
-								foreach (string A_7 in A_6.Items)
-								{
-									this.Owner.SendMessage(null, A_4, A_7);
-								}
-							}
-						}
+						this.RunGroup("OnConnect", new IrcControl.ClientContext(this));
+						this.RunGroup("AutoJoin", new IrcControl.ClientContext(this));
 						return;
 
 					case 5:
@@ -411,7 +423,9 @@ namespace CALVOLIO
 						}
 						break;
 
+					case 329:
 					case 368:
+						// The rest of the MODE and ban-list replies asked for on join.
 						if (this.x8(p[1]) != null)
 						{
 							return;
@@ -494,14 +508,7 @@ namespace CALVOLIO
 						{
 							A_2.Entries.Add(new IrcControl.ChannelInfo.NickEntry(A_2, this.Session.RemoteHost, A_1));
 							this.PrintLine(this.Owner.Config.RedirectToActiveNotify, 12, "*** {0} is online", A_1);
-							if (IrcControl.ConfigStore.AlarmKind.HasSideFlag(this.Owner.Config.AlarmNotifyOnline) && this.Owner.notifyWindow != null)
-							{
-								this.Owner.notifyWindow.Host.HostDock.SetIsPinned(true);
-							}
-							if (IrcControl.ConfigStore.AlarmKind.HasStyle(this.Owner.Config.AlarmNotifyOnline))
-							{
-								this.Owner.PlaySoundForEvent(IrcControl.ConfigStore.AlarmKind.GetStyle(this.Owner.Config.AlarmNotifyOnline));
-							}
+							this.Alarm(this.Owner.Config.AlarmNotifyOnline, this.Owner.notifyWindow != null ? this.Owner.notifyWindow.Host.HostDock : null);
 							this.SendMessage("USERHOST {0}", A_1);
 						}
 					}
@@ -541,8 +548,9 @@ namespace CALVOLIO
 							A_6 = new IrcControl.ChannelWindow(this, A_5);
 							this.Users.Add(A_6);
 						}
-						A_6.IsParted = false;
+						A_6.Joined();
 						this.UpdateNameList();
+						this.RunGroup("OnJoin", new IrcControl.ClientContext(A_6));
 					}
 					else if (A_6 != null)
 					{
@@ -561,7 +569,7 @@ namespace CALVOLIO
 						A_6.RemoveMember(A_1);
 						if (A_4 || !this.Owner.Config.FilterChannelPart)
 						{
-							A_6.WriteLine(4, "*** {0} has left {1}{2}", A_1, p[0], p.Length > 1 ? " (" + A_5 + ")" : null);
+							A_6.WriteLine(4, "*** {0} has left {1}{2}", A_1, p[0], p.Length > 1 && A_5 != "" ? " (" + A_5 + ")" : null);
 						}
 						if (A_4)
 						{
@@ -585,6 +593,7 @@ namespace CALVOLIO
 						{
 							A_6.IsParted = true;
 							this.UpdateNameList();
+							this.Alarm(this.Owner.Config.AlarmKicked, A_6.View.Node);
 							// AutoRejoinOnKick
 							if (this.Owner.Config.AnimateTabs)
 							{
@@ -676,6 +685,7 @@ namespace CALVOLIO
 					if (!this.Owner.MatchTriggerFields(true, A_1, A_2, A_3))
 					{
 						this.PrintLine(this.Owner.Config.AutoReconnect2, 14, "*** {0} ({1}@{2}) invites you to join {3}", A_1, A_2, A_3, A_5);
+						this.Alarm(this.Owner.Config.AlarmInvited, this.View.tree);
 						if (this.Owner.Config.AutoJoinOnInvite)
 						{
 							this.SendMessage("JOIN {0}", A_5);
@@ -732,8 +742,9 @@ namespace CALVOLIO
 					return;
 				}
 
-				int A_8 = A_0 ? 15 : A_7 ? 7 : this.Owner.Config.ContainsAnyTerm(A_6, this.MyNick) ? 18 : 0;
+				int A_8 = A_0 ? 15 : A_7 ? 7 : this.Owner.Config.CompactMode && this.Owner.Config.ContainsAnyTerm(A_6, this.Owner.Config.HighlightOwnNick ? this.MyNick : null) ? 18 : 0;
 				string A_9 = A_0 ? "-{0}- {1}" : A_7 ? "* {0} {1}" : "<{0}> {1}";
+				int A_11 = A_8 == 18 ? this.Owner.Config.AlarmHighlight : A_0 ? this.Owner.Config.AlarmNotice : 0;
 
 				if (this.Owner.Config.AutoCollapse)
 				{
@@ -743,6 +754,7 @@ namespace CALVOLIO
 				if (A_5 != null)
 				{
 					A_5.WriteLine(A_8, A_9, A_1, A_6);
+					this.Alarm(A_11, A_5.View.Node);
 					return;
 				}
 
@@ -758,6 +770,7 @@ namespace CALVOLIO
 					{
 						this.PrintLine(this.Owner.Config.RedirectToActiveNotice, A_8, A_9, A_1, A_6);
 					}
+					this.Alarm(A_11, A_10 != null ? A_10.view.Page : this.View.tree);
 					return;
 				}
 
@@ -765,6 +778,7 @@ namespace CALVOLIO
 				{
 					A_10 = new IrcControl.QueryWindow(this, A_1, A_2, A_3);
 					this.Queries.Add(A_10);
+					this.Alarm(this.Owner.Config.AlarmNewQuery, A_10.view.Page);
 
 					// WhoisOnQuery
 					if (this.Owner.Config.Hidden)
@@ -774,6 +788,7 @@ namespace CALVOLIO
 				}
 
 				A_10.WriteLine(A_8, A_9, A_1, A_6);
+				this.Alarm(A_11, A_10.view.Page);
 			}
 
 			// ------------------------------------------------------------- //

@@ -285,7 +285,7 @@ namespace CALVOLIO
 						this.Session.Disconnect();
 					}
 					this.Session = null;
-					this.Closed(null);
+					this.Closed();
 				}
 
 				this.ServerOption = A_0;
@@ -332,7 +332,7 @@ namespace CALVOLIO
 				this.Session.Disconnect("QUIT :{0}", A_0 != null ? A_0 : this.Owner.Config.GetQuitMessage());
 				this.Session = null;
 				this.WriteLine(12, "*** Disconnected");
-				this.Closed(null);
+				this.Closed();
 			}
 
 			public void CheckNotifyList()

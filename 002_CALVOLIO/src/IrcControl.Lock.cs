@@ -8,10 +8,16 @@ namespace CALVOLIO
 		/// <summary>
 		/// Locks the program at once (the Lock button, the Options Restrict page, /lock): the window
 		/// is hidden, menus and queued dialogs are blocked, and the lock password is asked until
-		/// it is given. Then the window comes back.
+		/// it is given. Then the window comes back. With no password set it opens the Restrict
+		/// page instead, as the toolbar's Lock button does.
 		/// </summary>
 		public void Lock()
 		{
+			if (Config.Sequence == 0)
+			{
+				SendCommand("/config Restrict");
+				return;
+			}
 			Form form = this.FindForm();
 			trayMenuState = this;
 			if (form != null)

@@ -53,7 +53,8 @@ namespace CALVOLIO
 
 		internal System.Windows.Forms.StatusBar StatusBar;
 		internal System.Windows.Forms.ToolBar ToolBar;
-		// Toolbar, tab and tree images share one list.
+		// Toolbar, tab and tree images share one list. 21 and 22 are every tab's active and
+		// alert images.
 		internal System.Windows.Forms.ImageList ToolImages;
 		internal StatusBarController StatusBarHelperInstance;
 		internal StatusButton ToolBarHelperInstance;
@@ -95,7 +96,6 @@ namespace CALVOLIO
 		internal const int DefaultBufferedLines = 500;
 		internal const int DefaultRetryTimeout = 30;
 		internal const int DefaultColumnCount = 80;
-		internal const int DefaultNickListWidth = 120;
 		internal const int AutoAwayDefaultSeconds = 600;
 		internal const int DefaultIdleTimeout = 300;
 		internal const string DefaultFontSpec = "\"Microsoft Sans Serif\" 8.25 R 0";
@@ -302,8 +302,9 @@ namespace CALVOLIO
 		{
 			/// <summary>
 			/// Pushes the loaded settings into the window: dock sides and sizes, the three tab
-			/// styles, the panels whose Show flag is on, and ShowInTaskbar. The setters skip
-			/// unchanged values, so these are set here whatever they were.
+			/// styles, the panels whose Show flag is on, ShowInTaskbar, and the logs of the windows
+			/// opened before the file was read. The setters skip unchanged values, so these are set
+			/// here whatever they were.
 			/// </summary>
 			public void ApplySettings()
 			{
@@ -327,6 +328,7 @@ namespace CALVOLIO
 				if(GetFocusable() && owner.urlWindow == null) owner.urlWindow = new ChannelEntry(owner);
 				Form form = owner.FindForm();
 				if(form != null) form.ShowInTaskbar = GetGradient();
+				SetAutoLog(autoLog);
 			}
 		}
 

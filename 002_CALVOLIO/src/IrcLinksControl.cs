@@ -29,7 +29,7 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont(this.Tree, "LinkList");
 			ctx.Irc.Config.ApplyColor(this.Tree, "LinkListFill");
 			ctx.Irc.Config.ApplyColor(this.Tree, "LinkListText");
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 4, -1, -1, "Links", "Links", this);
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 4, 21, 22, "Links", "Links", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.Deactivated += new EventHandler(this.SelectTreeNode);

@@ -35,7 +35,7 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont(this.ChannelTree, "Tree");
 			ctx.Irc.Config.ApplyColor(this.ChannelTree, "TreeFill");
 			ctx.Irc.Config.ApplyColor(this.ChannelTree, "TreeText");
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), 12, -1, -1, "Tree", "Tree", this);
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), 12, 21, 22, "Tree", "Tree", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.ImageIndexChanged += new EventHandler(this.UpdateTabImage);

@@ -31,7 +31,7 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont(this.UrlListView, "URL");
 			ctx.Irc.Config.ApplyColor(this.UrlListView, "URLFill");
 			ctx.Irc.Config.ApplyColor(this.UrlListView, "URLText");
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), 17, -1, -1, "URL", "URL", this);
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), 17, 21, 22, "URL", "URL", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.ImageIndexChanged += new EventHandler(this.UpdateTabImage);

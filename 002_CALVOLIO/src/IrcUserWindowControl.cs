@@ -34,7 +34,7 @@ namespace CALVOLIO
 			string title = ctx.IsOptions ? "Raw" : ctx.List.Target;
 			ctx.Irc.Config.ApplyFont(this.DataView, name);
 			ctx.Irc.Config.ApplyColor(this.DataView, name + "Fill");
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), ctx.IsOptions ? RawImageIndex : 6, -1, -1, title, title, this);
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(ClientContext.GetNodeKey), ctx.IsOptions ? RawImageIndex : 6, 21, 22, title, title, this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.ImageIndexChanged += new EventHandler(this.UpdateTabImage);

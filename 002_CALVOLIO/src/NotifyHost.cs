@@ -25,7 +25,7 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont(this.NotifyTree, "Notify");
 			ctx.Irc.Config.ApplyColor(this.NotifyTree, "NotifyFill");
 			ctx.Irc.Config.ApplyColor(this.NotifyTree, "NotifyText");
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 8, -1, -1, "Notify", "Notify", this);
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 8, 21, 22, "Notify", "Notify", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.Deactivated += new EventHandler(this.SelectTreeNode);

@@ -592,7 +592,7 @@ namespace CALVOLIO
 					owner.Client.Config.SetRealName( realNameBox.Text );
 				}
 
-				if( owner.Client.Config.GetQuitMessage() != quitMessageBox.Text )
+				if( ( owner.Client.Config.GetQuitMessage() ?? "" ) != quitMessageBox.Text )
 				{
 					owner.Client.Config.SetQuitMessage( quitMessageBox.Text );
 				}
@@ -946,7 +946,7 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.FontName != fontNameBox.Text )
 				{
-					owner.Client.Config.FontName = fontNameBox.Text;
+					owner.Client.Config.FontName = ( fontNameBox.Text != "" ) ? fontNameBox.Text : null;
 				}
 
 				if( owner.Client.Config.ProxyPort != (int)proxyPortUpDown.Value )
@@ -956,12 +956,12 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.BackgroundImage != backgroundImageBox.Text )
 				{
-					owner.Client.Config.BackgroundImage = backgroundImageBox.Text;
+					owner.Client.Config.BackgroundImage = ( backgroundImageBox.Text != "" ) ? backgroundImageBox.Text : null;
 				}
 
 				if( owner.Client.Config.ProxyPassword != proxyPasswordBox.Text )
 				{
-					owner.Client.Config.ProxyPassword = proxyPasswordBox.Text;
+					owner.Client.Config.ProxyPassword = ( proxyPasswordBox.Text != "" ) ? proxyPasswordBox.Text : null;
 				}
 
 				if( owner.Client.Config.AutoAway != autoAwayCheck.Checked )
@@ -1178,7 +1178,7 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetLogFolder() != logFolderButton.Text )
 				{
-					owner.Client.Config.SetLogFolder( logFolderButton.Text );
+					owner.Client.Config.SetLogFolder( ( logFolderButton.Text != "" ) ? logFolderButton.Text : null );
 				}
 
 				if( owner.Client.Config.AutoCollapse != autoCollapseCheck.Checked )
@@ -1784,12 +1784,12 @@ namespace CALVOLIO
 
 				if( owner.Client.Config.GetInFolder() != inFolderButton.Text )
 				{
-					owner.Client.Config.SetInFolder( inFolderButton.Text );
+					owner.Client.Config.SetInFolder( ( inFolderButton.Text != "" ) ? inFolderButton.Text : null );
 				}
 
 				if( owner.Client.Config.GetOutFolder() != outFolderButton.Text )
 				{
-					owner.Client.Config.SetOutFolder( outFolderButton.Text );
+					owner.Client.Config.SetOutFolder( ( outFolderButton.Text != "" ) ? outFolderButton.Text : null );
 				}
 
 				if( owner.Client.Config.AllowReconnect != allowReconnectCheck.Checked )

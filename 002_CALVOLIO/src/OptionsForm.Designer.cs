@@ -774,9 +774,10 @@ namespace CALVOLIO
 			okButton = AddFormButton("OK", 4, 72);
 			cancelButton = AddFormButton("Cancel", 80, 72);
 			saveButton = AddFormButton("Save", 156, 72);
-			reloadButton = AddFormButton("Reload", 232, 72);
-			loadSchemeButton = AddFormButton("Load Scheme", 308, 96);
-			saveSchemeButton = AddFormButton("Save Scheme", 408, 96);
+			// reloadButton resets the scheme, as /resetscheme does (ApplyLoadedOptions).
+			reloadButton = AddFormButton("Reset Scheme", 232, 96);
+			loadSchemeButton = AddFormButton("Load Scheme", 332, 96);
+			saveSchemeButton = AddFormButton("Save Scheme", 432, 96);
 			// 
 			// OptionsForm
 			// 

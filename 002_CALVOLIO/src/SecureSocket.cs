@@ -12,7 +12,7 @@ namespace CALVOLIO
 	/// </summary>
 	public class SecureSocket
 	{
-		public enum SecureProtocol { None, Tls }
+		public enum SecureProtocol { Tls }
 
 		public Socket Socket;
 		public string TargetHost;	// Server name for the negotiation.

@@ -20,7 +20,10 @@ namespace CALVOLIO
 			this.Browser = new BrowserPane();
 			this.Browser.Dock = DockStyle.Fill;
 			this.Controls.Add(this.Browser);
-			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 10, -1, -1, "Browser", "Browser", this);
+			this.Browser.SetShowFavorites(ctx.Irc.Config.GetNotifyOnStart());
+			this.Browser.SetSortFavoritesByName(ctx.Irc.Config.GetNotifyOnError());
+			this.Browser.SetShowStatusBar(ctx.Irc.Config.GetNotifyOnMessage());
+			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 10, 21, 22, "Browser", "Browser", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);
 			this.HostDock.Deactivated += new EventHandler(this.SelectTreeNode);

@@ -33,7 +33,7 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont( transferList, "Transfers" );
 			ctx.Irc.Config.ApplyColor( transferList, "TransfersFill" );
 			ctx.Irc.Config.ApplyColor( transferList, "TransfersText" );
-			tree = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 7, -1, -1, "Transfers", "Transfers", this );
+			tree = new TabPageHost( new TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 7, 21, 22, "Transfers", "Transfers", this );
 			tree.Tag = ctx;
 			tree.CloseRequested += new EventHandler( OnClose );
 			tree.ImageIndexChanged += new EventHandler( UpdateTreeNodeImage );

@@ -94,8 +94,8 @@ namespace CALVOLIO
 
 				A_11 = false;
 
-				// The address is captured only once, and only when the name matches our own host
-				// name, ignoring case.
+				// The address is captured only once, and only when the name matches our own nick,
+				// ignoring case.
 				if ((this.ResolvedAddress == null) && (String.Compare(A_8, this.MyNick, true) == 0))
 				{
 					A_11 = true;

@@ -56,8 +56,8 @@ namespace CALVOLIO
 			}
 
 			/// <summary>
-			/// Server host when the chat came from a server session, otherwise the target set by
-			/// the constructor.
+			/// The own nick: the session's current one when the chat came from a server session,
+			/// otherwise the one the constructor set in Target.
 			/// </summary>
 			public string GetDisplayName()
 			{

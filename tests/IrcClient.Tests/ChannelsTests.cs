@@ -142,6 +142,76 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
+		public void ChannelCommandsReachTheServer()
+		{
+			IrcControl irc = Harness.Start();
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				Type(window, "/cycle", '\r');
+				Assert.True(Harness.Pump(() => window.View.OutputView.Text.Contains(me + " has left " + channel)));
+				Assert.True(Harness.Pump(() => !window.IsParted));
+				other.Send("MODE " + channel + " +o " + me);
+				Assert.True(Harness.Pump(() => window.FindMember(me) != null && window.FindMember(me).prefixFlags != 0));
+
+				foreach (string[] command in new string[][] {
+					new string[] { "/topic set by me", "TOPIC " + channel + " :set by me" },
+					new string[] { "/mode " + channel + " +m", "MODE " + channel + " +m" },
+					new string[] { "/voice " + other.Nick, "MODE " + channel + " +v " + other.Nick },
+					new string[] { "/ban " + other.Nick, "MODE " + channel + " +b " },
+					new string[] { "/kick " + other.Nick + " bye", "KICK " + channel + " " + other.Nick + " :bye" } })
+				{
+					Type(window, command[0], '\r');
+					Assert.True(other.Wait(command[1]));
+				}
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void DoubleClickedNickRunsTheNickListActionAndHoverShowsItsBalloon()
+		{
+			IrcControl irc = Harness.Start();
+			irc.Config.SetGroup("DoubleClick", new string[] { "NickList /query $1" });
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				ListBox list = window.View.UserList;
+				list.SetSelected(0, true);
+				typeof(ChannelView).GetMethod("OnDblClickNicknames", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { list, EventArgs.Empty });
+				Assert.Equal(other.Nick, ((IrcControl.QueryWindow)window.Connection.Queries[0]).nick);
+
+				// The mouse rests on the first nick: the balloon names it at once.
+				Cursor.Position = list.PointToScreen(new System.Drawing.Point(5, list.GetItemRectangle(0).Top + 2));
+				typeof(ChannelView).GetMethod("OnLstUserIdle", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { list, EventArgs.Empty });
+				window.View.OnLstUserIdled(list, null);
+				Assert.StartsWith(other.Nick + "!", (string)Field(window.View, "nickHelp"));
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void FilesDroppedOnSelectedNicksAreOfferedByDcc()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			string file = Path.Combine(folder, "dropped.txt");
+			File.WriteAllText(file, "dropped");
+			string channel = Harness.Unique("#chan"), me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("op")))
+			{
+				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				window.View.UserList.SetSelected(0, true);
+				DragEventArgs drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new string[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
+				typeof(ChannelView).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance, null, new Type[] { typeof(object), typeof(DragEventArgs) }, null).Invoke(window.View, new object[] { window.View, drop });
+				Assert.True(other.Wait("\x01" + "DCC SEND dropped.txt "));
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
 		public void BanListFollowsModeAndTheDialogRemovesBans()
 		{
 			IrcControl irc = Harness.Start();
@@ -191,7 +261,7 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
-		public void PartLeavesTheWindowOpenAndAutoLogWritesTheChannelLog()
+		public void PartLeavesTheWindowOpenARejoinRenewsItsModesAndAutoLogWritesTheLog()
 		{
 			string folder = Harness.NewFolder();
 			IrcControl irc = Harness.Start(folder);
@@ -200,13 +270,21 @@ namespace IrcClient.Tests
 			using (RawClient other = new RawClient(Harness.Unique("op")))
 			{
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
+				other.Send("MODE " + channel + " +lb 5 bad!*@*");
 				other.Send("PRIVMSG " + channel + " :logged line");
-				Assert.True(Harness.Pump(() => window.View.OutputView.Text.Contains("logged line")));
+				Assert.True(Harness.Pump(() => window.View.OutputView.Text.Contains("logged line") && window.x4('l') && window.x43.Count == 1));
 
 				Type(window, "/part", '\r');
 				Assert.True(other.Wait(" PART " + channel));
 				Assert.True(Harness.Pump(() => window.IsParted));
 				Assert.Same(window, ((IrcControl.IrcConnection)irc.Sessions[0]).x8(channel));
+
+				// The limit and the ban go while the window is parted; the rejoin shows neither.
+				other.Send("MODE " + channel + " -lb bad!*@*");
+				Assert.True(other.Wait("MODE " + channel + " -"));
+				Type(window, "/join " + channel, '\r');
+				Assert.True(Harness.Pump(() => !window.IsParted && !window.x4('l')));
+				Assert.Empty(window.x43);
 			}
 			Harness.Stop(irc);
 			string[] logs = Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories);

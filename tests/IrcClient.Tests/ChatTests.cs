@@ -60,8 +60,31 @@ namespace IrcClient.Tests
 			return "PRIVMSG " + nick + " :\x01" + text + "\x01";
 		}
 
+		/// <summary>Waits for the prompt that asks text, closing those before it, and presses Accept.</summary>
+		static void PressAccept(string text)
+		{
+			TextPromptForm form = null;
+			Assert.True(Harness.Pump(() =>
+			{
+				form = Application.OpenForms.OfType<TextPromptForm>().FirstOrDefault(f => f.Visible);
+				if (form != null && !form.Controls.OfType<Label>().Any(l => l.Text.Contains(text)))
+				{
+					form.Close();
+					form = null;
+				}
+				return form != null;
+			}));
+			form.Buttons[2].PerformClick();
+		}
+
+		static void Write(TcpClient peer, string line)
+		{
+			byte[] data = Encoding.ASCII.GetBytes(line + "\n");
+			peer.GetStream().Write(data, 0, data.Length);
+		}
+
 		[Fact]
-		public void PrivateMessageOpensAQueryWhereTypedTextGoesOutAndCloseClosesIt()
+		public void PrivateMessageOpensAQueryWhereTypedTextGoesOutLogsAndCloseClosesIt()
 		{
 			IrcControl irc = Harness.Start();
 			string me = Harness.Unique("me");
@@ -73,12 +96,22 @@ namespace IrcClient.Tests
 				Assert.True(Harness.Pump(() => session.Queries.Count == 1 && (query = (IrcControl.QueryWindow)session.Queries[0]).view.output.Text.Contains("<" + other.Nick + "> hello in private")));
 				Assert.Equal(other.Nick, query.nick);
 
+				// "/log" turns this window's log on: the next line goes to "nick.log".
+				Type(query.view, "/log on", '\r');
 				Type(query.view, "hello back", '\r');
 				Assert.True(other.Wait("PRIVMSG " + other.Nick + " :hello back"));
 				Assert.Contains("<" + me + "> hello back", query.view.output.Text);
+				Type(query.view, "/log", '\r');
+				Assert.Null(query.logWriter);
+				Assert.Contains("hello back", File.ReadAllText(Path.Combine(irc.Config.GetLogFolder() ?? irc.Config.GetBaseFolder(), other.Nick + ".log")));
 
 				Type(query.view, "/close", '\r');
 				Assert.True(Harness.Pump(() => session.Queries.Count == 0));
+
+				// "/msg nick text" opens the query again and sends through it.
+				irc.SendCommand(new IrcControl.ClientContext(session), "/msg " + other.Nick + " once more");
+				Assert.True(other.Wait("PRIVMSG " + other.Nick + " :once more"));
+				Assert.Single(session.Queries);
 			}
 			Harness.Stop(irc);
 		}
@@ -118,6 +151,90 @@ namespace IrcClient.Tests
 				Assert.Contains("hi back", log);
 				listener.Stop();
 			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void AskedChatOfferOpensTheChatWhenAccepted()
+		{
+			IrcControl irc = Harness.Start();
+			irc.Config.ApplyConfigSetting("ActionChatRequest", "Ask");
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("ak")))
+			{
+				Harness.Connect(irc, me);
+				TcpListener listener = Listen();
+				other.Send(Ctcp(me, "DCC CHAT chat 2130706433 " + PortOf(listener)));
+				PressAccept(other.Nick + " (127.0.0.1) wants to chat ?");
+				using (TcpClient peer = Accept(listener))
+				{
+					IrcControl.ButtonItem chat = (IrcControl.ButtonItem)irc.DccChats[0];
+					Assert.True(Harness.Pump(() => chat.IsConnected()));
+					Assert.Equal(other.Nick, chat.Nick);
+				}
+				listener.Stop();
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void AcceptingAnAskedFileOfferRunsNoCommandFromTheOfferedName()
+		{
+			IrcControl irc = Harness.Start();
+			irc.Config.ApplyConfigSetting("ActionReceiveRequest", "Ask");
+			string me = Harness.Unique("me");
+			using (RawClient other = new RawClient(Harness.Unique("ak")))
+			{
+				Harness.Connect(irc, me);
+				other.Send(Ctcp(me, "DCC SEND \"a | /set injected 1\" 2130706433 1 10"));
+				PressAccept("wants to send you");
+				Assert.DoesNotContain(irc.pendingRequests.Cast<IrcControl.PendingRequest>(), v => v.File == "injected");
+			}
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void DccServerTakesAnAskedChatAndAFileOnItsPort()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			irc.Config.ApplyConfigSetting("ActionChatRequest", "Ask");
+			irc.Config.ApplyConfigSetting("ActionReceiveRequest", "Accept");
+			irc.Config.SetNickname("server" + Harness.Unique("n"));
+			TcpListener free = Listen();
+			int port = PortOf(free);
+			free.Stop();
+			irc.Config.ApplyConfigSetting("DCCServerPort", port.ToString());
+			irc.SendCommand("/dccserver on");
+
+			// "100 nick" asks for a chat; Accept answers "101 own-nick" and opens it.
+			using (TcpClient peer = new TcpClient(Harness.Host, port))
+			{
+				peer.ReceiveTimeout = 10000;
+				Write(peer, "100 peer");
+				PressAccept("peer (127.0.0.1) wants to chat ?");
+				Assert.Equal("101 " + irc.Config.GetNickname(), new StreamReader(peer.GetStream()).ReadLine());
+				IrcControl.ButtonItem chat = (IrcControl.ButtonItem)irc.DccChats[0];
+				Write(peer, "hello server");
+				Assert.True(Harness.Pump(() => chat.Window.output.Text.Contains("<peer> hello server")));
+			}
+
+			// "120 nick size file" offers a file; it is received from 0 ("121 own-nick 0").
+			byte[] data = RandomBytes(30000);
+			IrcControl.DccTransfer transfer;
+			using (TcpClient peer = new TcpClient(Harness.Host, port))
+			{
+				peer.ReceiveTimeout = 10000;
+				Write(peer, "120 peer 30000 served.bin");
+				Assert.True(Harness.Pump(() => irc.DccTransfers.Count == 1));
+				Assert.Equal("121 " + irc.Config.GetNickname() + " 0", new StreamReader(peer.GetStream()).ReadLine());
+				peer.GetStream().Write(data, 0, data.Length);
+				transfer = (IrcControl.DccTransfer)irc.DccTransfers[0];
+				Assert.True(Harness.Pump(() => transfer.AckedBytes == 30000));
+			}
+			Assert.True(Harness.Pump(() => transfer.Phase == 3));
+			Assert.Equal(0, transfer.ErrorCode);
+			Assert.Equal(data, File.ReadAllBytes(transfer.FullPath));
 			Harness.Stop(irc);
 		}
 
@@ -183,7 +300,7 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
-		public void DccSendToItselfDeliversEqualBytesAndTheTransfersPanelShowsBothEnds()
+		public void DccSendToItselfDeliversEqualBytesAndTheTransfersPanelShowsSortsAndDeletesBothEnds()
 		{
 			string folder = Harness.NewFolder();
 			IrcControl irc = Harness.Start(folder);
@@ -212,6 +329,17 @@ namespace IrcClient.Tests
 			Assert.Equal(new string[] { "IN", "OUT" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text).OrderBy(t => t));
 			foreach (ListViewItem item in list.Items)
 				Assert.Equal("100%", item.SubItems[5].Text);
+
+			// A click on the I/O column sorts the rows by it; Delete removes the selected row.
+			TransferListControl panel = irc.transferWindow.ListPanel;
+			typeof(TransferListControl).GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { list, new ColumnClickEventArgs(0) });
+			Assert.Equal(new string[] { "IN", "OUT" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text));
+			// Selection needs the list's window, which a shown panel has.
+			Assert.NotEqual(IntPtr.Zero, list.Handle);
+			list.Items[1].Selected = true;
+			typeof(TransferListControl).GetMethod("OnListKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { list, new KeyEventArgs(Keys.Delete) });
+			Assert.Single(list.Items);
+			Assert.True(((IrcControl.DccTransfer)Assert.Single(irc.DccTransfers)).IsDownload);
 			Harness.Stop(irc);
 		}
 

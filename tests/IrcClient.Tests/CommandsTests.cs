@@ -53,10 +53,11 @@ namespace IrcClient.Tests
 		public void AliasRunsItsLinesWithTheWords()
 		{
 			IrcControl irc = Harness.Start();
-			irc.SendCommand(Status(irc), "/alias /greet /set who $1 | /echo hi $2-");
+			irc.SendCommand(Status(irc), "/alias /greet /set who $1 | /echo hi|there $2-");
 			irc.SendCommand(Status(irc), "/greet bob and al");
 			Assert.Equal("bob", Variable(irc, "who"));
-			Assert.Contains("hi and al", Output(irc));
+			// Only a "|" after a space splits; one inside a word, as in a nick, stays.
+			Assert.Contains("hi|there and al", Output(irc));
 			Harness.Stop(irc);
 		}
 
@@ -86,14 +87,16 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
-		public void TimerRunsItsCommandAsOftenAsAsked()
+		public void TimerRunsItsCommandAsOftenAsAskedOrUntilStopped()
 		{
 			IrcControl irc = Harness.Start();
 			irc.SendCommand(Status(irc), "/timer t 2 0 /inc fired");
+			irc.SendCommand(Status(irc), "/timer u 0 0 /inc endless");
 			IrcControl.IrcConnection session = (IrcControl.IrcConnection)irc.Sessions[0];
-			Assert.Single(session.TimedCommands.Cast<object>());
-			Assert.True(Harness.Pump(() => session.TimedCommands.Count == 0));
+			Assert.True(Harness.Pump(() => session.TimedCommands.Count == 1));
 			Assert.Equal("2", Variable(irc, "fired"));
+			irc.SendCommand(Status(irc), "/timer u");
+			Assert.Empty(session.TimedCommands);
 			Harness.Stop(irc);
 		}
 
@@ -169,12 +172,13 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
-		public void DisableGroupTurnsCommandsOffAndAShorterListOnAgain()
+		public void DisableGroupOfTheFileTurnsCommandsOffAndAShorterListOnAgain()
 		{
-			IrcControl irc = Harness.Start();
+			string folder = Harness.NewFolder();
+			File.WriteAllText(Path.Combine(folder, IrcControl.NamesText), "[Disable]\n /echo\n");
+			IrcControl irc = Harness.Start(folder);
 			try
 			{
-				irc.Config.SetGroup("Disable", new string[] { "/echo" });
 				irc.SendCommand(Status(irc), "/echo gone");
 				Assert.DoesNotContain("gone", Output(irc));
 				irc.Config.SetGroup("Disable", new string[] { "/beep" });

@@ -32,6 +32,7 @@ namespace IrcClient.Tests
 				irc.SendCommand("/setconf AutoAwayTimeout 4321");
 				irc.SendCommand("/setconf FileSoundThree three.wav");
 				irc.SendCommand("/setconf VerticalPanelDocking Right");
+				irc.SendCommand("/setconf AutoLog On");
 				irc.SendCommand("/saveconf");
 			}
 			finally
@@ -52,6 +53,25 @@ namespace IrcClient.Tests
 				// The loaded dock side is on the window, not only in the store.
 				Assert.Equal(DockStyle.Right, irc.BottomDock.Dock);
 				Assert.Equal(DockStyle.Right, irc.Splitter.Dock);
+				// The status window, opened before the file was read, opens its log.
+				Assert.NotNull(((IrcControl.IrcConnection)irc.Sessions[0]).LogWriter);
+			}
+			finally
+			{
+				Harness.Stop(irc);
+			}
+		}
+
+		[Fact]
+		public void ClosingTheWindowSavesTheSettings()
+		{
+			string folder = Harness.NewFolder();
+			IrcControl irc = Harness.Start(folder);
+			try
+			{
+				irc.SendCommand("/setconf Nick exitnick");
+				irc.FindForm().Close();
+				Assert.Contains(" Nick exitnick", File.ReadAllText(Path.Combine(folder, IrcControl.NamesText)));
 			}
 			finally
 			{
@@ -226,6 +246,11 @@ namespace IrcClient.Tests
 			ConnectDialog dialog = new ConnectDialog(irc);
 			try
 			{
+				// With no password set, /lock opens the Restrict page instead of locking for good.
+				irc.SendCommand("/lock");
+				Assert.NotNull(irc.optionsWindow);
+				irc.optionsWindow.Dispose();
+
 				irc.Config.Sequence = "secret".GetHashCode();
 				dialog.Show();
 				dialog.passwordBox.Text = "wrong";

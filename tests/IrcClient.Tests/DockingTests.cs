@@ -173,6 +173,20 @@ namespace IrcClient.Tests
 		}
 
 		[Fact]
+		public void ALineBehindAnotherTabShowsTheActiveImageUntilTheTabIsSelected()
+		{
+			IrcControl irc = Start();
+			irc.SendCommand("/uwin first one");
+			irc.SendCommand("/uwin second two");
+			TabPageHost first = ((IrcControl.ChannelList)irc.userWindows[0]).Session.HostDock;
+			irc.SendCommand("/uwin first three");
+			Assert.Equal(first.GetFocusedImageIndex(), first.GetEffectiveImageIndex());
+			first.currentGroup.SelectPage(first);
+			Assert.Equal(first.GetImageIndex(), first.GetEffectiveImageIndex());
+			Harness.Stop(irc);
+		}
+
+		[Fact]
 		public void GroupedUserWindowsShareTheFirstOnesWindow()
 		{
 			IrcControl irc = Start();

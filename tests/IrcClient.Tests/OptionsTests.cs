@@ -69,6 +69,8 @@ namespace IrcClient.Tests
 				Assert.Equal(7, config.ConnectionRetry);
 				Assert.Equal("/hi /say hi", (string)config.FindGroup("Alias").Items[0]);
 				Assert.Equal(join.ToArgb(), config.GetColor("MessageJoin").ToArgb());
+				// An empty box leaves an unset setting unset.
+				Assert.Null(config.FontName);
 
 				string saved = File.ReadAllText(Path.Combine(folder, IrcControl.NamesText));
 				Assert.Contains(" Nick optnick", saved);
@@ -109,6 +111,24 @@ namespace IrcClient.Tests
 				Get<Button>(form, "cancelButton").PerformClick();
 				Assert.Null(irc.optionsWindow);
 				Assert.Equal(nick, irc.Config.GetNickname());
+			}
+			finally
+			{
+				Close(irc);
+			}
+		}
+
+		[Fact]
+		public void ResetSchemeReturnsTheSchemeToItsDefaults()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				irc.Config.SetColor(Color.FromArgb(255, 1, 2, 3), "Highlight");
+				OptionsForm form = Open(irc, "/config");
+				Get<Button>(form, "reloadButton").PerformClick();
+				Assert.Null(irc.optionsWindow);
+				Assert.Equal(Color.Blue, irc.Config.ActionColor);
 			}
 			finally
 			{

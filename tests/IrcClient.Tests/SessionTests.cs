@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using CALVOLIO;
 using Xunit;
@@ -10,7 +11,8 @@ namespace IrcClient.Tests
 {
 	/// <summary>
 	/// The server session against ngircd on 127.0.0.1: connect and register, the alternate nick,
-	/// PING, /nick, /quit and /reconnect, a second session, TLS, the retry and /dns.
+	/// PING, /nick, /quit and /reconnect, /newserver and /newstatus, TLS, a proxy, ident, the
+	/// retry and /dns.
 	/// </summary>
 	public class SessionTests
 	{
@@ -24,31 +26,12 @@ namespace IrcClient.Tests
 			return session.View.output.Text;
 		}
 
-		/// <summary>Sets nick and a user name ngircd takes, and connects Sessions[0] until registered.</summary>
-		static IrcControl.IrcConnection Connect(IrcControl irc, string nick, string args)
-		{
-			irc.Config.SetNickname(nick);
-			irc.Config.SetUserName("tester");
-			irc.SendCommand("/server " + args);
-			IrcControl.IrcConnection session = Session(irc, 0);
-			Assert.True(Harness.Pump(() => session.IsRegistered()));
-			return session;
-		}
-
-		/// <summary>Quits every session, so the server's per-address limit is not reached.</summary>
-		static void Stop(IrcControl irc)
-		{
-			foreach (IrcControl.IrcConnection session in irc.Sessions)
-				session.Quit(null);
-			Harness.Stop(irc);
-		}
-
 		[Fact]
 		public void ServerConnectsRegistersAndShowsTheWelcome()
 		{
 			IrcControl irc = Harness.Start();
 			string me = Harness.Unique("me");
-			IrcControl.IrcConnection session = Connect(irc, me, Harness.Host + " " + Harness.Port);
+			IrcControl.IrcConnection session = Harness.Connect(irc, me);
 
 			Assert.Equal(me, session.MyNick);
 			Assert.True(Harness.Pump(() => Status(session).Contains("End of MOTD command") && session.ResolvedAddress != null));
@@ -57,7 +40,7 @@ namespace IrcClient.Tests
 			Assert.Equal("~&@%+", session.x97);
 			Assert.Equal("#&+", session.qg);
 			Assert.Equal(IPAddress.Loopback, session.ResolvedAddress);
-			Stop(irc);
+			Harness.Stop(irc);
 		}
 
 		[Fact]
@@ -66,7 +49,7 @@ namespace IrcClient.Tests
 			IrcControl irc = Harness.Start();
 			string me = Harness.Unique("me"), alt = Harness.Unique("alt");
 			irc.Config.SetAltNickname(alt);
-			Connect(irc, me, Harness.Host + " " + Harness.Port);
+			Harness.Connect(irc, me);
 
 			irc.SendCommand("/newserver " + Harness.Host + " " + Harness.Port);
 			Assert.Equal(2, irc.Sessions.Count);
@@ -74,7 +57,24 @@ namespace IrcClient.Tests
 			Assert.True(Harness.Pump(() => second.IsRegistered()));
 			Assert.Equal(alt, second.MyNick);
 			Assert.Contains("Nickname already in use", Status(second));
-			Stop(irc);
+			Harness.Stop(irc);
+		}
+
+		[Fact]
+		public void NewStatusOpensAnIdleSessionThatConnectsFromItsOwnInput()
+		{
+			IrcControl irc = Harness.Start();
+			irc.SendCommand("/newstatus");
+			Assert.Equal(2, irc.Sessions.Count);
+			IrcControl.IrcConnection second = Session(irc, 1);
+			Assert.Null(second.Session);
+
+			irc.Config.SetNickname(Harness.Unique("me"));
+			irc.Config.SetUserName("tester");
+			second.WriteLine3(true, "/server " + Harness.Host + " " + Harness.Port);
+			Assert.True(Harness.Pump(() => second.IsRegistered()));
+			Assert.Null(Session(irc, 0).Session);
+			Harness.Stop(irc);
 		}
 
 		/// <summary>
@@ -125,10 +125,10 @@ namespace IrcClient.Tests
 			});
 
 			IrcControl irc = Harness.Start();
-			Connect(irc, "pinged", Harness.Host + " " + port);
+			irc.SendCommand("/server " + Harness.Host + " " + port);
 			Assert.True(Harness.Pump(() => pong != null));
 			Assert.Equal("PONG :tok42", pong);
-			Stop(irc);
+			Harness.Stop(irc);
 		}
 
 		[Fact]
@@ -151,11 +151,13 @@ namespace IrcClient.Tests
 			IrcControl irc = Harness.Start();
 			irc.Config.SetRefreshInterval(identPort);
 			irc.Config.SetIdentMode(2);
+			irc.Config.SetUserName("tester");
 			Assert.Null(irc.IdentServer);
-			Connect(irc, "identified", Harness.Host + " " + port);
+			irc.SendCommand("/server " + Harness.Host + " " + port);
+			Assert.True(Harness.Pump(() => Session(irc, 0).IsRegistered()));
 			Assert.Contains(": USERID : WINDOWS : tester", reply);
 			Assert.Null(irc.IdentServer);
-			Stop(irc);
+			Harness.Stop(irc);
 		}
 
 		[Fact]
@@ -163,12 +165,12 @@ namespace IrcClient.Tests
 		{
 			IrcControl irc = Harness.Start();
 			string renamed = Harness.Unique("nn");
-			IrcControl.IrcConnection session = Connect(irc, Harness.Unique("me"), Harness.Host + " " + Harness.Port);
+			IrcControl.IrcConnection session = Harness.Connect(irc, Harness.Unique("me"));
 
 			irc.SendCommand(new IrcControl.ClientContext(session), "/nick " + renamed);
 			Assert.True(Harness.Pump(() => session.MyNick == renamed));
 			Assert.Contains("You are now known as " + renamed, Status(session));
-			Stop(irc);
+			Harness.Stop(irc);
 		}
 
 		[Fact]
@@ -176,42 +178,89 @@ namespace IrcClient.Tests
 		{
 			IrcControl irc = Harness.Start();
 			string me = Harness.Unique("me"), channel = Harness.Unique("#q");
-			IrcControl.IrcConnection session = Connect(irc, me, Harness.Host + " " + Harness.Port);
+			IrcControl.IrcConnection session = Harness.Connect(irc, me);
 
-			// A second session, under the alternate nick, in the same channel sees the quit message.
-			irc.Config.SetAltNickname(Harness.Unique("w"));
-			irc.SendCommand("/newserver " + Harness.Host + " " + Harness.Port);
-			IrcControl.IrcConnection watcher = Session(irc, 1);
-			Assert.True(Harness.Pump(() => watcher.IsRegistered()));
+			// A client in the same channel sees the quit message.
 			irc.SendCommand(new IrcControl.ClientContext(session), "/join " + channel);
-			irc.SendCommand(new IrcControl.ClientContext(watcher), "/join " + channel);
-			Assert.True(Harness.Pump(() => watcher.x8(channel) != null && watcher.x8(channel).GetUserCount() == 2));
-
-			irc.SendCommand(new IrcControl.ClientContext(session), "/quit see you");
-			Assert.False(session.IsConnected());
-			Assert.Equal(0, session.ResendCount);
-			Assert.True(Harness.Pump(() => watcher.x8(channel).GetUserCount() == 1));
-			Assert.Contains(me + " has quit", watcher.x8(channel).View.OutputView.Text);
-			Assert.Contains("see you", watcher.x8(channel).View.OutputView.Text);
+			using (RawClient watcher = new RawClient(Harness.Unique("w")))
+			{
+				watcher.Send("JOIN " + channel);
+				Assert.True(watcher.Wait(" 366 "));
+				irc.SendCommand(new IrcControl.ClientContext(session), "/quit see you");
+				Assert.False(session.IsConnected());
+				Assert.Equal(0, session.ResendCount);
+				Assert.True(watcher.Wait(" QUIT :"));
+				Assert.StartsWith(":" + me + "!", watcher.Find(" QUIT :"));
+				Assert.Contains("see you", watcher.Find(" QUIT :"));
+			}
 
 			irc.SendCommand(new IrcControl.ClientContext(session), "/reconnect");
 			Assert.True(Harness.Pump(() => session.IsRegistered()));
 			Assert.Equal(me, session.MyNick);
-			Stop(irc);
+			Harness.Stop(irc);
 		}
 
 		[Fact]
 		public void SslServerRegistersOverTls()
 		{
 			IrcControl irc = Harness.Start();
-			IrcControl.IrcConnection session = Connect(irc, Harness.Unique("me"), "-ssl " + Harness.Host + " " + Harness.SslPort);
+			irc.Config.SetNickname(Harness.Unique("me"));
+			irc.Config.SetUserName("tester");
+			irc.SendCommand("/server -ssl " + Harness.Host + " " + Harness.SslPort);
+			IrcControl.IrcConnection session = Session(irc, 0);
+			Assert.True(Harness.Pump(() => session.IsRegistered()));
 
 			Assert.True(session.ServerOption);
 			Assert.True(session.Session.UseSsl);
 			// DCC reads the local address from DataSocket, on TLS sessions too.
 			Assert.NotNull(session.Session.DataSocket.LocalEndPoint);
 			Assert.True(Harness.Pump(() => Status(session).Contains("End of MOTD command")));
-			Stop(irc);
+			Harness.Stop(irc);
+		}
+
+		/// <summary>
+		/// An HTTP proxy on 127.0.0.1 for one client: hands its CONNECT line to request, opens that
+		/// target, answers 200 and relays both ways. Returns the port.
+		/// </summary>
+		static int HttpProxy(Action<string> request)
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			new Thread(() =>
+			{
+				using (TcpClient client = listener.AcceptTcpClient())
+				{
+					listener.Stop();
+					StreamReader reader = new StreamReader(client.GetStream());
+					string line = reader.ReadLine();
+					while (!String.IsNullOrEmpty(reader.ReadLine())) { }
+					string[] target = line.Split(' ')[1].Split(':');
+					using (TcpClient server = new TcpClient(target[0], int.Parse(target[1])))
+					{
+						byte[] ok = Encoding.ASCII.GetBytes("HTTP/1.0 200 Connection established\r\n\r\n");
+						client.GetStream().Write(ok, 0, ok.Length);
+						request(line);
+						new Thread(() => { try { server.GetStream().CopyTo(client.GetStream()); } catch { } }) { IsBackground = true }.Start();
+						try { client.GetStream().CopyTo(server.GetStream()); } catch { }
+					}
+				}
+			}) { IsBackground = true }.Start();
+			return ((IPEndPoint)listener.LocalEndpoint).Port;
+		}
+
+		[Fact]
+		public void ProxySettingSendsTheConnectionThroughTheProxy()
+		{
+			string request = null;
+			int proxy = HttpProxy(line => request = line);
+			IrcControl irc = Harness.Start();
+			foreach (string setting in new string[] { "Proxy On", "ProxyType HTTP", "ProxyHost " + Harness.Host, "ProxyPort " + proxy })
+				irc.SendCommand("/setconf " + setting);
+
+			IrcControl.IrcConnection session = Harness.Connect(irc, Harness.Unique("me"));
+			Assert.Equal("CONNECT " + Harness.Host + ":" + Harness.Port + " HTTP/1.0", request);
+			Assert.Contains("*** Connecting to HTTP proxy " + Harness.Host + " (" + proxy + ")", Status(session));
+			Harness.Stop(irc);
 		}
 
 		[Fact]
@@ -230,7 +279,7 @@ namespace IrcClient.Tests
 			Fake(port, (client, reader, writer) => writer.WriteLine(":irc.fake 001 retried :Welcome"));
 			Assert.True(Harness.Pump(() => session.IsRegistered()));
 			Assert.Equal(0, session.ResendCount);
-			Stop(irc);
+			Harness.Stop(irc);
 		}
 
 		[Fact]
@@ -240,7 +289,7 @@ namespace IrcClient.Tests
 			IrcControl.IrcConnection session = Session(irc, 0);
 			irc.SendCommand("/dns localhost");
 			Assert.True(Harness.Pump(() => Status(session).Contains("Resolved localhost to ")));
-			Stop(irc);
+			Harness.Stop(irc);
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Windows.Forms;
 using CALVOLIO;
 using Xunit;
@@ -59,6 +60,45 @@ namespace IrcClient.Tests
 
 			irc = Harness.Start(FolderWith("[Options]\n WindowTrayIcon Off\n"));
 			try { Assert.False(irc.TrayIcon.Visible); }
+			finally { Harness.Stop(irc); }
+		}
+
+		[Fact]
+		public void TrayMenuListsTheWindowsAndATrayClickBringsBackTheMinimizedWindow()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				typeof(ContextMenu).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(irc.trayContextMenu, new object[] { EventArgs.Empty });
+				Assert.Equal("Tree", irc.trayContextMenu.MenuItems[0].Text);
+				Assert.Equal("Exit", irc.trayContextMenu.MenuItems[irc.trayContextMenu.MenuItems.Count - 1].Text);
+
+				Form form = irc.FindForm();
+				form.WindowState = FormWindowState.Minimized;
+				form.Visible = false;
+				typeof(NotifyIcon).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(irc.TrayIcon, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+				Assert.True(form.Visible);
+				Assert.Equal(FormWindowState.Normal, form.WindowState);
+			}
+			finally { Harness.Stop(irc); }
+		}
+
+		[Fact]
+		public void ToolBarAndStatusBarGoOffAndOnAgain()
+		{
+			IrcControl irc = Harness.Start();
+			try
+			{
+				irc.SendCommand("/setconf WindowToolBar Off");
+				irc.SendCommand("/setconf WindowStatusBar Off");
+				Assert.False(irc.ToolBar.Visible);
+				Assert.Empty(irc.ToolBar.Buttons);
+				Assert.False(irc.StatusBar.Visible);
+				irc.SendCommand("/setconf WindowToolBar On");
+				irc.SendCommand("/setconf WindowStatusBar On");
+				Assert.True(irc.ToolBar.Buttons.Count > 0);
+				Assert.Equal(4, irc.StatusBar.Panels.Count);
+			}
 			finally { Harness.Stop(irc); }
 		}
 
