@@ -44,6 +44,10 @@ namespace CALVOLIO
 			// Members in nick-list order; pendingNames collects a 353 reply until its 366.
 			internal ArrayList Members;
 			private ArrayList pendingNames;
+			// After a join the names are followed by a WHO (up to WhoOnJoinLimit members), whose
+			// replies fill the members' ident, host, real name and away state.
+			private bool whoOnNames;
+			internal bool WhoPending;
 
 			// Topic history, newest first; x3[0] is the current topic (null before any).
 			internal ArrayList x3;
@@ -119,6 +123,7 @@ namespace CALVOLIO
 					SetTopic(null);
 				Connection.SendMessage("MODE {0}", Name);
 				Connection.SendMessage("MODE {0} b", Name);
+				whoOnNames = true;
 			}
 
 			internal string pp { get { return Name; } }
@@ -462,6 +467,12 @@ namespace CALVOLIO
 				View.UserList.Items.AddRange(Members.ToArray());
 				View.UserList.EndUpdate();
 				RefreshDisplay();
+				if (whoOnNames && GetUserCount() <= Connection.Owner.Config.Step)
+				{
+					WhoPending = true;
+					Connection.SendMessage("WHO {0}", Name);
+				}
+				whoOnNames = false;
 			}
 
 			/// <summary>JOIN of another nick; name may carry prefixes.</summary>

@@ -155,6 +155,8 @@ namespace CALVOLIO
 					}
 				}
 
+				if (!accept && this.Owner.Config.ActionChatRequest < 2)
+					this.Alarm(this.Owner.Config.AlarmChatRequest, this.View.tree);
 				if (accept || this.Owner.Config.ActionChatRequest == 1)
 				{
 					this.Owner.DccChats.Add(new ButtonItem(this, false, ip.ToString(), port, id, nick, user, host));
@@ -214,6 +216,8 @@ namespace CALVOLIO
 					}
 				}
 
+				if (!accept && this.Owner.Config.ActionReceiveRequest < 2)
+					this.Alarm(this.Owner.Config.AlarmReceiveRequest, this.View.tree);
 				if (accept || this.Owner.Config.ActionReceiveRequest == 1)
 				{
 					string fileName = IrcControl.GetReceivedFileName(words.Words[1]);

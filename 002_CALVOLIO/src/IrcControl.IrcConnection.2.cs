@@ -414,6 +414,31 @@ namespace CALVOLIO
 						}
 						break;
 
+					case 352:
+						// "<channel> <user> <host> <server> <nick> <H|G>… :<hops> <real name>", asked
+						// for on join.
+						if (this.x8(p[1]) != null && this.x8(p[1]).WhoPending)
+						{
+							IrcControl.TextUtil A_7 = this.x8(p[1]).FindMember(p[5]);
+							if (A_7 != null)
+							{
+								A_7.ident = p[2];
+								A_7.host = p[3];
+								A_7.isAway = p[6].StartsWith("G");
+								A_7.realName = p[7].IndexOf(' ') != -1 ? p[7].Substring(p[7].IndexOf(' ') + 1) : "";
+							}
+							return;
+						}
+						break;
+
+					case 315:
+						if (this.x8(p[1]) != null && this.x8(p[1]).WhoPending)
+						{
+							this.x8(p[1]).WhoPending = false;
+							return;
+						}
+						break;
+
 					case 367:
 						// The ban list asked for on join fills the channel's list.
 						if (this.x8(p[1]) != null)

@@ -183,11 +183,13 @@ namespace IrcClient.Tests
 				typeof(ChannelView).GetMethod("OnDblClickNicknames", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { list, EventArgs.Empty });
 				Assert.Equal(other.Nick, ((IrcControl.QueryWindow)window.Connection.Queries[0]).nick);
 
-				// The mouse rests on the first nick: the balloon names it at once.
+				// The mouse rests on the first nick: the balloon names it, with the user, host and real
+				// name the WHO after the join brought.
+				Assert.True(Harness.Pump(() => !window.WhoPending));
 				Cursor.Position = list.PointToScreen(new System.Drawing.Point(5, list.GetItemRectangle(0).Top + 2));
 				typeof(ChannelView).GetMethod("OnLstUserIdle", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window.View, new object[] { list, EventArgs.Empty });
 				window.View.OnLstUserIdled(list, null);
-				Assert.StartsWith(other.Nick + "!", (string)Field(window.View, "nickHelp"));
+				Assert.Equal(other.Nick + "!~" + other.Nick + "@127.0.0.1\nraw client", (string)Field(window.View, "nickHelp"));
 			}
 			Harness.Stop(irc);
 		}
