@@ -268,6 +268,7 @@ namespace CALVOLIO
 				return null;
 			}
 			public void ApplyFont(Control control, string name) {
+				Remember(control, name);
 				Font font = GetCustomFont(name);
 				// The control is only assigned when a custom font exists and differs, so a control
 				// without a setting keeps its current font.
@@ -369,6 +370,7 @@ namespace CALVOLIO
 				return Color.Empty;
 			}
 			public void ApplyColor(Control control, string name) {
+				Remember(control, name);
 				Color color = GetCustomColor(name);
 				if(color == Color.Empty) return;
 				// Names ending in "Text" set the foreground colour. Every other name sets the

@@ -488,6 +488,37 @@ namespace CALVOLIO
             /// colours go to the palette, the nick list, highlight and transparency colours to
             /// their live fields.
             /// </summary>
+            // The controls ApplyFont and ApplyColor styled, with the setting's name, so that a colour
+            // or font set later reaches the windows already open.
+            private ArrayList styled = new ArrayList();
+
+            private void Remember(Control control, string name)
+            {
+                foreach (object[] pair in styled)
+                    if (pair[0] == control && string.Compare((string)pair[1], name, true) == 0)
+                        return;
+                styled.Add(new object[] { control, name });
+            }
+
+            private void Restyle(string name, bool font)
+            {
+                Color color = GetColor(name);
+                foreach (object[] pair in styled.ToArray())
+                {
+                    Control control = (Control)pair[0];
+                    if (control.IsDisposed)
+                        styled.Remove(pair);
+                    else if (string.Compare((string)pair[1], name, true) != 0)
+                        continue;
+                    else if (font)
+                        control.Font = GetFont(name);
+                    else if (color != Color.Empty && name.EndsWith("Text"))
+                        control.ForeColor = color;
+                    else if (color != Color.Empty)
+                        control.BackColor = color;
+                }
+            }
+
             public void SetColor(Color color, string name)
             {
                 SetEntry("Colors", name, color == Color.Empty ? null : ColorToString(color));
@@ -518,6 +549,7 @@ namespace CALVOLIO
                     if (form != null && GetTransparencyEnabled())
                         form.TransparencyKey = value;
                 }
+                Restyle(name, false);
             }
 
             /// <summary>Sets a font of the Fonts group; null returns it to its default.</summary>
@@ -531,6 +563,7 @@ namespace CALVOLIO
                     owner.BottomDock.Font = tab;
                     owner.RightDock.Font = tab;
                 }
+                Restyle(name, true);
             }
 
             /// <summary>Returns one colour, or all of them when the name is null, to the default.</summary>
@@ -550,6 +583,8 @@ namespace CALVOLIO
                 ColorPalette.Reset(null);
                 foreach (string live in new string[] { "NickListPrefix", "NickListOwn", "NickListNotify", "NickListIgnore", "Highlight", "NickHighlight", "Transparent" })
                     SetColor(Color.Empty, live);
+                foreach (object[] pair in styled.ToArray())
+                    Restyle((string)pair[1], false);
             }
 
             /// <summary>Returns one font, or all of them when the name is null, to the default.</summary>
@@ -567,6 +602,8 @@ namespace CALVOLIO
                     group.Release();
                 }
                 SetFont(null, "Tab");
+                foreach (object[] pair in styled.ToArray())
+                    Restyle((string)pair[1], true);
             }
 
             // The configuration file -------------------------------

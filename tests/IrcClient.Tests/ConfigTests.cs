@@ -149,6 +149,12 @@ namespace IrcClient.Tests
 				Assert.Equal(font.FontFamily.Name, back.FontFamily.Name);
 				Assert.Equal(11.5f, back.SizeInPoints);
 				Assert.Equal(FontStyle.Bold | FontStyle.Italic, back.Style);
+				// /setcolor and /setfont reach the open status window at once.
+				ChatControl status = ((IrcControl.IrcConnection)irc.Sessions[0]).View;
+				irc.SendCommand("/setcolor StatusFill 255 1 2 3");
+				Assert.Equal(Color.FromArgb(255, 1, 2, 3), status.output.BackColor);
+				irc.SendCommand("/setfont Status " + IrcControl.ConfigStore.FontToString(font));
+				Assert.Equal(11.5f, status.output.Font.SizeInPoints);
 				Assert.Null(IrcControl.ConfigStore.ParseFont("Arial 9 R 0"));
 				Assert.Equal(Color.Empty, IrcControl.ConfigStore.ParseColor("1 2 x 4"));
 			}
