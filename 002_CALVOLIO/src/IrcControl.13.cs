@@ -90,7 +90,7 @@ public partial class IrcControl : UserControl
             // Every line is built with a leading newline, which is dropped for the first line so
             // the display does not start blank.
             this.Tab.DataView.AppendColoredText(ColorPalette.GetColor(important ? 11 : 8),
-                this.Tab.DataView.GetLineCount() == 0 ? str.ToString(1, str.Length - 1) : str.ToString());
+                this.Tab.DataView.GetTextEnd() == 0 ? str.ToString(1, str.Length - 1) : str.ToString());
 
             // Unseen output marks the tab, pinned or active depending on the alarm setting, and
             // may play the configured sound. Nothing happens when the tab already has focus in its

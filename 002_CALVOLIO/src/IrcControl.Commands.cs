@@ -843,6 +843,15 @@ namespace CALVOLIO
 					session.SendMessage("PART " + me.Channel.Name);
 				me.Channel.Close();
 				session.Users.Remove(me.Channel);
+				// A closed channel leaves the rejoin list "<network> #a,#b key,-".
+				if (session.NameList != null)
+				{
+					string[] list = session.NameList.Split(' ');
+					ArrayList names = new ArrayList(list[1].Split(',')), keys = new ArrayList(list[2].Split(','));
+					int i = names.IndexOf(me.Channel.Name);
+					if (i != -1) { names.RemoveAt(i); keys.RemoveAt(i); }
+					session.NameList = names.Count == 0 ? null : list[0] + ' ' + String.Join(",", (string[])names.ToArray(typeof(string))) + ' ' + String.Join(",", (string[])keys.ToArray(typeof(string)));
+				}
 			}
 			else if (me.IsUser)
 			{

@@ -112,6 +112,21 @@ namespace CALVOLIO
 					A_1.IsParted = true;
 				}
 
+				// The notify entries seen through this server leave with the connection.
+				bool A_2 = false;
+				foreach (IrcControl.ChannelInfo A_3 in this.Owner.nickLists)
+				{
+					if (A_3.Entries.Count > 0 && A_3.RemoveEntry(this.DisplayName))
+					{
+						A_2 = true;
+					}
+				}
+				if (A_2 && this.Owner.notifyWindow != null)
+				{
+					this.Owner.notifyWindow.UpdateTitle();
+					this.Owner.notifyWindow.RefreshState();
+				}
+
 				this.StopIdent();
 				this.UpdateTitle();
 			}
@@ -532,6 +547,22 @@ namespace CALVOLIO
 						else
 						{
 							A_2.Entries.Add(new IrcControl.ChannelInfo.NickEntry(A_2, this.Session.RemoteHost, A_1));
+							// A group's first entry turns it online, as the 30-second pass turns an
+							// emptied one offline: image 8, placed again, title and state refreshed.
+							if (A_2.Entries.Count == 1 && A_2.Node != null)
+							{
+								A_2.Node.ImageIndex = A_2.Node.SelectedImageIndex = 8;
+								if (this.Owner.notifyWindow != null)
+								{
+									A_2.Node.Remove();
+									this.Owner.notifyWindow.InsertGroup(A_2, A_2.Node);
+								}
+							}
+							if (this.Owner.notifyWindow != null)
+							{
+								this.Owner.notifyWindow.UpdateTitle();
+								this.Owner.notifyWindow.RefreshState();
+							}
 							this.PrintLine(this.Owner.Config.RedirectToActiveNotify, 12, "*** {0} is online", A_1);
 							this.Alarm(this.Owner.Config.AlarmNotifyOnline, this.Owner.notifyWindow != null ? this.Owner.notifyWindow.Host.HostDock : null);
 							this.SendMessage("USERHOST {0}", A_1);

@@ -113,7 +113,7 @@ namespace CALVOLIO
 		/// <summary>
 		/// Clean up any resources being used. A tray icon left visible would stay in the tray
 		/// after the program ends, and the servers and connections run on threads that would keep
-		/// the process alive.
+		/// the process alive. Each session quits with the quit message, as /quit does.
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
@@ -122,7 +122,7 @@ namespace CALVOLIO
 				TrayIcon.Visible = false;
 				if(IdentServer != null) IdentServer.Stop();
 				if(DccServer != null) DccServer.Stop();
-				foreach(IrcConnection c in Sessions) if(c.Session != null) c.Session.Disconnect();
+				foreach(IrcConnection c in Sessions) c.Quit(null);
 				foreach(ButtonItem d in DccChats) if(d.Connection != null) d.Connection.Disconnect();
 				foreach(DccTransfer t in DccTransfers) if(t.Connection != null) t.Connection.Disconnect();
 				// The docks let go of their pages undisposed, and a view left to its finalizer

@@ -40,6 +40,8 @@ namespace IrcClient.Tests
 			Assert.Equal("~&@%+", session.x97);
 			Assert.Equal("#&+", session.qg);
 			Assert.Equal(IPAddress.Loopback, session.ResolvedAddress);
+			// The Raw panel shows each line sent or read on a line of its own.
+			Assert.Contains("NICK " + me, irc.rawWindow.Tab.DataView.GetLines());
 			Harness.Stop(irc);
 		}
 
@@ -177,26 +179,36 @@ namespace IrcClient.Tests
 		public void QuitSendsItsMessageAndReconnectRegistersAgain()
 		{
 			IrcControl irc = Harness.Start();
-			string me = Harness.Unique("me"), channel = Harness.Unique("#q");
+			string me = Harness.Unique("me"), channel = Harness.Unique("#q"), closed = Harness.Unique("#c");
 			IrcControl.IrcConnection session = Harness.Connect(irc, me);
+			irc.SendCommand("/show Notify");
 
-			// A client in the same channel sees the quit message.
+			// A client in the same channel sees the quit message; the notify panel shows it online
+			// while connected.
 			irc.SendCommand(new IrcControl.ClientContext(session), "/join " + channel);
+			irc.SendCommand(new IrcControl.ClientContext(session), "/join " + closed);
 			using (RawClient watcher = new RawClient(Harness.Unique("w")))
 			{
 				watcher.Send("JOIN " + channel);
 				Assert.True(watcher.Wait(" 366 "));
+				irc.SendCommand("/notify " + watcher.Nick);
+				Assert.True(Harness.Pump(() => irc.notifyWindow.Host.HostDock.Text.EndsWith("on:1  off:0")));
+				// A closed channel is not joined again on reconnect.
+				Assert.True(Harness.Pump(() => session.x8(closed) != null));
+				irc.SendCommand(new IrcControl.ClientContext(session.x8(closed)), "/close");
 				irc.SendCommand(new IrcControl.ClientContext(session), "/quit see you");
 				Assert.False(session.IsConnected());
 				Assert.Equal(0, session.ResendCount);
+				Assert.EndsWith("on:0  off:1", irc.notifyWindow.Host.HostDock.Text);
 				Assert.True(watcher.Wait(" QUIT :"));
 				Assert.StartsWith(":" + me + "!", watcher.Find(" QUIT :"));
 				Assert.Contains("see you", watcher.Find(" QUIT :"));
 			}
 
 			irc.SendCommand(new IrcControl.ClientContext(session), "/reconnect");
-			Assert.True(Harness.Pump(() => session.IsRegistered()));
+			Assert.True(Harness.Pump(() => session.IsRegistered() && !session.x8(channel).IsParted));
 			Assert.Equal(me, session.MyNick);
+			Assert.Null(session.x8(closed));
 			Harness.Stop(irc);
 		}
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using CALVOLIO;
 using Xunit;
@@ -140,15 +141,21 @@ namespace IrcClient.Tests
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			IrcControl irc = Harness.Start();
+			irc.SendCommand("/setconf QuitMessage leaving now");
 			irc.SendCommand("/server " + Harness.Host + " " + ((IPEndPoint)listener.LocalEndpoint).Port);
 			Assert.True(Harness.Pump(() => listener.Pending()));
 			using (TcpClient peer = listener.AcceptTcpClient())
 			{
+				Assert.True(Harness.Pump(() => ((IrcControl.IrcConnection)irc.Sessions[0]).IsConnected()));
 				Harness.Stop(irc);
-				// The registration lines, then the end of the stream; a live connection times out.
+				// The registration lines and the QUIT, then the end of the stream; a live
+				// connection times out.
 				peer.ReceiveTimeout = 10000;
-				byte[] buffer = new byte[4096];
-				while (peer.GetStream().Read(buffer, 0, buffer.Length) > 0) { }
+				MemoryStream read = new MemoryStream();
+				peer.GetStream().CopyTo(read);
+				string text = Encoding.Default.GetString(read.ToArray());
+				Assert.Contains("\nQUIT :", text);
+				Assert.Contains("leaving now", text);
 			}
 			listener.Stop();
 		}
