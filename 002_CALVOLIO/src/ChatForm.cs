@@ -46,6 +46,7 @@ namespace CALVOLIO
 			context.Irc.Config.ApplyFont( InputBox, "Input" );
 			context.Irc.Config.ApplyColor( InputBox, "InputFill" );
 			context.Irc.Config.ApplyColor( InputBox, "InputText" );
+			OnInputFontChanged( InputBox, null );
 		}
 
 		/// <summary>
@@ -169,14 +170,26 @@ namespace CALVOLIO
 					}
 					else
 					{
-						// Holding Shift alone sends the line as text, without command parsing.
-						if ( context.IsUser )
+						// Each line goes out alone, at most ten per Enter, as in ChannelView: the
+						// CRLF-ended lines as text, and the tail parsed as a command only when it is
+						// the first line and Shift alone is not held.
+						int from = 0, index, sent = 0;
+						while ( sent < 10 )
 						{
-							context.User.Print( Control.ModifierKeys != Keys.Shift, InputBox.Text, new object[0] );
-						}
-						else
-						{
-							context.Group.PrintLine( Control.ModifierKeys != Keys.Shift, InputBox.Text, new object[0] );
+							index = InputBox.Text.IndexOf( "\r\n", from );
+							string line = InputBox.Text.Substring( from, ( index != -1 ? index : InputBox.TextLength ) - from );
+							bool parse = index == -1 && sent == 0 && Control.ModifierKeys != Keys.Shift;
+							if ( context.IsUser )
+							{
+								context.User.Print( parse, line, new object[0] );
+							}
+							else
+							{
+								context.Group.PrintLine( parse, line, new object[0] );
+							}
+							if ( line != "" ) sent++;
+							if ( index == -1 ) break;
+							from = index + 2;
 						}
 						InputBox.Text = null;
 					}

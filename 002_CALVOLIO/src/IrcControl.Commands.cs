@@ -430,6 +430,11 @@ namespace CALVOLIO
 						return;
 					}
 					string item = w1 == "-r" ? w2 : w1;
+					if (item == null)
+					{
+						me.SendCommand(12, "*** Not enough parameters !");
+						return;
+					}
 					if (id == 102)
 						item = BanMask(me, item);
 					ArrayList list = id == 101 ? nickLists : Triggers;
@@ -533,7 +538,9 @@ namespace CALVOLIO
 				case 125:		// launch [-n] url
 				{
 					string url = w1 == "-n" ? Tail(words, 2) : words.Rest[1];
-					if (Config.BrowserInternal)
+					if (url == null)
+						me.SendCommand(12, "*** Not enough parameters !");
+					else if (Config.BrowserInternal)
 						SendCommand(me, "/browse " + url);
 					else
 						Process.Start(url);
@@ -569,8 +576,11 @@ namespace CALVOLIO
 					dock.SelectPage(me.GetControl());
 					return;
 				}
-				case 131:		// ident Off|Always|OnConnect
-					Config.ApplyConfigSetting("Ident", Tail(words, 1) ?? "Toggle");
+				case 131:		// ident [Off|Always|OnConnect]: no value prints the setting
+					if (words.Count < 2)
+						SendCommand(me, "/getconf Ident");
+					else
+						Config.ApplyConfigSetting("Ident", Tail(words, 1));
 					return;
 				case 132:		// proxy [On|Off|Toggle]
 					Config.ApplyConfigSetting("Proxy", Tail(words, 1) ?? "Toggle");

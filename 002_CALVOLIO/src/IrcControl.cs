@@ -323,17 +323,28 @@ namespace CALVOLIO
 				return;
 			string result = this.BuildAction(words, me, argument, argument2, line);
 			if (result == null || !me.IsAttached()) return;
-			int from = 0, to = 0, length = result.Length;
-			while (from < length)
+			// An answered prompt resumes the alias that asked ("/name" in words) as still running,
+			// so its lines run the command inside, as they do with no prompt.
+			string running = argument != null && words != null && words.Count > 0 && words.Words[0].Length > 1 && words.Words[0][0] == '/' ? words.Words[0].Substring(1).ToLower() : null;
+			if (running != null) runningAliases.Add(running);
+			try
 			{
-				to = result.IndexOf('\n', from);
-				// When there is no newline at all, the whole string is used without calling
-				// Substring.
-				string part = to != -1 ? result.Substring(from, to - from) : ((from > 0) ? result.Substring(from) : result);
-				if (part != null && part != "" && part[0] == '/')
-					this.SendCommand(me, part);
-				if (to == -1) break;
-				from = to + 1;
+				int from = 0, to = 0, length = result.Length;
+				while (from < length)
+				{
+					to = result.IndexOf('\n', from);
+					// When there is no newline at all, the whole string is used without calling
+					// Substring.
+					string part = to != -1 ? result.Substring(from, to - from) : ((from > 0) ? result.Substring(from) : result);
+					if (part != null && part != "" && part[0] == '/')
+						this.SendCommand(me, part);
+					if (to == -1) break;
+					from = to + 1;
+				}
+			}
+			finally
+			{
+				if (running != null) runningAliases.Remove(running);
 			}
 		}
 

@@ -91,10 +91,12 @@ namespace IrcClient.Tests
 			using (RawClient other = new RawClient(Harness.Unique("qp")))
 			{
 				IrcControl.IrcConnection session = Harness.Connect(irc, me);
+				irc.SendCommand("/setconf InputLines 3");
 				other.Send("PRIVMSG " + me + " :hello in private");
 				IrcControl.QueryWindow query = null;
 				Assert.True(Harness.Pump(() => session.Queries.Count == 1 && (query = (IrcControl.QueryWindow)session.Queries[0]).view.output.Text.Contains("<" + other.Nick + "> hello in private")));
 				Assert.Equal(other.Nick, query.nick);
+				Assert.Equal((query.view.InputBox.Font.Height + 1) * 3 + 6, query.view.InputBox.Height);
 
 				// "/log" turns this window's log on: the next line goes to "nick.log".
 				Type(query.view, "/log on", '\r');
@@ -103,6 +105,10 @@ namespace IrcClient.Tests
 				Assert.Contains("<" + me + "> hello back", query.view.output.Text);
 				Type(query.view, "/log", '\r');
 				Assert.Null(query.logWriter);
+				// Pasted lines go out one by one, none as a raw line of its own.
+				Type(query.view, "one\r\ntwo\r\nQUIT :x", '\r');
+				Assert.True(other.Wait("PRIVMSG " + other.Nick + " :QUIT :x"));
+				Assert.NotNull(other.Find("PRIVMSG " + other.Nick + " :two"));
 				Assert.Contains("hello back", File.ReadAllText(Path.Combine(irc.Config.GetLogFolder() ?? irc.Config.GetBaseFolder(), other.Nick + ".log")));
 
 				Type(query.view, "/close", '\r');

@@ -68,6 +68,11 @@ namespace IrcClient.Tests
 			irc.SendCommand(Status(irc), "/alias /echo /echo [$1-]");
 			irc.SendCommand(Status(irc), "/echo x y");
 			Assert.Contains("[x y]", Output(irc));
+			// So does the line resumed by a prompt's answer.
+			irc.SendCommand(Status(irc), "/alias /echo /echo said $?\"What\"");
+			irc.SendCommand(Status(irc), "/echo x");
+			Answer("hello");
+			Assert.Contains("said hello", Output(irc));
 			Harness.Stop(irc);
 		}
 
@@ -166,8 +171,13 @@ namespace IrcClient.Tests
 			IrcControl irc = Harness.Start();
 			irc.SendCommand(Status(irc), "/frobnicate now");
 			Assert.Contains("*** Unknown command: frobnicate", Output(irc));
-			irc.SendCommand(Status(irc), "/msg bob");
-			Assert.Contains("*** Not enough parameters !", Output(irc));
+			foreach (string line in new string[] { "/msg bob", "/ignore -r", "/launch -n" })
+			{
+				irc.SendCommand(Status(irc), line);
+				Assert.EndsWith("*** Not enough parameters !", Output(irc));
+			}
+			irc.SendCommand(Status(irc), "/ident");
+			Assert.EndsWith("Ident " + irc.Config.GetSetting("Ident"), Output(irc));
 			Harness.Stop(irc);
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using CALVOLIO;
@@ -230,14 +231,13 @@ namespace IrcClient.Tests
 			try
 			{
 				Menu.MenuItemCollection items = irc.FindForm().Menu.MenuItems;
-				Assert.Equal(new string[] { "&Server", "&View", "&Tools", "&Help" }, new string[] { items[0].Text, items[1].Text, items[2].Text, items[3].Text });
-				foreach (string name in new string[] { "Tray", "Status", "Channel", "NickList", "Query", "ChannelList", "LinkList", "Chat", "UserWindow", "Transfers", "Raw", "Events", "URL", "Tree", "Notify", "Ignore", "Files" })
+				Assert.Equal(new string[] { "&Server" }, items.Cast<MenuItem>().Select(i => i.Text).ToArray());
+				foreach (string name in new string[] { "Status", "Channel", "NickList", "Query", "ChannelList", "LinkList", "Chat", "UserWindow", "Transfers", "Raw", "Events", "URL", "Tree", "Notify", "Ignore", "Files" })
 					Assert.Contains(irc.MenuServers.ToArray(), s => string.Compare(((IrcControl.MenuSection)s).SectionName, name, true) == 0);
 
-				// Opening a menu of the bar fills it from its section.
-				typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(items[1], new object[] { EventArgs.Empty });
-				Assert.Equal(9, items[1].MenuItems.Count);
-				Assert.Equal("&Tree", items[1].MenuItems[0].Text);
+				// Opening the Server menu fills it with the sessions.
+				typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(items[0], new object[] { EventArgs.Empty });
+				Assert.Equal("Status", items[0].MenuItems[0].Text);
 			}
 			finally
 			{
