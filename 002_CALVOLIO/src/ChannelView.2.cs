@@ -36,6 +36,7 @@ namespace CALVOLIO
             config.ApplyFont(InputBox, "Input");
             config.ApplyColor(InputBox, "InputFill");
             config.ApplyColor(InputBox, "InputText");
+            OutputView.SetMaxLength(config.GetSortOrder());
 
             // View mode 0 hides the nick list, 1 puts it right, 2 left.
             if (config.GetViewMode() == 0)

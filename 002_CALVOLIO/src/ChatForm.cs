@@ -47,6 +47,7 @@ namespace CALVOLIO
 			context.Irc.Config.ApplyColor( InputBox, "InputFill" );
 			context.Irc.Config.ApplyColor( InputBox, "InputText" );
 			OnInputFontChanged( InputBox, null );
+			output.SetMaxLength( context.Irc.Config.GetSortOrder() );
 		}
 
 		/// <summary>

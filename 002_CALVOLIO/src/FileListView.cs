@@ -57,7 +57,6 @@ namespace CALVOLIO
 		private StatusBar statusBar;
 		private HubState state = HubState.Inactive;
 		private bool autoReconnect = false;
-		private bool canClose = false;
 
 		public FileListView()
 		{
@@ -133,9 +132,23 @@ namespace CALVOLIO
 			autoReconnect = value;
 		}
 
+		/// <summary>Shows or hides the folder tree (FilesShowTree).</summary>
 		public void SetCanClose(bool value)
 		{
-			canClose = value;
+			folderTree.Visible = splitter.Visible = value;
+		}
+
+		/// <summary>The Files fill and text colours reach the list, the folder tree and the location line.</summary>
+		protected override void OnBackColorChanged(EventArgs e)
+		{
+			base.OnBackColorChanged(e);
+			fileList.BackColor = folderTree.BackColor = location.BackColor = BackColor;
+		}
+
+		protected override void OnForeColorChanged(EventArgs e)
+		{
+			base.OnForeColorChanged(e);
+			fileList.ForeColor = folderTree.ForeColor = location.ForeColor = ForeColor;
 		}
 
 		private static TreeNode CreateFolderNode(DirectoryInfo folder)

@@ -312,10 +312,19 @@ namespace CALVOLIO
                             channel.Body.NickList.Width = width;
             }
 
-            /// <summary>Stored only.</summary>
+            /// <summary>The line limit of the channel, query and DCC chat windows, open ones too.</summary>
             public void SetBufferedLines(int value)
             {
                 bufferedLines = value;
+                foreach (IrcConnection session in owner.Sessions)
+                {
+                    foreach (ChannelWindow channel in session.Users)
+                        channel.View.OutputView.SetMaxLength(value);
+                    foreach (QueryWindow query in session.Queries)
+                        query.view.output.SetMaxLength(value);
+                }
+                foreach (ButtonItem chat in owner.DccChats)
+                    chat.Window.output.SetMaxLength(value);
             }
 
             /// <summary>Opens or closes the logs of the open windows.</summary>

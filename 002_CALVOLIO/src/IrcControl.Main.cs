@@ -302,7 +302,7 @@ namespace CALVOLIO
 		{
 			/// <summary>
 			/// Pushes the loaded settings into the window: dock sides and sizes, the three tab
-			/// styles, the panels whose Show flag is on, ShowInTaskbar, and the logs of the windows
+			/// styles, multi-line tabs and their tooltips, the panels whose Show flag is on, ShowInTaskbar, and the logs of the windows
 			/// opened before the file was read. The setters skip unchanged values, so these are set
 			/// here whatever they were.
 			/// </summary>
@@ -316,6 +316,7 @@ namespace CALVOLIO
 				int main = mainPanelStyle, vertical = maxLines, horizontal = bottomTabStyleIndex;
 				mainPanelStyle = maxLines = bottomTabStyleIndex = -1;
 				SetStyle(main); SetTabLayout(vertical); SetBottomTabStyle(horizontal);
+				SetPanelMultiLine(GetAllowResize()); SetPanelBalloon(GetSizable());
 				// The tree comes first, so the panels after it get their tree nodes.
 				if(GetMaximizable() && owner.treeWindow == null) owner.treeWindow = new ServerView(owner);
 				if(GetShowInTaskbar() && owner.notifyWindow == null) owner.notifyWindow = new NotifyPanel(owner);

@@ -109,11 +109,12 @@ namespace CALVOLIO
 			InitializeComponent();
 
 			owner = A_0;
-			owner.Irc.optionsWindow = this;
 
 			LoadValues();
 			sectionTree.SelectedNode = sectionTree.Nodes[0];
 			Show();
+			// Only a dialog that opened is the open one.
+			owner.Irc.optionsWindow = this;
 		}
 
 		protected override void Dispose(bool A_0)
@@ -879,7 +880,9 @@ namespace CALVOLIO
 		private NumericUpDown AddUpDown(string text)
 		{
 			NumericUpDown upDown = new NumericUpDown();
-			upDown.Maximum = 1000000;
+			// Any value the settings take, which are whole numbers.
+			upDown.Minimum = int.MinValue;
+			upDown.Maximum = int.MaxValue;
 			Place(upDown, text, 80, 20);
 			return upDown;
 		}

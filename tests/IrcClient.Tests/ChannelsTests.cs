@@ -75,6 +75,12 @@ namespace IrcClient.Tests
 				Assert.True(other.Wait("PRIVMSG " + channel + " :hello back"));
 				Assert.Contains("<" + me + "> hello back", window.View.OutputView.Text);
 
+				// BufferedLines limits the open window (the box keeps at least 200 lines).
+				irc.SendCommand("/setconf BufferedLines 200");
+				for (int i = 0; i < 230; i++)
+					window.WriteLine(0, "line {0}", i);
+				Assert.InRange(window.View.OutputView.GetLines().Length, 150, 201);
+
 				irc.SendCommand(new IrcControl.ClientContext(window), "/chanctrl");
 				ChannelModesForm form = irc.x268;
 				Assert.NotNull(form);

@@ -156,6 +156,17 @@ namespace IrcClient.Tests
 				Assert.Equal(Color.FromArgb(255, 1, 2, 3), status.output.BackColor);
 				irc.SendCommand("/setfont Status " + IrcControl.ConfigStore.FontToString(font));
 				Assert.Equal(11.5f, status.output.Font.SizeInPoints);
+				// The Files colours reach the list and the folder tree, and FilesShowTree hides the tree.
+				irc.SendCommand("/show Files");
+				FileListView files = irc.dccWindow.Panel.fileList;
+				TreeView tree = files.Controls.OfType<TreeView>().Single();
+				irc.SendCommand("/setcolor FilesFill 255 4 5 6");
+				irc.SendCommand("/setcolor FilesText 255 7 8 9");
+				Assert.Equal(Color.FromArgb(255, 4, 5, 6), files.Controls.OfType<ListView>().Single().BackColor);
+				Assert.Equal(Color.FromArgb(255, 7, 8, 9), tree.ForeColor);
+				Assert.True(tree.Visible);
+				irc.SendCommand("/setconf FilesShowTree Off");
+				Assert.False(tree.Visible);
 				Assert.Null(IrcControl.ConfigStore.ParseFont("Arial 9 R 0"));
 				Assert.Equal(Color.Empty, IrcControl.ConfigStore.ParseColor("1 2 x 4"));
 			}

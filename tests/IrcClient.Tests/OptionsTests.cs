@@ -106,11 +106,15 @@ namespace IrcClient.Tests
 			try
 			{
 				string nick = irc.Config.GetNickname();
+				// Any value a setting takes shows, and the dialog opens again after a cancel.
+				irc.SendCommand("/setconf ConnectionRetry -1");
 				OptionsForm form = Open(irc, "/config");
+				Assert.Equal(-1, Get<NumericUpDown>(form, "connectionRetryUpDown").Value);
 				Get<TextBox>(form, "nicknameBox").Text = "othernick";
 				Get<Button>(form, "cancelButton").PerformClick();
 				Assert.Null(irc.optionsWindow);
 				Assert.Equal(nick, irc.Config.GetNickname());
+				Open(irc, "/config");
 			}
 			finally
 			{

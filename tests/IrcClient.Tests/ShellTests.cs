@@ -32,6 +32,8 @@ namespace IrcClient.Tests
 				ChatControl status = ((IrcControl.IrcConnection)irc.Sessions[0]).View;
 				Assert.True(irc.LeftDock.ContainsPage(status.tree));
 				Assert.Contains("started up", status.output.Text);
+				// The docks show multi-line tabs with tooltips, as PanelMultiLine and PanelBalloon say.
+				Assert.True(irc.LeftDock.GetMultiline() && irc.LeftDock.GetShowToolTips());
 			}
 			finally { Harness.Stop(irc); }
 		}
