@@ -302,8 +302,8 @@ namespace CALVOLIO
 		{
 			/// <summary>
 			/// Pushes the loaded settings into the window: dock sides and sizes, the three tab
-			/// styles, multi-line tabs and their tooltips, the panels whose Show flag is on, ShowInTaskbar, and the logs of the windows
-			/// opened before the file was read. The setters skip unchanged values, so these are set
+			/// styles, multi-line tabs and their tooltips, the panels whose Show flag is on,
+			/// ShowInTaskbar, and the logs of the windows opened before the file was read. The setters skip unchanged values, so these are set
 			/// here whatever they were.
 			/// </summary>
 			public void ApplySettings()
