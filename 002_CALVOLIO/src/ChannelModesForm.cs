@@ -556,11 +556,10 @@ namespace CALVOLIO
 					{
 						removeModes.Append('l');
 					}
-					if (this.keyCheckBox.Checked && (this.keyTextBox.Text != null))
+					if (this.keyCheckBox.Checked && (this.keyTextBox.Text != ""))
 					{
 						// The key is re-sent when the text differs from the stored key or 'k' is
-						// off. An empty key box with 'k' checked still appends 'k' with an empty
-						// argument.
+						// off. An empty key box with 'k' checked sends nothing, as an empty limit.
 						if ((this.keyTextBox.Text != context.Channel.Key) || !context.Channel.x4('k'))
 						{
 							addModes.Append('k');

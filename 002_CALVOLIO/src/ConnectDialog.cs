@@ -7,8 +7,8 @@ namespace CALVOLIO
 	/// <summary>
 	/// The lock password prompt, shown modally by LoadConf (LockOnStart), by IrcControl.Lock and
 	/// by the Options dialog before the Restrict fields can be changed. It closes with OK only
-	/// when the hash of the typed text equals Config.Sequence, the lock code the Options dialog
-	/// stores as the password's GetHashCode(); Cancel closes it with Cancel.
+	/// when the typed text's IrcControl.LockCode equals Config.Sequence, the lock code the
+	/// Options dialog stores for the password; Cancel closes it with Cancel.
 	/// </summary>
 	public class ConnectDialog : Form
 	{
@@ -52,7 +52,7 @@ namespace CALVOLIO
 		private void OnOkClick(object sender, EventArgs e)
 		{
 			// A wrong password keeps the dialog open with the text selected for another try.
-			if (passwordBox.Text.GetHashCode() == owner.Config.Sequence)
+			if (IrcControl.LockCode(passwordBox.Text) == owner.Config.Sequence)
 			{
 				DialogResult = DialogResult.OK;
 				return;

@@ -685,6 +685,9 @@ namespace CALVOLIO
                     case '*':
                         builder.Append(".*");
                         break;
+                    case '?':
+                        builder.Append('.');
+                        break;
                     case '.':
                         builder.Append(@"\.");
                         break;

@@ -106,7 +106,7 @@ namespace CALVOLIO
 							{
 								flags = 5;
 							}
-							else if( string.Compare(text, index, "Six", 0, 4, true) == 0 )
+							else if( string.Compare(text, index, "Six", 0, 3, true) == 0 )
 							{
 								flags = 6;
 							}

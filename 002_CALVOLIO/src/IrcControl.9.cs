@@ -275,11 +275,11 @@ namespace CALVOLIO
 
 								// RFC1413 ident reply
 								string str = Encoding.Default.GetString(v_buffer, 0, HasCR ? p - 1 : p) + " : USERID : WINDOWS : " + UserName + '\n';
-								r = Encoding.Default.GetBytes(str, 0, str.Length, v_buffer, 0);
+								byte[] reply = Encoding.Default.GetBytes(str);
 
 								try
 								{
-									ClientSocket.Send(v_buffer, 0, r, SocketFlags.None);
+									ClientSocket.Send(reply, 0, reply.Length, SocketFlags.None);
 								}
 								catch (ThreadAbortException)
 								{
@@ -901,11 +901,8 @@ namespace CALVOLIO
 						s = (o.Length ==
 							 0 ? pointer : string.Format(pointer, o)) + '\n';
 
-						// The buffer is sized by character count, so a character that needs more
-						// than one byte in the default encoding would overflow it.
-						int size = s.Length;
-						byte[] buffer = new byte[size];
-						int length = Encoding.Default.GetBytes(s, 0, size, buffer, 0);
+						byte[] buffer = Encoding.Default.GetBytes(s);
+						int length = buffer.Length;
 						int r = 0;
 
 						// Send errors are swallowed, and the return value is the number of bytes

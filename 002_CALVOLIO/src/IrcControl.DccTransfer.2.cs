@@ -81,7 +81,7 @@ void ProcessState() {
 				if(this.Owner.Config.GetAnimated()==true && this.Owner.Config.ShowStatusBar==true) {
 					if(this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2) {
 						useBoundAddress=true;
-						if(this.Connection.LocalEndPoint.Address!=System.Net.IPAddress.Any) {
+						if(!this.Connection.LocalEndPoint.Address.Equals(System.Net.IPAddress.Any)) {
 							address=this.Connection.LocalEndPoint.Address; 
 						}
 					}
@@ -239,7 +239,7 @@ void ProcessState() {
 				// wins. A partial word at the end is ignored.
 				for(int n1=0;n1+4<=this.Connection.BufferedCount;n1+=4) {                       // Foreign client sent confirmations.
 
-					this.AckedBytes=(this.Connection.buffer[n1] << 24) | (this.Connection.buffer[n1+1]<<16) | (this.Connection.buffer[n1+2]<<8) | (this.Connection.buffer[n1+3]<<0);
+					this.AckedBytes=(uint) ((this.Connection.buffer[n1] << 24) | (this.Connection.buffer[n1+1]<<16) | (this.Connection.buffer[n1+2]<<8) | (this.Connection.buffer[n1+3]<<0));
 					// The upload counts as complete as soon as an acknowledgement reaches the file
 					// size; the loop stops because Connection is now null.
 					if(this.AckedBytes>=this.FileSize) {               // Transfer is complete.    
@@ -303,7 +303,11 @@ internal void OnHostResolved(IAsyncResult result) {
 	catch {
 		entry=null;
 	}
-	this.Owner.Invoke(new ResolveCallback(this.OnAddressResolved), new object[] {entry==null ? null : entry.AddressList[0]});
+	// Close3 may have cleared Owner while the lookup ran; the result is then dropped.
+	IrcControl owner=this.Owner;
+	if(owner!=null) {
+		owner.Invoke(new ResolveCallback(this.OnAddressResolved), new object[] {entry==null ? null : entry.AddressList[0]});
+	}
 }
 internal delegate void ResolveCallback(IPAddress address);
 /// <summary>

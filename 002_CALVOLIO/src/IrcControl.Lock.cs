@@ -1,4 +1,6 @@
 using System;
+using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 namespace CALVOLIO
@@ -37,6 +39,16 @@ namespace CALVOLIO
 			trayMenuState = null;
 			if (form != null)
 				form.Show();
+		}
+
+		/// <summary>
+		/// The lock code kept in Config.Sequence for a lock password: the first four bytes of its
+		/// SHA-256, the same on every run and runtime.
+		/// </summary>
+		internal static int LockCode(string password)
+		{
+			using (SHA256 sha = SHA256.Create())
+				return BitConverter.ToInt32(sha.ComputeHash(Encoding.UTF8.GetBytes(password)), 0);
 		}
 
 		/// <summary>

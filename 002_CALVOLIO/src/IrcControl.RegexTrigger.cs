@@ -33,12 +33,12 @@ public static RegexTrigger FromConfigLine(IrcControl owner, string line) {
 	
 	RegexTrigger trigger=null;
 	
-	// Expects "On|Off sender pattern command..."; Rest[3] keeps the whole rest of the line as the
-	// command.
+	// Expects "On|Off sender pattern [command...]"; Rest[3] keeps the whole rest of the line as
+	// the command. A line that ends after the pattern is a trigger whose command was cleared.
 	IrcControl.CommandLine words=new CALVOLIO.IrcControl.CommandLine(line, true, 0);
-		if(words.Count>3) {
+		if(words.Count>2) {
 			// Any first word other than "On" (compared case-insensitively) means disabled.
-			trigger=new RegexTrigger(owner, (string.Compare(words.Words[0], "On", true)==0) ? true : false, words.Words[1], words.Words[2], words.Rest[3]);
+			trigger=new RegexTrigger(owner, (string.Compare(words.Words[0], "On", true)==0) ? true : false, words.Words[1], words.Words[2], words.Count>3 ? words.Rest[3] : null);
 			// An invalid pattern is discarded instead of being kept as a disabled entry.
 			if(trigger.ErrorMessage!=null) {
 				trigger.Detach();

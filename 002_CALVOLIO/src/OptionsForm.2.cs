@@ -1820,7 +1820,7 @@ namespace CALVOLIO
 				{
 					if( lockPasswordBox.Text != "" )
 					{
-						owner.Client.Config.Sequence = lockPasswordBox.Text.GetHashCode();
+						owner.Client.Config.Sequence = IrcControl.LockCode( lockPasswordBox.Text );
 					}
 				}
 				else if( lockPasswordBox.Text == "" )
@@ -1829,7 +1829,7 @@ namespace CALVOLIO
 				}
 				else if( owner.Client.Config.Sequence.ToString() != lockPasswordBox.Text )
 				{
-					owner.Client.Config.Sequence = lockPasswordBox.Text.GetHashCode();
+					owner.Client.Config.Sequence = IrcControl.LockCode( lockPasswordBox.Text );
 				}
 
 				if( owner.Client.Config.LockOnStart != lockOnStartCheck.Checked )

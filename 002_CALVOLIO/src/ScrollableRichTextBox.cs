@@ -126,10 +126,8 @@ namespace CALVOLIO
 						// inside the removed part it collapses to the start.
 						if (z<=x) {x-= z;}else {x = 0;y = 0;}
 					}
-					else
-					{
-						richText.Select(this.textEnd, 0);
-					}
+					// The append goes at the end in the requested colour either way.
+					richText.Select(this.textEnd, 0);
 				}
 			} 
 			richText.SelectionColor = color;

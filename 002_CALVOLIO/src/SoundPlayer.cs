@@ -211,6 +211,8 @@ internal class SoundPlayer
                 // Remove the thread if loaded
                 t.Abort();
                 t = null;
+                // The played request is dropped, so a worker started later does not replay it.
+                SoundPlayer.repeat = 0;
                 // Signals after the abort so a worker blocked in WaitOne is released.
                 Ready.Set();
             }

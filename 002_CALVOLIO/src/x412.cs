@@ -284,8 +284,8 @@ namespace CALVOLIO
 			internal void OnResolved(IAsyncResult A_0)
 			{
 				IPHostEntry A_1;
-				// AsyncState is read as the queried string. When it was an IP, the message swaps
-				// the order so the query is always printed first.
+				// AsyncState is read as the queried string. When it was an IP, the arguments swap
+				// so the query is always printed first.
 				bool A_2 = SocketConnection.IsIpAddress((string)A_0.AsyncState);
 
 				try
@@ -299,7 +299,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				this.Owner.Invoke(new StringCallback(this.ReportError), new object[] { String.Format(!A_2 ? "*** Resolved {0} to {1}\n" : "*** Resolved {1} to {0}\n", !A_2 ? A_1.HostName : A_1.AddressList[0].ToString(), !A_2 ? A_1.AddressList[0].ToString() : A_1.HostName) });
+				this.Owner.Invoke(new StringCallback(this.ReportError), new object[] { String.Format("*** Resolved {0} to {1}\n", !A_2 ? A_1.HostName : A_1.AddressList[0].ToString(), !A_2 ? A_1.AddressList[0].ToString() : A_1.HostName) });
 			}
 
 			// ------------------------------------------------------------- //

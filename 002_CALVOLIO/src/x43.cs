@@ -1000,7 +1000,12 @@ namespace CALVOLIO
 					A_1 = null;
 				}
 
-				this.Owner.Invoke(new ResolvedAddressHandler(this.OnProxyAddress), new object[] { A_1 == null ? null : A_1.AddressList[0] });
+				// Close11 may have cleared Owner while the lookup ran; the result is then dropped.
+				IrcControl owner = this.Owner;
+				if (owner != null)
+				{
+					owner.Invoke(new ResolvedAddressHandler(this.OnProxyAddress), new object[] { A_1 == null ? null : A_1.AddressList[0] });
+				}
 			}
 
 			internal void OnProxyAddress(System.Net.IPAddress A_0)

@@ -34,6 +34,7 @@ namespace IrcClient.Tests
 				irc.SendCommand("/setconf FileSoundThree three.wav");
 				irc.SendCommand("/setconf VerticalPanelDocking Right");
 				irc.SendCommand("/setconf AutoLog On");
+				irc.SendCommand("/setconf AlarmHighlight SoundSix Blink");
 				irc.SendCommand("/saveconf");
 			}
 			finally
@@ -51,6 +52,7 @@ namespace IrcClient.Tests
 				Assert.Contains("37", text);
 				Assert.Contains("4321", text);
 				Assert.Contains("three.wav", text);
+				Assert.Equal(14, irc.Config.AlarmHighlight);
 				// The loaded dock side is on the window, not only in the store.
 				Assert.Equal(DockStyle.Right, irc.BottomDock.Dock);
 				Assert.Equal(DockStyle.Right, irc.Splitter.Dock);
@@ -207,6 +209,9 @@ namespace IrcClient.Tests
 				irc.Config.AddAlias("/hi /say hi");
 				irc.Config.SetGroup("Highlight", new string[] { "needle" });
 				irc.RegexTriggers.Add(new IrcControl.RegexTrigger(irc, true, "*", "ping(ed)?", "/echo pinged"));
+				IrcControl.RegexTrigger cleared = new IrcControl.RegexTrigger(irc, true, "*", "pong", "/echo ponged");
+				cleared.Update2(true, null, null, "");
+				irc.RegexTriggers.Add(cleared);
 				irc.Triggers.Add(new IrcControl.MaskFilter(irc, "*!*@spam.example"));
 				irc.nickLists.Add(new IrcControl.ChannelInfo(irc, "buddy"));
 				irc.SendCommand("/saveconf");
@@ -221,7 +226,9 @@ namespace IrcClient.Tests
 			{
 				Assert.Equal("/say hi", irc.Config.GetAliasTarget("/hi"));
 				Assert.Same(irc.Config.FindGroup("Highlight"), irc.Config.FirstServer);
-				Assert.Equal("ping(ed)?", ((IrcControl.RegexTrigger)Assert.Single(irc.RegexTriggers)).Pattern);
+				Assert.Equal(2, irc.RegexTriggers.Count);
+				Assert.Equal("ping(ed)?", ((IrcControl.RegexTrigger)irc.RegexTriggers[0]).Pattern);
+				Assert.Null(((IrcControl.RegexTrigger)irc.RegexTriggers[1]).Command);
 				Assert.Equal("*!*@spam.example", ((IrcControl.MaskFilter)Assert.Single(irc.Triggers)).Pattern);
 				Assert.Equal("buddy", ((IrcControl.ChannelInfo)Assert.Single(irc.nickLists)).Name);
 				// The lists are read into the live lists, not kept as groups as well.
@@ -268,7 +275,7 @@ namespace IrcClient.Tests
 				Assert.NotNull(irc.optionsWindow);
 				irc.optionsWindow.Dispose();
 
-				irc.Config.Sequence = "secret".GetHashCode();
+				irc.Config.Sequence = IrcControl.LockCode("secret");
 				dialog.Show();
 				dialog.passwordBox.Text = "wrong";
 				dialog.okButton.PerformClick();

@@ -49,6 +49,17 @@ namespace IrcClient.Tests
 					irc.SendCommand("/echo line " + i);
 				Assert.True(output.GetScrollMaximum() > 0);
 				Assert.Equal(output.GetScrollMaximum(), output.GetScrollValue());
+
+				// Past the line limit the oldest lines go; a line printed then, while the user has a
+				// selection, ends the text in its own colour and leaves the kept text's colour.
+				while (output.GetLineCount() <= output.GetMaxLength())
+					irc.SendCommand("/echo more");
+				output.SelectRange(0, 4);
+				((IrcControl.IrcConnection)irc.Sessions[0]).WriteLine(17, "error line");
+				output.SelectRange(output.GetTextEnd() - 1, 1);
+				Assert.Equal(IrcControl.ColorPalette.GetColor(17).ToArgb(), output.GetSelectionColor().ToArgb());
+				output.SelectRange(0, 1);
+				Assert.Equal(IrcControl.ColorPalette.GetColor(12).ToArgb(), output.GetSelectionColor().ToArgb());
 			}
 			finally { Harness.Stop(irc); }
 		}
