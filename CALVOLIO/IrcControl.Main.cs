@@ -87,7 +87,7 @@ namespace CALVOLIO
 		internal static string JoinText, PartText, KickText, NickText, TopicText, ModeText, InviteText;
 		internal static string MenuName, NamesText, ReconnectKey, WhowasText, ListText, PingText, PongText;
 
-		// Also the size of each session's block of tree order keys (IrcControl.12.cs).
+		// Also the size of each session's block of tree order keys (IrcControl.ClientContext.cs).
 		internal const int RetryDelayMs = 1000;
 		internal const int MinInputWidth = 20;
 		internal const int RawImageIndex = 15;
