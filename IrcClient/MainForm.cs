@@ -39,7 +39,7 @@ namespace IrcClient
 		{
 			// The border and margin above the toolbar follow its visibility, so the separator
 			// disappears with a hidden toolbar.
-			if(sender == (object)tb_main)
+			if(sender == tb_main)
 			{
 				lb_border.Visible = tb_main.Visible;
 				lb_margin.Visible = tb_main.Visible;
@@ -150,39 +150,38 @@ namespace IrcClient
 		[STAThread]
 		static void Main()
 		{
-			// Per-user data folder; if it can't be created, s becomes null and no Logs, In or Out
-			// folders are made.
-			string s = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Path.DirectorySeparatorChar + "CalvoLio" + Path.DirectorySeparatorChar + "dotIRC";
-			if(!Directory.Exists(s))
+			// Per-user data folder; if it can't be created, dataFolder becomes null and no Logs, In or
+			// Out folders are made.
+			string dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + Path.DirectorySeparatorChar + "CalvoLio" + Path.DirectorySeparatorChar + "dotIRC";
+			if(!Directory.Exists(dataFolder))
 			{
-				try {Directory.CreateDirectory(s);}
-				catch{s = null;}
+				try {Directory.CreateDirectory(dataFolder);}
+				catch{dataFolder = null;}
 			}
-			if(s != null)
+			if(dataFolder != null)
 			{
-				string s2 = null;
-				s2 = s + Path.DirectorySeparatorChar + "Logs";
-				if(!Directory.Exists(s2))
+				string folder = dataFolder + Path.DirectorySeparatorChar + "Logs";
+				if(!Directory.Exists(folder))
 				{
 					// Subfolder failures are ignored so startup continues without that folder.
-					try {Directory.CreateDirectory(s2);}catch{}
+					try {Directory.CreateDirectory(folder);}catch{}
 				}
-				s2 = s + Path.DirectorySeparatorChar + "In";
-				if(!Directory.Exists(s2))
+				folder = dataFolder + Path.DirectorySeparatorChar + "In";
+				if(!Directory.Exists(folder))
 				{
-					try {Directory.CreateDirectory(s2);}catch{}
+					try {Directory.CreateDirectory(folder);}catch{}
 				}
-				s2 = s + Path.DirectorySeparatorChar + "Out";
-				if(!Directory.Exists(s2))
+				folder = dataFolder + Path.DirectorySeparatorChar + "Out";
+				if(!Directory.Exists(folder))
 				{
-					try {Directory.CreateDirectory(s2);}catch{}
+					try {Directory.CreateDirectory(folder);}catch{}
 				}
 			}
 			
 			MainForm form = new MainForm();
 			// LoadConf runs before the window is shown; on false the form is disposed and the
-			// message loop never starts. s may be null here.
-			if(!form.irc.LoadConf(form.mm_main, form.tb_main, form.sb_main, s))
+			// message loop never starts. dataFolder may be null here.
+			if(!form.irc.LoadConf(form.mm_main, form.tb_main, form.sb_main, dataFolder))
 			{
 				form.Dispose();
 			}
