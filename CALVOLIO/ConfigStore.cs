@@ -17,18 +17,18 @@ namespace CALVOLIO
         public partial class ConfigStore
         {
             /// <summary>Sets the appearance of the tab strip of the docked tab control.</summary>
-            public void SetTabLayout(int A_0)
+            public void SetTabLayout(int value)
             {
                 // The style index is stored in maxLines. An unchanged value skips all layout work,
                 // and any value outside 0..5 falls through to the style for 0.
-                if (maxLines != A_0)
+                if (maxLines != value)
                 {
                     // The alignment, appearance and item-size changes are bracketed by
                     // SaveTabs/RestoreTabs with suspension on, so the tab strip is laid out
                     // once at the end rather than after each step.
                     owner.BottomDock.SaveTabs();
                     owner.BottomDock.SetSuspended(true);
-                    switch (A_0)
+                    switch (value)
                     {
                         default:
                         case 0:
@@ -66,7 +66,7 @@ namespace CALVOLIO
                     }
                     // The new index is stored before RestoreTabs and RefreshLayout run, so
                     // anything those calls read already sees the new style.
-                    maxLines = A_0;
+                    maxLines = value;
                     owner.BottomDock.SetSuspended(false);
                     owner.BottomDock.RestoreTabs();
                     // The tree window is optional. When it exists, its nodes are expanded again
@@ -86,14 +86,14 @@ namespace CALVOLIO
             {
                 return panelWidth;
             }
-            public void SetPanelWidth(int A_0)
+            public void SetPanelWidth(int value)
             {
                 // Also writes when the stored width matches but the dock's actual width has
                 // drifted, so the stored value and the control are forced back into step.
-                if (A_0 != panelWidth || A_0 != owner.BottomDock.Width)
+                if (value != panelWidth || value != owner.BottomDock.Width)
                 {
-                    panelWidth = A_0;
-                    owner.BottomDock.Width = A_0;
+                    panelWidth = value;
+                    owner.BottomDock.Width = value;
                 }
             }
 
@@ -101,15 +101,15 @@ namespace CALVOLIO
             {
                 return bottomTabStyleIndex;
             }
-            public void SetBottomTabStyle(int A_0)
+            public void SetBottomTabStyle(int value)
             {
                 // Same scheme as SetTabLayout, applied to RightDock and tracked in
                 // bottomTabStyleIndex. Indices outside 0..5 use the style for 0.
-                if (bottomTabStyleIndex != A_0)
+                if (bottomTabStyleIndex != value)
                 {
                     owner.RightDock.SaveTabs();
                     owner.RightDock.SetSuspended(true);
-                    switch (A_0)
+                    switch (value)
                     {
                         default:
                         case 0:
@@ -143,7 +143,7 @@ namespace CALVOLIO
                             if (owner.RightDock.GetPadding() != new Point(5, 3)) owner.RightDock.SetPadding(new Point(5, 3));
                             break;
                     }
-                    bottomTabStyleIndex = A_0;
+                    bottomTabStyleIndex = value;
                     owner.RightDock.SetSuspended(false);
                     owner.RightDock.RestoreTabs();
                     RefreshLayout();
@@ -159,14 +159,14 @@ namespace CALVOLIO
             {
                 return horizontalPanelHeight;
             }
-            public void SetPanelHeight(int A_0)
+            public void SetPanelHeight(int value)
             {
                 // Rewrites the height whenever the stored value or the dock's live height differs
                 // from the request.
-                if (A_0 != horizontalPanelHeight || A_0 != owner.RightDock.Height)
+                if (value != horizontalPanelHeight || value != owner.RightDock.Height)
                 {
-                    horizontalPanelHeight = A_0;
-                    owner.RightDock.Height = A_0;
+                    horizontalPanelHeight = value;
+                    owner.RightDock.Height = value;
                 }
             }
 
@@ -231,15 +231,15 @@ namespace CALVOLIO
             {
                 return windowState;
             }
-            public void SetWindowState(FormWindowState A_0)
+            public void SetWindowState(FormWindowState value)
             {
                 // Does nothing when the control is not yet hosted on a form, and in that case the
                 // field is left unchanged too.
                 Form F = owner.FindForm();
-                if (F != null && windowState != A_0)
+                if (F != null && windowState != value)
                 {
-                    windowState = A_0;
-                    F.WindowState = A_0;
+                    windowState = value;
+                    F.WindowState = value;
                 }
             }
             /// <summary>The window's default position propery.</summary>
@@ -247,14 +247,14 @@ namespace CALVOLIO
             {
                 return logFolder;
             }
-            public void SetPosition(string A_0)
+            public void SetPosition(string value)
             {
                 Form F = this.owner.FindForm();
                 // The value is a string of the form "x,y", for example "120,80". It is stored
                 // before parsing, so a malformed string is kept but the form does not move.
-                if (F != null && this.logFolder != A_0)
+                if (F != null && this.logFolder != value)
                 {
-                    this.logFolder = A_0;
+                    this.logFolder = value;
                     if (this.logFolder != null)
                     {
                         int i = this.logFolder.IndexOf(",");
@@ -283,14 +283,14 @@ namespace CALVOLIO
             {
                 return size;
             }
-            public void SetSize(string A_0)
+            public void SetSize(string value)
             {
                 Form F = this.owner.FindForm();
                 // Expects "width,height", for example "640,480". Text without a comma is stored
                 // but has no effect on the form.
-                if (F != null && this.size != A_0)
+                if (F != null && this.size != value)
                 {
-                    this.size = A_0;
+                    this.size = value;
                     if (this.size != null)
                     {
                         int x;
@@ -313,14 +313,14 @@ namespace CALVOLIO
             {
                 return loaded;
             }
-            public void SetTopMost(bool A_0)
+            public void SetTopMost(bool value)
             {
                 Form F = this.owner.FindForm();
                 // TopMost is tracked in the loaded field and is only applied when a form exists.
-                if (F != null && loaded != A_0)
+                if (F != null && loaded != value)
                 {
-                    loaded = A_0;
-                    F.TopMost = A_0;
+                    loaded = value;
+                    F.TopMost = value;
                 }
             }
             /// <summary>The window's opacity.</summary>
@@ -328,14 +328,14 @@ namespace CALVOLIO
             {
                 return opacityPercent;
             }
-            public void SetOpacityPercent(int A_0)
+            public void SetOpacityPercent(int value)
             {
                 Form F = owner.FindForm();
 
                 // Clamps the value into 0..100 before comparing, so -5 is stored as 0 and 150 as
                 // 100. The comparison is against the form's live opacity, not the stored field, so
                 // a form changed elsewhere is still brought back in line.
-                int n = A_0 < 0 ? 0 : A_0 > 100 ? 100 : A_0;
+                int n = value < 0 ? 0 : value > 100 ? 100 : value;
                 if (F != null && n != (int)(F.Opacity * 100))
                 {
                     // Opacity is a fraction, so 40 percent becomes 0.4. The 100d divisor forces
@@ -355,12 +355,12 @@ namespace CALVOLIO
             {
                 return busy;
             }
-            public void SetTransparencyEnabled(bool A_0)
+            public void SetTransparencyEnabled(bool value)
             {
                 Form F = owner.FindForm();
-                if (F != null && A_0 != busy)
+                if (F != null && value != busy)
                 {
-                    if (A_0)
+                    if (value)
                     {
                         // The key colour comes from GetTransparencyColor, so that colour must be
                         // set before transparency is turned on.
@@ -374,7 +374,7 @@ namespace CALVOLIO
                         if (GetOpacityPercent() == 100)
                             F.AllowTransparency = false;
                     }
-                    busy = A_0;
+                    busy = value;
                 }
             }
 
@@ -407,13 +407,13 @@ namespace CALVOLIO
             {
                 return identPort;
             }
-            public void SetRefreshInterval(int A_0)
+            public void SetRefreshInterval(int value)
             {
                 // Zero and negative values are ignored. A change restarts the ident listener only
                 // if one is already running; otherwise the value is just stored for later.
-                if (A_0 != identPort && A_0 > 0)
+                if (value != identPort && value > 0)
                 {
-                    identPort = A_0;
+                    identPort = value;
                     if (owner.IdentServer != null)
                     {
                         // The old server is stopped before the new one is created, presumably so
@@ -433,29 +433,29 @@ namespace CALVOLIO
             {
                 return minWidth;
             }
-            public void SetViewMode(int A_0)
+            public void SetViewMode(int value)
             {
                 // 0 hides the nick list, 1 docks it on the right and 2 on the left. Other values
                 // leave the existing channel windows unchanged.
-                if (A_0 != minWidth)
+                if (value != minWidth)
                 {
                     foreach (IrcConnection session in owner.Sessions)
                     {
                         foreach (ChannelWindow channel in session.Users)
                         {
-                            if (A_0 == 0)
+                            if (value == 0)
                             {
                                 channel.Body.NickSplitter.Visible = false;
                                 channel.Body.NickList.Visible = false;
                             }
-                            else if (A_0 == 2)
+                            else if (value == 2)
                             {
                                 channel.Body.NickSplitter.Dock = DockStyle.Left;
                                 channel.Body.NickList.Dock = DockStyle.Left;
                                 channel.Body.NickSplitter.Visible = true;
                                 channel.Body.NickList.Visible = true;
                             }
-                            else if (A_0 == 1)
+                            else if (value == 1)
                             {
                                 channel.Body.NickSplitter.Dock = DockStyle.Right;
                                 channel.Body.NickList.Dock = DockStyle.Right;
@@ -467,7 +467,7 @@ namespace CALVOLIO
                 }
                 // The mode is assigned outside the change check, so it is stored even when no
                 // window was updated.
-                minWidth = A_0;
+                minWidth = value;
             }
 
             public int GetColumnCount()
@@ -479,19 +479,19 @@ namespace CALVOLIO
             {
                 return hideOnMinimize;
             }
-            public void SetOwnerDraw(bool A_0)
+            public void SetOwnerDraw(bool value)
             {
-                if (A_0 != hideOnMinimize)
+                if (value != hideOnMinimize)
                 {
                     foreach (IrcConnection session in owner.Sessions)
                     {
                         foreach (ChannelWindow channel in session.Users)
                         {
                             // Applies only to channel windows that exist now.
-                            channel.Body.NickList.DrawMode = A_0 ? DrawMode.OwnerDrawFixed : DrawMode.Normal;
+                            channel.Body.NickList.DrawMode = value ? DrawMode.OwnerDrawFixed : DrawMode.Normal;
                         }
                     }
-                    hideOnMinimize = A_0;
+                    hideOnMinimize = value;
                 }
             }
 
@@ -499,11 +499,11 @@ namespace CALVOLIO
             {
                 return channelStats;
             }
-            public void SetHighlightEnabled(bool A_0)
+            public void SetHighlightEnabled(bool value)
             {
-                if (channelStats != A_0)
+                if (channelStats != value)
                 {
-                    channelStats = A_0;
+                    channelStats = value;
                     foreach (IrcConnection session in owner.Sessions)
                     {
                         foreach (ChannelWindow channel in session.Users)
@@ -518,11 +518,11 @@ namespace CALVOLIO
             {
                 return hideChannelKey;
             }
-            public void SetShowItemText(bool A_0)
+            public void SetShowItemText(bool value)
             {
-                if (A_0 != hideChannelKey)
+                if (value != hideChannelKey)
                 {
-                    hideChannelKey = A_0;
+                    hideChannelKey = value;
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users)
                         {
                             // Only channels with a non-empty key are redrawn, since the others
@@ -536,10 +536,10 @@ namespace CALVOLIO
             {
                 return dragX;
             }
-            public void SetItemHeightFactor(int A_0)
+            public void SetItemHeightFactor(int value)
             {
                 // Clamps the factor to 1..10.
-                int A = A_0 < 1 ? 1 : A_0 > 10 ? 10 : A_0;
+                int A = value < 1 ? 1 : value > 10 ? 10 : value;
                 if (dragX != A)
                 {
                     dragX = A;
@@ -570,13 +570,13 @@ namespace CALVOLIO
             {
                 return dragY;
             }
-            public void SetMaxItems(int A_0)
+            public void SetMaxItems(int value)
             {
                 // Clamps the value to at least 10 and at most RetryDelayMs.
                 dragY =
-                    A_0 < 10 ? 10 :
-                    A_0 > RetryDelayMs ? RetryDelayMs :
-                    A_0;
+                    value < 10 ? 10 :
+                    value > RetryDelayMs ? RetryDelayMs :
+                    value;
             }
 
             public int GetSortOrder()
@@ -594,18 +594,18 @@ namespace CALVOLIO
             {
                 return directoryLog;
             }
-            public void SetLogFolder(string A_0)
+            public void SetLogFolder(string value)
             {
                 // A non-null path is stored with a trailing separator, for example "C:\\Logs"
                 // becomes "C:\\Logs\\". A path already ending in either separator is kept as is.
-                if (A_0 != null)
+                if (value != null)
                 {
-                    if (!A_0.EndsWith(Path.DirectorySeparatorChar.ToString()) && !A_0.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+                    if (!value.EndsWith(Path.DirectorySeparatorChar.ToString()) && !value.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
                     {
-                        directoryLog = A_0 + Path.DirectorySeparatorChar;
+                        directoryLog = value + Path.DirectorySeparatorChar;
                         return;
                     }
-                    directoryLog = A_0;
+                    directoryLog = value;
                     return;
                 }
                 // A null value falls back to a "Logs" folder under the base folder, but only if
@@ -630,11 +630,11 @@ namespace CALVOLIO
             {
                 return MaximumUrl;
             }
-            public void SetHistoryCount(int A_0)
+            public void SetHistoryCount(int value)
             {
-                if (A_0 != MaximumUrl)
+                if (value != MaximumUrl)
                 {
-                    MaximumUrl = A_0;
+                    MaximumUrl = value;
                     // Trims the "URL" group to the new limit. When the limit is raised, nothing
                     // else happens.
                     ConfigValue a = FindGroup("URL");
@@ -683,11 +683,11 @@ namespace CALVOLIO
             {
                 return headerColor;
             }
-            public void SetHeaderColor(Color A_0)
+            public void SetHeaderColor(Color value)
             {
-                if (A_0 != headerColor)
+                if (value != headerColor)
                 {
-                    headerColor = A_0;
+                    headerColor = value;
                     // Only existing nick lists are repainted.
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
@@ -696,11 +696,11 @@ namespace CALVOLIO
             {
                 return borderColor2;
             }
-            public void SetBorderColor(Color A_0)
+            public void SetBorderColor(Color value)
             {
-                if (A_0 != borderColor2)
+                if (value != borderColor2)
                 {
-                    borderColor2 = A_0;
+                    borderColor2 = value;
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
             }
@@ -708,11 +708,11 @@ namespace CALVOLIO
             {
                 return noticeColor;
             }
-            public void SetTextColor(Color A_0)
+            public void SetTextColor(Color value)
             {
-                if (A_0 != noticeColor)
+                if (value != noticeColor)
                 {
-                    noticeColor = A_0;
+                    noticeColor = value;
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
             }
@@ -721,11 +721,11 @@ namespace CALVOLIO
             {
                 return backColor;
             }
-            public void SetBackColor(Color A_0)
+            public void SetBackColor(Color value)
             {
-                if (A_0 != backColor)
+                if (value != backColor)
                 {
-                    backColor = A_0;
+                    backColor = value;
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
             }
@@ -744,18 +744,18 @@ namespace CALVOLIO
             {
                 return cachedHost;
             }
-            public void SetInFolder(string A_0)
+            public void SetInFolder(string value)
             {
                 // Uses the same rules as SetLogFolder, with an "In" folder under the base folder
                 // as the fallback.
-                if (A_0 != null)
+                if (value != null)
                 {
-                    if (!A_0.EndsWith(Path.DirectorySeparatorChar.ToString()) && !A_0.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+                    if (!value.EndsWith(Path.DirectorySeparatorChar.ToString()) && !value.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
                     {
-                        cachedHost = A_0 + Path.DirectorySeparatorChar;
+                        cachedHost = value + Path.DirectorySeparatorChar;
                         return;
                     }
-                    cachedHost = A_0;
+                    cachedHost = value;
                     return;
                 }
                 if (GetBaseFolder() != null)
@@ -776,18 +776,18 @@ namespace CALVOLIO
             {
                 return cachedPath;
             }
-            public void SetOutFolder(string A_0)
+            public void SetOutFolder(string value)
             {
                 // Uses the same rules as SetLogFolder, with an "Out" folder under the base folder
                 // as the fallback.
-                if (A_0 != null)
+                if (value != null)
                 {
-                    if (!A_0.EndsWith(Path.DirectorySeparatorChar.ToString()) && !A_0.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+                    if (!value.EndsWith(Path.DirectorySeparatorChar.ToString()) && !value.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
                     {
-                        cachedPath = A_0 + Path.DirectorySeparatorChar;
+                        cachedPath = value + Path.DirectorySeparatorChar;
                         return;
                     }
-                    cachedPath = A_0;
+                    cachedPath = value;
                     return;
                 }
                 if (GetBaseFolder() != null)
@@ -808,11 +808,11 @@ namespace CALVOLIO
             {
                 return connected2;
             }
-            public void SetConnected(bool A_0)
+            public void SetConnected(bool value)
             {
-                if (A_0 != connected2)
+                if (value != connected2)
                 {
-                    connected2 = A_0;
+                    connected2 = value;
                     // Turning the option on starts a DCC listener only if none exists. Turning it
                     // off stops the listener and clears it.
                     if (connected2 && owner.DccServer == null)
@@ -833,13 +833,13 @@ namespace CALVOLIO
             {
                 return dccServerPort;
             }
-            public void SetRetryLimit(int A_0)
+            public void SetRetryLimit(int value)
             {
                 // Zero and negative values are ignored. A running DCC listener is restarted so the
                 // new value takes effect; a stopped one stays stopped.
-                if (A_0 != dccServerPort && A_0 > 0)
+                if (value != dccServerPort && value > 0)
                 {
-                    dccServerPort = A_0;
+                    dccServerPort = value;
                     if (owner.DccServer != null)
                     {
                         owner.DccServer.Stop();
@@ -860,21 +860,21 @@ namespace CALVOLIO
             {
                 return defaultUser;
             }
-            public void SetHostAddress(string A_0)
+            public void SetHostAddress(string value)
             {
                 // Null or empty text clears the value. Text that IPAddress.Parse rejects is
                 // ignored, and the previous value is kept.
-                if (A_0 != null && A_0 != "")
+                if (value != null && value != "")
                 {
                     try
                     {
-                        IPAddress.Parse(A_0);
+                        IPAddress.Parse(value);
                     }
                     catch
                     {
                         return;
                     }
-                    defaultUser = A_0;
+                    defaultUser = value;
                 }
                 else
                 {
@@ -885,11 +885,11 @@ namespace CALVOLIO
             {
                 return filesShowLocation;
             }
-            public void SetLoggingEnabled(bool A_0)
+            public void SetLoggingEnabled(bool value)
             {
-                if (A_0 != filesShowLocation)
+                if (value != filesShowLocation)
                 {
-                    filesShowLocation = A_0;
+                    filesShowLocation = value;
                     if (owner.dccWindow != null)
                         owner.dccWindow.Panel.fileList.SetShowLocation(filesShowLocation);
                 }
@@ -898,11 +898,11 @@ namespace CALVOLIO
             {
                 return canClose;
             }
-            public void SetDebugMode(bool A_0)
+            public void SetDebugMode(bool value)
             {
-                if (A_0 != canClose)
+                if (value != canClose)
                 {
-                    canClose = A_0;
+                    canClose = value;
                     if (owner.dccWindow != null)
                         owner.dccWindow.Panel.fileList.SetCanClose(canClose);
                 }
@@ -911,11 +911,11 @@ namespace CALVOLIO
             {
                 return filesShowStatusBar;
             }
-            public void SetVerbose(bool A_0)
+            public void SetVerbose(bool value)
             {
-                if (A_0 != filesShowStatusBar)
+                if (value != filesShowStatusBar)
                 {
-                    filesShowStatusBar = A_0;
+                    filesShowStatusBar = value;
                     if (owner.dccWindow != null)
                         owner.dccWindow.Panel.fileList.SetShowStatusBar(filesShowStatusBar);
                 }
@@ -924,11 +924,11 @@ namespace CALVOLIO
             {
                 return autoReconnect;
             }
-            public void SetAutoReconnect(bool A_0)
+            public void SetAutoReconnect(bool value)
             {
-                if (A_0 != autoReconnect)
+                if (value != autoReconnect)
                 {
-                    autoReconnect = A_0;
+                    autoReconnect = value;
                     if (owner.dccWindow != null)
                     {
                         // The hub state and the auto-reconnect flag are both pushed to an open
@@ -943,39 +943,39 @@ namespace CALVOLIO
             {
                 return browserShowFavorites;
             }
-            public void SetNotifyOnStart(bool A_0)
+            public void SetNotifyOnStart(bool value)
             {
-                if (browserShowFavorites != A_0)
+                if (browserShowFavorites != value)
                 {
-                    browserShowFavorites = A_0;
+                    browserShowFavorites = value;
                     if (owner.logWindow != null)
-                        owner.logWindow.Panel.Browser.SetShowFavorites(A_0);
+                        owner.logWindow.Panel.Browser.SetShowFavorites(value);
                 }
             }
             public bool GetNotifyOnError()
             {
                 return browserSortFavoritesByName;
             }
-            public void SetNotifyOnError(bool A_0)
+            public void SetNotifyOnError(bool value)
             {
-                if (browserSortFavoritesByName != A_0)
+                if (browserSortFavoritesByName != value)
                 {
-                    browserSortFavoritesByName = A_0;
+                    browserSortFavoritesByName = value;
                     if (owner.logWindow != null)
-                        owner.logWindow.Panel.Browser.SetSortFavoritesByName(A_0);
+                        owner.logWindow.Panel.Browser.SetSortFavoritesByName(value);
                 }
             }
             public bool GetNotifyOnMessage()
             {
                 return browserShowStatusBar;
             }
-            public void SetNotifyOnMessage(bool A_0)
+            public void SetNotifyOnMessage(bool value)
             {
-                if (browserShowStatusBar != A_0)
+                if (browserShowStatusBar != value)
                 {
-                    browserShowStatusBar = A_0;
+                    browserShowStatusBar = value;
                     if (owner.logWindow != null)
-                        owner.logWindow.Panel.Browser.SetShowStatusBar(A_0);
+                        owner.logWindow.Panel.Browser.SetShowStatusBar(value);
                 }
             }
 
@@ -983,28 +983,28 @@ namespace CALVOLIO
             {
                 return baseFolder;
             }
-            public void SetBaseFolder(string A_0)
+            public void SetBaseFolder(string value)
             {
                 // Adds a trailing separator so that callers can append a subfolder name directly.
                 // A null value is stored as null.
-                if (A_0 != null)
+                if (value != null)
                 {
-                    if (!A_0.EndsWith(Path.DirectorySeparatorChar.ToString()) && !A_0.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
+                    if (!value.EndsWith(Path.DirectorySeparatorChar.ToString()) && !value.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
                     {
-                        baseFolder = A_0 + Path.DirectorySeparatorChar;
+                        baseFolder = value + Path.DirectorySeparatorChar;
                         return;
                     }
-                    baseFolder = A_0;
+                    baseFolder = value;
                     return;
                 }
-                baseFolder = A_0;
+                baseFolder = value;
             }
 
             #region Methods
 
-            public static string BoolToOnOff(bool A_0)
+            public static string BoolToOnOff(bool value)
             {
-                if (A_0)
+                if (value)
                     return "On";
                 else
                     return "Off";
@@ -1013,28 +1013,28 @@ namespace CALVOLIO
             /// Matching is case-insensitive. "Toggle" inverts the current value, and any other
             /// text, including null, returns the current value unchanged.
             /// </summary>
-            public static bool ParseOnOff(bool A_0, string A_1)
+            public static bool ParseOnOff(bool current, string text)
             {
-                if (string.Compare(A_1, "On", true) == 0) return true;
-                if (string.Compare(A_1, "Off", true) == 0) return false;
-                if (string.Compare(A_1, "Toggle", true) == 0) return !A_0;
-                return A_0;
+                if (string.Compare(text, "On", true) == 0) return true;
+                if (string.Compare(text, "Off", true) == 0) return false;
+                if (string.Compare(text, "Toggle", true) == 0) return !current;
+                return current;
             }
             /// <summary>Converts the specified font to a string representation.</summary>
-            public static string FontToString(Font A_0)
+            public static string FontToString(Font font)
             {
                 // Produces a quoted family name, the size in invariant-culture points, style
                 // letters and the GDI charset. For example, 9.5 pt bold Arial gives "\"Arial\" 9.5
                 // B 1". "R" marks a regular font, and bold italic gives "BI".
-                if (A_0 == null)
+                if (font == null)
                     return null;
                 else
                     return
-                        '"' + A_0.FontFamily.Name + "\" " +
-                        A_0.SizeInPoints.ToString(NumberFormatInfo.InvariantInfo) + ' ' +
-                        (A_0.Bold ? "B" : null) + (A_0.Italic ? "I" : null) +
-                        (!A_0.Bold && !A_0.Italic ? "R" : null) + ' ' +
-                        A_0.GdiCharSet.ToString();
+                        '"' + font.FontFamily.Name + "\" " +
+                        font.SizeInPoints.ToString(NumberFormatInfo.InvariantInfo) + ' ' +
+                        (font.Bold ? "B" : null) + (font.Italic ? "I" : null) +
+                        (!font.Bold && !font.Italic ? "R" : null) + ' ' +
+                        font.GdiCharSet.ToString();
             }
             public static string ColorToString(Color c)
             {

@@ -8,35 +8,35 @@ namespace CALVOLIO
 		internal partial class ClientContext
 		{
 			// The other fields keep their initial null and false.
-			public ClientContext(IrcControl.ChannelWindow A_0)
+			public ClientContext(IrcControl.ChannelWindow channel)
 			{
-				Irc = A_0.Connection.Owner;
-				SetSession(A_0.Connection);
-				Channel = A_0;
+				Irc = channel.Connection.Owner;
+				SetSession(channel.Connection);
+				Channel = channel;
 				IsChannel = true;
 			}
 
-			public ClientContext(IrcControl.QueryWindow A_0)
+			public ClientContext(IrcControl.QueryWindow query)
 			{
-				Irc = A_0.connection.Owner;
-				SetSession(A_0.connection);
-				User = A_0;
+				Irc = query.connection.Owner;
+				SetSession(query.connection);
+				User = query;
 				IsUser = true;
 			}
 
-			public ClientContext(IrcControl.ChannelListWindow A_0)
+			public ClientContext(IrcControl.ChannelListWindow listWindow)
 			{
-				Irc = A_0.connection.Owner;
-				SetSession(A_0.connection);
-				Query = A_0;
+				Irc = listWindow.connection.Owner;
+				SetSession(listWindow.connection);
+				Query = listWindow;
 				IsQuery = true;
 			}
 
-			public ClientContext(IrcControl.ChannelItem A_0)
+			public ClientContext(IrcControl.ChannelItem linksWindow)
 			{
-				Irc = A_0.connection.Owner;
-				SetSession(A_0.connection);
-				Item = A_0;
+				Irc = linksWindow.connection.Owner;
+				SetSession(linksWindow.connection);
+				Item = linksWindow;
 				IsItem = true;
 			}
 

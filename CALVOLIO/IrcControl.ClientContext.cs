@@ -15,8 +15,8 @@ namespace CALVOLIO
 			/// Handles every toolbar button. Each branch returns, so at most one action runs per
 			/// click.
 			/// </summary>
-			private void OnButtonClick(object A_0, System.Windows.Forms.ToolBarButtonClickEventArgs A_1) {
-				if( A_1.Button == ConnectButton) {
+			private void OnButtonClick(object sender, System.Windows.Forms.ToolBarButtonClickEventArgs e) {
+				if( e.Button == ConnectButton) {
 					// The Connect button toggles. It quits if connected, reconnects with the last
 					// settings if a nick is known, and otherwise uses the first recent server or a
 					// bare /server.
@@ -45,7 +45,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( A_1.Button == ChannelsButton) {
+				if( e.Button == ChannelsButton) {
 					IrcControl.IrcConnection session = Owner.FindActiveSession();
 					if( session != null) {
 						// When not registered, this brings an already open list window to the
@@ -64,7 +64,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( A_1.Button == LinksButton) {
+				if( e.Button == LinksButton) {
 					IrcControl.IrcConnection session = Owner.FindActiveSession();
 					if( session != null) {
 						if( session.IsRegistered() == true) {
@@ -81,7 +81,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( A_1.Button == AwayButton) {
+				if( e.Button == AwayButton) {
 					bool anyRegistered = false;
 					foreach( IrcControl.IrcConnection session in Owner.Sessions) {
 						if( session.IsRegistered() == true) {
@@ -91,12 +91,12 @@ namespace CALVOLIO
 					}
 					// Pushed already shows the new state. If no session is registered, the button
 					// is pushed back out so it does not show away.
-					if( A_1.Button.Pushed == true) {
+					if( e.Button.Pushed == true) {
 						if( anyRegistered == true) {
 							Owner.SendMessage("/gaway $?\"Enter Your Away Message\"");
 							return;
 						}
-						A_1.Button.Pushed = false;
+						e.Button.Pushed = false;
 						MessageBox.Show("You are not connected !");
 						return;
 					}
@@ -104,7 +104,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( A_1.Button == LockButton) {
+				if( e.Button == LockButton) {
 					// Sequence 0 means this click starts the restrict flow. Any other value locks the
 					// program at once.
 					if( Owner.Config.Sequence == 0) {
@@ -115,27 +115,27 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( A_1.Button == ConfigureButton) {
+				if( e.Button == ConfigureButton) {
 					Owner.SendCommand("/configure");
 					return;
 				}
 
-				if( A_1.Button == ProxyButton) {
+				if( e.Button == ProxyButton) {
 					// Proxy cannot be turned on until both values are set. The button is released
 					// and the proxy settings page is opened instead.
-					if( A_1.Button.Pushed == true) {
+					if( e.Button.Pushed == true) {
 						if( Owner.Config.FontSize == 0 || Owner.Config.FontName == null) {
-							A_1.Button.Pushed = false;
+							e.Button.Pushed = false;
 							Owner.SendCommand("/configure Connection Proxy");
 							return;
 						}
 					}
-					Owner.Config.SetUseProxy(A_1.Button.Pushed);
+					Owner.Config.SetUseProxy(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == IdentButton) {
-					if( A_1.Button.Pushed == true) {
+				if( e.Button == IdentButton) {
+					if( e.Button.Pushed == true) {
 						Owner.Config.SetIdentMode(1);
 						return;
 					}
@@ -143,98 +143,98 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( A_1.Button == AutoLogButton) {
-					Owner.Config.SetAutoLog(A_1.Button.Pushed);
+				if( e.Button == AutoLogButton) {
+					Owner.Config.SetAutoLog(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == ShowNamesButton) {
-					Owner.Config.SetTimeStamp(A_1.Button.Pushed);
+				if( e.Button == ShowNamesButton) {
+					Owner.Config.SetTimeStamp(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == AliasButton) {
+				if( e.Button == AliasButton) {
 					Owner.SendCommand("/configure Alias");
 					return;
 				}
 
-				if( A_1.Button == AutoJoinButton) {
-					Owner.Config.SetShowTree(A_1.Button.Pushed);
+				if( e.Button == AutoJoinButton) {
+					Owner.Config.SetShowTree(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == IgnoreButton2) {
-					Owner.Config.SetShowNotify(A_1.Button.Pushed);
+				if( e.Button == IgnoreButton2) {
+					Owner.Config.SetShowNotify(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == IgnoreButton) {
-					Owner.Config.SetShowIgnore(A_1.Button.Pushed);
+				if( e.Button == IgnoreButton) {
+					Owner.Config.SetShowIgnore(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == BrowserButton) {
-					Owner.Config.SetShowBrowser(A_1.Button.Pushed);
+				if( e.Button == BrowserButton) {
+					Owner.Config.SetShowBrowser(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == FilesButton) {
-					Owner.Config.SetShowFiles(A_1.Button.Pushed);
+				if( e.Button == FilesButton) {
+					Owner.Config.SetShowFiles(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == BeepButton) {
-					Owner.Config.SetShowTransfers(A_1.Button.Pushed);
+				if( e.Button == BeepButton) {
+					Owner.Config.SetShowTransfers(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == RawButton) {
-					Owner.Config.SetShowRaw(A_1.Button.Pushed);
+				if( e.Button == RawButton) {
+					Owner.Config.SetShowRaw(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == EventsButton) {
-					Owner.Config.SetShowEvents(A_1.Button.Pushed);
+				if( e.Button == EventsButton) {
+					Owner.Config.SetShowEvents(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == TrayButton) {
-					Owner.Config.SetShowUrl(A_1.Button.Pushed);
+				if( e.Button == TrayButton) {
+					Owner.Config.SetShowUrl(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == LeftDockButton) {
+				if( e.Button == LeftDockButton) {
 					// This works as a radio group. Clicking the pressed button pushes it back in,
 					// so one side always stays chosen and nothing is saved.
-					if( A_1.Button.Pushed == false) {
-						A_1.Button.Pushed = true;
+					if( e.Button.Pushed == false) {
+						e.Button.Pushed = true;
 						return;
 					}
 					Owner.Config.SetVerticalPanelDocking(DockStyle.Left);
 					return;
 				}
 
-				if( A_1.Button == RightDockButton) {
-					if( A_1.Button.Pushed == false) {
-						A_1.Button.Pushed = true;
+				if( e.Button == RightDockButton) {
+					if( e.Button.Pushed == false) {
+						e.Button.Pushed = true;
 						return;
 					}
 					Owner.Config.SetVerticalPanelDocking(DockStyle.Right);
 					return;
 				}
 
-				if( A_1.Button == HorizontalTopButton) {
-					if( A_1.Button.Pushed == false) {
-						A_1.Button.Pushed = true;
+				if( e.Button == HorizontalTopButton) {
+					if( e.Button.Pushed == false) {
+						e.Button.Pushed = true;
 						return;
 					}
 					Owner.Config.SetHorizontalPanelDocking(DockStyle.Top);
 					return;
 				}
 
-				if( A_1.Button == BottomDockButton) {
-					if( A_1.Button.Pushed == false) {
-						A_1.Button.Pushed = true;
+				if( e.Button == BottomDockButton) {
+					if( e.Button.Pushed == false) {
+						e.Button.Pushed = true;
 						return;
 					}
 					Owner.Config.SetHorizontalPanelDocking(DockStyle.Bottom);
@@ -243,59 +243,59 @@ namespace CALVOLIO
 
 				// The same radio behaviour applies here. The style is applied to all panels
 				// through a command rather than saved as a config value.
-				if( A_1.Button == TabPanelButton) {
-					if( A_1.Button.Pushed == false) {
-						A_1.Button.Pushed = true;
+				if( e.Button == TabPanelButton) {
+					if( e.Button.Pushed == false) {
+						e.Button.Pushed = true;
 						return;
 					}
 					Owner.SendCommand("/panelstyle All Tab");
 					return;
 				}
 
-				if( A_1.Button == ButtonPanelButton) {
-					if( A_1.Button.Pushed == false) {
-						A_1.Button.Pushed = true;
+				if( e.Button == ButtonPanelButton) {
+					if( e.Button.Pushed == false) {
+						e.Button.Pushed = true;
 						return;
 					}
 					Owner.SendCommand("/panelstyle All Button");
 					return;
 				}
 
-				if( A_1.Button == FlatPanelButton) {
-					if( A_1.Button.Pushed == false) {
-						A_1.Button.Pushed = true;
+				if( e.Button == FlatPanelButton) {
+					if( e.Button.Pushed == false) {
+						e.Button.Pushed = true;
 						return;
 					}
 					Owner.SendCommand("/panelstyle All FlatButton");
 					return;
 				}
 
-				if( A_1.Button == ShowStatusButton) {
-					Owner.Config.SetShowStatusBar(A_1.Button.Pushed);
+				if( e.Button == ShowStatusButton) {
+					Owner.Config.SetShowStatusBar(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == ShowInTaskBarButton) {
-					Owner.Config.SetShowInTaskBar(A_1.Button.Pushed);
+				if( e.Button == ShowInTaskBarButton) {
+					Owner.Config.SetShowInTaskBar(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == ShowMenuButton) {
-					Owner.Config.SetTrayIcon(A_1.Button.Pushed);
+				if( e.Button == ShowMenuButton) {
+					Owner.Config.SetTrayIcon(e.Button.Pushed);
 					return;
 				}
 
-				if( A_1.Button == HomePageButton) {
+				if( e.Button == HomePageButton) {
 					Owner.SendCommand("/homepage");
 					return;
 				}
 
-				if( A_1.Button == DocsButton) {
+				if( e.Button == DocsButton) {
 					Owner.SendCommand("/homepage documentation");
 					return;
 				}
 
-				if( A_1.Button == AboutButton) {
+				if( e.Button == AboutButton) {
 					Owner.SendCommand("/about");
 				}
 			}
@@ -348,21 +348,21 @@ namespace CALVOLIO
 			/// Sorting key for a tab host. A host with no Tag sorts as 0, the same as an untagged
 			/// context. A Tag of any other type throws on the cast.
 			/// </summary>
-			public static int GetNodeKey(CALVOLIO.TabPageHost A_0) {
-				if( A_0.Tag != null) {
-					return ((IrcControl.ClientContext)A_0.Tag).GetOrder();
+			public static int GetNodeKey(CALVOLIO.TabPageHost host) {
+				if( host.Tag != null) {
+					return ((IrcControl.ClientContext)host.Tag).GetOrder();
 				}
 				return 0;
 			}
 			
 			/// <summary>
 			/// Each constructor sets exactly one Is flag, and only when its argument is non-null.
-			/// The other constructors read A_0.Owner (or Panel or owner) first, so they throw on
+			/// The other constructors read their argument's Owner (or Panel or owner) first, so they throw on
 			/// null before the flag check is reached.
 			/// </summary>
-			public ClientContext(IrcControl A_0)
+			public ClientContext(IrcControl owner)
 			{
-				Irc = A_0;
+				Irc = owner;
 								
 				SetSession(null);
 				
@@ -383,7 +383,7 @@ namespace CALVOLIO
 				Script	= null;
 				
 				IsOwner 	 					= false;
-				 if(A_0 != null) IsOwner = true;
+				 if(owner != null) IsOwner = true;
 				IsSession			 = false;
 				IsChannel 		 				= false;
 				IsUser 		 		= false;
@@ -403,11 +403,11 @@ namespace CALVOLIO
 				
 			}
 		
-			public ClientContext(IrcControl.IrcConnection A_0)
+			public ClientContext(IrcControl.IrcConnection connection)
 			{
-				Irc = A_0.Owner;
+				Irc = connection.Owner;
 				
-				SetSession(A_0);
+				SetSession(connection);
 				
 				Channel	 	= null;
 				User	 	= null;
@@ -427,7 +427,7 @@ namespace CALVOLIO
 				
 				IsOwner 	= false;
 				IsSession 			= false;
-				if(A_0 != null) IsSession = true;
+				if(connection != null) IsSession = true;
 				IsChannel 			= false;
 				IsUser 		= false;
 				IsQuery 		= false;
@@ -446,9 +446,9 @@ namespace CALVOLIO
 				
 			}
 			
-			public ClientContext(IrcControl.ButtonItem A_0)
+			public ClientContext(IrcControl.ButtonItem chat)
 			{
-				Irc = A_0.Owner;
+				Irc = chat.Owner;
 				
 				SetSession(null);
 				
@@ -456,7 +456,7 @@ namespace CALVOLIO
 				User	 	= null;
 				Query	 	= null;
 				Item	 	= null;
-				Group	= A_0;
+				Group	= chat;
 				List	= null;
 				Server	= null;
 				Panel	= null;
@@ -475,7 +475,7 @@ namespace CALVOLIO
 				IsQuery 	 	= false;
 				IsItem 	= false;
 				IsGroup 			= false;
-				if(A_0 != null) IsGroup = true;
+				if(chat != null) IsGroup = true;
 				IsList 		 	= false;
 				IsServer 	= false;
 				IsPanel 	 = false;
@@ -489,9 +489,9 @@ namespace CALVOLIO
 				
 			}
 
-			public ClientContext(IrcControl.ChannelList A_0)
+			public ClientContext(IrcControl.ChannelList userWindow)
 			{
-				Irc 	= A_0.Owner;
+				Irc 	= userWindow.Owner;
 				
 				SetSession(null);
 				
@@ -500,7 +500,7 @@ namespace CALVOLIO
 				Query	 	= null;
 				Item	 	= null;
 				Group	= null;
-				List	= A_0;
+				List	= userWindow;
 				Server	= null;
 				Panel	= null;
 				Status	= null;
@@ -519,7 +519,7 @@ namespace CALVOLIO
 				IsItem 	= false;
 				IsGroup			 		= false;
 				IsList 			= false;
-				if(A_0 != null) IsList = true;
+				if(userWindow != null) IsList = true;
 				IsServer 	= false;
 				IsPanel 	 	= false;
 				IsStatus 	 = false;
@@ -535,9 +535,9 @@ namespace CALVOLIO
 			/// <summary>
 			/// The owner here comes from the view's Panel member, not from an Owner member.
 			/// </summary>
-			public ClientContext(IrcControl.ServerView A_0)
+			public ClientContext(IrcControl.ServerView treeWindow)
 			{
-				Irc = A_0.Panel;
+				Irc = treeWindow.Panel;
 				
 				SetSession(null);
 				
@@ -547,7 +547,7 @@ namespace CALVOLIO
 				Item	 	= null;
 				Group	 	= null;
 				List	 	= null;
-				Server	= A_0;
+				Server	= treeWindow;
 				Panel	= null;
 				Status	= null;
 				Main	= null;
@@ -566,7 +566,7 @@ namespace CALVOLIO
 				IsGroup	= false;
 				IsList 		= false;
 				IsServer 			= false;
-				if(A_0 != null) IsServer = true;
+				if(treeWindow != null) IsServer = true;
 				IsPanel 	 		= false;
 				IsStatus 	 = false;
 				IsMain 	= false;
@@ -577,9 +577,9 @@ namespace CALVOLIO
 				IsScript		 = false;
 			}
 
-			public ClientContext(IrcControl.NotifyPanel A_0)
+			public ClientContext(IrcControl.NotifyPanel notifyWindow)
 			{
-				Irc = A_0.Owner;
+				Irc = notifyWindow.Owner;
 				
 				SetSession(null);
 				
@@ -590,7 +590,7 @@ namespace CALVOLIO
 				Group	 	= null;
 				List	 	= null;
 				Server	 	= null;
-				Panel	= A_0;
+				Panel	= notifyWindow;
 				Status	= null;
 				Main	= null;
 				Dcc	= null;
@@ -609,7 +609,7 @@ namespace CALVOLIO
 				IsList 		= false;
 				IsServer 		= false;
 				IsPanel 			= false;
-				if(A_0 != null) IsPanel = true;
+				if(notifyWindow != null) IsPanel = true;
 				IsStatus 	 = false;
 				IsMain 	= false;
 				IsDcc 	 = false;
@@ -620,9 +620,9 @@ namespace CALVOLIO
 				
 			}
 
-			public ClientContext(IrcControl.IgnorePanel A_0)
+			public ClientContext(IrcControl.IgnorePanel ignoreWindow)
 			{
-				Irc 	= A_0.Owner;
+				Irc 	= ignoreWindow.Owner;
 				
 				SetSession(null);
 				
@@ -634,7 +634,7 @@ namespace CALVOLIO
 				List	 	= null;
 				Server	 	= null;
 				Panel	 = null;
-				Status	= A_0;
+				Status	= ignoreWindow;
 				Main	= null;
 				Dcc	= null;
 				Log	= null;
@@ -653,7 +653,7 @@ namespace CALVOLIO
 				IsServer 		= false;
 				IsPanel 		= false;
 				IsStatus 			= false;
-				if(A_0 != null) IsStatus = true;
+				if(ignoreWindow != null) IsStatus = true;
 				IsMain 	= false;
 				IsDcc 	 = false;
 				IsLog 	 	= false;
@@ -663,9 +663,9 @@ namespace CALVOLIO
 				
 			}
 
-			public ClientContext(IrcControl.LogPanel A_0)
+			public ClientContext(IrcControl.LogPanel logWindow)
 			{
-				Irc  = A_0.Owner;
+				Irc  = logWindow.Owner;
 				
 				SetSession(null);
 				
@@ -678,7 +678,7 @@ namespace CALVOLIO
 				Server	 	= null;
 				Panel	 = null;
 				Status	 = null;
-				Main	= A_0;
+				Main	= logWindow;
 				Dcc	= null;
 				Log	= null;
 				Options	= null;
@@ -697,7 +697,7 @@ namespace CALVOLIO
 				IsPanel 	= false;
 				IsStatus 	= false;
 				IsMain 		= false;
-				if(A_0 != null) IsMain = true;
+				if(logWindow != null) IsMain = true;
 				IsDcc 	= false;
 				IsLog 	 	= false;
 				IsOptions 	= false;
@@ -705,9 +705,9 @@ namespace CALVOLIO
 				IsScript	= false;
 			}
 
-			public ClientContext(IrcControl.DccView A_0)
+			public ClientContext(IrcControl.DccView dccWindow)
 			{
-				Irc  		= A_0.Owner;
+				Irc  		= dccWindow.Owner;
 				
 				SetSession(null);
 				
@@ -721,7 +721,7 @@ namespace CALVOLIO
 				Panel	 = null;
 				Status	 = null;
 				Main	= null;
-				Dcc	= A_0;
+				Dcc	= dccWindow;
 				Log	= null;
 				Options	= null;
 				Dialog	= null;
@@ -740,16 +740,16 @@ namespace CALVOLIO
 				IsStatus 	= false;
 				IsMain 	= false;
 				IsDcc 		= false;
-				if(A_0 != null) IsDcc = true;
+				if(dccWindow != null) IsDcc = true;
 				IsLog 	 	= false;
 				IsOptions 	= false;
 				IsDialog 	= false;
 				IsScript	= false;
 			}
 
-			public ClientContext(IrcControl.DccFileItem A_0)
+			public ClientContext(IrcControl.DccFileItem transferWindow)
 			{
-				Irc  	= A_0.Owner;
+				Irc  	= transferWindow.Owner;
 				
 				SetSession(null);
 				
@@ -764,7 +764,7 @@ namespace CALVOLIO
 				Status	 = null;
 				Main	= null;
 				Dcc	= null;
-				Log	= A_0;
+				Log	= transferWindow;
 				Options	= null;
 				Dialog	= null;
 				Script	= null;
@@ -783,15 +783,15 @@ namespace CALVOLIO
 				IsMain 	= false;
 				IsDcc 	= false;
 				IsLog 		= false;
-				if(A_0 != null) IsLog = true;
+				if(transferWindow != null) IsLog = true;
 				IsOptions 	= false;
 				IsDialog 	= false;
 				IsScript	= false;
 			}
 
-			public ClientContext(IrcControl.ChatNode A_0)
+			public ClientContext(IrcControl.ChatNode rawWindow)
 			{
-				Irc  		= A_0.Owner;
+				Irc  		= rawWindow.Owner;
 				
 				SetSession(null);
 				
@@ -807,7 +807,7 @@ namespace CALVOLIO
 				Main	= null;
 				Dcc	= null;
 				Log	= null;
-				Options	= A_0;
+				Options	= rawWindow;
 				Dialog	= null;
 				Script	= null;
 				
@@ -826,14 +826,14 @@ namespace CALVOLIO
 				IsDcc 	= false;
 				IsLog 	 	= false;
 				IsOptions 		= false;
-				if(A_0 != null) IsOptions = true;
+				if(rawWindow != null) IsOptions = true;
 				IsDialog 	= false;
 				IsScript	= false;
 			}
 
-			public ClientContext(IrcControl.DialogView A_0)
+			public ClientContext(IrcControl.DialogView eventsWindow)
 			{
-				Irc  	= A_0.Owner;
+				Irc  	= eventsWindow.Owner;
 				
 				SetSession(null);
 				
@@ -850,7 +850,7 @@ namespace CALVOLIO
 				Dcc	= null;
 				Log	= null;
 				Options	= null;
-				Dialog	= A_0;
+				Dialog	= eventsWindow;
 				Script	= null;
 				
 				IsOwner	= false;
@@ -869,13 +869,13 @@ namespace CALVOLIO
 				IsLog 	 	= false;
 				IsOptions 	= false;
 				IsDialog 		= false;
-				if(A_0 != null) IsDialog = true;
+				if(eventsWindow != null) IsDialog = true;
 				IsScript	= false;
 			}
 
-			public ClientContext(IrcControl.ChannelEntry A_0)
+			public ClientContext(IrcControl.ChannelEntry urlWindow)
 			{
-				Irc 	= A_0.owner;
+				Irc 	= urlWindow.owner;
 				
 				SetSession(null);
 				
@@ -893,7 +893,7 @@ namespace CALVOLIO
 				Log	= null;
 				Options	= null;
 				Dialog	= null;
-				Script	= A_0;
+				Script	= urlWindow;
 				
 				IsOwner	= false;
 				IsSession 	= false;
@@ -912,7 +912,7 @@ namespace CALVOLIO
 				IsOptions 	= false;
 				IsDialog 	= false;
 				IsScript 			= false;
-				if(A_0 != null) IsScript = true;
+				if(urlWindow != null) IsScript = true;
 			}
 		
 
@@ -948,53 +948,53 @@ namespace CALVOLIO
 			/// Otherwise it goes to the session, so a context with no flag and no session fails at
 			/// that last call.
 			/// </summary>
-			public void SendCommand(object A_0, string A_1, params object[] A_2) {
+			public void SendCommand(object color, string format, params object[] args) {
 				if( IsGroup == true) {
-					Group.WriteLine(A_0, A_1, A_2);
+					Group.WriteLine(color, format, args);
 					return;
 				}
 				
 				if( IsList == true) {
-					List.WriteLine2(A_0, A_1, A_2);
+					List.WriteLine2(color, format, args);
 					return;
 				}
 				
 				if( IsUser == true) {
-					User.WriteLine(A_0, A_1, A_2);
+					User.WriteLine(color, format, args);
 					return;
 				}
 				
 				if( IsChannel == true) {
-					Channel.WriteLine(A_0, A_1, A_2);
+					Channel.WriteLine(color, format, args);
 					return;
 				}
 				
-				this.GetSession().WriteLine(A_0, A_1, A_2);
+				this.GetSession().WriteLine(color, format, args);
 			}
 
 			/// <summary>
 			/// Sends typed text only to group, user or channel targets. For any other kind it
 			/// silently does nothing.
 			/// </summary>
-			public void SendLine(string A_0) {
+			public void SendLine(string text) {
 				if( IsGroup == true) {
-					Group.SendChatText(A_0);
+					Group.SendChatText(text);
 					return;
 				}
 				
 				if( IsUser == true) {
-					User.SendText(A_0);
+					User.SendText(text);
 					return;
 				}
 				
 				if( IsChannel == true) {
-					Channel.SendText(A_0);
+					Channel.SendText(text);
 				}
 			}
 			
 			[System.Runtime.CompilerServices.SpecialName]
-			public void SetSession(IrcControl.IrcConnection A_0) {
-				session = A_0;
+			public void SetSession(IrcControl.IrcConnection value) {
+				session = value;
 			}
 			
 			/// <summary>
@@ -1200,65 +1200,65 @@ namespace CALVOLIO
 			/// no field it does nothing.
 			/// </summary>
 			[System.Runtime.CompilerServices.SpecialName]
-			public void SetSortValue(int A_0) {
+			public void SetSortValue(int value) {
 				
 				if( IsSession == true) {
-					this.GetSession().WindowId = A_0;
+					this.GetSession().WindowId = value;
 					return;
 				}
 				
 				if( IsChannel == true) {
-					this.Channel.WindowId = A_0;
+					this.Channel.WindowId = value;
 					return;
 				}
 				
 				if( IsUser == true) {
-					this.User.windowId = A_0;
+					this.User.windowId = value;
 					return;
 				}
 				
 				if( IsQuery == true) {
-					Query.windowId = A_0;
+					Query.windowId = value;
 					return;
 				}
 				
 				if( IsItem == true) {
-					Item.windowId = A_0;
+					Item.windowId = value;
 					return;
 				}
 				
 				if( IsGroup == true) {
-					this.Group.LogLimit = A_0;
+					this.Group.LogLimit = value;
 					return;
 				}
 				
 				if( IsList == true) {
-					List.WindowIndex = A_0;
+					List.WindowIndex = value;
 					return;
 				}
 				
 				if( IsPanel == true) {
-					Panel.ViewId = A_0;
+					Panel.ViewId = value;
 					return;
 				}
 				
 				if( this.IsStatus == true) {
-					this.Status.ViewId = A_0;
+					this.Status.ViewId = value;
 					return;
 				}
 
 				if( IsLog == true) {
-					Log.ViewId = A_0;
+					Log.ViewId = value;
 					return;
 				}
 				
 				if( IsOptions == true) {
-					this.Options.Index = A_0;
+					this.Options.Index = value;
 					return;
 				}
 				
 				if( IsScript == true) {
-					Script.windowId = A_0;
+					Script.windowId = value;
 					return;
 				}
 				

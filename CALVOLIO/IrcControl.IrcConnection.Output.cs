@@ -16,95 +16,95 @@ namespace CALVOLIO
 			/// Callback shape used to hand a status line back to the UI thread through
 			/// Owner.Invoke.
 			/// </summary>
-			internal delegate void StringCallback(string A_0);
+			internal delegate void StringCallback(string text);
 
 			// ------------------------------------------------------------- //
 			// Search Id
 
-			public bool TryRoute(string A_0)
+			public bool TryRoute(string reply)
 			{
 				if (!this.IsRegistered())
 				{
 					return false;
 				}
 
-				int A_4 = 0;
+				int segment = 0;
 
-				StringBuilder A_5 = new StringBuilder();
-				StringBuilder A_6 = new StringBuilder();
-				StringBuilder A_7 = new StringBuilder();
+				StringBuilder nickBuilder = new StringBuilder();
+				StringBuilder userBuilder = new StringBuilder();
+				StringBuilder hostBuilder = new StringBuilder();
 
 				char ch;
 
-				string A_8;
-				string A_9;
-				string A_10;
-				bool A_11;
+				string nick;
+				string user;
+				string host;
+				bool isOwnNick;
 
-				string tmp0 = A_0;
+				string text = reply;
 
 				// The separators themselves are dropped. A later '=' or '@' switches the segment
 				// again, so text after it goes to that segment.
-				for (int tmp1 = 0; tmp1 < tmp0.Length; tmp1++)
+				for (int i = 0; i < text.Length; i++)
 				{
-					       ch = tmp0[tmp1];
+					       ch = text[i];
 					if (ch == '=')
 					{
-						A_4 = 1;
+						segment = 1;
 						continue;
 					}
 					else if (ch == '@')
 					{
-						A_4 = 2;
+						segment = 2;
 						continue;
 					}
-					else if (A_4 == 0)
+					else if (segment == 0)
 					{
 						// '*' is stripped from the name segment only.
 						if (ch != '*')
 						{
-							A_5.Append(ch);
+							nickBuilder.Append(ch);
 						}
 					}
-					else if (A_4 == 1)
+					else if (segment == 1)
 					{
 						// '+' and '-' are stripped from the flags segment only.
 						if ((ch != '-') && (ch != '+'))
 						{
-							A_6.Append(ch);
+							userBuilder.Append(ch);
 						}
 					}
-					else if (A_4 == 2)
+					else if (segment == 2)
 					{
-						A_7.Append(ch);
+						hostBuilder.Append(ch);
 					}
 				}
 
-				A_8 = A_5.ToString();
-				A_9 = A_6.ToString();
-				A_10 = A_7.ToString();
+				nick = nickBuilder.ToString();
+				user = userBuilder.ToString();
+				host = hostBuilder.ToString();
 
-				A_7 = null;
-				A_6 = null;
-				A_5 = null;
+				hostBuilder = null;
+				userBuilder = null;
+				nickBuilder = null;
 
 			// ------------------------------------------------------------- //
 
 				// Set address
 
-				A_11 = false;
+				isOwnNick = false;
 
 				// The address is captured only once, and only when the name matches our own nick,
 				// ignoring case.
-				if ((this.ResolvedAddress == null) && (String.Compare(A_8, this.MyNick, true) == 0))
+				if ((this.ResolvedAddress == null) && (String.Compare(nick, this.MyNick, true) == 0))
 				{
-					A_11 = true;
+					isOwnNick = true;
 
-					if (CALVOLIO.SocketConnection.IsIpAddress(A_10))
+					if (CALVOLIO.SocketConnection.IsIpAddress(host))
 					{
 						try
 						{
-							this.ResolvedAddress =  IPAddress.Parse(A_10);
+							this.ResolvedAddress =  IPAddress.Parse(host);
 						}
 						catch
 						{
@@ -115,7 +115,7 @@ namespace CALVOLIO
 					{
 					  // Lookup finishes on a pool thread. OnResolvedAddress marshals the result
 					  // back to the UI thread.
-					  Dns.BeginResolve(A_10, new AsyncCallback(this.OnResolvedAddress), null);
+					  Dns.BeginResolve(host, new AsyncCallback(this.OnResolvedAddress), null);
 					}
 				}
 
@@ -123,22 +123,22 @@ namespace CALVOLIO
 
 				// Flags
 
-				for (int tmp2 = 0; tmp2 < this.Owner.nickLists.Count; tmp2++)
+				for (int i = 0; i < this.Owner.nickLists.Count; i++)
 				{
-					     IrcControl.ChannelInfo A_1 = (IrcControl.ChannelInfo)this.Owner.nickLists[tmp2];
+					     IrcControl.ChannelInfo notify = (IrcControl.ChannelInfo)this.Owner.nickLists[i];
 
-					if (String.Compare(A_1.Name, A_8, true) == 0)
+					if (String.Compare(notify.Name, nick, true) == 0)
 					{
-						if (A_1.AssignEntry(this.Session.RemoteHost, A_9, A_10))
+						if (notify.AssignEntry(this.Session.RemoteHost, user, host))
 						{
 						  return true;
 						}
 
-						return A_11;
+						return isOwnNick;
 					}
 				}
 
-				return A_11;
+				return isOwnNick;
 
 		  // ------------------------------------------------------------- //
 		}
@@ -148,32 +148,32 @@ namespace CALVOLIO
 
 			public void UpdateNameList()
 			{
-				StringBuilder A_0 = null;
-				StringBuilder A_1 = null;
+				StringBuilder channels = null;
+				StringBuilder keys = null;
 
-				foreach (IrcControl.ChannelWindow A_2 in this.Users)
+				foreach (IrcControl.ChannelWindow channel in this.Users)
 				{
-					if (!A_2.IsParted)
+					if (!channel.IsParted)
 					{
-						if (A_0 == null)
+						if (channels == null)
 						{
-							A_0 = new StringBuilder();
-							A_1 = new StringBuilder();
+							channels = new StringBuilder();
+							keys = new StringBuilder();
 						}
 						else
 						{
-							A_0.Append(',');
-							A_1.Append(',');
+							channels.Append(',');
+							keys.Append(',');
 						}
-						A_0.Append(A_2.Name);
-						A_1.Append(A_2.Key != null ? A_2.Key : "-");
+						channels.Append(channel.Name);
+						keys.Append(channel.Key != null ? channel.Key : "-");
 					}
 				}
 
-				if (A_0 != null)
+				if (channels != null)
 				{
 				  // Falls back to DisplayName when no nick is set yet.
-				  this.NameList = (this.Nick != null ? this.Nick : this.DisplayName) + ' ' + A_0.ToString() + ' ' + A_1.ToString();
+				  this.NameList = (this.Nick != null ? this.Nick : this.DisplayName) + ' ' + channels.ToString() + ' ' + keys.ToString();
 				}
 				else
 				{
@@ -184,32 +184,32 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Add text to the server console
 
-			public void PrintLine(bool A_0, int A_1, string A_2, params object[] o)
+			public void PrintLine(bool toActive, int color, string format, params object[] o)
 			{
-				if (!A_0)
+				if (!toActive)
 				{
-					this.WriteLine(A_1, A_2, o);
+					this.WriteLine(color, format, o);
 				}
 				else
 				{
 					// A trailing newline is trimmed only when routing to the active window.
-					this.Owner.RouteMessage(A_1, A_2.EndsWith("\n") ? A_2.TrimEnd('\n') : A_2, o);
+					this.Owner.RouteMessage(color, format.EndsWith("\n") ? format.TrimEnd('\n') : format, o);
 				}
 			}
 
 			// ------------------------------------------------------------- //
 			// Request
 
-			public void SendMessage(string A_0, params object[] A_1)
+			public void SendMessage(string format, params object[] args)
 			{
 				if (this.IsConnected())
 				{
 					if (this.Owner.rawWindow != null)
 					{
-						this.Owner.rawWindow.Print(false, A_0, A_1);
+						this.Owner.rawWindow.Print(false, format, args);
 					}
 
-				  this.Session.SendFormatted(A_0, A_1);
+				  this.Session.SendFormatted(format, args);
 
 					this.LastActivity = DateTime.Now;
 				}
@@ -222,11 +222,11 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Msg
 
-			public void WriteLine3(bool A_0, string A_1, params object[] o)
+			public void WriteLine3(bool execute, string format, params object[] o)
 			{
 				// Records the line, then dispatches it when the flag is set. Empty input and lines
 				// that format to empty are ignored.
-				if (A_1 == null || A_1 == "")
+				if (format == null || format == "")
 				{
 					return;
 				}
@@ -235,7 +235,7 @@ namespace CALVOLIO
 				{
 					// With no arguments, text containing '{' is still formatted, with one empty
 					// argument, so "{0}" becomes empty.
-					if (A_1.IndexOf('{') != -1)
+					if (format.IndexOf('{') != -1)
 					{
 						o = new object[] { "" };
 					}
@@ -245,34 +245,34 @@ namespace CALVOLIO
 					}
 				}
 
-				string A_2 = o.Length == 0 ? A_1 : String.Format(A_1, o);
+				string text = o.Length == 0 ? format : String.Format(format, o);
 
-				if (A_2 != "")
+				if (text != "")
 				{
 					this.PendingSource = null;
 					this.PendingTarget = null;
 
 					this.Owner.mouseMovedRecently = true;
-					this.Transcript.Add(A_2);
+					this.Transcript.Add(text);
 
-					if (A_0)
+					if (execute)
 					{
-						int A_3 = A_2.Length;
+						int length = text.Length;
 
 						// "//text" sends "/text" as a message. "//5/..." (digit then slash) falls
 						// through to the command path instead.
-						if ((A_3 > 2) && (A_2[0] == '/') && (A_2[1] == '/'))
+						if ((length > 2) && (text[0] == '/') && (text[1] == '/'))
 						{
-							if (!Char.IsDigit(A_2[2]) || (A_3 < 4) || (A_2[3] != '/'))
+							if (!Char.IsDigit(text[2]) || (length < 4) || (text[3] != '/'))
 							{
-								Owner.SendMessage(null, new IrcControl.ClientContext(this), A_2.Substring(1));
+								Owner.SendMessage(null, new IrcControl.ClientContext(this), text.Substring(1));
 								return;
 							}
 						}
 
-						if ((A_3 > 1) && (A_2[0] == '/'))
+						if ((length > 1) && (text[0] == '/'))
 						{
-							this.Owner.SendCommand(new ClientContext(this), A_2);
+							this.Owner.SendCommand(new ClientContext(this), text);
 						}
 					}
 				}
@@ -281,46 +281,46 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Internals
 
-			internal void OnResolved(IAsyncResult A_0)
+			internal void OnResolved(IAsyncResult result)
 			{
-				IPHostEntry A_1;
+				IPHostEntry entry;
 				// AsyncState is read as the queried string. When it was an IP, the arguments swap
 				// so the query is always printed first.
-				bool A_2 = SocketConnection.IsIpAddress((string)A_0.AsyncState);
+				bool queriedAddress = SocketConnection.IsIpAddress((string)result.AsyncState);
 
 				try
 				{
-					A_1 = Dns.EndResolve(A_0);
+					entry = Dns.EndResolve(result);
 				}
 				catch
 				{
 					// Invoke blocks this pool thread until the UI thread prints the message.
-					this.Owner.Invoke(new StringCallback(this.ReportError), new object[] { String.Format("*** Unable to resolve {0}\n", (string)A_0.AsyncState) });
+					this.Owner.Invoke(new StringCallback(this.ReportError), new object[] { String.Format("*** Unable to resolve {0}\n", (string)result.AsyncState) });
 					return;
 				}
 
-				this.Owner.Invoke(new StringCallback(this.ReportError), new object[] { String.Format("*** Resolved {0} to {1}\n", !A_2 ? A_1.HostName : A_1.AddressList[0].ToString(), !A_2 ? A_1.AddressList[0].ToString() : A_1.HostName) });
+				this.Owner.Invoke(new StringCallback(this.ReportError), new object[] { String.Format("*** Resolved {0} to {1}\n", !queriedAddress ? entry.HostName : entry.AddressList[0].ToString(), !queriedAddress ? entry.AddressList[0].ToString() : entry.HostName) });
 			}
 
 			// ------------------------------------------------------------- //
 			// Internal
 
-			internal void ReportError(string A_0)
+			internal void ReportError(string message)
 			{
 				// Ignores messages arriving after this session left the owner's list.
 				if (this.Owner != null && this.Owner.Sessions.Contains(this))
 				{
-				  this.PrintLine(this.Owner.Config.RedirectToActiveDns, 16, A_0);
+				  this.PrintLine(this.Owner.Config.RedirectToActiveDns, 16, message);
 				}
 			}
 
-			internal void OnResolvedAddress(IAsyncResult A_0)
+			internal void OnResolvedAddress(IAsyncResult result)
 			{
-				IPHostEntry A_1;
+				IPHostEntry entry;
 
 				try
 				{
-					A_1 = Dns.EndResolve(A_0);
+					entry = Dns.EndResolve(result);
 				}
 				catch
 				{
@@ -330,15 +330,15 @@ namespace CALVOLIO
 				}
 
 				// Only the first address of the entry is kept.
-				this.Owner.Invoke(new IPAddressCallback(this.SetAddress), new object[] { A_1.AddressList[0] });
+				this.Owner.Invoke(new IPAddressCallback(this.SetAddress), new object[] { entry.AddressList[0] });
 			}
 
-			internal void SetAddress(IPAddress A_0)
+			internal void SetAddress(IPAddress address)
 			{
-				this.ResolvedAddress = A_0;
+				this.ResolvedAddress = address;
 			}
 
-			internal delegate void IPAddressCallback(IPAddress A_0);
+			internal delegate void IPAddressCallback(IPAddress address);
     }
 	}
 }

@@ -23,14 +23,14 @@ namespace CALVOLIO
 				  return;
 				}
 
-				int A_0 = this.Session.StatusCode;
-				string A_1 = this.Session.StatusText;
+				int status = this.Session.StatusCode;
+				string text = this.Session.StatusText;
 
-				if (A_0 == 12)
+				if (status == 12)
 				{
-					this.ProcessLine(A_1);
+					this.ProcessLine(text);
 				}
-				else if (A_0 == 11)
+				else if (status == 11)
 				{
 					this.WriteLine(12, "*** Connected to {0} ({1})", this.DisplayName, this.ServerPort);
 
@@ -42,56 +42,56 @@ namespace CALVOLIO
 					this.SendMessage("USER {0} 0 * :{1}", this.Owner.Config.GetUserName(), this.Owner.Config.GetRealName());
 					this.UpdateTitle();
 				}
-				else if (A_0 == 1)
+				else if (status == 1)
 				{
-					this.WriteLine(12, "*** Unable to set socket option: {0}", A_1);
+					this.WriteLine(12, "*** Unable to set socket option: {0}", text);
 				}
-				else if (A_0 == 8)
+				else if (status == 8)
 				{
 					this.WriteLine(12, "*** Connecting to {0} ({1})", this.DisplayName, this.ServerPort);
 				}
-				else if (A_0 == 7 || A_0 == 10)
+				else if (status == 7 || status == 10)
 				{
 					return;
 				}
 				else
 				{
 					// Terminal codes: the connection is gone.
-					if (A_0 == 0)
+					if (status == 0)
 					{
-						this.WriteLine(12, "*** Unable to resolve {0}", A_1);
+						this.WriteLine(12, "*** Unable to resolve {0}", text);
 					}
-					else if (A_0 == 5)
+					else if (status == 5)
 					{
-						this.WriteLine(12, "*** Unable to connect to {0}", A_1);
+						this.WriteLine(12, "*** Unable to connect to {0}", text);
 					}
-					else if (A_0 == 6)
+					else if (status == 6)
 					{
-						this.WriteLine(12, "*** SSL negotiation failed ({0})", A_1);
+						this.WriteLine(12, "*** SSL negotiation failed ({0})", text);
 					}
-					else if (A_0 == 9)
+					else if (status == 9)
 					{
-						this.WriteLine(12, A_1 == null ? "*** Proxy disconnected" : "*** Proxy disconnected ({0})", A_1);
+						this.WriteLine(12, text == null ? "*** Proxy disconnected" : "*** Proxy disconnected ({0})", text);
 					}
 					else
 					{
-						this.WriteLine(12, A_1 == null ? "*** Disconnected" : "*** Disconnected ({0})", A_1);
+						this.WriteLine(12, text == null ? "*** Disconnected" : "*** Disconnected ({0})", text);
 					}
 
-					bool A_2 = this.registered;
+					bool wasRegistered = this.registered;
 
 					this.Session.Disconnect();
 					this.Session = null;
 					this.Closed();
 
-					if (A_2)
+					if (wasRegistered)
 					{
 						this.Alarm(this.Owner.Config.AlarmDisconnected, this.View.tree);
 					}
 
 					// A failure before registration, or a lost connection with AutoReconnect, arms
 					// the retry; a failed retry leaves the count to the idle timer.
-					if (!this.retrying && (!A_2 || this.Owner.Config.AutoReconnect))
+					if (!this.retrying && (!wasRegistered || this.Owner.Config.AutoReconnect))
 					{
 						this.ResendCount = this.Owner.Config.ConnectionRetry;
 						this.LastResend = DateTime.Now;
@@ -107,21 +107,21 @@ namespace CALVOLIO
 				this.IsAway = false;
 				this.NickRetryPending = false;
 
-				foreach (IrcControl.ChannelWindow A_1 in this.Users)
+				foreach (IrcControl.ChannelWindow channel in this.Users)
 				{
-					A_1.IsParted = true;
+					channel.IsParted = true;
 				}
 
 				// The notify entries seen through this server leave with the connection.
-				bool A_2 = false;
-				foreach (IrcControl.ChannelInfo A_3 in this.Owner.nickLists)
+				bool changed = false;
+				foreach (IrcControl.ChannelInfo notify in this.Owner.nickLists)
 				{
-					if (A_3.Entries.Count > 0 && A_3.RemoveEntry(this.DisplayName))
+					if (notify.Entries.Count > 0 && notify.RemoveEntry(this.DisplayName))
 					{
-						A_2 = true;
+						changed = true;
 					}
 				}
-				if (A_2 && this.Owner.notifyWindow != null)
+				if (changed && this.Owner.notifyWindow != null)
 				{
 					this.Owner.notifyWindow.UpdateTitle();
 					this.Owner.notifyWindow.RefreshState();
@@ -132,27 +132,27 @@ namespace CALVOLIO
 			}
 
 			// An event's alarm: the side flag marks the window's tab, the style plays its sound.
-			private void Alarm(int A_0, TabPageHost A_1)
+			private void Alarm(int alarm, TabPageHost tab)
 			{
-				if (IrcControl.ConfigStore.AlarmKind.HasSideFlag(A_0) && A_1 != null)
+				if (IrcControl.ConfigStore.AlarmKind.HasSideFlag(alarm) && tab != null)
 				{
-					A_1.SetIsPinned(true);
+					tab.SetIsPinned(true);
 				}
-				if (IrcControl.ConfigStore.AlarmKind.HasStyle(A_0))
+				if (IrcControl.ConfigStore.AlarmKind.HasStyle(alarm))
 				{
-					this.Owner.PlaySoundForEvent(IrcControl.ConfigStore.AlarmKind.GetStyle(A_0));
+					this.Owner.PlaySoundForEvent(IrcControl.ConfigStore.AlarmKind.GetStyle(alarm));
 				}
 			}
 
 			// Runs the lines of a group (OnConnect, AutoJoin, OnJoin) as if typed in the window.
-			private void RunGroup(string A_0, IrcControl.ClientContext A_1)
+			private void RunGroup(string groupName, IrcControl.ClientContext context)
 			{
-				IrcControl.ConfigStore.ConfigValue A_2 = this.Owner.Config.FindGroup(A_0);
-				if (A_2 != null)
+				IrcControl.ConfigStore.ConfigValue group = this.Owner.Config.FindGroup(groupName);
+				if (group != null)
 				{
-					foreach (string A_3 in A_2.Items)
+					foreach (string line in group.Items)
 					{
-						this.Owner.SendMessage(null, A_1, A_3);
+						this.Owner.SendMessage(null, context, line);
 					}
 				}
 			}
@@ -169,111 +169,111 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Parser
 
-			private void ProcessLine(string A_0)
+			private void ProcessLine(string line)
 			{
-				if (A_0 == null || A_0 == "")
+				if (line == null || line == "")
 				{
 					return;
 				}
 
 				if (this.Owner.rawWindow != null)
 				{
-					this.Owner.rawWindow.Print(true, "{0}", A_0);
+					this.Owner.rawWindow.Print(true, "{0}", line);
 				}
 
 				this.LastActivity = DateTime.Now;
 
-				foreach (IrcControl.RegexTrigger A_1 in this.Owner.RegexTriggers)
+				foreach (IrcControl.RegexTrigger trigger in this.Owner.RegexTriggers)
 				{
-					A_1.Evaluate(this, A_0);
+					trigger.Evaluate(this, line);
 				}
 
 				// [:prefix] command params [:trailing]
-				string A_2 = null;
-				string A_3 = null;
-				string A_4 = null;
-				int A_5 = 0;
+				string source = null;
+				string user = null;
+				string host = null;
+				int pos = 0;
 
-				if (A_0[0] == ':')
+				if (line[0] == ':')
 				{
-					A_5 = A_0.IndexOf(' ');
-					if (A_5 == -1)
+					pos = line.IndexOf(' ');
+					if (pos == -1)
 					{
 						return;
 					}
-					A_2 = A_0.Substring(1, A_5 - 1);
-					A_5++;
+					source = line.Substring(1, pos - 1);
+					pos++;
 
-					int tmp0 = A_2.IndexOf('!');
-					int tmp1 = A_2.IndexOf('@');
-					if (tmp1 != -1)
+					int bang = source.IndexOf('!');
+					int at = source.IndexOf('@');
+					if (at != -1)
 					{
-						A_4 = A_2.Substring(tmp1 + 1);
-						if (tmp0 != -1 && tmp0 < tmp1)
+						host = source.Substring(at + 1);
+						if (bang != -1 && bang < at)
 						{
-							A_3 = A_2.Substring(tmp0 + 1, tmp1 - tmp0 - 1);
+							user = source.Substring(bang + 1, at - bang - 1);
 						}
-						A_2 = A_2.Substring(0, tmp0 != -1 && tmp0 < tmp1 ? tmp0 : tmp1);
+						source = source.Substring(0, bang != -1 && bang < at ? bang : at);
 					}
 				}
 
-				ArrayList A_6 = new ArrayList();
-				while (A_5 < A_0.Length)
+				ArrayList words = new ArrayList();
+				while (pos < line.Length)
 				{
-					if (A_0[A_5] == ' ')
+					if (line[pos] == ' ')
 					{
-						A_5++;
+						pos++;
 					}
-					else if (A_0[A_5] == ':' && A_6.Count > 0)
+					else if (line[pos] == ':' && words.Count > 0)
 					{
-						A_6.Add(A_0.Substring(A_5 + 1));
+						words.Add(line.Substring(pos + 1));
 						break;
 					}
 					else
 					{
-						int tmp2 = A_0.IndexOf(' ', A_5);
-						if (tmp2 == -1)
+						int end = line.IndexOf(' ', pos);
+						if (end == -1)
 						{
-							tmp2 = A_0.Length;
+							end = line.Length;
 						}
-						A_6.Add(A_0.Substring(A_5, tmp2 - A_5));
-						A_5 = tmp2;
+						words.Add(line.Substring(pos, end - pos));
+						pos = end;
 					}
 				}
 
-				if (A_6.Count == 0)
+				if (words.Count == 0)
 				{
 					return;
 				}
 
-				string A_7 = ((string)A_6[0]).ToUpper();
-				A_6.RemoveAt(0);
-				string[] p = (string[])A_6.ToArray(typeof(string));
+				string command = ((string)words[0]).ToUpper();
+				words.RemoveAt(0);
+				string[] p = (string[])words.ToArray(typeof(string));
 
-				if (A_7.Length == 3 && Char.IsDigit(A_7[0]))
+				if (command.Length == 3 && Char.IsDigit(command[0]))
 				{
-					this.ProcessReply(A_7, A_2, p);
+					this.ProcessReply(command, source, p);
 				}
 				else
 				{
-					this.ProcessMessage(A_7, A_2, A_3, A_4, p);
+					this.ProcessMessage(command, source, user, host, p);
 				}
 			}
 
 			// Text of a numeric reply: every parameter after our own nick.
-			private static string JoinParams(string[] p, int A_0)
+			private static string JoinParams(string[] p, int start)
 			{
-				return p.Length > A_0 ? String.Join(" ", p, A_0, p.Length - A_0) : "";
+				return p.Length > start ? String.Join(" ", p, start, p.Length - start) : "";
 			}
 
 			// ------------------------------------------------------------- //
 			// Numeric replies
 
-			private void ProcessReply(string A_0, string A_1, string[] p)
+			private void ProcessReply(string command, string source, string[] p)
 			{
-				int A_2 = Int32.Parse(A_0);
+				int numeric = Int32.Parse(command);
 
-				switch (A_2)
+				switch (numeric)
 				{
 					case 1:
 						this.registered = true;
@@ -296,8 +296,8 @@ namespace CALVOLIO
 						// Rejoin from the name list "<network> #a,#b key,-".
 						if (this.Owner.Config.AutoRejoinOnReconnect && this.NameList != null)
 						{
-							string[] A_3 = this.NameList.Split(' ');
-							this.SendMessage("JOIN {0} {1}", A_3[1], A_3[2]);
+							string[] rejoin = this.NameList.Split(' ');
+							this.SendMessage("JOIN {0} {1}", rejoin[1], rejoin[2]);
 						}
 
 						this.RunGroup("OnConnect", new IrcControl.ClientContext(this));
@@ -305,36 +305,36 @@ namespace CALVOLIO
 						return;
 
 					case 5:
-						foreach (string A_8 in p)
+						foreach (string token in p)
 						{
-							if (A_8.StartsWith("NETWORK="))
+							if (token.StartsWith("NETWORK="))
 							{
-								this.Nick = A_8.Substring(8);
+								this.Nick = token.Substring(8);
 								this.UpdateTitle();
 							}
-							else if (A_8.StartsWith("CHANTYPES="))
+							else if (token.StartsWith("CHANTYPES="))
 							{
-								this.qg = A_8.Substring(10);
+								this.qg = token.Substring(10);
 							}
-							else if (A_8.StartsWith("PREFIX=") && A_8.IndexOf(')') != -1)
+							else if (token.StartsWith("PREFIX=") && token.IndexOf(')') != -1)
 							{
 								// "(ov)@+" gives "@+".
-								this.x97 = A_8.Substring(A_8.IndexOf(')') + 1);
+								this.x97 = token.Substring(token.IndexOf(')') + 1);
 							}
 						}
 						break;
 
 					case 302:
 						// Replies asked for internally are hidden.
-						bool A_9 = false;
-						foreach (string A_10 in p[p.Length - 1].Split(' '))
+						bool show = false;
+						foreach (string reply in p[p.Length - 1].Split(' '))
 						{
-							if (A_10 != "" && !this.TryRoute(A_10))
+							if (reply != "" && !this.TryRoute(reply))
 							{
-								A_9 = true;
+								show = true;
 							}
 						}
-						if (!A_9)
+						if (!show)
 						{
 							return;
 						}
@@ -347,7 +347,7 @@ namespace CALVOLIO
 					case 305:
 					case 306:
 						// Unaway / now away: the toolbar's Away button follows.
-						this.IsAway = A_2 == 306;
+						this.IsAway = numeric == 306;
 						if (this.Owner.ToolBarHelperInstance != null)
 						{
 							this.Owner.ToolBarHelperInstance.AwayButton.Pushed = this.IsAway;
@@ -434,13 +434,13 @@ namespace CALVOLIO
 						// for on join.
 						if (this.x8(p[1]) != null && this.x8(p[1]).WhoPending)
 						{
-							IrcControl.TextUtil A_7 = this.x8(p[1]).FindMember(p[5]);
-							if (A_7 != null)
+							IrcControl.TextUtil member = this.x8(p[1]).FindMember(p[5]);
+							if (member != null)
 							{
-								A_7.ident = p[2];
-								A_7.host = p[3];
-								A_7.isAway = p[6].StartsWith("G");
-								A_7.realName = p[7].IndexOf(' ') != -1 ? p[7].Substring(p[7].IndexOf(' ') + 1) : "";
+								member.ident = p[2];
+								member.host = p[3];
+								member.isAway = p[6].StartsWith("G");
+								member.realName = p[7].IndexOf(' ') != -1 ? p[7].Substring(p[7].IndexOf(' ') + 1) : "";
 							}
 							return;
 						}
@@ -499,63 +499,63 @@ namespace CALVOLIO
 				}
 
 				// Channel replies go to their channel window when it is open.
-				IrcControl.ChannelWindow A_13 = p.Length > 1 ? this.x8(p[1]) : null;
-				if (A_13 == null && p.Length > 2)
+				IrcControl.ChannelWindow channel = p.Length > 1 ? this.x8(p[1]) : null;
+				if (channel == null && p.Length > 2)
 				{
-					A_13 = this.x8(p[2]);
+					channel = this.x8(p[2]);
 				}
 
-				if (A_13 != null)
+				if (channel != null)
 				{
-					A_13.WriteLine(11, "{0}", JoinParams(p, 1));
+					channel.WriteLine(11, "{0}", JoinParams(p, 1));
 				}
 				else
 				{
-					this.WriteLine(A_2 >= 400 && A_2 < 600 ? 17 : 11, "{0}", JoinParams(p, 1));
+					this.WriteLine(numeric >= 400 && numeric < 600 ? 17 : 11, "{0}", JoinParams(p, 1));
 				}
 			}
 
-			private void ProcessIson(string A_0)
+			private void ProcessIson(string nicks)
 			{
-				foreach (string A_1 in A_0.Split(' '))
+				foreach (string nick in nicks.Split(' '))
 				{
-					if (A_1 == "")
+					if (nick == "")
 					{
 						continue;
 					}
 
-					foreach (IrcControl.ChannelInfo A_2 in this.Owner.nickLists)
+					foreach (IrcControl.ChannelInfo notify in this.Owner.nickLists)
 					{
-						if (String.Compare(A_2.Name, A_1, true) != 0)
+						if (String.Compare(notify.Name, nick, true) != 0)
 						{
 							continue;
 						}
 
-						IrcControl.ChannelInfo.NickEntry A_3 = null;
-						foreach (IrcControl.ChannelInfo.NickEntry A_4 in A_2.Entries)
+						IrcControl.ChannelInfo.NickEntry found = null;
+						foreach (IrcControl.ChannelInfo.NickEntry entry in notify.Entries)
 						{
-							if (String.Compare(A_4.Nick, this.Session.RemoteHost, true) == 0)
+							if (String.Compare(entry.Nick, this.Session.RemoteHost, true) == 0)
 							{
-								A_3 = A_4;
+								found = entry;
 							}
 						}
 
-						if (A_3 != null)
+						if (found != null)
 						{
-							A_3.IsActive = true;
+							found.IsActive = true;
 						}
 						else
 						{
-							A_2.Entries.Add(new IrcControl.ChannelInfo.NickEntry(A_2, this.Session.RemoteHost, A_1));
+							notify.Entries.Add(new IrcControl.ChannelInfo.NickEntry(notify, this.Session.RemoteHost, nick));
 							// A group's first entry turns it online, as the 30-second pass turns an
 							// emptied one offline: image 8, placed again, title and state refreshed.
-							if (A_2.Entries.Count == 1 && A_2.Node != null)
+							if (notify.Entries.Count == 1 && notify.Node != null)
 							{
-								A_2.Node.ImageIndex = A_2.Node.SelectedImageIndex = 8;
+								notify.Node.ImageIndex = notify.Node.SelectedImageIndex = 8;
 								if (this.Owner.notifyWindow != null)
 								{
-									A_2.Node.Remove();
-									this.Owner.notifyWindow.InsertGroup(A_2, A_2.Node);
+									notify.Node.Remove();
+									this.Owner.notifyWindow.InsertGroup(notify, notify.Node);
 								}
 							}
 							if (this.Owner.notifyWindow != null)
@@ -563,9 +563,9 @@ namespace CALVOLIO
 								this.Owner.notifyWindow.UpdateTitle();
 								this.Owner.notifyWindow.RefreshState();
 							}
-							this.PrintLine(this.Owner.Config.RedirectToActiveNotify, 12, "*** {0} is online", A_1);
+							this.PrintLine(this.Owner.Config.RedirectToActiveNotify, 12, "*** {0} is online", nick);
 							this.Alarm(this.Owner.Config.AlarmNotifyOnline, this.Owner.notifyWindow != null ? this.Owner.notifyWindow.Host.HostDock : null);
-							this.SendMessage("USERHOST {0}", A_1);
+							this.SendMessage("USERHOST {0}", nick);
 						}
 					}
 				}
@@ -574,311 +574,311 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Messages
 
-			private void ProcessMessage(string A_0, string A_1, string A_2, string A_3, string[] p)
+			private void ProcessMessage(string command, string nick, string user, string host, string[] p)
 			{
-				bool A_4 = A_1 != null && String.Compare(A_1, this.MyNick, true) == 0;
-				string A_5 = p.Length > 0 ? p[p.Length - 1] : "";
-				IrcControl.ChannelWindow A_6 = p.Length > 0 ? this.x8(p[0]) : null;
+				bool isSelf = nick != null && String.Compare(nick, this.MyNick, true) == 0;
+				string text = p.Length > 0 ? p[p.Length - 1] : "";
+				IrcControl.ChannelWindow channel = p.Length > 0 ? this.x8(p[0]) : null;
 
-				if (A_0 == "PING")
+				if (command == "PING")
 				{
-					this.SendMessage("PONG :{0}", A_5);
+					this.SendMessage("PONG :{0}", text);
 					if (this.Owner.Config.LogQueries)
 					{
-						this.WriteLine(12, "*** PING? PONG! {0}", A_5);
+						this.WriteLine(12, "*** PING? PONG! {0}", text);
 					}
 				}
-				else if (A_0 == "PONG")
+				else if (command == "PONG")
 				{
 					if (this.Owner.Config.LogQueries)
 					{
-						this.WriteLine(12, "*** PONG {0}", A_5);
+						this.WriteLine(12, "*** PONG {0}", text);
 					}
 				}
-				else if (A_0 == "JOIN")
+				else if (command == "JOIN")
 				{
-					if (A_4)
+					if (isSelf)
 					{
-						if (A_6 == null)
+						if (channel == null)
 						{
-							A_6 = new IrcControl.ChannelWindow(this, A_5);
-							this.Users.Add(A_6);
+							channel = new IrcControl.ChannelWindow(this, text);
+							this.Users.Add(channel);
 						}
-						A_6.Joined();
+						channel.Joined();
 						this.UpdateNameList();
-						this.RunGroup("OnJoin", new IrcControl.ClientContext(A_6));
+						this.RunGroup("OnJoin", new IrcControl.ClientContext(channel));
 					}
-					else if (A_6 != null)
+					else if (channel != null)
 					{
-						A_6.AddMember(A_1, A_2, A_3);
+						channel.AddMember(nick, user, host);
 					}
 					// FilterChannelJoin hides the joins of others.
-					if (A_6 != null && (A_4 || !this.Owner.Config.ConfirmClose))
+					if (channel != null && (isSelf || !this.Owner.Config.ConfirmClose))
 					{
-						A_6.WriteLine(3, "*** {0} ({1}@{2}) has joined {3}", A_1, A_2, A_3, A_5);
+						channel.WriteLine(3, "*** {0} ({1}@{2}) has joined {3}", nick, user, host, text);
 					}
 				}
-				else if (A_0 == "PART")
+				else if (command == "PART")
 				{
-					if (A_6 != null)
+					if (channel != null)
 					{
-						A_6.RemoveMember(A_1);
-						if (A_4 || !this.Owner.Config.FilterChannelPart)
+						channel.RemoveMember(nick);
+						if (isSelf || !this.Owner.Config.FilterChannelPart)
 						{
-							A_6.WriteLine(4, "*** {0} has left {1}{2}", A_1, p[0], p.Length > 1 && A_5 != "" ? " (" + A_5 + ")" : null);
+							channel.WriteLine(4, "*** {0} has left {1}{2}", nick, p[0], p.Length > 1 && text != "" ? " (" + text + ")" : null);
 						}
-						if (A_4)
+						if (isSelf)
 						{
-							A_6.IsParted = true;
+							channel.IsParted = true;
 							this.UpdateNameList();
 						}
 					}
 				}
-				else if (A_0 == "KICK")
+				else if (command == "KICK")
 				{
-					bool A_7 = String.Compare(p[1], this.MyNick, true) == 0;
-					if (A_6 != null)
+					bool kickedSelf = String.Compare(p[1], this.MyNick, true) == 0;
+					if (channel != null)
 					{
-						A_6.RemoveMember(p[1]);
+						channel.RemoveMember(p[1]);
 						// FilterChannelKick
-						if (A_7 || !this.Owner.Config.AutoSave)
+						if (kickedSelf || !this.Owner.Config.AutoSave)
 						{
-							A_6.WriteLine(5, "*** {0} was kicked by {1} ({2})", p[1], A_1, A_5);
+							channel.WriteLine(5, "*** {0} was kicked by {1} ({2})", p[1], nick, text);
 						}
-						if (A_7)
+						if (kickedSelf)
 						{
-							A_6.IsParted = true;
+							channel.IsParted = true;
 							this.UpdateNameList();
-							this.Alarm(this.Owner.Config.AlarmKicked, A_6.View.Node);
+							this.Alarm(this.Owner.Config.AlarmKicked, channel.View.Node);
 							// AutoRejoinOnKick
 							if (this.Owner.Config.AnimateTabs)
 							{
-								this.SendMessage("JOIN {0} {1}", A_6.Name, A_6.Key != null ? A_6.Key : "");
+								this.SendMessage("JOIN {0} {1}", channel.Name, channel.Key != null ? channel.Key : "");
 							}
 						}
 					}
 				}
-				else if (A_0 == "QUIT")
+				else if (command == "QUIT")
 				{
 					// Shown in every channel the nick was on (unless FilterChannelQuit) and in
 					// its query.
-					foreach (IrcControl.ChannelWindow A_8 in this.Users)
+					foreach (IrcControl.ChannelWindow userChannel in this.Users)
 					{
-						if (A_8.RemoveMember(A_1) && !this.Owner.Config.ConfirmQuit)
+						if (userChannel.RemoveMember(nick) && !this.Owner.Config.ConfirmQuit)
 						{
-							A_8.WriteLine(1, "*** {0} has quit ({1})", A_1, A_5);
+							userChannel.WriteLine(1, "*** {0} has quit ({1})", nick, text);
 						}
 					}
-					IrcControl.QueryWindow A_9 = this.FindQuery(A_1);
-					if (A_9 != null)
+					IrcControl.QueryWindow query = this.FindQuery(nick);
+					if (query != null)
 					{
-						A_9.WriteLine(1, "*** {0} has quit ({1})", A_1, A_5);
+						query.WriteLine(1, "*** {0} has quit ({1})", nick, text);
 					}
 				}
-				else if (A_0 == "NICK")
+				else if (command == "NICK")
 				{
-					if (A_4)
+					if (isSelf)
 					{
-						this.MyNick = A_5;
-						this.pz = A_5;
-						if (String.Compare(A_5, this.Owner.Config.GetNickname(), true) == 0)
+						this.MyNick = text;
+						this.pz = text;
+						if (String.Compare(text, this.Owner.Config.GetNickname(), true) == 0)
 						{
 							this.NickRetryPending = false;
 						}
 						this.UpdateTitle();
-						this.WriteLine(10, "*** You are now known as {0}", A_5);
+						this.WriteLine(10, "*** You are now known as {0}", text);
 					}
-					foreach (IrcControl.ChannelWindow A_10 in this.Users)
+					foreach (IrcControl.ChannelWindow userChannel in this.Users)
 					{
-						if (A_10.RenameMember(A_1, A_5) && (A_4 || !this.Owner.Config.FilterChannelNickChange))
+						if (userChannel.RenameMember(nick, text) && (isSelf || !this.Owner.Config.FilterChannelNickChange))
 						{
-							A_10.WriteLine(10, "*** {0} is now known as {1}", A_1, A_5);
+							userChannel.WriteLine(10, "*** {0} is now known as {1}", nick, text);
 						}
 					}
-					IrcControl.QueryWindow A_11 = this.FindQuery(A_1);
-					if (A_11 != null)
+					IrcControl.QueryWindow query = this.FindQuery(nick);
+					if (query != null)
 					{
-						A_11.SetIdentity(A_5, A_2, A_3);
-						A_11.WriteLine(10, "*** {0} is now known as {1}", A_1, A_5);
+						query.SetIdentity(text, user, host);
+						query.WriteLine(10, "*** {0} is now known as {1}", nick, text);
 					}
-					foreach (IrcControl.ButtonItem A_12 in this.Owner.DccChats)
+					foreach (IrcControl.ButtonItem chat in this.Owner.DccChats)
 					{
-						if (A_12.Request == this && String.Compare(A_12.Nick, A_1, true) == 0)
+						if (chat.Request == this && String.Compare(chat.Nick, nick, true) == 0)
 						{
-							A_12.SetIdentity(A_5, A_2, A_3);
+							chat.SetIdentity(text, user, host);
 						}
 					}
 				}
-				else if (A_0 == "MODE")
+				else if (command == "MODE")
 				{
-					if (A_6 != null)
+					if (channel != null)
 					{
-						A_6.ApplyModes(A_1, false, p, 1);
+						channel.ApplyModes(nick, false, p, 1);
 						// FilterChannelMode
 						if (!this.Owner.Config.AutoOpenDcc)
 						{
-							A_6.WriteLine(6, "*** {0} sets mode {1}", A_1, JoinParams(p, 1));
+							channel.WriteLine(6, "*** {0} sets mode {1}", nick, JoinParams(p, 1));
 						}
 					}
 					else
 					{
-						this.WriteLine(6, "*** {0} sets mode {1}", A_1, JoinParams(p, 1));
+						this.WriteLine(6, "*** {0} sets mode {1}", nick, JoinParams(p, 1));
 					}
 				}
-				else if (A_0 == "TOPIC")
+				else if (command == "TOPIC")
 				{
-					if (A_6 != null)
+					if (channel != null)
 					{
-						A_6.SetTopic(A_5);
+						channel.SetTopic(text);
 						if (!this.Owner.Config.FilterChannelTopic)
 						{
-							A_6.WriteLine(2, "*** {0} changes topic to '{1}'", A_1, A_5);
+							channel.WriteLine(2, "*** {0} changes topic to '{1}'", nick, text);
 						}
 					}
 				}
-				else if (A_0 == "INVITE")
+				else if (command == "INVITE")
 				{
-					if (!this.Owner.MatchTriggerFields(true, A_1, A_2, A_3))
+					if (!this.Owner.MatchTriggerFields(true, nick, user, host))
 					{
-						this.PrintLine(this.Owner.Config.AutoReconnect2, 14, "*** {0} ({1}@{2}) invites you to join {3}", A_1, A_2, A_3, A_5);
+						this.PrintLine(this.Owner.Config.AutoReconnect2, 14, "*** {0} ({1}@{2}) invites you to join {3}", nick, user, host, text);
 						this.Alarm(this.Owner.Config.AlarmInvited, this.View.tree);
 						if (this.Owner.Config.AutoJoinOnInvite)
 						{
-							this.SendMessage("JOIN {0}", A_5);
+							this.SendMessage("JOIN {0}", text);
 						}
 					}
 				}
-				else if (A_0 == "PRIVMSG" || A_0 == "NOTICE")
+				else if (command == "PRIVMSG" || command == "NOTICE")
 				{
-					if (A_2 != null && this.Owner.MatchTriggerFields(true, A_1, A_2, A_3))
+					if (user != null && this.Owner.MatchTriggerFields(true, nick, user, host))
 					{
 						return;
 					}
 
-					if (A_5.Length > 1 && A_5[0] == '\x01' && A_5[A_5.Length - 1] == '\x01')
+					if (text.Length > 1 && text[0] == '\x01' && text[text.Length - 1] == '\x01')
 					{
-						this.ProcessCtcp(A_0 == "NOTICE", A_1, A_2, A_3, p[0], A_5.Substring(1, A_5.Length - 2));
+						this.ProcessCtcp(command == "NOTICE", nick, user, host, p[0], text.Substring(1, text.Length - 2));
 					}
 					else
 					{
-						this.ProcessText(A_0 == "NOTICE", false, A_1, A_2, A_3, A_6, A_5);
+						this.ProcessText(command == "NOTICE", false, nick, user, host, channel, text);
 					}
 				}
-				else if (A_0 == "ERROR")
+				else if (command == "ERROR")
 				{
-					this.WriteLine(17, "*** {0}", A_5);
+					this.WriteLine(17, "*** {0}", text);
 				}
 				else
 				{
-					this.WriteLine(11, "{0} {1}", A_0, JoinParams(p, 0));
+					this.WriteLine(11, "{0} {1}", command, JoinParams(p, 0));
 				}
 			}
 
 			// ------------------------------------------------------------- //
 			// Text
 
-			private IrcControl.QueryWindow FindQuery(string A_0)
+			private IrcControl.QueryWindow FindQuery(string nick)
 			{
-				foreach (IrcControl.QueryWindow A_1 in this.Queries)
+				foreach (IrcControl.QueryWindow query in this.Queries)
 				{
-					if (String.Compare(A_1.nick, A_0, true) == 0)
+					if (String.Compare(query.nick, nick, true) == 0)
 					{
-						return A_1;
+						return query;
 					}
 				}
 				return null;
 			}
 
-			private void ProcessText(bool A_0, bool A_7, string A_1, string A_2, string A_3, IrcControl.ChannelWindow A_5, string A_6)
+			private void ProcessText(bool isNotice, bool isAction, string nick, string user, string host, IrcControl.ChannelWindow channel, string text)
 			{
 				// Notices from the server, or before registration, go to the status window.
-				if (A_2 == null || !this.registered)
+				if (user == null || !this.registered)
 				{
-					this.WriteLine(15, "-{0}- {1}", A_1, A_6);
+					this.WriteLine(15, "-{0}- {1}", nick, text);
 					return;
 				}
 
-				int A_8 = A_0 ? 15 : A_7 ? 7 : this.Owner.Config.CompactMode && this.Owner.Config.ContainsAnyTerm(A_6, this.Owner.Config.HighlightOwnNick ? this.MyNick : null) ? 18 : 0;
-				string A_9 = A_0 ? "-{0}- {1}" : A_7 ? "* {0} {1}" : "<{0}> {1}";
-				int A_11 = A_8 == 18 ? this.Owner.Config.AlarmHighlight : A_0 ? this.Owner.Config.AlarmNotice : 0;
+				int color = isNotice ? 15 : isAction ? 7 : this.Owner.Config.CompactMode && this.Owner.Config.ContainsAnyTerm(text, this.Owner.Config.HighlightOwnNick ? this.MyNick : null) ? 18 : 0;
+				string format = isNotice ? "-{0}- {1}" : isAction ? "* {0} {1}" : "<{0}> {1}";
+				int alarm = color == 18 ? this.Owner.Config.AlarmHighlight : isNotice ? this.Owner.Config.AlarmNotice : 0;
 
 				if (this.Owner.Config.AutoCollapse)
 				{
-					this.Owner.Config.CatchUrls(A_1, A_6);
+					this.Owner.Config.CatchUrls(nick, text);
 				}
 
-				if (A_5 != null)
+				if (channel != null)
 				{
-					A_5.WriteLine(A_8, A_9, A_1, A_6);
-					this.Alarm(A_11, A_5.View.Node);
+					channel.WriteLine(color, format, nick, text);
+					this.Alarm(alarm, channel.View.Node);
 					return;
 				}
 
-				IrcControl.QueryWindow A_10 = this.FindQuery(A_1);
+				IrcControl.QueryWindow query = this.FindQuery(nick);
 
-				if (A_0)
+				if (isNotice)
 				{
-					if (A_10 != null)
+					if (query != null)
 					{
-						A_10.WriteLine(A_8, A_9, A_1, A_6);
+						query.WriteLine(color, format, nick, text);
 					}
 					else
 					{
-						this.PrintLine(this.Owner.Config.RedirectToActiveNotice, A_8, A_9, A_1, A_6);
+						this.PrintLine(this.Owner.Config.RedirectToActiveNotice, color, format, nick, text);
 					}
-					this.Alarm(A_11, A_10 != null ? A_10.view.Page : this.View.tree);
+					this.Alarm(alarm, query != null ? query.view.Page : this.View.tree);
 					return;
 				}
 
-				if (A_10 == null)
+				if (query == null)
 				{
-					A_10 = new IrcControl.QueryWindow(this, A_1, A_2, A_3);
-					this.Queries.Add(A_10);
-					this.Alarm(this.Owner.Config.AlarmNewQuery, A_10.view.Page);
+					query = new IrcControl.QueryWindow(this, nick, user, host);
+					this.Queries.Add(query);
+					this.Alarm(this.Owner.Config.AlarmNewQuery, query.view.Page);
 
 					// WhoisOnQuery
 					if (this.Owner.Config.Hidden)
 					{
-						this.SendMessage("WHOIS {0}", A_1);
+						this.SendMessage("WHOIS {0}", nick);
 					}
 				}
 
-				A_10.WriteLine(A_8, A_9, A_1, A_6);
-				this.Alarm(A_11, A_10.view.Page);
+				query.WriteLine(color, format, nick, text);
+				this.Alarm(alarm, query.view.Page);
 			}
 
 			// ------------------------------------------------------------- //
 			// CTCP
 
-			private void ProcessCtcp(bool A_0, string A_1, string A_2, string A_3, string A_4, string A_5)
+			private void ProcessCtcp(bool isReply, string nick, string user, string host, string target, string message)
 			{
-				int A_6 = A_5.IndexOf(' ');
-				string A_7 = (A_6 == -1 ? A_5 : A_5.Substring(0, A_6)).ToUpper();
-				string A_8 = A_6 == -1 ? "" : A_5.Substring(A_6 + 1);
+				int space = message.IndexOf(' ');
+				string ctcpCommand = (space == -1 ? message : message.Substring(0, space)).ToUpper();
+				string args = space == -1 ? "" : message.Substring(space + 1);
 
-				if (A_7 == "ACTION")
+				if (ctcpCommand == "ACTION")
 				{
-					this.ProcessText(false, true, A_1, A_2, A_3, this.x8(A_4), A_8);
+					this.ProcessText(false, true, nick, user, host, this.x8(target), args);
 					return;
 				}
 
-				if (A_0)
+				if (isReply)
 				{
-					this.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "*** [{0}] {1} reply: {2}", A_1, A_7, A_8);
+					this.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "*** [{0}] {1} reply: {2}", nick, ctcpCommand, args);
 					// A refusal of our DCC offer (DCC REJECT) comes back as a CTCP reply.
-					if (A_7 == "DCC")
+					if (ctcpCommand == "DCC")
 					{
-						this.HandleDcc(A_1, A_2, A_3, A_8, false);
+						this.HandleDcc(nick, user, host, args, false);
 					}
 					return;
 				}
 
-				this.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "*** [{0}] {1}", A_1, A_5);
+				this.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "*** [{0}] {1}", nick, message);
 
 				// DCC requests are answered by their own handler.
-				if (A_7 == "DCC")
+				if (ctcpCommand == "DCC")
 				{
-					this.HandleDcc(A_1, A_2, A_3, A_8, false);
+					this.HandleDcc(nick, user, host, args, false);
 					return;
 				}
 
@@ -887,17 +887,17 @@ namespace CALVOLIO
 					return;
 				}
 
-				if (A_7 == "VERSION")
+				if (ctcpCommand == "VERSION")
 				{
-					this.SendMessage("NOTICE {0} :\x01VERSION {1}\x01", A_1, this.Owner.GetVersionLine());
+					this.SendMessage("NOTICE {0} :\x01VERSION {1}\x01", nick, this.Owner.GetVersionLine());
 				}
-				else if (A_7 == "PING")
+				else if (ctcpCommand == "PING")
 				{
-					this.SendMessage("NOTICE {0} :\x01PING {1}\x01", A_1, A_8);
+					this.SendMessage("NOTICE {0} :\x01PING {1}\x01", nick, args);
 				}
-				else if (A_7 == "TIME")
+				else if (ctcpCommand == "TIME")
 				{
-					this.SendMessage("NOTICE {0} :\x01TIME {1}\x01", A_1, DateTime.Now.ToString("ddd MMM dd HH:mm:ss yyyy"));
+					this.SendMessage("NOTICE {0} :\x01TIME {1}\x01", nick, DateTime.Now.ToString("ddd MMM dd HH:mm:ss yyyy"));
 				}
 			}
     }

@@ -69,49 +69,49 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Constructor
 
-			public IrcConnection(IrcControl A_0)
+			public IrcConnection(IrcControl owner)
 			{
-				this.Owner = A_0;
+				this.Owner = owner;
 				this.Session = null;
 				this.Users = new ArrayList();
 				this.Queries = new ArrayList();
 				this.TimedCommands = new ArrayList();
-				this.UseColors = A_0.Config.GetUseColors();
-				this.WindowId = A_0.Config.GetPageCount();
-				this.Transcript = new IrcControl.InputHistory(A_0.Config.GetMaxItems());
+				this.UseColors = owner.Config.GetUseColors();
+				this.WindowId = owner.Config.GetPageCount();
+				this.Transcript = new IrcControl.InputHistory(owner.Config.GetMaxItems());
 				this.LastActivity = DateTime.Now;
 
 				this.View = new ChatControl(new IrcControl.ClientContext(this));
 
 				// 0 = left, 1 = bottom, 2 = right, 3 = left then floated.
-				if (A_0.Config.DefaultPanelStatus == 1)
+				if (owner.Config.DefaultPanelStatus == 1)
 				{
-					A_0.BottomDock.AddPage(this.View.tree);
+					owner.BottomDock.AddPage(this.View.tree);
 				}
-				else if (A_0.Config.DefaultPanelStatus == 2)
+				else if (owner.Config.DefaultPanelStatus == 2)
 				{
-					A_0.RightDock.AddPage(this.View.tree);
+					owner.RightDock.AddPage(this.View.tree);
 				}
-				else if (A_0.Config.DefaultPanelStatus == 0)
+				else if (owner.Config.DefaultPanelStatus == 0)
 				{
-					A_0.LeftDock.AddPage(this.View.tree);
+					owner.LeftDock.AddPage(this.View.tree);
 				}
-				else if (A_0.Config.DefaultPanelStatus == 3)
+				else if (owner.Config.DefaultPanelStatus == 3)
 				{
-					A_0.LeftDock.AddPage(this.View.tree);
+					owner.LeftDock.AddPage(this.View.tree);
 					this.View.tree.PopOutAtHost();
 				}
 
-				if (A_0.treeWindow != null)
+				if (owner.treeWindow != null)
 				{
-					this.TreeNode = A_0.treeWindow.AddNode(this);
+					this.TreeNode = owner.treeWindow.AddNode(this);
 				}
 				else
 				{
 					this.TreeNode = null;
 				}
 
-				if (A_0.Config.GetRecursive())
+				if (owner.Config.GetRecursive())
 				{
 					this.LogWriter = IrcControl.OpenLogFile(new IrcControl.ClientContext(this));
 				}
@@ -145,13 +145,13 @@ namespace CALVOLIO
 				return this.registered && this.IsConnected();
 			}
 
-			public IrcControl.ChannelWindow x8(string A_0)
+			public IrcControl.ChannelWindow x8(string name)
 			{
-				foreach (IrcControl.ChannelWindow A_1 in this.Users)
+				foreach (IrcControl.ChannelWindow channel in this.Users)
 				{
-					if (String.Compare(A_1.Name, A_0, true) == 0)
+					if (String.Compare(channel.Name, name, true) == 0)
 					{
-						return A_1;
+						return channel;
 					}
 				}
 				return null;
@@ -168,67 +168,67 @@ namespace CALVOLIO
 
 			public void UpdateTitle()
 			{
-				StringBuilder A_0 = new StringBuilder("Status");
+				StringBuilder title = new StringBuilder("Status");
 
 				if (this.DisplayName != null)
 				{
-					A_0.Append(": ");
-					A_0.Append(this.DisplayName);
+					title.Append(": ");
+					title.Append(this.DisplayName);
 					if (this.IsConnected() && this.MyNick != null)
 					{
-						A_0.Append(" (");
-						A_0.Append(this.MyNick);
-						A_0.Append(')');
+						title.Append(" (");
+						title.Append(this.MyNick);
+						title.Append(')');
 					}
 				}
 
-				string A_1 = this.DisplayName != null ? this.DisplayName : "Status";
-				this.View.tree.Text = A_0.ToString();
-				this.View.tree.SetTitle(A_1);
+				string caption = this.DisplayName != null ? this.DisplayName : "Status";
+				this.View.tree.Text = title.ToString();
+				this.View.tree.SetTitle(caption);
 				if (this.TreeNode != null)
 				{
-					this.TreeNode.Text = A_1;
+					this.TreeNode.Text = caption;
 				}
 			}
 
 			// ------------------------------------------------------------- //
 			// Print to the status window
 
-			public void WriteLine(object A_0, string A_1, params object[] o)
+			public void WriteLine(object color, string format, params object[] o)
 			{
-				if (A_1 == null)
+				if (format == null)
 				{
 					return;
 				}
 
 				if (o == null)
 				{
-					o = A_1.IndexOf('{') != -1 ? new object[] { "" } : new object[0];
+					o = format.IndexOf('{') != -1 ? new object[] { "" } : new object[0];
 				}
 
-				string A_2 = o.Length == 0 ? A_1 : String.Format(A_1, o);
-				string[] A_3 = A_2.Split('\n');
-				Color A_4 = A_0 is Color ? (Color)A_0 : IrcControl.ColorPalette.GetColor((int)A_0);
+				string text = o.Length == 0 ? format : String.Format(format, o);
+				string[] lines = text.Split('\n');
+				Color textColor = color is Color ? (Color)color : IrcControl.ColorPalette.GetColor((int)color);
 
 				// A final empty piece (text ending in '\n') is dropped.
-				for (int tmp0 = 0; tmp0 < A_3.Length; tmp0++)
+				for (int i = 0; i < lines.Length; i++)
 				{
-					if (tmp0 == A_3.Length - 1 && tmp0 > 0 && A_3[tmp0] == "")
+					if (i == lines.Length - 1 && i > 0 && lines[i] == "")
 					{
 						break;
 					}
 
-					string A_5 = IrcControl.FilterText(A_3[tmp0]);
+					string line = IrcControl.FilterText(lines[i]);
 					if (this.UseColors)
 					{
-						A_5 = String.Format("[{0:00}:{1:00}] {2}", DateTime.Now.Hour, DateTime.Now.Minute, A_5);
+						line = String.Format("[{0:00}:{1:00}] {2}", DateTime.Now.Hour, DateTime.Now.Minute, line);
 					}
 
-					this.View.output.AppendColoredText(A_4, this.View.output.GetTextEnd() == 0 ? A_5 : '\n' + A_5);
+					this.View.output.AppendColoredText(textColor, this.View.output.GetTextEnd() == 0 ? line : '\n' + line);
 
 					if (this.LogWriter != null)
 					{
-						IrcControl.WriteLog(this.LogWriter, A_5);
+						IrcControl.WriteLog(this.LogWriter, line);
 					}
 				}
 
@@ -253,26 +253,26 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Connect
 
-			public void Connect(bool A_0, string A_1, int A_2, string A_3)
+			public void Connect(bool ssl, string server, int port, string password)
 			{
-				if (A_1 == null)
+				if (server == null)
 				{
 					return;
 				}
 
 				this.ResendCount = 0;
 				this.retrying = false;
-				this.Start(A_0, A_1, A_2, A_3);
+				this.Start(ssl, server, port, password);
 			}
 
 			// Retry from the idle timer: the retry count is left to the caller.
-			public void Requeue(bool A_0, string A_1, int A_2, string A_3)
+			public void Requeue(bool ssl, string server, int port, string password)
 			{
 				this.retrying = true;
-				this.Start(A_0, A_1, A_2, A_3);
+				this.Start(ssl, server, port, password);
 			}
 
-			private void Start(bool A_0, string A_1, int A_2, string A_3)
+			private void Start(bool ssl, string server, int port, string password)
 			{
 				if (this.Session != null)
 				{
@@ -288,10 +288,10 @@ namespace CALVOLIO
 					this.Closed();
 				}
 
-				this.ServerOption = A_0;
-				this.DisplayName = A_1;
-				this.ServerPort = A_2 != 0 ? A_2 : 6667;
-				this.ServerPassword = A_3;
+				this.ServerOption = ssl;
+				this.DisplayName = server;
+				this.ServerPort = port != 0 ? port : 6667;
+				this.ServerPassword = password;
 				this.registered = false;
 				this.Nick = null;
 
@@ -301,8 +301,8 @@ namespace CALVOLIO
 					this.Owner.IdentServer = new IdentServer2(this.Owner, new MethodInvoker(this.Owner.HandleIdentEvent), this.Owner.Config.GetUserName());
 				}
 
-				bool A_4 = this.Owner.Config.GetAnimated() && this.Owner.Config.ServerThroughProxy;
-				if (A_4)
+				bool useProxy = this.Owner.Config.GetAnimated() && this.Owner.Config.ServerThroughProxy;
+				if (useProxy)
 				{
 					this.WriteLine(12, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
 				}
@@ -311,7 +311,7 @@ namespace CALVOLIO
 					this.WriteLine(12, "*** Connecting to {0} ({1})", this.DisplayName, this.ServerPort);
 				}
 
-				this.Session = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, A_4 ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, this.ServerOption, this.DisplayName, this.ServerPort, 0);
+				this.Session = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, useProxy ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, this.ServerOption, this.DisplayName, this.ServerPort, 0);
 				this.LastActivity = DateTime.Now;
 				this.UpdateTitle();
 			}
@@ -319,7 +319,7 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Quit
 
-			public void Quit(string A_0)
+			public void Quit(string message)
 			{
 				this.ResendCount = 0;
 
@@ -329,7 +329,7 @@ namespace CALVOLIO
 				}
 
 				// Disconnect sends the QUIT before closing and raises no Closed event.
-				this.Session.Disconnect("QUIT :{0}", A_0 != null ? A_0 : this.Owner.Config.GetQuitMessage());
+				this.Session.Disconnect("QUIT :{0}", message != null ? message : this.Owner.Config.GetQuitMessage());
 				this.Session = null;
 				this.WriteLine(12, "*** Disconnected");
 				this.Closed();
@@ -337,15 +337,15 @@ namespace CALVOLIO
 
 			public void CheckNotifyList()
 			{
-				StringBuilder A_0 = new StringBuilder("ISON");
+				StringBuilder command = new StringBuilder("ISON");
 
-				foreach (IrcControl.ChannelInfo A_1 in this.Owner.nickLists)
+				foreach (IrcControl.ChannelInfo notify in this.Owner.nickLists)
 				{
-					A_0.Append(' ');
-					A_0.Append(A_1.Name);
+					command.Append(' ');
+					command.Append(notify.Name);
 				}
 
-				this.SendMessage(A_0.ToString());
+				this.SendMessage(command.ToString());
 			}
 
 			// ------------------------------------------------------------- //
@@ -355,15 +355,15 @@ namespace CALVOLIO
 			{
 				this.Quit(null);
 
-				foreach (IrcControl.ChannelWindow A_0 in this.Users)
+				foreach (IrcControl.ChannelWindow channel in this.Users)
 				{
-					A_0.Close();
+					channel.Close();
 				}
 				this.Users.Clear();
 
-				foreach (IrcControl.QueryWindow A_1 in this.Queries)
+				foreach (IrcControl.QueryWindow query in this.Queries)
 				{
-					A_1.Close14();
+					query.Close14();
 				}
 				this.Queries.Clear();
 

@@ -66,26 +66,26 @@ public partial class IrcControl : UserControl
             if (txt == null)
                 return;
 
-            object[] objArray1 = o;
-            if (objArray1 == null)
+            object[] args = o;
+            if (args == null)
             {
                 // With a null argument array, text containing a brace is formatted with one empty
                 // argument so that "{0}" expands to nothing.
                 if (-1 != txt.IndexOf('{'))
                 {
-                    objArray1 = new object[] { "" };
+                    args = new object[] { "" };
                 }
                 else
                 {
-                    objArray1 = new object[0];
+                    args = new object[0];
                 }
             }
 
             StringBuilder str = new StringBuilder("\n");
-            if (objArray1.Length == 0)
+            if (args.Length == 0)
                 str.Append(txt);
             else
-                str.AppendFormat(txt, objArray1);
+                str.AppendFormat(txt, args);
 
             // Every line is built with a leading newline, which is dropped for the first line so
             // the display does not start blank.
@@ -1242,23 +1242,23 @@ public partial class IrcControl : UserControl
             if (txt == null || txt == "")
                 return;
 
-            object[] objArray1 = o;
-            if (objArray1 == null)
+            object[] args = o;
+            if (args == null)
             {
                 // With a null argument array, text containing a brace is formatted with one empty
                 // argument so that "{0}" expands to nothing instead of throwing.
                 if (-1 != txt.IndexOf('{'))
                 {
-                    objArray1 = new object[] { "" };
+                    args = new object[] { "" };
                 }
                 else
                 {
-                    objArray1 = new object[0];
+                    args = new object[0];
                 }
             }
             // Formatting happens before the empty check, so a format that yields an empty string
             // is dropped without touching history or the pending state.
-            string s = (objArray1.Length == 0) ? txt : string.Format(txt, objArray1);
+            string s = (args.Length == 0) ? txt : string.Format(txt, args);
 
             if (s != "")
             {
@@ -1304,21 +1304,21 @@ public partial class IrcControl : UserControl
             if (txt == null)
                 return;
 
-            object[] objArray1 = o;
-            if (objArray1 == null)
+            object[] args = o;
+            if (args == null)
             {
                 if (-1 != txt.IndexOf('{'))
                 {
-                    objArray1 = new object[] { "" };
+                    args = new object[] { "" };
                 }
                 else
                 {
-                    objArray1 = new object[0];
+                    args = new object[0];
                 }
             }
 
             // With timestamps on, a line reads "[09:05] text".
-            string line = IrcControl.FilterText(objArray1.Length == 0 ? txt : string.Format(txt, objArray1));
+            string line = IrcControl.FilterText(args.Length == 0 ? txt : string.Format(txt, args));
             if (this.logEnabled)
                 line = string.Format("[{0:00}:{1:00}] {2}", DateTime.Now.Hour, DateTime.Now.Minute, line);
 

@@ -265,8 +265,8 @@ namespace CALVOLIO {
 		private void Run() {	// Connection thread.
 			int count = 0;	// Transferred byte count.
 			string error = null;	// Error or reply message.
-			string temp1;
-			string temp2;
+			string proxyText;
+			string location;
 
 			// A socket handed to the second constructor has its options applied here and goes
 			// straight to the connected state.
@@ -582,12 +582,12 @@ namespace CALVOLIO {
 
 					if (ProxyMode == ProxyType.Http) {	// HTTP proxy tunnel handshake.
 						if ((ProxyUser != null) || (ProxyPassword != null)) {
-							temp1 = "CONNECT " + RemoteHost + ':' + RemotePort.ToString() + " HTTP/1.0\r\nProxy-Authorization: Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(ProxyUser + ':' + ProxyPassword)) + "\r\n\r\n";	// Proxy authentification is performed by "basic authentication" header parameters.
+							proxyText = "CONNECT " + RemoteHost + ':' + RemotePort.ToString() + " HTTP/1.0\r\nProxy-Authorization: Basic " + Convert.ToBase64String(Encoding.Default.GetBytes(ProxyUser + ':' + ProxyPassword)) + "\r\n\r\n";	// Proxy authentification is performed by "basic authentication" header parameters.
 						} else {
-							temp1 = "CONNECT " + RemoteHost + ':' + RemotePort.ToString() + " HTTP/1.0\r\n\r\n";
+							proxyText = "CONNECT " + RemoteHost + ':' + RemotePort.ToString() + " HTTP/1.0\r\n\r\n";
 						}
 
-						count = Encoding.Default.GetBytes(temp1, 0, temp1.Length, buffer, 0);
+						count = Encoding.Default.GetBytes(proxyText, 0, proxyText.Length, buffer, 0);
 						try {
 							if (!UseSsl) {
 								DataSocket.Send(buffer, 0, count, SocketFlags.None);
@@ -636,21 +636,21 @@ namespace CALVOLIO {
 							// remaining space.
 							buffer[BufferedCount] = 0x00;
 
-							temp1 = null;
+							proxyText = null;
 							for (int h = 0; h < BufferedCount; h++) {
 								if (buffer[h] == '\n') {
-									bool temp3 = false;
+									bool hasCr = false;
 									if (h > 0 && buffer[h - 1] == '\r') {
-										temp3 = true;
+										hasCr = true;
 									} else {
-										temp3 = false;
+										hasCr = false;
 									}
 
-									temp1 = Encoding.Default.GetString(buffer, 0, temp3 ? h - 1 : h);
+									proxyText = Encoding.Default.GetString(buffer, 0, hasCr ? h - 1 : h);
 									break;
 								}
 							}
-						} while (temp1 == null);
+						} while (proxyText == null);
 
 						// count is 0 only when the loop ended on a close or an error. Then error
 						// keeps the exception text (or null), and handshaken stays false.
@@ -658,11 +658,11 @@ namespace CALVOLIO {
 							// Only a "HTTP/1.0 " status line is accepted. The three-digit code
 							// starts at offset 9, as in "HTTP/1.0 200 OK". Too short or
 							// non-numeric input gives -1 through the catch.
-							if (temp1.StartsWith("HTTP/1.0 ") && temp1.Length > 9) {
+							if (proxyText.StartsWith("HTTP/1.0 ") && proxyText.Length > 9) {
 								int code = -1;
 
 								try {
-									code = Int32.Parse(temp1.Substring(9, 3));
+									code = Int32.Parse(proxyText.Substring(9, 3));
 								} catch {
 									code = -1;
 								}
@@ -671,15 +671,15 @@ namespace CALVOLIO {
 									BufferedCount = 0;
 									handshaken = true;
 								} else if (code == 302) {	// Proxy redirect.
-									temp1 = Encoding.Default.GetString(buffer, 0, BufferedCount);
+									proxyText = Encoding.Default.GetString(buffer, 0, BufferedCount);
 									// The offset 10 is the length of "Location: ". The value runs
 									// up to the next '\n', with any '\r' trimmed.
-									int h = temp1.IndexOf("Location: ");
+									int h = proxyText.IndexOf("Location: ");
 									if (h != -1) {	// Redirect header found.
-										int x = temp1.IndexOf("\n", h + 10);
+										int x = proxyText.IndexOf("\n", h + 10);
 										if (x != -1) {	// Redirect URL end found.
-											temp2 = temp1.Substring(h + 10, x - (h + 10)).TrimEnd('\r');
-											error = "Redirect: " + temp2;
+											location = proxyText.Substring(h + 10, x - (h + 10)).TrimEnd('\r');
+											error = "Redirect: " + location;
 										} else {	// Invalid redirect header.
 											error = "Invalid redirection";
 										}
@@ -695,7 +695,7 @@ namespace CALVOLIO {
 								} else {	// Other errors.
 									// Other codes report the remainder of the status line, as in
 									// "403 Forbidden".
-									error = temp1.Substring(9);
+									error = proxyText.Substring(9);
 								}
 							} else {	// Invalid reply.
 								error = "Invalid reply";
