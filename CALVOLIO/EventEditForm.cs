@@ -29,19 +29,19 @@ namespace CALVOLIO
 		/// A null trigger opens the form for a new entry, defaulting to Inactive; otherwise fields
 		/// are loaded from the existing trigger.
 		/// </summary>
-		public EventEditForm(IrcControl A_0, IrcControl.RegexTrigger A_1)
+		public EventEditForm(IrcControl owner, IrcControl.RegexTrigger existingTrigger)
 		{
 			InitializeComponent();
 
-			irc = A_0;
-			trigger = A_1;
+			irc = owner;
+			trigger = existingTrigger;
 
-			if (A_1 != null)
+			if (existingTrigger != null)
 			{
-				statusCombo.SelectedIndex = A_1.IsEnabled ? 0 : 1;
-				serverTextBox.Text = A_1.Sender;
-				matchTextBox.Text = A_1.Pattern;
-				commandTextBox.Text = A_1.Command;
+				statusCombo.SelectedIndex = existingTrigger.IsEnabled ? 0 : 1;
+				serverTextBox.Text = existingTrigger.Sender;
+				matchTextBox.Text = existingTrigger.Pattern;
+				commandTextBox.Text = existingTrigger.Command;
 			}
 			else
 			{
@@ -49,14 +49,14 @@ namespace CALVOLIO
 			}
 			Show();
 			// Focus is set after Show, since a hidden control cannot take focus.
-			if (A_1 == null) serverTextBox.Focus();
+			if (existingTrigger == null) serverTextBox.Focus();
 		}
 
-		protected override void Dispose(bool A_0)
+		protected override void Dispose(bool disposing)
 		{
-			if (A_0 && components != null)
+			if (disposing && components != null)
 				components.Dispose();
-			base.Dispose(A_0);
+			base.Dispose(disposing);
 		}
 
 		#region Windows Form Designer generated code
@@ -226,7 +226,7 @@ namespace CALVOLIO
 		}
 		#endregion
 
-		private void OkButtonClick(object A_0, System.EventArgs A_1)
+		private void OkButtonClick(object sender, System.EventArgs e)
 		{
 			string server = serverTextBox.Text.Trim();
 			string match = matchTextBox.Text.Trim();
@@ -287,22 +287,22 @@ namespace CALVOLIO
 			Dispose(); irc.eventEditor = null;
 		}
 
-		private void FormClosingHandler(object A_0, System.ComponentModel.CancelEventArgs A_1)
+		private void FormClosingHandler(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			irc.eventEditor = null;
 		}
 
-		private void HandleKeyPress(object A_0, System.Windows.Forms.KeyPressEventArgs A_1)
+		private void HandleKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			if ((A_0.Equals(serverTextBox) || A_0.Equals(matchTextBox) || A_0.Equals(commandTextBox) ))
+			if ((sender.Equals(serverTextBox) || sender.Equals(matchTextBox) || sender.Equals(commandTextBox) ))
 			{
 				// Enter in any text box acts as OK; Escape only closes when pressed elsewhere on
 				// the form.
-				if (A_1.KeyChar == '\r') OkButtonClick(okButton, null);
+				if (e.KeyChar == '\r') OkButtonClick(okButton, null);
 			}
-			else if (A_1.KeyChar == 27)
+			else if (e.KeyChar == 27)
 			{
-				A_1.Handled = true;
+				e.Handled = true;
 				Dispose(); irc.eventEditor = null;
 			}
 		}

@@ -20,27 +20,27 @@ namespace CALVOLIO
 		public CALVOLIO.TabPageHost DockPane;
 		private bool suppressCheck;
 
-		public EventListControl( IrcControl.ClientContext A_0 )
+		public EventListControl( IrcControl.ClientContext ctx )
 		{
 			InitializeComponent();
-			context = A_0;
-			A_0.Irc.Config.ApplyFont( eventList, "Events" );
-			A_0.Irc.Config.ApplyColor( eventList, "EventsFill" );
-			A_0.Irc.Config.ApplyColor( eventList, "EventsText" );
+			context = ctx;
+			ctx.Irc.Config.ApplyFont( eventList, "Events" );
+			ctx.Irc.Config.ApplyColor( eventList, "EventsFill" );
+			ctx.Irc.Config.ApplyColor( eventList, "EventsText" );
 			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 16, 21, 22, "Events", "Events", this );
-			DockPane.Tag = A_0;
+			DockPane.Tag = ctx;
 			DockPane.CloseRequested += new System.EventHandler( CloseWindow );
 			DockPane.ImageIndexChanged += new System.EventHandler( UpdateTabIcon );
 			DockPane.Deactivated += new System.EventHandler( HandleActivated );
 		}
 
-		protected override void Dispose( bool A_0 )
+		protected override void Dispose( bool disposing )
 		{
 			if (DockPane != null) ( ( System.ComponentModel.Component )DockPane ).Dispose();
 			DockPane = null;
-			if( A_0 && components != null )
+			if( disposing && components != null )
 				components.Dispose();
-			base.Dispose( A_0 );
+			base.Dispose( disposing );
 		}
 
 		#region Component Designer generated code
@@ -126,23 +126,23 @@ namespace CALVOLIO
 			eventList.Focus();
 		}
 
-		private void HandleActivated(object A_0, System.EventArgs A_1)
+		private void HandleActivated(object sender, System.EventArgs e)
 		{
 			if (context.IsDialog && context.IsAttached() && context.Irc.treeWindow != null)
 				context.Irc.treeWindow.SelectNode(context.Dialog.Node);
 		}
 
-		private void HandleEnter(object A_0, System.EventArgs A_1)
+		private void HandleEnter(object sender, System.EventArgs e)
 		{
 			FocusList();
 		}
 
-		private void CloseWindow(object A_0, System.EventArgs A_1)
+		private void CloseWindow(object sender, System.EventArgs e)
 		{
 			if (context.IsDialog && context.IsAttached()) context.Irc.SendCommand(context, "/close");
 		}
 
-		private void HandleDoubleClick(object A_0, System.EventArgs A_1)
+		private void HandleDoubleClick(object sender, System.EventArgs e)
 		{
 			// Only one editor at a time: double-click is ignored while eventEditor is set.
 			if (eventList.SelectedItems.Count == 1 && context.IsDialog && context.IsAttached() && context.Irc.eventEditor == null)
@@ -151,9 +151,9 @@ namespace CALVOLIO
 			}
 		}
 
-		private void HandleMenuPopup(object A_0, System.EventArgs A_1)
+		private void HandleMenuPopup(object sender, System.EventArgs e)
 		{
-			if (A_0.Equals(listMenu) && context.IsDialog && context.IsAttached())
+			if (sender.Equals(listMenu) && context.IsDialog && context.IsAttached())
 			{
 				foreach (IrcControl.MenuSection section in context.Irc.MenuServers)
 				{
@@ -166,9 +166,9 @@ namespace CALVOLIO
 			}
 		}
 
-		private void HandleKeyDown(object A_0, System.Windows.Forms.KeyEventArgs A_1)
+		private void HandleKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if (A_1.KeyCode == Keys.Escape)
+			if (e.KeyCode == Keys.Escape)
 			{
 				if (context.IsDialog && context.IsAttached())
 				{
@@ -178,14 +178,14 @@ namespace CALVOLIO
 						context.Irc.SendCommand(context, "/free");
 					else
 						context.Irc.SendCommand(context, "/dock");
-					A_1.Handled = true;
+					e.Handled = true;
 				}
 			}
-			else if (A_1.KeyCode == Keys.F4 && A_1.Control && !A_1.Shift && !A_1.Alt)
+			else if (e.KeyCode == Keys.F4 && e.Control && !e.Shift && !e.Alt)
 			{
-				A_1.Handled = true; CloseWindow(null, null);
+				e.Handled = true; CloseWindow(null, null);
 			}
-			else if (A_1.KeyCode == Keys.Delete && context.IsDialog && context.IsAttached() && eventList.SelectedItems.Count > 0)
+			else if (e.KeyCode == Keys.Delete && context.IsDialog && context.IsAttached() && eventList.SelectedItems.Count > 0)
 			{
 				// Tags are copied first because removing triggers can change SelectedItems while
 				// it is being walked.
@@ -198,16 +198,16 @@ namespace CALVOLIO
 					trigger.Detach();
 				}
 				context.Dialog.UpdateSummary();
-				A_1.Handled = true;
+				e.Handled = true;
 			}
 		}
 
-		private void HandleKeyPress(object A_0, System.Windows.Forms.KeyPressEventArgs A_1)
+		private void HandleKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
-			if (A_1.KeyChar == 27) A_1.Handled = true;
+			if (e.KeyChar == 27) e.Handled = true;
 		}
 
-		private void HandleResize(object A_0, System.EventArgs A_1)
+		private void HandleResize(object sender, System.EventArgs e)
 		{
 			// Splits remaining width equally between Match and Command; e.g. width 488 with
 			// columns 50 and 80 gives (488-50-80-4)/2-10 = 167. Below 120 the columns keep their
@@ -220,24 +220,24 @@ namespace CALVOLIO
 			}
 		}
 
-		private void HandleColumnClick(object A_0, System.Windows.Forms.ColumnClickEventArgs A_1)
+		private void HandleColumnClick(object sender, System.Windows.Forms.ColumnClickEventArgs e)
 		{
 			if (context.IsDialog && context.IsAttached())
 			{
 				// Columns are found by reference, not index, because AllowColumnReorder lets the
 				// user move them.
-				if (eventList.Columns[A_1.Column] == hitColumn)
+				if (eventList.Columns[e.Column] == hitColumn)
 					context.Dialog.SortBy(1);
-				else if (eventList.Columns[A_1.Column] == serverColumn)
+				else if (eventList.Columns[e.Column] == serverColumn)
 					context.Dialog.SortBy(2);
-				else if (eventList.Columns[A_1.Column] == matchColumn)
+				else if (eventList.Columns[e.Column] == matchColumn)
 					context.Dialog.SortBy(3);
-				else if (eventList.Columns[A_1.Column] == commandColumn)
+				else if (eventList.Columns[e.Column] == commandColumn)
 					context.Dialog.SortBy(4);
 			}
 		}
 
-		private void UpdateTabIcon(object A_0, System.EventArgs A_1)
+		private void UpdateTabIcon(object sender, System.EventArgs e)
 		{
 			if (context.IsDialog && context.IsAttached() && DockPane != null && DockPane.GetHostPage() != null && context.Dialog.Node != null)
 			{
@@ -252,25 +252,25 @@ namespace CALVOLIO
 		}
 
 
-		private void HandleMouseDown(object A_0, System.Windows.Forms.MouseEventArgs A_1)
+		private void HandleMouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			if (A_1.Button == System.Windows.Forms.MouseButtons.XButton1)
+			if (e.Button == System.Windows.Forms.MouseButtons.XButton1)
 				DockPane.SelectPrevious();
-			else if (A_1.Button == System.Windows.Forms.MouseButtons.XButton2)
+			else if (e.Button == System.Windows.Forms.MouseButtons.XButton2)
 				DockPane.SelectNext();
 
-			else if (A_0.Equals(eventList) && A_1.Clicks == 2 && context.IsDialog && context.IsAttached() && eventList.SelectedItems.Count == 1 &&
+			else if (sender.Equals(eventList) && e.Clicks == 2 && context.IsDialog && context.IsAttached() && eventList.SelectedItems.Count == 1 &&
 				context.Irc.eventEditor == null) suppressCheck = true;
 		}
 
-		private void HandleItemCheck(object A_0, System.Windows.Forms.ItemCheckEventArgs A_1)
+		private void HandleItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 		{
 			// Checkbox changes write straight to the trigger's enabled state unless suppressed.
-			if (!suppressCheck && eventList.Items[A_1.Index].Tag != null)
-				((IrcControl.RegexTrigger)eventList.Items[A_1.Index].Tag).IsEnabled = A_1.NewValue == CheckState.Checked;
+			if (!suppressCheck && eventList.Items[e.Index].Tag != null)
+				((IrcControl.RegexTrigger)eventList.Items[e.Index].Tag).IsEnabled = e.NewValue == CheckState.Checked;
 		}
 
-		private void HandleMouseUp(object A_0, System.Windows.Forms.MouseEventArgs A_1)
+		private void HandleMouseUp(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
 			if (suppressCheck)
 			{

@@ -19,34 +19,34 @@ namespace CALVOLIO
 		internal FileListView fileList;
 		public CALVOLIO.TabPageHost DockPane;
 
-		public FilesPanel( IrcControl.ClientContext A_0 )
+		public FilesPanel( IrcControl.ClientContext ctx )
 		{
 			InitializeComponent();
-			context = A_0;
-			A_0.Irc.Config.ApplyFont( fileList, "Files" );
-			A_0.Irc.Config.ApplyColor( fileList, "FilesFill" );
-			A_0.Irc.Config.ApplyColor( fileList, "FilesText" );
-			fileList.SetShowLocation( A_0.Irc.Config.GetLoggingEnabled() );
-			fileList.SetCanClose( A_0.Irc.Config.GetDebugMode() );
-			fileList.SetShowStatusBar( A_0.Irc.Config.GetVerbose() );
-			fileList.SetState( A_0.Irc.Config.GetAutoReconnect() ? FileListView.HubState.Active : FileListView.HubState.Inactive );
-			fileList.SetAutoReconnect( A_0.Irc.Config.GetAutoReconnect() );
+			context = ctx;
+			ctx.Irc.Config.ApplyFont( fileList, "Files" );
+			ctx.Irc.Config.ApplyColor( fileList, "FilesFill" );
+			ctx.Irc.Config.ApplyColor( fileList, "FilesText" );
+			fileList.SetShowLocation( ctx.Irc.Config.GetLoggingEnabled() );
+			fileList.SetCanClose( ctx.Irc.Config.GetDebugMode() );
+			fileList.SetShowStatusBar( ctx.Irc.Config.GetVerbose() );
+			fileList.SetState( ctx.Irc.Config.GetAutoReconnect() ? FileListView.HubState.Active : FileListView.HubState.Inactive );
+			fileList.SetAutoReconnect( ctx.Irc.Config.GetAutoReconnect() );
 			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 11, 21, 22, "Files", "Files", this );
-			DockPane.Tag = A_0;
+			DockPane.Tag = ctx;
 			DockPane.CloseRequested += new System.EventHandler( CloseWindow );
 			DockPane.ImageIndexChanged += new System.EventHandler( UpdateTabIcon );
 			DockPane.Deactivated += new System.EventHandler( HandleActivated );
 		}
 
-		protected override void Dispose( bool A_0 )
+		protected override void Dispose( bool disposing )
 		{
 			// The docking host is disposed with the panel and cleared so later handlers see null.
 			if (DockPane != null) ( ( System.ComponentModel.Component )DockPane ).Dispose();
 			DockPane = null;
 			Tag = null;
-			if( A_0 && components != null )
+			if( disposing && components != null )
 				components.Dispose();
-			base.Dispose( A_0 );
+			base.Dispose( disposing );
 		}
 
 		#region Component Designer generated code
@@ -126,24 +126,24 @@ namespace CALVOLIO
 		{
 		}
 
-		private void HandleActivated(object A_0, System.EventArgs A_1)
+		private void HandleActivated(object sender, System.EventArgs e)
 		{
 			// Keeps the tree selection on this transfer's node when the panel becomes active.
 			if (context.IsDcc && context.IsAttached() && context.Irc.treeWindow != null) 
 				context.Irc.treeWindow.SelectNode(context.Dcc.Node);
 		}
 
-		private void HandleEnter(object A_0, System.EventArgs A_1)
+		private void HandleEnter(object sender, System.EventArgs e)
 		{
 			LoadFiles();
 		}
 
-		private void CloseWindow(object A_0, System.EventArgs A_1)
+		private void CloseWindow(object sender, System.EventArgs e)
 		{
 			if (context.IsDcc && context.IsAttached()) context.Irc.SendCommand(context, "/close");
 		}
 
-		private void UpdateTabIcon(object A_0, System.EventArgs A_1)
+		private void UpdateTabIcon(object sender, System.EventArgs e)
 		{
 			if (context.IsDcc && context.IsAttached() && DockPane != null && DockPane.GetHostPage() != null && context.Dcc.Node != null)
 			{
@@ -155,23 +155,23 @@ namespace CALVOLIO
 			}
 		}
 
-		private void HandleFolderChanged(object A_0, FileListView.FileActionArgs A_1)
+		private void HandleFolderChanged(object sender, FileListView.FileActionArgs e)
 		{
 			// The tab title follows the folder being shown.
-			DockPane.Text = "Files: " + A_1.GetEntry().GetName();
+			DockPane.Text = "Files: " + e.GetEntry().GetName();
 		}
 
-		private void HandleMouseDown(object A_0, System.Windows.Forms.MouseEventArgs A_1)
+		private void HandleMouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			if (A_1.Button == MouseButtons.XButton1)
+			if (e.Button == MouseButtons.XButton1)
 				DockPane.SelectPrevious();
-			else if (A_1.Button == MouseButtons.XButton2)
+			else if (e.Button == MouseButtons.XButton2)
 				DockPane.SelectNext();
 		}
 
-		private void HandleKeyDown(object A_0, System.Windows.Forms.KeyEventArgs A_1)
+		private void HandleKeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
 		{
-			if (A_1.KeyCode == Keys.Escape)
+			if (e.KeyCode == Keys.Escape)
 			{
 				if (context.IsDcc && context.IsAttached())
 				{
@@ -180,25 +180,25 @@ namespace CALVOLIO
 					if (DockPane.NeedsDetach()) 
 						context.Irc.SendCommand(context, "/free");
 					else context.Irc.SendCommand(context, "/dock");
-					A_1.Handled = true;
+					e.Handled = true;
 				}
 			}
-			else if (A_1.KeyCode == Keys.F4 && A_1.Control && !A_1.Shift && !A_1.Alt)
-			{ A_1.Handled = true; CloseWindow(null, null); }
+			else if (e.KeyCode == Keys.F4 && e.Control && !e.Shift && !e.Alt)
+			{ e.Handled = true; CloseWindow(null, null); }
 		}
 
-		private void HandleKeyPress(object A_0, System.Windows.Forms.KeyPressEventArgs A_1)
+		private void HandleKeyPress(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
 			// Escape is marked handled here so the list does not act on it; KeyDown does the
 			// docking.
-			if (A_1.KeyChar == 27) A_1.Handled = true;
+			if (e.KeyChar == 27) e.Handled = true;
 		}
 
-		private void HandleMenuPopup(object A_0, System.EventArgs A_1)
+		private void HandleMenuPopup(object sender, System.EventArgs e)
 		{
 			// Both menus share this handler; the "Files" menu section is matched without case and
 			// fills in under the first item of whichever menu opened.
-			if (A_0.Equals(folderMenu) || A_0.Equals(listMenu))
+			if (sender.Equals(folderMenu) || sender.Equals(listMenu))
 			{
 				if (context.IsDcc && context.IsAttached())
 				{
@@ -206,7 +206,7 @@ namespace CALVOLIO
 					{
 						if (String.Compare(section.SectionName, "Files", true) == 0)
 						{
-							section.Show2(context, ((ContextMenu) A_0).MenuItems[0]);
+							section.Show2(context, ((ContextMenu) sender).MenuItems[0]);
 							break;
 						}
 					}

@@ -82,20 +82,20 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Constructor 1 : local ( DCC )
 
-			public ButtonItem(IrcControl.IrcConnection A_0, bool A_1, string A_2, int cport, int id, string nick, string user, string host)
+			public ButtonItem(IrcControl.IrcConnection session, bool isOutgoing, string address, int cport, int id, string nick, string user, string host)
 			{
-				this.Owner = A_0.Owner;
-				this.Request = A_0;
+				this.Owner = session.Owner;
+				this.Request = session;
 
-				this.ServerName = A_0.Session.RemoteHost;
-				this.Channel = A_0.Nick;
+				this.ServerName = session.Session.RemoteHost;
+				this.Channel = session.Nick;
 
-				this.Target = A_0.MyNick;
+				this.Target = session.MyNick;
 				this.Nick = nick;
 				this.UserName = user;
 				this.HostName = host;
-				this.IsOutgoing = A_1;
-				this.RemoteHost = A_2;
+				this.IsOutgoing = isOutgoing;
+				this.RemoteHost = address;
 				this.Port = cport;
 				this.ChatId = id;
 				// IsListening is true here when we connect to RemoteHost:Port, not when we open a
@@ -124,18 +124,18 @@ namespace CALVOLIO
 				}
 				else
 				{
-				  if (A_1)
+				  if (isOutgoing)
 					{
 						// Reverse request when going through a proxy, or when no host address is
 						// configured and our socket address differs from the address the server
 						// reported. The peer is then asked to open the port.
-						if ((this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) || (this.Owner.Config.GetHostAddress() == null && !((IPEndPoint)A_0.Session.DataSocket.LocalEndPoint).Address.Equals(A_0.ResolvedAddress)))
+						if ((this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) || (this.Owner.Config.GetHostAddress() == null && !((IPEndPoint)session.Session.DataSocket.LocalEndPoint).Address.Equals(session.ResolvedAddress)))
 						{
 							this.ChatId = nextChatId++;
 
 							this.IsListening = true;
 
-							IPAddress A_3 = null;
+							IPAddress advertisedAddress = null;
 
 							// For Socks4/5, the address advertised to the peer is the proxy's own.
 							if (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2))
@@ -144,15 +144,15 @@ namespace CALVOLIO
 								{
 									try
 									{
-										A_3 =  IPAddress.Parse(this.Owner.Config.FontName);
+										advertisedAddress =  IPAddress.Parse(this.Owner.Config.FontName);
 									}
 									catch
 									{
-										A_3 = null;
+										advertisedAddress = null;
 									}
-									// Unreachable after a successful Parse; A_3 stays null only
+									// Unreachable after a successful Parse; advertisedAddress stays null only
 									// when Parse threw.
-									if (A_3 == null)
+									if (advertisedAddress == null)
 									{
 										this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.FontName);
 										this.State = ChatStates.Disconnected;
@@ -165,21 +165,21 @@ namespace CALVOLIO
 									Dns.BeginResolve(this.Owner.Config.FontName, new AsyncCallback(this.OnProxyResolved), null);
 								}
 							}
-							else if (A_0.ResolvedAddress != null)
+							else if (session.ResolvedAddress != null)
 							{
-								A_3 = A_0.ResolvedAddress;
+								advertisedAddress = session.ResolvedAddress;
 							}
 							else
 							{
-								A_3 = ((IPEndPoint)A_0.Session.DataSocket.LocalEndPoint).Address;
+								advertisedAddress = ((IPEndPoint)session.Session.DataSocket.LocalEndPoint).Address;
 							}
 
-							if (A_3 != null)
+							if (advertisedAddress != null)
 							{
 								// Port 0 plus the chat id asks the peer to listen and reply with
 								// that id.
-								A_0.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} 0 {2}\u0001", nick, IrcControl.ToDccAddress(A_3), this.ChatId.ToString());
-								A_0.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} 0 {2}", nick, IrcControl.ToDccAddress(A_3), this.ChatId.ToString());
+								session.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} 0 {2}\u0001", nick, IrcControl.ToDccAddress(advertisedAddress), this.ChatId.ToString());
+								session.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} 0 {2}", nick, IrcControl.ToDccAddress(advertisedAddress), this.ChatId.ToString());
 
 								this.PrintStatus(20, "*** Requesting connection");
 							}
@@ -225,21 +225,21 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Constructor 2 : remote ( DCC / reverse DCC )
 
-			public ButtonItem(IrcControl A_0, Socket A_1, string A_2)
+			public ButtonItem(IrcControl owner, Socket socket, string nick)
 			{
-				this.Owner = A_0;
+				this.Owner = owner;
 				this.Request = null;
 
 			  this.ServerName = null;
 				this.Channel = null;
 
-				this.Target = A_0.Config.GetNickname();
-				this.Nick = A_2;
+				this.Target = owner.Config.GetNickname();
+				this.Nick = nick;
 				this.UserName = null;
-				this.HostName = ((IPEndPoint)A_1.RemoteEndPoint).Address.ToString();
+				this.HostName = ((IPEndPoint)socket.RemoteEndPoint).Address.ToString();
 				this.IsOutgoing = false;
 				this.RemoteHost = this.HostName;
-				this.Port = ((IPEndPoint)A_1.RemoteEndPoint).Port;
+				this.Port = ((IPEndPoint)socket.RemoteEndPoint).Port;
 				this.ChatId = 0;
 				this.IsListening = true;
 				this.IsIncoming = true;
@@ -248,7 +248,7 @@ namespace CALVOLIO
 
 				this.State = ChatStates.Connected;
 
-				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, A_1);
+				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, socket);
 
 				if (this.Owner.treeWindow != null)
 				{
@@ -265,19 +265,19 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Constructor 3 : Chat Servers
 
-			public ButtonItem(IrcControl A_0, string A_1, int A_2)
+			public ButtonItem(IrcControl owner, string address, int port)
 			{
-				this.Owner = A_0;
+				this.Owner = owner;
 				this.Request = null;
 			  this.ServerName = null;
 				this.Channel = null;
-				this.Target = A_0.Config.GetNickname();
-				this.Nick = A_1;
+				this.Target = owner.Config.GetNickname();
+				this.Nick = address;
 				this.UserName = null;
 				this.HostName = null;
 				this.IsOutgoing = true;
-				this.RemoteHost = A_1;
-				this.Port = A_2;
+				this.RemoteHost = address;
+				this.Port = port;
 				this.ChatId = 0;
 				this.IsListening = true;
 				this.IsIncoming = true;
@@ -401,42 +401,42 @@ namespace CALVOLIO
 
 			public void UpdateTitle()
 			{
-			  StringBuilder A_0 = new StringBuilder();
+			  StringBuilder title = new StringBuilder();
 
-				A_0.Append("Chat: ");
-				A_0.Append(this.Nick);
+				title.Append("Chat: ");
+				title.Append(this.Nick);
 
 				if (this.HostName != null)
 				{
-					A_0.Append(" (");
+					title.Append(" (");
 					if (this.UserName != null)
 					{
-						A_0.Append(this.UserName);
-						A_0.Append('@');
+						title.Append(this.UserName);
+						title.Append('@');
 					}
-					A_0.Append(this.HostName);
-					A_0.Append(')');
+					title.Append(this.HostName);
+					title.Append(')');
 				}
 
 				if (this.State == ChatStates.Requesting)
 				{
-					A_0.Append(" (Requesting)");
+					title.Append(" (Requesting)");
 				}
 				else if (this.State == ChatStates.Connecting)
 				{
-					A_0.Append(!this.IsListening ? " (Waiting connection)" : " (Connecting)");
+					title.Append(!this.IsListening ? " (Waiting connection)" : " (Connecting)");
 				}
 				else if (this.State == ChatStates.Connected)
 				{
 					// A server chat still waiting for its 101/150/151 reply shows as Requesting.
-					A_0.Append(this.IsIncoming && this.ReplyPending ? " (Requesting)" : " (Connected)");
+					title.Append(this.IsIncoming && this.ReplyPending ? " (Requesting)" : " (Connected)");
 				}
 				else if (this.State == ChatStates.Disconnected)
 				{
-					A_0.Append(" (Disconnected)");
+					title.Append(" (Disconnected)");
 				}
 
-				this.Window.Tab.Text = A_0.ToString();
+				this.Window.Tab.Text = title.ToString();
 
 				this.Window.Tab.SetTitle(this.Nick);
 
@@ -469,14 +469,14 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Connect
 
-			public void SetTarget(string A_0, int A_1)
+			public void SetTarget(string address, int port)
 			{
 				// Accepted only while our reverse request is pending; the peer's reply supplies
 				// the address to connect to.
 				if (!this.IsIncoming && this.IsOutgoing && this.IsListening && this.State==ChatStates.Requesting)
 				{
-					this.RemoteHost = A_0;
-					this.Port = A_1;
+					this.RemoteHost = address;
+					this.Port = port;
 
 				  if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetAnimated())
 					{
@@ -510,11 +510,11 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Nick / id
 
-			public void SetIdentity(string A_0, string A_1, string A_2)
+			public void SetIdentity(string newNick, string newUser, string newHost)
 			{
-				this.Nick = A_0;
-				this.UserName = A_1;
-				this.HostName = A_2;
+				this.Nick = newNick;
+				this.UserName = newUser;
+				this.HostName = newHost;
 
 				this.UpdateTitle();
 			}
@@ -522,23 +522,23 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Send
 
-			public void SendChatText(string A_0)
+			public void SendChatText(string text)
 			{
 				if (this.State == ChatStates.Connected && (!this.IsIncoming || !this.ReplyPending))
 				{
-					this.Connection.SendFormatted(A_0);
+					this.Connection.SendFormatted(text);
 
 					if (this.GetDisplayName() != null)
 					{
 						// "\x01ACTION " is 8 chars. "\x01ACTION waves\x01" (length 14) gives
 						// Substring(8, 5) = "waves".
-						if (A_0.StartsWith("\x01" + "ACTION " ) && A_0.EndsWith("\x01"))
+						if (text.StartsWith("\x01" + "ACTION " ) && text.EndsWith("\x01"))
 						{
-						  this.PrintStatus(8, "* {0} {1}", this.GetDisplayName(), A_0.Substring(8, A_0.Length - 9));
+						  this.PrintStatus(8, "* {0} {1}", this.GetDisplayName(), text.Substring(8, text.Length - 9));
 						}
 						else
 						{
-						  this.PrintStatus(8, "<{0}> {1}", this.GetDisplayName(), A_0);
+						  this.PrintStatus(8, "<{0}> {1}", this.GetDisplayName(), text);
 						}
 					}
 				}
@@ -551,16 +551,16 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Msg
 
-			public void PrintLine(bool A_0, string A_1, params object[] o)
+			public void PrintLine(bool parse, string format, params object[] o)
 			{
-				if (A_1 == null || A_1 == "")
+				if (format == null || format == "")
 				{
 					return;
 				}
 
 			  if (o == null)
 				{
-					if (A_1.IndexOf('{') != -1)
+					if (format.IndexOf('{') != -1)
 					{
 						o = new object[] { "" };
 					}
@@ -572,41 +572,41 @@ namespace CALVOLIO
 
 				// Same empty-argument rule as the server console. Lines not starting with '/' go
 				// to the peer.
-				string A_2 = o.Length == 0 ? A_1 : String.Format(A_1, o);
+				string line = o.Length == 0 ? format : String.Format(format, o);
 
-				if (A_2 != "")
+				if (line != "")
 				{
 					this.LogFileName = null;
 					this.LogPath = null;
 
 					this.Owner.mouseMovedRecently = true;
-					this.Transcript.Add(A_2);
+					this.Transcript.Add(line);
 
-					if (A_0)
+					if (parse)
 					{
-						int A_3 = A_2.Length;
+						int length = line.Length;
 
-						if ((A_3 > 2) && (A_2[0] == '/') && (A_2[1] == '/'))
+						if ((length > 2) && (line[0] == '/') && (line[1] == '/'))
 						{
-							if (!Char.IsDigit(A_2[2]) || (A_3 < 4) || (A_2[3] != '/'))
+							if (!Char.IsDigit(line[2]) || (length < 4) || (line[3] != '/'))
 							{
-								this.Owner.SendMessage(null, new IrcControl.ClientContext(this), A_2.Substring(1));
+								this.Owner.SendMessage(null, new IrcControl.ClientContext(this), line.Substring(1));
 								return;
 							}
 						}
 
-						if ((A_3 > 1) && (A_2[0] == '/'))
+						if ((length > 1) && (line[0] == '/'))
 						{
-							this.Owner.SendCommand(new ClientContext(this), A_2);
+							this.Owner.SendCommand(new ClientContext(this), line);
 
 							return;
 						}
 
-						this.SendChatText(A_2);
+						this.SendChatText(line);
 					}
 					else
 					{
-						this.SendChatText(A_2);
+						this.SendChatText(line);
 					}
 				}
 			}
@@ -618,16 +618,16 @@ namespace CALVOLIO
 			/// Writes one line to the chat window, the log and the activity flags. Color is either a
 			/// Color or an int palette index; a null format writes nothing.
 			/// </summary>
-			public void WriteLine(object A_0, string A_1, params object[] o)
+			public void WriteLine(object color, string format, params object[] o)
 			{
-				if (A_1 == null)
+				if (format == null)
 				{
 					return;
 				}
 
 				if (o == null)
 				{
-					if (A_1.IndexOf('{') != -1)
+					if (format.IndexOf('{') != -1)
 					{
 						o = new object[] { "" };
 					}
@@ -638,17 +638,17 @@ namespace CALVOLIO
 				}
 
 				// With timestamps on, a line reads "[09:05] text".
-				string A_2 = IrcControl.FilterText(o.Length == 0 ? A_1 : String.Format(A_1, o));
+				string line = IrcControl.FilterText(o.Length == 0 ? format : String.Format(format, o));
 				if (this.LogEnabled)
 				{
-					A_2 = String.Format("[{0:00}:{1:00}] {2}", DateTime.Now.Hour, DateTime.Now.Minute, A_2);
+					line = String.Format("[{0:00}:{1:00}] {2}", DateTime.Now.Hour, DateTime.Now.Minute, line);
 				}
 
-				this.Window.output.AppendColoredText(A_0 is System.Drawing.Color ? (System.Drawing.Color)A_0 : IrcControl.ColorPalette.GetColor((int)A_0), this.Window.output.GetTextEnd() == 0 ? A_2 : "\n" + A_2);
+				this.Window.output.AppendColoredText(color is System.Drawing.Color ? (System.Drawing.Color)color : IrcControl.ColorPalette.GetColor((int)color), this.Window.output.GetTextEnd() == 0 ? line : "\n" + line);
 
 				if (this.LogWriter != null)
 				{
-					IrcControl.WriteLog(this.LogWriter, A_2);
+					IrcControl.WriteLog(this.LogWriter, line);
 				}
 
 				if (!this.Window.HostDock.IsFocusedInGroup())
@@ -669,9 +669,9 @@ namespace CALVOLIO
 				}
 			}
 
-			public void PrintStatus(int A_0, string A_1, params object[] o)
+			public void PrintStatus(int color, string format, params object[] o)
 			{
-				this.WriteLine(A_0, A_1, o);
+				this.WriteLine(color, format, o);
 			}
 
 			// ------------------------------------------------------------- //
@@ -689,12 +689,12 @@ namespace CALVOLIO
 				{
 					// The state is read before Disconnect so the message can tell an open chat
 					// from a cancelled attempt.
-					int A_0 = this.Connection.State;
+					int connectionState = this.Connection.State;
 
 				  this.Connection.Disconnect();
 					this.Connection = null;
 
-				  if (A_0 == 2)
+				  if (connectionState == 2)
 					{
 						this.PrintStatus(20, "*** Disconnected");
 					}
@@ -797,7 +797,7 @@ namespace CALVOLIO
 					{
 						if (this.Request != null)
 						{
-						  IPAddress A_0 = null;
+						  IPAddress address = null;
 
 							// Address choice order: proxy bind address (unless Any), configured
 							// host address, address the server reported, our socket's local
@@ -806,39 +806,39 @@ namespace CALVOLIO
 							{
 								if (!this.Connection.LocalEndPoint.Address.Equals(IPAddress.Any))
 								{
-									A_0 = this.Connection.LocalEndPoint.Address;
+									address = this.Connection.LocalEndPoint.Address;
 								}
 							}
 							else if (this.Owner.Config.GetHostAddress() != null)
 							{
 								try
 								{
-									A_0 = IPAddress.Parse(this.Owner.Config.GetHostAddress());
+									address = IPAddress.Parse(this.Owner.Config.GetHostAddress());
 								}
 								catch
 								{
-									A_0 = null;
+									address = null;
 								}
 							}
 
-							if (A_0 == null)
+							if (address == null)
 							{
 								if (this.Request.ResolvedAddress != null)
 								{
-							    A_0 = this.Request.ResolvedAddress;
+							    address = this.Request.ResolvedAddress;
 							  }
 							  else
 							  {
-							    A_0 = ((IPEndPoint)this.Request.Session.DataSocket.LocalEndPoint).Address;
+							    address = ((IPEndPoint)this.Request.Session.DataSocket.LocalEndPoint).Address;
 							  }
 							}
 
 							this.Port = this.Connection.LocalEndPoint.Port;
 
 							// A chat id of 0 is left out of the request.
-							this.Request.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} {2}{3}\u0001", this.Nick, IrcControl.ToDccAddress(A_0), this.Port, this.ChatId==0 ? null : ' ' + this.ChatId.ToString());
-							this.Request.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} {2}{3}", this.Nick, IrcControl.ToDccAddress(A_0), this.Port, this.ChatId==0 ? null : ' ' + this.ChatId.ToString());
-							this.PrintStatus(20, "*** Waiting for connection at {0} ({1})", A_0.ToString(), this.Port);
+							this.Request.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} {2}{3}\u0001", this.Nick, IrcControl.ToDccAddress(address), this.Port, this.ChatId==0 ? null : ' ' + this.ChatId.ToString());
+							this.Request.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} {2}{3}", this.Nick, IrcControl.ToDccAddress(address), this.Port, this.ChatId==0 ? null : ' ' + this.ChatId.ToString());
+							this.PrintStatus(20, "*** Waiting for connection at {0} ({1})", address.ToString(), this.Port);
 							this.UpdateTitle();
 						}
 						else
@@ -891,38 +891,38 @@ namespace CALVOLIO
 				{
 					if (this.IsIncoming && this.IsOutgoing && this.ReplyPending)
 					{
-						IrcControl.CommandLine A_0 = new IrcControl.CommandLine(this.Connection.StatusText, false, 0);
+						IrcControl.CommandLine reply = new IrcControl.CommandLine(this.Connection.StatusText, false, 0);
 
 						// 101 carries the accepting nick in the second word; 150 and 151 end the
 						// chat.
-						if (A_0.Words[0] == "101")
+						if (reply.Words[0] == "101")
 						{
-							this.PrintStatus(20, "*** Accepted by {0}", A_0.Words[1]);
+							this.PrintStatus(20, "*** Accepted by {0}", reply.Words[1]);
 
-							this.Nick = A_0.Words[1];
+							this.Nick = reply.Words[1];
 							this.HostName = this.RemoteHost;
 
 							this.UpdateTitle();
 						}
 						else
 						{
-							if (A_0.Words[0] == "150")
+							if (reply.Words[0] == "150")
 							{
 								this.PrintStatus(20, "*** Unavailable");
 							}
-							else if (A_0.Words[0] == "151")
+							else if (reply.Words[0] == "151")
 							{
 								this.PrintStatus(20, "*** Rejected");
 							}
 							else
 							{
-								this.PrintStatus(20, "*** Unknown DCC server reply ({0})", A_0.Words[0]);
+								this.PrintStatus(20, "*** Unknown DCC server reply ({0})", reply.Words[0]);
 							}
 
 							this.Disconnect();
 						}
 
-						A_0.Clear();
+						reply.Clear();
 
 						this.ReplyPending = false;
 					}
@@ -982,40 +982,40 @@ namespace CALVOLIO
 				}
 			}
 
-			internal delegate void ResolvedAddressHandler(System.Net.IPAddress A_0);
+			internal delegate void ResolvedAddressHandler(System.Net.IPAddress address);
 
 			/// <summary>
 			/// Runs on a pool thread; failure yields null, which OnProxyAddress reports.
 			/// </summary>
-			internal void OnProxyResolved(IAsyncResult A_0)
+			internal void OnProxyResolved(IAsyncResult result)
 			{
-				IPHostEntry A_1 = null;
+				IPHostEntry hostEntry = null;
 
 				try
 				{
-					A_1 = Dns.EndResolve(A_0);
+					hostEntry = Dns.EndResolve(result);
 				}
 				catch
 				{
-					A_1 = null;
+					hostEntry = null;
 				}
 
 				// Close11 may have cleared Owner while the lookup ran; the result is then dropped.
 				IrcControl owner = this.Owner;
 				if (owner != null)
 				{
-					owner.Invoke(new ResolvedAddressHandler(this.OnProxyAddress), new object[] { A_1 == null ? null : A_1.AddressList[0] });
+					owner.Invoke(new ResolvedAddressHandler(this.OnProxyAddress), new object[] { hostEntry == null ? null : hostEntry.AddressList[0] });
 				}
 			}
 
-			internal void OnProxyAddress(System.Net.IPAddress A_0)
+			internal void OnProxyAddress(System.Net.IPAddress proxyAddress)
 			{
 				// The chat may have been closed, or the session lost, while the lookup ran.
 				if (this.Owner != null && this.Owner.DccChats.Contains(this))
 				{
 					if (this.Request != null && this.Request.IsRegistered())
 					{
-						if (A_0 == null)
+						if (proxyAddress == null)
 						{
 							this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.FontName);
 							this.State = ChatStates.Disconnected;
@@ -1024,8 +1024,8 @@ namespace CALVOLIO
 						}
 						else
 						{
-							this.Request.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} 0 {2}\u0001", this.Nick, IrcControl.ToDccAddress(A_0), this.ChatId.ToString());
-							this.Request.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} 0 {2}", this.Nick, IrcControl.ToDccAddress(A_0), this.ChatId.ToString());
+							this.Request.SendMessage("PRIVMSG {0} :\u0001DCC CHAT chat {1} 0 {2}\u0001", this.Nick, IrcControl.ToDccAddress(proxyAddress), this.ChatId.ToString());
+							this.Request.PrintLine(this.Owner.Config.RedirectToActiveCtcp, 13, "-> [{0}] DCC CHAT chat {1} 0 {2}", this.Nick, IrcControl.ToDccAddress(proxyAddress), this.ChatId.ToString());
 							this.PrintStatus(20, "*** Requesting connection");
 						}
 					}

@@ -104,11 +104,11 @@ namespace CALVOLIO
 		/// <summary>
 		/// Opens the one options dialog of the owner's IrcControl, showing the current settings.
 		/// </summary>
-		public OptionsForm(IrcControl.ClientContext A_0)
+		public OptionsForm(IrcControl.ClientContext ctx)
 		{
 			InitializeComponent();
 
-			owner = A_0;
+			owner = ctx;
 
 			LoadValues();
 			sectionTree.SelectedNode = sectionTree.Nodes[0];
@@ -117,11 +117,11 @@ namespace CALVOLIO
 			owner.Irc.optionsWindow = this;
 		}
 
-		protected override void Dispose(bool A_0)
+		protected override void Dispose(bool disposing)
 		{
-			if (A_0 && components != null)
+			if (disposing && components != null)
 				components.Dispose();
-			base.Dispose(A_0);
+			base.Dispose(disposing);
 		}
 
 		/// <summary>

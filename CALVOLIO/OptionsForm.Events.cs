@@ -6,16 +6,16 @@ namespace CALVOLIO
 {
 	internal partial class OptionsForm : System.Windows.Forms.Form
 	{
-		private void HandleFormClosing(object A_0, System.ComponentModel.CancelEventArgs A_1)
+		private void HandleFormClosing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			owner.Irc.optionsWindow = null;
 		}
 
-		private void HandleSelectionChanged(object A_0, System.EventArgs A_1)
+		private void HandleSelectionChanged(object sender, System.EventArgs e)
 		{
 			// Preset choices set all level combos together; picking any individual combo clears
 			// the preset so it no longer claims to match.
-			if (A_0.Equals(PresetCombo))
+			if (sender.Equals(PresetCombo))
 			{
 				if (PresetCombo.SelectedIndex == 0)
 				{
@@ -47,7 +47,7 @@ namespace CALVOLIO
 					SecondLevelCombo.SelectedIndex = 3;
 				}
 			}
-			else if (A_0.Equals(SecondLevelCombo) || A_0.Equals(FirstLevelCombo) || A_0.Equals(ThirdLevelCombo) || A_0.Equals(ModeCombo) || A_0.Equals(ExtraCombo))
+			else if (sender.Equals(SecondLevelCombo) || sender.Equals(FirstLevelCombo) || sender.Equals(ThirdLevelCombo) || sender.Equals(ModeCombo) || sender.Equals(ExtraCombo))
 			{
 				PresetCombo.SelectedIndex = -1;
 			}
@@ -56,32 +56,32 @@ namespace CALVOLIO
 		/// <summary>
 		/// Tree selection is always cancelled, so the tree only displays.
 		/// </summary>
-		private void CancelTreeSelection(object A_0, System.Windows.Forms.TreeViewCancelEventArgs A_1)
+		private void CancelTreeSelection(object sender, System.Windows.Forms.TreeViewCancelEventArgs e)
 		{
-			A_1.Cancel = true;
+			e.Cancel = true;
 		}
 
-		private void HandleRangeChanged(object A_0, System.EventArgs A_1)
+		private void HandleRangeChanged(object sender, System.EventArgs e)
 		{
 			// Keeps minimum never above maximum by dragging the other control along; e.g. raising
 			// minimum to 10 while maximum is 8 sets maximum to 10.
-			if (A_0.Equals(MinimumUpDown))
+			if (sender.Equals(MinimumUpDown))
 			{
 				if (MaximumUpDown.Value < MinimumUpDown.Value) MaximumUpDown.Value = MinimumUpDown.Value;
 			}
-			else if (A_0.Equals(MaximumUpDown))
+			else if (sender.Equals(MaximumUpDown))
 			{
 				if (MinimumUpDown.Value > MaximumUpDown.Value) MinimumUpDown.Value = MaximumUpDown.Value;
 			}
 		}
 
-		private void HandleEscapeKey(object A_0, System.Windows.Forms.KeyPressEventArgs A_1)
+		private void HandleEscapeKey(object sender, System.Windows.Forms.KeyPressEventArgs e)
 		{
 			// Escape disposes the form and clears the owner's reference so a new dialog can be
 			// opened.
-			if (A_1.KeyChar == 27)
+			if (e.KeyChar == 27)
 			{
-				A_1.Handled = true;
+				e.Handled = true;
 				Dispose(); owner.Irc.optionsWindow = null;
 			}
 		}

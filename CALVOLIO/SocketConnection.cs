@@ -609,8 +609,8 @@ namespace CALVOLIO {
 						BufferedCount = 0;
 
 						// The proxy's reply is accumulated until it contains a '\n'. The first
-						// line, without its CR, ends up in temp1. A count of 0 or an error ends
-						// the loop with temp1 possibly still null, which count > 0 below screens
+						// line, without its CR, ends up in proxyText. A count of 0 or an error ends
+						// the loop with proxyText possibly still null, which count > 0 below screens
 						// out.
 						do {	// Until the first "\n", or an error code.
 							try {
