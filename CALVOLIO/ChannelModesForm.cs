@@ -68,41 +68,41 @@ namespace CALVOLIO
 			tabControl.ImageList = channelContext.Irc.ToolImages;
 			modesTabPage.ImageIndex = 19;
 			bansTabPage.ImageIndex = 20;
-			this.Text = channelContext.Channel.pp + " " + channelContext.Channel.x68() + ((channelContext.Channel.x43.Count > 0) ? (" (" + channelContext.Channel.x43.Count + " bans)") : "");
-			this.topicTextBox.Text = IrcControl.StripFormatCodes(channelContext.Channel.x0());
-			foreach (string str in channelContext.Channel.x3)
+			this.Text = channelContext.Channel.Name + " " + channelContext.Channel.GetModeString() + ((channelContext.Channel.Bans.Count > 0) ? (" (" + channelContext.Channel.Bans.Count + " bans)") : "");
+			this.topicTextBox.Text = IrcControl.StripFormatCodes(channelContext.Channel.GetTopic());
+			foreach (string str in channelContext.Channel.TopicHistory)
 			{
 				topicComboBox.Items.Add((str == null) ? "" : IrcControl.StripFormatCodes(str));
 			}
-			// This assumes x3 has at least one entry; an empty list makes index 0 out of range.
+			// This assumes TopicHistory has at least one entry; an empty list makes index 0 out of range.
 			// Setting the index also raises SelectedIndexChanged, which overwrites the topic box
 			// with the first history entry.
 			this.topicComboBox.SelectedIndex = 0;
-			secretCheckBox.Checked = channelContext.Channel.x4('s');
-			this.privateCheckBox.Checked = channelContext.Channel.x4('p');
-			this.moderatedCheckBox.Checked = channelContext.Channel.x4('m');
-			this.topicCheckBox.Checked = channelContext.Channel.x4('t');
-			this.inviteCheckBox.Checked = channelContext.Channel.x4('i');
-			this.noExternalCheckBox.Checked = channelContext.Channel.x4('n');
-			this.limitCheckBox.Checked = channelContext.Channel.x4('l');
-			this.keyCheckBox.Checked = channelContext.Channel.x4('k');
-			if (channelContext.Channel.pr > 0)
+			secretCheckBox.Checked = channelContext.Channel.HasMode('s');
+			this.privateCheckBox.Checked = channelContext.Channel.HasMode('p');
+			this.moderatedCheckBox.Checked = channelContext.Channel.HasMode('m');
+			this.topicCheckBox.Checked = channelContext.Channel.HasMode('t');
+			this.inviteCheckBox.Checked = channelContext.Channel.HasMode('i');
+			this.noExternalCheckBox.Checked = channelContext.Channel.HasMode('n');
+			this.limitCheckBox.Checked = channelContext.Channel.HasMode('l');
+			this.keyCheckBox.Checked = channelContext.Channel.HasMode('k');
+			if (channelContext.Channel.Limit > 0)
 			{
-				this.limitTextBox.Text = channelContext.Channel.pr.ToString();
+				this.limitTextBox.Text = channelContext.Channel.Limit.ToString();
 			}
 			this.keyTextBox.Text = channelContext.Channel.Key;
-			if (channelContext.Channel.x12 != null)
+			if (channelContext.Channel.OtherModes != null)
 			{
-				this.otherTextBox.Text = channelContext.Channel.x12;
+				this.otherTextBox.Text = channelContext.Channel.OtherModes;
 			}
 			// One buffer is reused for every ban. ListViewItem copies the strings into its
 			// subitems, so overwriting the buffer does not change rows already added.
 			string[] buffer = new string[3];
-			foreach (IrcControl.BanEntry ban in channelContext.Channel.x43)
+			foreach (IrcControl.BanEntry ban in channelContext.Channel.Bans)
 			{
-				buffer[0] = ban.x8;
-				buffer[1] = ban.x50;
-				buffer[2] = ban.x1.ToString("G");
+				buffer[0] = ban.Mask;
+				buffer[1] = ban.SetBy;
+				buffer[2] = ban.SetAt.ToString("G");
 				banListView.Items.Add(new ListViewItem(buffer));
 			}
 			this.Show();
@@ -425,9 +425,9 @@ namespace CALVOLIO
 		}
 		private void ChannelModesForm_Closing(object sender, CancelEventArgs e)
 		{
-			// x268 is cleared on every close path so the owner does not keep a reference to a
+			// channelModesForm is cleared on every close path so the owner does not keep a reference to a
 			// disposed dialog.
-			context.Irc.x268 = null;
+			context.Irc.channelModesForm = null;
 		}
 		private void Button_Click(object sender, EventArgs e)
 		{
@@ -435,7 +435,7 @@ namespace CALVOLIO
 			if (sender.Equals(cancelButton))
 			{
 				this.Dispose();
-				context.Irc.x268 = null;
+				context.Irc.channelModesForm = null;
 			}
 			else if (sender.Equals(applyButton) || sender.Equals(okButton))
 			{
@@ -449,7 +449,7 @@ namespace CALVOLIO
 				// Apply still resets the title.
 				if (context.IsAttached())
 				{
-					string topic = IrcControl.StripFormatCodes(context.Channel.x0());
+					string topic = IrcControl.StripFormatCodes(context.Channel.GetTopic());
 					if (topic == null)
 					{
 						topic = "";
@@ -459,53 +459,53 @@ namespace CALVOLIO
 					// no command.
 					if (this.topicTextBox.Text != topic)
 					{
-						context.Irc.SendCommand(context, "/topic " + context.Channel.pp + " " +((TextBox)topicTextBox).Text);
+						context.Irc.SendCommand(context, "/topic " + context.Channel.Name + " " +((TextBox)topicTextBox).Text);
 					}
-					if (secretCheckBox.Checked && !context.Channel.x4('s'))
+					if (secretCheckBox.Checked && !context.Channel.HasMode('s'))
 					{
 						addModes.Append((char) 's');
 					}
-					else if (!secretCheckBox.Checked && context.Channel.x4('s'))
+					else if (!secretCheckBox.Checked && context.Channel.HasMode('s'))
 					{
 						removeModes.Append((char) 's');
 					}
-					if (this.privateCheckBox.Checked && !context.Channel.x4('p'))
+					if (this.privateCheckBox.Checked && !context.Channel.HasMode('p'))
 					{
 						addModes.Append((char) 'p');
 					}
-					else if (!this.privateCheckBox.Checked && context.Channel.x4('p'))
+					else if (!this.privateCheckBox.Checked && context.Channel.HasMode('p'))
 					{
 						removeModes.Append((char) 'p');
 					}
-					if (this.moderatedCheckBox.Checked && !context.Channel.x4('m'))
+					if (this.moderatedCheckBox.Checked && !context.Channel.HasMode('m'))
 					{
 						addModes.Append((char) 'm');
 					}
-					else if (!this.moderatedCheckBox.Checked && context.Channel.x4('m'))
+					else if (!this.moderatedCheckBox.Checked && context.Channel.HasMode('m'))
 					{
 						removeModes.Append((char) 'm');
 					}
-					if (this.topicCheckBox.Checked && !context.Channel.x4('t'))
+					if (this.topicCheckBox.Checked && !context.Channel.HasMode('t'))
 					{
 						addModes.Append((char) 't');
 					}
-					else if (!this.topicCheckBox.Checked && context.Channel.x4('t'))
+					else if (!this.topicCheckBox.Checked && context.Channel.HasMode('t'))
 					{
 						removeModes.Append((char) 't');
 					}
-					if (this.inviteCheckBox.Checked && !context.Channel.x4('i'))
+					if (this.inviteCheckBox.Checked && !context.Channel.HasMode('i'))
 					{
 						addModes.Append((char) 'i');
 					}
-					else if (!this.inviteCheckBox.Checked && context.Channel.x4('i'))
+					else if (!this.inviteCheckBox.Checked && context.Channel.HasMode('i'))
 					{
 						removeModes.Append((char) 'i');
 					}
-					if (this.noExternalCheckBox.Checked && !context.Channel.x4('n'))
+					if (this.noExternalCheckBox.Checked && !context.Channel.HasMode('n'))
 					{
 						addModes.Append((char) 'n');
 					}
-					else if (!this.noExternalCheckBox.Checked && context.Channel.x4('n'))
+					else if (!this.noExternalCheckBox.Checked && context.Channel.HasMode('n'))
 					{
 						removeModes.Append((char) 'n');
 					}
@@ -513,7 +513,7 @@ namespace CALVOLIO
 					// added. Characters are not de-duplicated, so "aa" adds 'a' twice.
 					foreach (char mode in this.otherTextBox.Text)
 					{
-						if (char.IsLetterOrDigit(mode) && !context.Channel.x4(mode))
+						if (char.IsLetterOrDigit(mode) && !context.Channel.HasMode(mode))
 						{
 							addModes.Append(mode);
 						}
@@ -521,9 +521,9 @@ namespace CALVOLIO
 					// Every character of the stored other-modes string that is missing from the
 					// box is removed. This includes non-alphanumeric characters, which the add
 					// pass skips.
-					if (context.Channel.x12 != null)
+					if (context.Channel.OtherModes != null)
 					{
-						foreach (char ch in context.Channel.x12)
+						foreach (char ch in context.Channel.OtherModes)
 						{
 							if (this.otherTextBox.Text.IndexOf(ch) == -1)
 							{
@@ -545,14 +545,14 @@ namespace CALVOLIO
 						// holds even if 'l' is currently set, so such input never clears the
 						// limit. The limit is re-sent when the value differs or the mode is not
 						// yet on.
-						if ((limit != 0) && ((limit != context.Channel.pr) || !context.Channel.x4('l')))
+						if ((limit != 0) && ((limit != context.Channel.Limit) || !context.Channel.HasMode('l')))
 						{
 							addModes.Append('l');
 							modeArgs.Append(' ');
 							modeArgs.Append(limit.ToString());
 						}
 					}
-					else if (!this.limitCheckBox.Checked && context.Channel.x4('l'))
+					else if (!this.limitCheckBox.Checked && context.Channel.HasMode('l'))
 					{
 						removeModes.Append('l');
 					}
@@ -560,14 +560,14 @@ namespace CALVOLIO
 					{
 						// The key is re-sent when the text differs from the stored key or 'k' is
 						// off. An empty key box with 'k' checked sends nothing, as an empty limit.
-						if ((this.keyTextBox.Text != context.Channel.Key) || !context.Channel.x4('k'))
+						if ((this.keyTextBox.Text != context.Channel.Key) || !context.Channel.HasMode('k'))
 						{
 							addModes.Append('k');
 							modeArgs.Append(' ');
 							modeArgs.Append(this.keyTextBox.Text);
 						}
 					}
-					else if (!this.keyCheckBox.Checked && context.Channel.x4('k'))
+					else if (!this.keyCheckBox.Checked && context.Channel.HasMode('k'))
 					{
 						removeModes.Append('k');
 					}
@@ -577,7 +577,7 @@ namespace CALVOLIO
 					if ((addModes.Length > 0) || (removeModes.Length > 0))
 					{
 						command.Append("/mode ");
-						command.Append(context.Channel.pp);
+						command.Append(context.Channel.Name);
 						command.Append(' ');
 						if (removeModes.Length > 0)
 						{
@@ -601,7 +601,7 @@ namespace CALVOLIO
 					}
 					command = new StringBuilder();
 					int n = 0;
-					foreach (IrcControl.BanEntry ban in context.Channel.x43)
+					foreach (IrcControl.BanEntry ban in context.Channel.Bans)
 					{
 						bool b = false;
 						// Stale bans are found by a case-insensitive match of each ban mask
@@ -609,7 +609,7 @@ namespace CALVOLIO
 						// longer in the list is queued for removal.
 						foreach (ListViewItem item in banListView.Items)
 						{
-							if (string.Compare(ban.x8, item.Text, true) == 0)
+							if (string.Compare(ban.Mask, item.Text, true) == 0)
 							{
 								b = true;
 								break;
@@ -619,13 +619,13 @@ namespace CALVOLIO
 						{
 							n++;
 							command.Append(' ');
-							command.Append(ban.x8);
+							command.Append(ban.Mask);
 							// Removals go out in batches of four masks per mode command, with one
 							// 'b' per mask. For example, six removed bans give "-bbbb m1 m2 m3
 							// m4", then "-bb m5 m6".
 							if (n >= 4)
 							{
-								context.Irc.SendCommand(context, "/mode " + context.Channel.pp + " -bbbb" + command.ToString());
+								context.Irc.SendCommand(context, "/mode " + context.Channel.Name + " -bbbb" + command.ToString());
 								n = 0;
 								command = new StringBuilder();
 							}
@@ -640,7 +640,7 @@ namespace CALVOLIO
 						{
 							flags.Append('b');
 						}
-						this.context.Irc.SendCommand(this.context, "/mode " + context.Channel.pp + " -" + flags.ToString() + command.ToString());
+						this.context.Irc.SendCommand(this.context, "/mode " + context.Channel.Name + " -" + flags.ToString() + command.ToString());
 					}
 					command = new StringBuilder();
 					n = 0;
@@ -650,9 +650,9 @@ namespace CALVOLIO
 					foreach (ListViewItem y in banListView.Items)
 					{
 						bool b = false;
-						foreach (IrcControl.BanEntry ban in context.Channel.x43)
+						foreach (IrcControl.BanEntry ban in context.Channel.Bans)
 						{
-							if (string.Compare(ban.x8, y.Text, true) == 0)
+							if (string.Compare(ban.Mask, y.Text, true) == 0)
 							{
 								b = true;
 								break;
@@ -665,7 +665,7 @@ namespace CALVOLIO
 							command.Append(y.Text);
 							if (n >= 4)
 							{
-								context.Irc.SendCommand(context, "/mode " + context.Channel.pp + " +bbbb" + command.ToString());
+								context.Irc.SendCommand(context, "/mode " + context.Channel.Name + " +bbbb" + command.ToString());
 								n = 0;
 								command = new StringBuilder();
 							}
@@ -678,19 +678,19 @@ namespace CALVOLIO
 						{
 							flags.Append('b');
 						}
-						this.context.Irc.SendCommand(this.context, "/mode " + context.Channel.pp + " +" + flags.ToString() + command.ToString());
+						this.context.Irc.SendCommand(this.context, "/mode " + context.Channel.Name + " +" + flags.ToString() + command.ToString());
 					}
 				}
 				if (sender.Equals(okButton))
 				{
 					this.Dispose();
-					context.Irc.x268 = null;
+					context.Irc.channelModesForm = null;
 				}
 				else
 				{
 					// The title is reset to the bare channel name, dropping the mode and ban-count
 					// suffix set in the constructor.
-					this.Text = context.Channel.pp;
+					this.Text = context.Channel.Name;
 				}
 			}
 			else
@@ -742,7 +742,7 @@ namespace CALVOLIO
 				{
 					e.Handled = true;
 					this.Dispose();
-					context.Irc.x268 = null;
+					context.Irc.channelModesForm = null;
 				}
 			}
 			else

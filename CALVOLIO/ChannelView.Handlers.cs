@@ -121,13 +121,13 @@ namespace CALVOLIO
                     ircOwner.Irc.SendCommand(ircOwner, "/launch -n " + word);
                     return;
                 }
-                if (word != null && word.Length > 1 && (session.qg.IndexOf(word[0]) != -1 || (session.x97.IndexOf(word[0]) != -1 && session.qg.IndexOf(word[1]) != -1)))
+                if (word != null && word.Length > 1 && (session.ChannelTypes.IndexOf(word[0]) != -1 || (session.NickPrefixes.IndexOf(word[0]) != -1 && session.ChannelTypes.IndexOf(word[1]) != -1)))
                 {
                     // A channel word, possibly behind a nick prefix: an open channel comes up,
                     // another is joined.
                     userAction = true;
-                    word = (session.qg.IndexOf(word[0]) == -1) ? word.Substring(1) : word;
-                    IrcControl.ChannelWindow channel = session.x8(word);
+                    word = (session.ChannelTypes.IndexOf(word[0]) == -1) ? word.Substring(1) : word;
+                    IrcControl.ChannelWindow channel = session.FindChannel(word);
                     if (channel != null)
                     {
                         channel.View.Node.FocusHostForm();
@@ -159,7 +159,7 @@ namespace CALVOLIO
                 return null;
             }
             word = word.Trim('<', '>', ':', ',');
-            while (word.Length > 1 && ircOwner.GetSession().x97.IndexOf(word[0]) != -1)
+            while (word.Length > 1 && ircOwner.GetSession().NickPrefixes.IndexOf(word[0]) != -1)
             {
                 word = word.Substring(1);
             }

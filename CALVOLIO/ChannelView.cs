@@ -627,7 +627,7 @@ namespace CALVOLIO
           {
             if (string.Compare(section.SectionName, "NickList", true) == 0)
             {
-              section.Show4(ircOwner, sender.Equals(cm_nicks) ? cm_nicks : cm_chan);
+              section.FillMenu(ircOwner, sender.Equals(cm_nicks) ? cm_nicks : cm_chan);
               break;
             }
           }
@@ -641,7 +641,7 @@ namespace CALVOLIO
           {
             if(string.Compare(section.SectionName, "Channel", true) == 0)
             {
-              section.Show4(ircOwner, cm_chan);
+              section.FillMenu(ircOwner, cm_chan);
               break;
             }
           }

@@ -142,19 +142,19 @@ namespace CALVOLIO
 					// object and the caret moves to the end.
 					if ( inputBox.Text == "/" )
 					{
-						inputBox.Text = context.x6().Transcript.Next( "" );
+						inputBox.Text = context.GetSession().Transcript.Next( "" );
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 					else if ( inputBox.Text == "/!" )
 					{
-						inputBox.Text = context.x6().Transcript.Latest();
+						inputBox.Text = context.GetSession().Transcript.Latest();
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 					else
 					{
 						// Holding Shift alone passes false as the first argument; any other
 						// modifier state passes true.
-						context.x6().WriteLine3( Control.ModifierKeys != Keys.Shift, inputBox.Text, new object[0] );
+						context.GetSession().HandleInput( Control.ModifierKeys != Keys.Shift, inputBox.Text, new object[0] );
         				inputBox.Text = null;
 					}
 				}
@@ -204,20 +204,20 @@ namespace CALVOLIO
 							// The leading slash is excluded: for "/jo" typed is "jo", with length
 							// wordLength - 1.
 							string typed = inputBox.Text.Substring( wordStart + 1, wordLength - 1 );
-							string completed = IrcControl.CommandTable.CycleCommandName( forward, context.x6().PendingSource, context.x6().PendingTarget, typed );
+							string completed = IrcControl.CommandTable.CycleCommandName( forward, context.GetSession().PendingSource, context.GetSession().PendingTarget, typed );
 							if ( completed != null )
 							{
 								inputBox.SelectionStart = wordStart + 1;
 								inputBox.SelectionLength = wordLength - 1;
 								inputBox.SelectedText = completed;
-								// x22 keeps the prefix the user typed; it is only replaced when
+								// PendingTarget keeps the prefix the user typed; it is only replaced when
 								// the last completion differs from the current word, so repeated
 								// Tab presses keep cycling from the same prefix.
-								if ( context.x6().PendingSource != typed )
+								if ( context.GetSession().PendingSource != typed )
 								{
-									context.x6().PendingTarget = typed;
+									context.GetSession().PendingTarget = typed;
 								}
-								context.x6().PendingSource = completed;
+								context.GetSession().PendingSource = completed;
 							}
 						}
 					}
@@ -309,7 +309,7 @@ namespace CALVOLIO
 					if ( context.IsSession && context.IsAttached() )
 					{
 						/** Last command from history */
-						inputBox.Text = context.x6().Transcript.Next( inputBox.Text );
+						inputBox.Text = context.GetSession().Transcript.Next( inputBox.Text );
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 
@@ -327,7 +327,7 @@ namespace CALVOLIO
 					if ( context.IsSession && context.IsAttached() )
 					{
 						/** Next command from history */
-						inputBox.Text = context.x6().Transcript.Previous( inputBox.Text );
+						inputBox.Text = context.GetSession().Transcript.Previous( inputBox.Text );
 						inputBox.Select( inputBox.TextLength, 0 );
 					}
 
@@ -521,7 +521,7 @@ namespace CALVOLIO
 		{
 			if ( context.IsSession && context.IsAttached() && context.Irc.treeWindow != null )
 			{
-				context.Irc.treeWindow.SelectNode( context.x6().x61 );
+				context.Irc.treeWindow.SelectNode( context.GetSession().TreeNode );
 			}
 		}
 
@@ -550,7 +550,7 @@ namespace CALVOLIO
 					{
 						if ( String.Compare( section.SectionName, "Status", true ) == 0 )
 						{
-							section.Show4( context, contextMenu );
+							section.FillMenu( context, contextMenu );
 							break;
 						}
 					}
@@ -616,24 +616,24 @@ namespace CALVOLIO
 						if ( word.Length > 1 )
 						{
 							// A channel word starts with a channel prefix, or with a character
-							// from x97 followed by one; that leading character is then stripped.
-							if ( context.x6().qg.IndexOf( word[ 0 ] ) != -1 || ( context.x6().x97.IndexOf( word[ 0 ] ) != -1 && context.x6().qg.IndexOf( word[ 1 ] ) != -1 ) )
+							// from NickPrefixes followed by one; that leading character is then stripped.
+							if ( context.GetSession().ChannelTypes.IndexOf( word[ 0 ] ) != -1 || ( context.GetSession().NickPrefixes.IndexOf( word[ 0 ] ) != -1 && context.GetSession().ChannelTypes.IndexOf( word[ 1 ] ) != -1 ) )
 							{
 								/** Channel */
 
-								if ( context.x6().qg.IndexOf( word[ 0 ] ) == -1 )
+								if ( context.GetSession().ChannelTypes.IndexOf( word[ 0 ] ) == -1 )
 								{
 									word = word.Substring( 1 );
 								}
 
 								// An open channel window is brought up; otherwise the channel is
-								// joined only when x2 allows it.
-								IrcControl.ChannelWindow channel = context.x6().x8( word );
+								// joined only when the session is registered.
+								IrcControl.ChannelWindow channel = context.GetSession().FindChannel( word );
 								if ( channel != null )
 								{
 									channel.View.Node.FocusHostForm();
 								}
-								else if ( context.x6().IsRegistered() )
+								else if ( context.GetSession().IsRegistered() )
 								{
 									context.Irc.SendCommand( context, "/join " + word );
 								}
@@ -651,7 +651,7 @@ namespace CALVOLIO
 				{
 					skipFocus = true;
 					FocusInput();
-					IrcControl.CommandLine line = new IrcControl.CommandLine( "- " + context.x6().qd + ' ' + context.x6().pz, false, 0 );
+					IrcControl.CommandLine line = new IrcControl.CommandLine( "- " + context.GetSession().StatusServer + ' ' + context.GetSession().StatusNick, false, 0 );
 					context.Irc.SendMessage( line, context, action );
 					line.Clear();
 				}
@@ -660,19 +660,19 @@ namespace CALVOLIO
 
 		private void UpdateTreeNodeImage( object sender, EventArgs e )
 		{
-			if ( context.IsSession && context.IsAttached() && tree != null && tree.GetHostPage() != null && context.x6().x61 != null )
+			if ( context.IsSession && context.IsAttached() && tree != null && tree.GetHostPage() != null && context.GetSession().TreeNode != null )
 			{
-				context.x6().x61.ImageIndex = context.x6().x61.SelectedImageIndex = tree.GetHostPage().ImageIndex;
+				context.GetSession().TreeNode.ImageIndex = context.GetSession().TreeNode.SelectedImageIndex = tree.GetHostPage().ImageIndex;
 
 				if ( tree.GetHostPage().ImageIndex == tree.GetFocusedImageIndex() )
 				{
-					context.x6().x61.ForeColor = System.Drawing.Color.FromArgb( 212, 0, 0 );
+					context.GetSession().TreeNode.ForeColor = System.Drawing.Color.FromArgb( 212, 0, 0 );
 				}
 				else
 				{
-					if ( context.x6().x61.ForeColor != System.Drawing.Color.Empty )
+					if ( context.GetSession().TreeNode.ForeColor != System.Drawing.Color.Empty )
 					{
-						context.x6().x61.ForeColor = System.Drawing.Color.Empty;
+						context.GetSession().TreeNode.ForeColor = System.Drawing.Color.Empty;
 					}
 				}
 			}

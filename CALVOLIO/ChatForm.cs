@@ -513,7 +513,7 @@ namespace CALVOLIO
 					{
 						if ( String.Compare( section.SectionName, context.IsUser ? "Query" : "Chat", true ) == 0 )
 						{
-							section.Show4( context, contextMenu );
+							section.FillMenu( context, contextMenu );
 							break;
 						}
 					}
@@ -572,14 +572,14 @@ namespace CALVOLIO
 
 						if ( word.Length > 1 && session != null )
 						{
-							if ( session.qg.IndexOf( word[ 0 ] ) != -1 || ( session.x97.IndexOf( word[ 0 ] ) != -1 && session.qg.IndexOf( word[ 1 ] ) != -1 ) )
+							if ( session.ChannelTypes.IndexOf( word[ 0 ] ) != -1 || ( session.NickPrefixes.IndexOf( word[ 0 ] ) != -1 && session.ChannelTypes.IndexOf( word[ 1 ] ) != -1 ) )
 							{
-								if ( session.qg.IndexOf( word[ 0 ] ) == -1 )
+								if ( session.ChannelTypes.IndexOf( word[ 0 ] ) == -1 )
 								{
 									word = word.Substring( 1 );
 								}
 
-								IrcControl.ChannelWindow channel = session.x8( word );
+								IrcControl.ChannelWindow channel = session.FindChannel( word );
 								if ( channel != null )
 								{
 									channel.View.Node.FocusTab();

@@ -261,9 +261,9 @@ namespace CALVOLIO
 			string error;
 			if (trigger != null)
 			{
-				// Update2 returns a regex error message or null; on error the form stays open with
+				// Update returns a regex error message or null; on error the form stays open with
 				// the old trigger kept.
-				error = trigger.Update2(statusCombo.SelectedIndex == 0, server == "" ? "*" : server, match, command);
+				error = trigger.Update(statusCombo.SelectedIndex == 0, server == "" ? "*" : server, match, command);
 				if (error != null)
 				{
 					MessageBox.Show("Regex Error: " + error);

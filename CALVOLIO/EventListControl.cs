@@ -159,7 +159,7 @@ namespace CALVOLIO
 				{
 					if (String.Compare(section.SectionName, "Events", true) == 0)
 					{
-						section.Show4(context, listMenu);
+						section.FillMenu(context, listMenu);
 						break;
 					}
 				}

@@ -206,7 +206,7 @@ namespace CALVOLIO
 					{
 						if (String.Compare(section.SectionName, "Files", true) == 0)
 						{
-							section.Show2(context, ((ContextMenu) sender).MenuItems[0]);
+							section.FillMenuItem(context, ((ContextMenu) sender).MenuItems[0]);
 							break;
 						}
 					}

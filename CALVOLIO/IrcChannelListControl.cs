@@ -87,7 +87,7 @@ namespace CALVOLIO
 				{
 					if (string.Compare(section.SectionName, "ChannelList", true) == 0)
 					{
-						section.Show4(this.context, this.listMenu);
+						section.FillMenu(this.context, this.listMenu);
 						break;
 					}
 				}

@@ -369,7 +369,7 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Close
 
-			public void Close11()
+			public void Close()
 			{
 				if (this.LogWriter != null)
 				{
@@ -1000,7 +1000,7 @@ namespace CALVOLIO
 					hostEntry = null;
 				}
 
-				// Close11 may have cleared Owner while the lookup ran; the result is then dropped.
+				// Close may have cleared Owner while the lookup ran; the result is then dropped.
 				IrcControl owner = this.Owner;
 				if (owner != null)
 				{

@@ -9,7 +9,7 @@ namespace CALVOLIO
     public partial class ChannelList
     {
 			internal IrcControl Owner;
-			internal CALVOLIO.IrcUserWindowControl Session = null;
+			internal CALVOLIO.IrcUserWindowControl View = null;
 
 			public string Target;
 

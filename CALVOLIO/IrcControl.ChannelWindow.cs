@@ -10,7 +10,7 @@ namespace CALVOLIO
 	public partial class IrcControl : UserControl
 	{
 		/// <summary>The one open channel modes dialog (/chanctrl), null when none is open.</summary>
-		internal ChannelModesForm x268;
+		internal ChannelModesForm channelModesForm;
 
 		/// <summary>
 		/// A joined channel: its view, its members (TextUtil entries), topic, modes and bans. The
@@ -49,12 +49,12 @@ namespace CALVOLIO
 			private bool whoOnNames;
 			internal bool WhoPending;
 
-			// Topic history, newest first; x3[0] is the current topic (null before any).
-			internal ArrayList x3;
+			// Topic history, newest first; TopicHistory[0] is the current topic (null before any).
+			internal ArrayList TopicHistory;
 			// Simple modes set (letters, k and l included), the limit and the bans.
 			private string modes;
-			internal int pr;
-			internal ArrayList x43;
+			internal int Limit;
+			internal ArrayList Bans;
 
 			public ChannelWindow(IrcConnection connection, string name)
 			{
@@ -66,10 +66,10 @@ namespace CALVOLIO
 				this.WindowId = owner.Config.GetPageCount();
 				this.InputHistory = new InputHistory(owner.Config.GetMaxItems());
 				this.Members = new ArrayList();
-				this.x3 = new ArrayList();
-				this.x3.Add(null);
+				this.TopicHistory = new ArrayList();
+				this.TopicHistory.Add(null);
 				this.modes = "";
-				this.x43 = new ArrayList();
+				this.Bans = new ArrayList();
 				this.View = new ChannelView(new ClientContext(this));
 
 				if (owner.Config.BufferSize == 1)
@@ -113,20 +113,19 @@ namespace CALVOLIO
 			/// <summary>
 			/// The own JOIN, the first or one after a part or a disconnect: the bans and the topic
 			/// of before are dropped, and the modes and the ban list are asked for at once; the
-			/// replies (and 332) fill x4, pr, Key, x43 and the topic.
+			/// replies (and 332) fill the modes, Limit, Key, Bans and the topic.
 			/// </summary>
 			public void Joined()
 			{
 				IsParted = false;
-				x43.Clear();
-				if (x0() != null)
+				Bans.Clear();
+				if (GetTopic() != null)
 					SetTopic(null);
 				Connection.SendMessage("MODE {0}", Name);
 				Connection.SendMessage("MODE {0} b", Name);
 				whoOnNames = true;
 			}
 
-			internal string pp { get { return Name; } }
 			internal ChannelView Body { get { return View; } }
 
 			public void Close()
@@ -146,7 +145,7 @@ namespace CALVOLIO
 
 			/// <summary>
 			/// Writes one line to the window, the log and the activity flags, as
-			/// ChannelList.WriteLine2 does. Color is a Color or a palette index.
+			/// ChannelList.WriteLine does. Color is a Color or a palette index.
 			/// </summary>
 			public void WriteLine(object color, string format, params object[] args)
 			{
@@ -272,24 +271,24 @@ namespace CALVOLIO
 			public void RefreshDisplay()
 			{
 				StringBuilder title = new StringBuilder(Name);
-				string m = x68();
+				string m = GetModeString();
 				if (m != "")
 					title.Append(" [").Append(m).Append(']');
 				if (Connection.Owner.Config.GetHighlightEnabled())
 				{
 					// "#c [+nt] 5 users @1 +2" counts each member under its highest prefix.
 					title.Append(' ').Append(Members.Count).Append(" users");
-					for (int i = 0; i < Connection.x97.Length; i++)
+					for (int i = 0; i < Connection.NickPrefixes.Length; i++)
 					{
 						int n = 0;
 						foreach (TextUtil member in Members)
 							if (Rank(member) == i)
 								n++;
 						if (n > 0)
-							title.Append(' ').Append(Connection.x97[i]).Append(n);
+							title.Append(' ').Append(Connection.NickPrefixes[i]).Append(n);
 					}
 				}
-				string topic = x0();
+				string topic = GetTopic();
 				if (topic != null && topic != "")
 					title.Append(": ").Append(IrcControl.FilterText(topic));
 
@@ -308,27 +307,27 @@ namespace CALVOLIO
 			// Topic and modes
 
 			/// <summary>The current topic.</summary>
-			internal string x0()
+			internal string GetTopic()
 			{
-				return (string)x3[0];
+				return (string)TopicHistory[0];
 			}
 
 			/// <summary>332 and TOPIC: the new topic goes first in the history.</summary>
 			public void SetTopic(string topic)
 			{
-				x3.Remove(topic);
-				x3.Insert(0, topic);
+				TopicHistory.Remove(topic);
+				TopicHistory.Insert(0, topic);
 				RefreshDisplay();
 			}
 
 			/// <summary>Whether the channel has the mode c.</summary>
-			internal bool x4(char c)
+			internal bool HasMode(char c)
 			{
 				return modes.IndexOf(c) != -1;
 			}
 
 			/// <summary>The mode letters that the dialog has no check box for.</summary>
-			internal string x12
+			internal string OtherModes
 			{
 				get
 				{
@@ -341,7 +340,7 @@ namespace CALVOLIO
 			}
 
 			/// <summary>The modes with their arguments in letter order, e.g. "+ntlk 10 key".</summary>
-			internal string x68()
+			internal string GetModeString()
 			{
 				if (modes == "")
 					return "";
@@ -349,7 +348,7 @@ namespace CALVOLIO
 				foreach (char c in modes)
 				{
 					if (c == 'l')
-						s.Append(' ').Append(pr);
+						s.Append(' ').Append(Limit);
 					else if (c == 'k' && Key != null && !Connection.Owner.Config.GetShowItemText())
 						s.Append(' ').Append(Key);
 				}
@@ -366,7 +365,7 @@ namespace CALVOLIO
 				if (replace)
 				{
 					modes = "";
-					pr = 0;
+					Limit = 0;
 					Key = null;
 				}
 				bool add = true;
@@ -376,14 +375,14 @@ namespace CALVOLIO
 					int prefix = PrefixModes.IndexOf(c);
 					if (c == '+' || c == '-')
 						add = (c == '+');
-					else if (prefix != -1 && Connection.x97.IndexOf(PrefixChars[prefix]) != -1)
+					else if (prefix != -1 && Connection.NickPrefixes.IndexOf(PrefixChars[prefix]) != -1)
 					{
 						if (arg < p.Length)
 						{
 							TextUtil member = FindMember(p[arg++]);
 							if (member != null)
 							{
-								int bit = 1 << Connection.x97.IndexOf(PrefixChars[prefix]);
+								int bit = 1 << Connection.NickPrefixes.IndexOf(PrefixChars[prefix]);
 								member.prefixFlags = add ? (member.prefixFlags | bit) : (member.prefixFlags & ~bit);
 								Place(member);
 							}
@@ -407,7 +406,7 @@ namespace CALVOLIO
 						if (c == 'k')
 							Key = add ? value : null;
 						else if (c == 'l')
-							pr = add ? int.Parse(value) : 0;
+							Limit = add ? int.Parse(value) : 0;
 						modes = modes.Replace(c.ToString(), "");
 						if (add)
 							modes += c;
@@ -419,19 +418,19 @@ namespace CALVOLIO
 			/// <summary>367 and MODE +b; a mask already listed is kept once.</summary>
 			public void AddBan(string mask, string by, DateTime at)
 			{
-				foreach (BanEntry ban in x43)
-					if (string.Compare(ban.x8, mask, true) == 0)
+				foreach (BanEntry ban in Bans)
+					if (string.Compare(ban.Mask, mask, true) == 0)
 						return;
-				x43.Add(new BanEntry(mask, by, at));
+				Bans.Add(new BanEntry(mask, by, at));
 			}
 
 			public void RemoveBan(string mask)
 			{
-				foreach (BanEntry ban in x43)
+				foreach (BanEntry ban in Bans)
 				{
-					if (string.Compare(ban.x8, mask, true) == 0)
+					if (string.Compare(ban.Mask, mask, true) == 0)
 					{
-						x43.Remove(ban);
+						Bans.Remove(ban);
 						return;
 					}
 				}
@@ -523,8 +522,8 @@ namespace CALVOLIO
 			{
 				int flags = 0;
 				int i = 0;
-				while (i < name.Length - 1 && Connection.x97.IndexOf(name[i]) != -1)
-					flags |= 1 << Connection.x97.IndexOf(name[i++]);
+				while (i < name.Length - 1 && Connection.NickPrefixes.IndexOf(name[i]) != -1)
+					flags |= 1 << Connection.NickPrefixes.IndexOf(name[i++]);
 				TextUtil member = new TextUtil();
 				member.serverInfo = this;
 				member.PrefixedNick = name.Substring(i);
@@ -574,15 +573,15 @@ namespace CALVOLIO
 		/// <summary>One entry of a channel's ban list: mask, set by, set at.</summary>
 		public class BanEntry
 		{
-			public string x8;
-			public string x50;
-			public DateTime x1;
+			public string Mask;
+			public string SetBy;
+			public DateTime SetAt;
 
 			public BanEntry(string mask, string by, DateTime at)
 			{
-				x8 = mask;
-				x50 = by;
-				x1 = at;
+				Mask = mask;
+				SetBy = by;
+				SetAt = at;
 			}
 		}
 

@@ -54,10 +54,6 @@ namespace CALVOLIO
 				}
 				return (Irc != null && Irc.Sessions.Count > 0) ? (IrcControl.IrcConnection)Irc.Sessions[0] : null;
 			}
-
-			public IrcControl.IrcConnection x6() {
-				return this.GetSession();
-			}
 		}
 	}
 }

@@ -148,7 +148,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( e.Button == ShowNamesButton) {
+				if( e.Button == TimeStampButton) {
 					Owner.Config.SetTimeStamp(e.Button.Pushed);
 					return;
 				}
@@ -158,12 +158,12 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( e.Button == AutoJoinButton) {
+				if( e.Button == TreeButton) {
 					Owner.Config.SetShowTree(e.Button.Pushed);
 					return;
 				}
 
-				if( e.Button == IgnoreButton2) {
+				if( e.Button == NotifyButton) {
 					Owner.Config.SetShowNotify(e.Button.Pushed);
 					return;
 				}
@@ -183,7 +183,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( e.Button == BeepButton) {
+				if( e.Button == TransfersButton) {
 					Owner.Config.SetShowTransfers(e.Button.Pushed);
 					return;
 				}
@@ -198,7 +198,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( e.Button == TrayButton) {
+				if( e.Button == UrlButton) {
 					Owner.Config.SetShowUrl(e.Button.Pushed);
 					return;
 				}
@@ -280,7 +280,7 @@ namespace CALVOLIO
 					return;
 				}
 
-				if( e.Button == ShowMenuButton) {
+				if( e.Button == TrayIconButton) {
 					Owner.Config.SetTrayIcon(e.Button.Pushed);
 					return;
 				}
@@ -955,7 +955,7 @@ namespace CALVOLIO
 				}
 				
 				if( IsList == true) {
-					List.WriteLine2(color, format, args);
+					List.WriteLine(color, format, args);
 					return;
 				}
 				
@@ -1297,7 +1297,7 @@ namespace CALVOLIO
 				}
 				
 				if( IsList == true) {
-					return List.Session.HostDock;
+					return List.View.HostDock;
 				}
 				
 				if( IsServer == true) {

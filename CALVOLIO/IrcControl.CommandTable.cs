@@ -153,21 +153,21 @@ public static int ResolveCommand(CALVOLIO.IrcControl.ClientContext context,int p
 			// The minimum count is checked before the state checks. For example, "msg" with one
 			// parameter reports "Not enough parameters" even when the client is offline.
 			if(paramCount<entry.MinParams) {
-				context.x6().WriteLine(12,"*** Not enough parameters !",new object[0]);
+				context.GetSession().WriteLine(12,"*** Not enough parameters !",new object[0]);
 				return -2;
 			}
 			// Flag 2 needs a connection and flag 4 needs a login. Flag 8 waives either check, but
 			// only when the context is a group whose State is 2. For example, "say" has flags 10
 			// (2|8), so it can still run inside such a group while offline.
-			if((entry.Flags&2)!=0&&!context.x6().IsConnected()) {
+			if((entry.Flags&2)!=0&&!context.GetSession().IsConnected()) {
 				if(!context.IsGroup||(entry.Flags&8)==0||context.Group.State!=2) {
-					context.x6().WriteLine(12,"*** Not connected !",new object[0]);
+					context.GetSession().WriteLine(12,"*** Not connected !",new object[0]);
 					return -2;
 				}
 			}
-			if((entry.Flags&4)!=0&&!context.x6().IsRegistered()) {
+			if((entry.Flags&4)!=0&&!context.GetSession().IsRegistered()) {
 				if(!context.IsGroup||(entry.Flags&8)==0||context.Group.State!=2) {
-					context.x6().WriteLine(12,"*** Not logged !",new object[0]);
+					context.GetSession().WriteLine(12,"*** Not logged !",new object[0]);
 					return -2;
 				}
 			}
@@ -618,14 +618,14 @@ public string GetAltNickname() {
 	return altNickName;
 }
 /// <summary>
-/// The value must be null, empty, or accepted by x8. A value equal to the current nickname,
+/// The value must be null, empty, or accepted by IsValidNick. A value equal to the current nickname,
 /// ignoring case, is ignored. A null or empty value assigns the default text to the alternate.
 /// </summary>
 public void SetAltNickname(string value) {
 	if(altNickName!=value) {
-		if(value==null||value==""||IrcControl.x8(value,true)) {
+		if(value==null||value==""||IrcControl.IsValidNick(value,true)) {
 			if(value==null||value=="") {
-				altNickName=IrcControl.KickText;
+				altNickName=IrcControl.DefaultAltNickname;
 			}
 			else {
 				if(String.Compare(value,GetNickname(),true)!=0) {
@@ -639,14 +639,14 @@ public string GetUserName() {
 	return userName;
 }
 /// <summary>
-/// The value must be null, empty, or accepted by x3. Null or empty becomes a default text. The
+/// The value must be null, empty, or accepted by IsValidUserName. Null or empty becomes a default text. The
 /// result is also pushed to the ident server when one exists, so the two stay in step.
 /// </summary>
 public void SetUserName(string value) {
 	if(userName!=value) {
-		if(value==null||value==""||IrcControl.x3(value)) {
+		if(value==null||value==""||IrcControl.IsValidUserName(value)) {
 			if(value==null||value=="") {
-				userName=IrcControl.NickText;
+				userName=IrcControl.DefaultUserName;
 			}
 			else {
 				userName=value;
@@ -667,7 +667,7 @@ public string GetRealName() {
 public void SetRealName(string value) {
 	if(quitMessage!=value) {
 		if(value==null||value=="") {
-			quitMessage=IrcControl.TopicText;
+			quitMessage=IrcControl.DefaultRealName;
 		}
 		else {
 			quitMessage=value;

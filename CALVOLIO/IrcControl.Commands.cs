@@ -108,7 +108,7 @@ namespace CALVOLIO
 					return;
 				case 11:		// timers
 					foreach (TimedCommand tc in session.TimedCommands)
-						me.SendCommand(9, "{0} {1} {2} {3}", tc.ip, tc.RemainingRuns, tc.Interval, tc.Command);
+						me.SendCommand(9, "{0} {1} {2} {3}", tc.Name, tc.RemainingRuns, tc.Interval, tc.Command);
 					return;
 				case 12:		// timer name repetitions seconds command (0 repetitions: no end); timer name stops it
 					if (words.Count > 2 && words.Count < 5)
@@ -117,7 +117,7 @@ namespace CALVOLIO
 						return;
 					}
 					foreach (TimedCommand tc in session.TimedCommands)
-						if (String.Compare(tc.ip, w1, true) == 0)
+						if (String.Compare(tc.Name, w1, true) == 0)
 						{
 							session.TimedCommands.Remove(tc);
 							break;
@@ -227,7 +227,7 @@ namespace CALVOLIO
 					return;
 				case 40: case 41:		// part, leave [#channel] [reason]
 				{
-					int n = words.Count > 1 && (chan == null || session.qg.IndexOf(w1[0]) != -1) ? 2 : 1;
+					int n = words.Count > 1 && (chan == null || session.ChannelTypes.IndexOf(w1[0]) != -1) ? 2 : 1;
 					if (n == 2)
 						chan = w1;
 					if (chan != null)
@@ -285,11 +285,11 @@ namespace CALVOLIO
 					return;
 				case 53:		// closemsg
 					foreach (QueryWindow query in session.Queries)
-						query.Close14();
+						query.Close();
 					session.Queries.Clear();
 					return;
 				case 54:		// msg target text; to a nick it opens the query as /query does
-					if (session.qg.IndexOf(w1[0]) == -1)
+					if (session.ChannelTypes.IndexOf(w1[0]) == -1)
 						goto case 88;
 					session.SendMessage("PRIVMSG " + w1 + " :" + words.Rest[2]);
 					me.SendCommand(8, "-> *{0}* {1}", w1, words.Rest[2]);
@@ -356,10 +356,10 @@ namespace CALVOLIO
 					return;
 				}
 				case 75: case 76:		// chanctrl, channel
-					if (me.IsChannel && x268 == null)
-						x268 = new ChannelModesForm(me);
-					else if (x268 != null)
-						x268.Activate();
+					if (me.IsChannel && channelModesForm == null)
+						channelModesForm = new ChannelModesForm(me);
+					else if (channelModesForm != null)
+						channelModesForm.Activate();
 					return;
 				case 78:		// whois nick
 					session.SendMessage("WHOIS " + words.Rest[1]);
@@ -469,7 +469,7 @@ namespace CALVOLIO
 					return;
 				case 115:		// topic [#channel] [text]
 				{
-					int n = words.Count > 1 && (chan == null || session.qg.IndexOf(w1[0]) != -1) ? 2 : 1;
+					int n = words.Count > 1 && (chan == null || session.ChannelTypes.IndexOf(w1[0]) != -1) ? 2 : 1;
 					if (n == 2)
 						chan = w1;
 					if (chan != null)
@@ -533,7 +533,7 @@ namespace CALVOLIO
 					foreach (ButtonItem chat in DccChats)
 						chat.Window.output.ClearText();
 					foreach (ChannelList window in userWindows)
-						window.Session.DataView.ClearText();
+						window.View.DataView.ClearText();
 					return;
 				case 125:		// launch [-n] url
 				{
@@ -684,7 +684,7 @@ namespace CALVOLIO
 					if (window == null)
 						userWindows.Add(window = new ChannelList(this, w1));
 					if (words.Count > 2)
-						window.WriteLine2(0, "{0}", words.Rest[2]);
+						window.WriteLine(0, "{0}", words.Rest[2]);
 					return;
 				}
 				case 160:		// event network|* pattern command
@@ -865,28 +865,28 @@ namespace CALVOLIO
 			}
 			else if (me.IsUser)
 			{
-				me.User.Close14();
+				me.User.Close();
 				session.Queries.Remove(me.User);
 			}
 			else if (me.IsQuery)
 			{
-				me.Query.Close4();
+				me.Query.Close();
 				session.ListWindow = null;
 			}
 			else if (me.IsItem)
 			{
-				me.Item.Close9();
+				me.Item.Close();
 				session.LinksWindow = null;
 			}
 			else if (me.IsGroup)
 			{
-				me.Group.Close11();
+				me.Group.Close();
 				DccChats.Remove(me.Group);
 			}
 			else if (me.IsList)
 			{
 				userWindows.Remove(me.List);
-				me.List.Close5();
+				me.List.Close();
 			}
 			else if (me.IsServer)
 				Config.SetShowTree(false);
@@ -955,7 +955,7 @@ namespace CALVOLIO
 			if (me.IsGroup)
 				return me.Group.Window.output;
 			if (me.IsList)
-				return me.List.Session.DataView;
+				return me.List.View.DataView;
 			if (me.IsOptions)
 				return me.Options.Tab.DataView;
 			if (me.IsSession)

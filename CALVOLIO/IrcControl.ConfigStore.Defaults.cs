@@ -14,8 +14,9 @@ namespace CALVOLIO
       /// <summary>
       /// Sets every setting to its built-in default. It reads nothing from disk and keeps a
       /// reference to the owning control. Several defaults come from IrcControl constants
-      /// (PartText, KickText, NickText, TopicText, IdentPort, DefaultRetryTimeout and others), so
-      /// changing one of those also changes what a fresh store reports.
+      /// (DefaultNickname, DefaultAltNickname, DefaultUserName, DefaultRealName, IdentPort,
+      /// DefaultRetryTimeout and others), so changing one of those also changes what a fresh
+      /// store reports.
       /// </summary>
       public ConfigStore( IrcControl owner )
       {
@@ -30,10 +31,10 @@ namespace CALVOLIO
         this.key = null;
         this.AutoConnect = true;
         this.LoadServers = true;
-        this.label = IrcControl.PartText;
-        this.altNickName = IrcControl.KickText;
-        this.userName = IrcControl.NickText;
-        this.quitMessage = IrcControl.TopicText;
+        this.label = IrcControl.DefaultNickname;
+        this.altNickName = IrcControl.DefaultAltNickname;
+        this.userName = IrcControl.DefaultUserName;
+        this.quitMessage = IrcControl.DefaultRealName;
         this.commentText = null;
         this.mainPanelStyle = 0;
         this.maxLines = 0;

@@ -22,10 +22,10 @@ namespace CALVOLIO
             {
                 if (label != value)
                 {
-                    if (value == null || value == "" || IrcControl.x8(value, true))
+                    if (value == null || value == "" || IrcControl.IsValidNick(value, true))
                     {
                         if (value == null || value == "")
-                            label = IrcControl.PartText;
+                            label = IrcControl.DefaultNickname;
                         else
                             label = value;
                         // The DCC server answers with the nickname, so it follows the change.
@@ -111,7 +111,7 @@ namespace CALVOLIO
                     owner.notifyWindow = new NotifyPanel(owner);
                 else if (!value && owner.notifyWindow != null)
                 {
-                    owner.notifyWindow.Close10();
+                    owner.notifyWindow.Close();
                     owner.notifyWindow = null;
                 }
                 RefreshLayout();
@@ -126,7 +126,7 @@ namespace CALVOLIO
                     owner.ignoreWindow = new IgnorePanel(owner);
                 else if (!value && owner.ignoreWindow != null)
                 {
-                    owner.ignoreWindow.Close7();
+                    owner.ignoreWindow.Close();
                     owner.ignoreWindow = null;
                 }
                 RefreshLayout();
@@ -141,7 +141,7 @@ namespace CALVOLIO
                     owner.logWindow = new LogPanel(owner);
                 else if (!value && owner.logWindow != null)
                 {
-                    owner.logWindow.Close2();
+                    owner.logWindow.Close();
                     owner.logWindow = null;
                 }
                 RefreshLayout();
@@ -156,7 +156,7 @@ namespace CALVOLIO
                     owner.dccWindow = new DccView(owner);
                 else if (!value && owner.dccWindow != null)
                 {
-                    owner.dccWindow.Close8();
+                    owner.dccWindow.Close();
                     owner.dccWindow = null;
                 }
                 RefreshLayout();
@@ -186,7 +186,7 @@ namespace CALVOLIO
                     owner.rawWindow = new ChatNode(owner);
                 else if (!value && owner.rawWindow != null)
                 {
-                    owner.rawWindow.Close12();
+                    owner.rawWindow.Close();
                     owner.rawWindow = null;
                 }
                 RefreshLayout();
@@ -216,7 +216,7 @@ namespace CALVOLIO
                     owner.urlWindow = new ChannelEntry(owner);
                 else if (!value && owner.urlWindow != null)
                 {
-                    owner.urlWindow.Close6();
+                    owner.urlWindow.Close();
                     owner.urlWindow = null;
                 }
                 RefreshLayout();
@@ -232,7 +232,7 @@ namespace CALVOLIO
                     owner.ToolBarHelperInstance = new StatusButton(owner);
                 else if (!value && owner.ToolBarHelperInstance != null)
                 {
-                    owner.ToolBarHelperInstance.Dispose3();
+                    owner.ToolBarHelperInstance.Dispose();
                     owner.ToolBarHelperInstance = null;
                 }
             }
@@ -246,7 +246,7 @@ namespace CALVOLIO
                     owner.StatusBarHelperInstance = new StatusBarController(owner);
                 else if (!value && owner.StatusBarHelperInstance != null)
                 {
-                    owner.StatusBarHelperInstance.Dispose2();
+                    owner.StatusBarHelperInstance.Dispose();
                     owner.StatusBarHelperInstance = null;
                 }
                 RefreshLayout();
@@ -405,16 +405,16 @@ namespace CALVOLIO
                 bar.ProxyButton.Pushed = GetAnimated();
                 bar.IdentButton.Pushed = owner.IdentServer != null;
                 bar.AutoLogButton.Pushed = GetRecursive();
-                bar.ShowNamesButton.Pushed = GetUseColors();
-                bar.AutoJoinButton.Pushed = GetMaximizable();
-                bar.IgnoreButton2.Pushed = GetShowInTaskbar();
+                bar.TimeStampButton.Pushed = GetUseColors();
+                bar.TreeButton.Pushed = GetMaximizable();
+                bar.NotifyButton.Pushed = GetShowInTaskbar();
                 bar.IgnoreButton.Pushed = GetControlBox();
                 bar.BrowserButton.Pushed = GetAutoScroll();
                 bar.FilesButton.Pushed = GetDraggable();
-                bar.BeepButton.Pushed = GetLocked();
+                bar.TransfersButton.Pushed = GetLocked();
                 bar.RawButton.Pushed = GetVisibleFlag();
                 bar.EventsButton.Pushed = GetEnabledFlag();
-                bar.TrayButton.Pushed = GetFocusable();
+                bar.UrlButton.Pushed = GetFocusable();
                 bar.LeftDockButton.Pushed = GetTabDock() == DockStyle.Left;
                 bar.RightDockButton.Pushed = GetTabDock() == DockStyle.Right;
                 bar.HorizontalTopButton.Pushed = GetBottomDock() == DockStyle.Top;
@@ -424,7 +424,7 @@ namespace CALVOLIO
                 bar.FlatPanelButton.Pushed = GetStyle() == 4 && GetMaxLines() == 4 && GetBottomTabStyle() == 4;
                 bar.ShowStatusButton.Pushed = GetRounded();
                 bar.ShowInTaskBarButton.Pushed = GetGradient();
-                bar.ShowMenuButton.Pushed = GetFlat();
+                bar.TrayIconButton.Pushed = GetFlat();
             }
 
             // Colours and fonts -------------------------------

@@ -303,7 +303,7 @@ internal void OnHostResolved(IAsyncResult result) {
 	catch {
 		entry=null;
 	}
-	// Close3 may have cleared Owner while the lookup ran; the result is then dropped.
+	// Close may have cleared Owner while the lookup ran; the result is then dropped.
 	IrcControl owner=this.Owner;
 	if(owner!=null) {
 		owner.Invoke(new ResolveCallback(this.OnAddressResolved), new object[] {entry==null ? null : entry.AddressList[0]});

@@ -420,7 +420,7 @@ namespace CALVOLIO
 				UpdateListItem();
 			}
 
-			public void Close3()
+			public void Close()
 			{
 				if (Connection != null)
 				{

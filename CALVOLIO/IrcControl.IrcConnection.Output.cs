@@ -222,7 +222,7 @@ namespace CALVOLIO
 			// ------------------------------------------------------------- //
 			// Msg
 
-			public void WriteLine3(bool execute, string format, params object[] o)
+			public void HandleInput(bool execute, string format, params object[] o)
 			{
 				// Records the line, then dispatches it when the flag is set. Empty input and lines
 				// that format to empty are ignored.

@@ -280,8 +280,8 @@ namespace CALVOLIO
 						this.retrying = false;
 						this.ResendCount = 0;
 						this.MyNick = p[0];
-						this.qd = this.DisplayName;
-						this.pz = this.MyNick;
+						this.StatusServer = this.DisplayName;
+						this.StatusNick = this.MyNick;
 						this.ResolvedAddress = null;
 						this.WriteLine(11, "{0}", JoinParams(p, 1));
 						this.Owner.Config.AddRecentServer(this.ServerOption, this.DisplayName, this.ServerPort, this.ServerPassword);
@@ -314,12 +314,12 @@ namespace CALVOLIO
 							}
 							else if (token.StartsWith("CHANTYPES="))
 							{
-								this.qg = token.Substring(10);
+								this.ChannelTypes = token.Substring(10);
 							}
 							else if (token.StartsWith("PREFIX=") && token.IndexOf(')') != -1)
 							{
 								// "(ov)@+" gives "@+".
-								this.x97 = token.Substring(token.IndexOf(')') + 1);
+								this.NickPrefixes = token.Substring(token.IndexOf(')') + 1);
 							}
 						}
 						break;
@@ -397,34 +397,34 @@ namespace CALVOLIO
 						return;
 
 					case 324:
-						if (this.x8(p[1]) != null)
+						if (this.FindChannel(p[1]) != null)
 						{
-							this.x8(p[1]).ApplyModes(null, true, p, 2);
+							this.FindChannel(p[1]).ApplyModes(null, true, p, 2);
 							return;
 						}
 						break;
 
 					case 332:
-						if (this.x8(p[1]) != null)
+						if (this.FindChannel(p[1]) != null)
 						{
-							this.x8(p[1]).SetTopic(p[2]);
-							this.x8(p[1]).WriteLine(2, "*** Topic is '{0}'", p[2]);
+							this.FindChannel(p[1]).SetTopic(p[2]);
+							this.FindChannel(p[1]).WriteLine(2, "*** Topic is '{0}'", p[2]);
 							return;
 						}
 						break;
 
 					case 353:
-						if (this.x8(p[2]) != null)
+						if (this.FindChannel(p[2]) != null)
 						{
-							this.x8(p[2]).AddNames(p[3]);
+							this.FindChannel(p[2]).AddNames(p[3]);
 							return;
 						}
 						break;
 
 					case 366:
-						if (this.x8(p[1]) != null)
+						if (this.FindChannel(p[1]) != null)
 						{
-							this.x8(p[1]).EndNames();
+							this.FindChannel(p[1]).EndNames();
 							return;
 						}
 						break;
@@ -432,9 +432,9 @@ namespace CALVOLIO
 					case 352:
 						// "<channel> <user> <host> <server> <nick> <H|G>… :<hops> <real name>", asked
 						// for on join.
-						if (this.x8(p[1]) != null && this.x8(p[1]).WhoPending)
+						if (this.FindChannel(p[1]) != null && this.FindChannel(p[1]).WhoPending)
 						{
-							IrcControl.TextUtil member = this.x8(p[1]).FindMember(p[5]);
+							IrcControl.TextUtil member = this.FindChannel(p[1]).FindMember(p[5]);
 							if (member != null)
 							{
 								member.ident = p[2];
@@ -447,18 +447,18 @@ namespace CALVOLIO
 						break;
 
 					case 315:
-						if (this.x8(p[1]) != null && this.x8(p[1]).WhoPending)
+						if (this.FindChannel(p[1]) != null && this.FindChannel(p[1]).WhoPending)
 						{
-							this.x8(p[1]).WhoPending = false;
+							this.FindChannel(p[1]).WhoPending = false;
 							return;
 						}
 						break;
 
 					case 367:
 						// The ban list asked for on join fills the channel's list.
-						if (this.x8(p[1]) != null)
+						if (this.FindChannel(p[1]) != null)
 						{
-							this.x8(p[1]).AddBan(p[2], p.Length > 3 ? p[3] : null, p.Length > 4 ? new DateTime(1970, 1, 1).AddSeconds(Double.Parse(p[4])).ToLocalTime() : DateTime.Now);
+							this.FindChannel(p[1]).AddBan(p[2], p.Length > 3 ? p[3] : null, p.Length > 4 ? new DateTime(1970, 1, 1).AddSeconds(Double.Parse(p[4])).ToLocalTime() : DateTime.Now);
 							return;
 						}
 						break;
@@ -466,7 +466,7 @@ namespace CALVOLIO
 					case 329:
 					case 368:
 						// The rest of the MODE and ban-list replies asked for on join.
-						if (this.x8(p[1]) != null)
+						if (this.FindChannel(p[1]) != null)
 						{
 							return;
 						}
@@ -499,10 +499,10 @@ namespace CALVOLIO
 				}
 
 				// Channel replies go to their channel window when it is open.
-				IrcControl.ChannelWindow channel = p.Length > 1 ? this.x8(p[1]) : null;
+				IrcControl.ChannelWindow channel = p.Length > 1 ? this.FindChannel(p[1]) : null;
 				if (channel == null && p.Length > 2)
 				{
-					channel = this.x8(p[2]);
+					channel = this.FindChannel(p[2]);
 				}
 
 				if (channel != null)
@@ -578,7 +578,7 @@ namespace CALVOLIO
 			{
 				bool isSelf = nick != null && String.Compare(nick, this.MyNick, true) == 0;
 				string text = p.Length > 0 ? p[p.Length - 1] : "";
-				IrcControl.ChannelWindow channel = p.Length > 0 ? this.x8(p[0]) : null;
+				IrcControl.ChannelWindow channel = p.Length > 0 ? this.FindChannel(p[0]) : null;
 
 				if (command == "PING")
 				{
@@ -680,7 +680,7 @@ namespace CALVOLIO
 					if (isSelf)
 					{
 						this.MyNick = text;
-						this.pz = text;
+						this.StatusNick = text;
 						if (String.Compare(text, this.Owner.Config.GetNickname(), true) == 0)
 						{
 							this.NickRetryPending = false;
@@ -858,7 +858,7 @@ namespace CALVOLIO
 
 				if (ctcpCommand == "ACTION")
 				{
-					this.ProcessText(false, true, nick, user, host, this.x8(target), args);
+					this.ProcessText(false, true, nick, user, host, this.FindChannel(target), args);
 					return;
 				}
 

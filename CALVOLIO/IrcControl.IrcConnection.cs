@@ -58,10 +58,10 @@ namespace CALVOLIO
 
 			// Channel-type chars and nick-prefix chars (005 CHANTYPES, PREFIX); server and own
 			// nick for the "Status" double-click action.
-			public string qg = "#&";
-			public string x97 = "@+";
-			public string qd;
-			public string pz;
+			public string ChannelTypes = "#&";
+			public string NickPrefixes = "@+";
+			public string StatusServer;
+			public string StatusNick;
 
 			private bool registered;
 			private bool retrying;
@@ -119,13 +119,6 @@ namespace CALVOLIO
 				this.UpdateTitle();
 			}
 
-			// Tree node under its other name.
-			internal TreeNode x61
-			{
-				get { return this.TreeNode; }
-				set { this.TreeNode = value; }
-			}
-
 			// The status view under its other name.
 			internal ChatControl TitleBar
 			{
@@ -145,7 +138,7 @@ namespace CALVOLIO
 				return this.registered && this.IsConnected();
 			}
 
-			public IrcControl.ChannelWindow x8(string name)
+			public IrcControl.ChannelWindow FindChannel(string name)
 			{
 				foreach (IrcControl.ChannelWindow channel in this.Users)
 				{
@@ -363,19 +356,19 @@ namespace CALVOLIO
 
 				foreach (IrcControl.QueryWindow query in this.Queries)
 				{
-					query.Close14();
+					query.Close();
 				}
 				this.Queries.Clear();
 
 				if (this.ListWindow != null)
 				{
-					this.ListWindow.Close4();
+					this.ListWindow.Close();
 					this.ListWindow = null;
 				}
 
 				if (this.LinksWindow != null)
 				{
-					this.LinksWindow.Close9();
+					this.LinksWindow.Close();
 					this.LinksWindow = null;
 				}
 

@@ -409,7 +409,7 @@ namespace CALVOLIO
 
 				foreach (DccConnection v_d in Connections)
 				{
-					v_d.Close13();
+					v_d.Close();
 				}
 				Connections.Clear();
 				Connections = null;
@@ -435,7 +435,7 @@ namespace CALVOLIO
 			public void Reject(DccConnection dcc)
 			{
 				dcc.SendLine("151 rejected");
-				dcc.Close13();
+				dcc.Close();
 				Connections.Remove(dcc);
 			}
 
@@ -443,7 +443,7 @@ namespace CALVOLIO
 			public void Refuse(DccConnection dcc)
 			{
 				dcc.SendLine("150 unavailable");
-				dcc.Close13();
+				dcc.Close();
 				Connections.Remove(dcc);
 			}
 
@@ -864,7 +864,7 @@ namespace CALVOLIO
 				}
 
 				// close
-				public void Close13()
+				public void Close()
 				{
 					if (Socket != null)
 					{
@@ -971,7 +971,7 @@ namespace CALVOLIO
 
 		public class TimedCommand
 		{
-			public string ip;
+			public string Name;
 
 			public int Limited;
 			public int RemainingRuns;
@@ -983,7 +983,7 @@ namespace CALVOLIO
 
 			public TimedCommand(string a, int type, int w, string cmd)
 			{
-				ip = a;
+				Name = a;
 				Limited = type;
 				// A type of zero (no limit) gives RemainingRuns zero; any other type is copied
 				// into RemainingRuns as is.
@@ -1266,7 +1266,7 @@ namespace CALVOLIO
 						null ? QueriesNode.Index + 1 : AllNode.Index + 1, LogsNode);
 				}
 
-				TreeNode node = new TreeNode(window.Session.HostDock.GetTitle(), window.Session.HostDock.GetImageIndex(), window.Session.HostDock.GetImageIndex());
+				TreeNode node = new TreeNode(window.View.HostDock.GetTitle(), window.View.HostDock.GetImageIndex(), window.View.HostDock.GetImageIndex());
 				node.Tag = new ClientContext(window);
 
 				LogsNode.Nodes.Add(node);

@@ -56,7 +56,7 @@ namespace CALVOLIO
 		/// letters, digits, those and '-'. With first false the first character may also be a
 		/// digit or '-'.
 		/// </summary>
-		internal static bool x8(string nick, bool first)
+		internal static bool IsValidNick(string nick, bool first)
 		{
 			if (nick == null || nick == "")
 				return false;
@@ -76,7 +76,7 @@ namespace CALVOLIO
 		}
 
 		/// <summary>True for a user name (ident) as RFC 2812 defines it: no NUL, CR, LF, space or '@'.</summary>
-		internal static bool x3(string user)
+		internal static bool IsValidUserName(string user)
 		{
 			return user != null && user != "" && user.IndexOfAny(new char[] { '\0', '\r', '\n', ' ', '@' }) == -1;
 		}

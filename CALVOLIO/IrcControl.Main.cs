@@ -84,8 +84,8 @@ namespace CALVOLIO
 		internal static string ConnectingMessage, AltNoticeHeader, ServerLimitFormat, HelpText, ErrorText;
 		internal static string ConnectText, DisconnectText, ReconnectText, ServerPrefix, ServerFooter, QuitText;
 		internal static string AwayHeader, KeepAliveText, ChannelHeader, AltChannelHeader;
-		internal static string JoinText, PartText, KickText, NickText, TopicText, ModeText, InviteText;
-		internal static string MenuName, NamesText, ReconnectKey, WhowasText, ListText, PingText, PongText;
+		internal static string JoinText, DefaultNickname, DefaultAltNickname, DefaultUserName, DefaultRealName, ModeText, InviteText;
+		internal static string MenuFileName, NamesText, ReconnectKey, WhowasText, ListText, PingText, PongText;
 
 		// Also the size of each session's block of tree order keys (IrcControl.ClientContext.cs).
 		internal const int RetryDelayMs = 1000;

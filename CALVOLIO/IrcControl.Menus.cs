@@ -965,7 +965,7 @@ namespace CALVOLIO
 
 				return first;
 			}
-			private void Show3( ClientContext context, ContextMenu menu, MenuItem parent )
+			private void RebuildMenu( ClientContext context, ContextMenu menu, MenuItem parent )
 			{
 			// iterate through each entry until the first is found that contains
 			// all the members.  In the case of same depth entries, the last entry encountered
@@ -993,15 +993,15 @@ namespace CALVOLIO
 				contextMenu = menu;
 				parentItem = parent;
 			}
-			public void Show4( ClientContext context, ContextMenu menu )
+			public void FillMenu( ClientContext context, ContextMenu menu )
 			{
 		// doesnt' do target = context for thread protection reasons
-				Show3( context, menu, null );
+				RebuildMenu( context, menu, null );
 			}
-			public void Show2( ClientContext context, MenuItem parent )
+			public void FillMenuItem( ClientContext context, MenuItem parent )
 			{
 		// doesnt' do target = context for thread protection reasons
-				Show3( context, null, parent );
+				RebuildMenu( context, null, parent );
 			}
 		}
 

@@ -477,7 +477,7 @@ namespace CALVOLIO
             /// Detaches the nodes of every group and entry so they no longer refer to this panel,
             /// then removes its tree entry and disposes the host.
             /// </summary>
-            public void Close10()
+            public void Close()
             {
                 foreach (ChannelInfo group in Owner.nickLists)
                 {
@@ -836,7 +836,7 @@ namespace CALVOLIO
 
                 UpdateTitle();
             }
-            public void Close7()
+            public void Close()
             {
                 foreach (MaskFilter filter in Owner.Triggers)
                 {
@@ -1061,7 +1061,7 @@ namespace CALVOLIO
                 }
             }
 
-            public void Close2()
+            public void Close()
             {
                 if (Owner.treeWindow != null)
                 {
@@ -1122,7 +1122,7 @@ namespace CALVOLIO
                 }
             }
 
-            public void Close8()
+            public void Close()
             {
                 if (Owner.treeWindow != null)
                 {

@@ -115,7 +115,7 @@ public override string ToString() {
 /// </summary>
 /// <param name="regstr">New raw regular expression, or null to keep the current one.</param>
 /// <param name="cmd">New command to execute on match, or null to keep the current one; an empty string clears it.</param>
-public string Update2(bool enabled, string sender, string regstr, string cmd) {
+public string Update(bool enabled, string sender, string regstr, string cmd) {
 	// The pattern is recompiled only when it changes. On failure the message is returned and
 	// nothing is changed, including the enabled flag.
 	if(regstr!=null && string.Compare(this.Pattern, regstr)!=0) {

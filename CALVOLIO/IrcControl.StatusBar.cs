@@ -24,21 +24,21 @@ namespace CALVOLIO
 				Owner 			= owner;
 				Target			= target;
 				ShowTimestamps	= owner.Config.GetUseColors		();
-				// WindowIndex is the page count at creation time; the alarm flags in WriteLine2
+				// WindowIndex is the page count at creation time; the alarm flags in WriteLine
 				// are looked up by this index.
 				WindowIndex		= owner.Config.GetPageCount		();Debug.Assert (WindowIndex!=-1);
 				Log				= null;
 
 				// The session must exist before the docking and grouping steps below, because they
 				// all work on its HostDock.
-				Session			= new IrcUserWindowControl (new ClientContext (this));
+				View			= new IrcUserWindowControl (new ClientContext (this));
 
 				//
 
-				if		(owner.Config.DefaultPanelUserWindow==1)		owner.BottomDock.AddPage		(Session.HostDock);
-				else if	(owner.Config.DefaultPanelUserWindow==2)		owner.RightDock.AddPage			(Session.HostDock);
-				else if	(owner.Config.DefaultPanelUserWindow==0)		owner.LeftDock.AddPage			(Session.HostDock);
-				else if	(owner.Config.DefaultPanelUserWindow==3)		{owner.LeftDock.AddPage			(Session.HostDock);Session.HostDock.PopOutAtHost ();}
+				if		(owner.Config.DefaultPanelUserWindow==1)		owner.BottomDock.AddPage		(View.HostDock);
+				else if	(owner.Config.DefaultPanelUserWindow==2)		owner.RightDock.AddPage			(View.HostDock);
+				else if	(owner.Config.DefaultPanelUserWindow==0)		owner.LeftDock.AddPage			(View.HostDock);
+				else if	(owner.Config.DefaultPanelUserWindow==3)		{owner.LeftDock.AddPage			(View.HostDock);View.HostDock.PopOutAtHost ();}
 
 				//
 
@@ -48,12 +48,12 @@ namespace CALVOLIO
 					{
 						// The new pane joins the group of the first user window's pane and is then
 						// displayed inside it.
-						Session.HostDock.AttachToGroup				((((ChannelList)(owner.userWindows[0])).Session.HostDock).currentGroup);
-						Session.HostDock.FocusTab				();
+						View.HostDock.AttachToGroup				((((ChannelList)(owner.userWindows[0])).View.HostDock).currentGroup);
+						View.HostDock.FocusTab				();
 					}
-					else if	(owner.Config.DefaultPanelUserWindow!=3)	Session.HostDock.PopOutAtHost				();
+					else if	(owner.Config.DefaultPanelUserWindow!=3)	View.HostDock.PopOutAtHost				();
 				}
-				else	Session.HostDock.FocusTab ();
+				else	View.HostDock.FocusTab ();
 
 				//
 
@@ -67,12 +67,12 @@ namespace CALVOLIO
 			/// Removes the tree node first, while Owner is still set. Afterwards Session and Owner
 			/// are null, so no other member may be called on this object.
 			/// </summary>
-			public void Close5 ()
+			public void Close ()
 			{
 				if		(null!=Owner.treeWindow)		Owner.treeWindow.RemoveNode		(this);
 				if		(null!=Log)						{IrcControl.CloseLogFile (Log);Log=null;}
-				Session				.Dispose		();
-				Session				= null;
+				View				.Dispose		();
+				View				= null;
 				Owner				= null;
 			}
 
@@ -81,7 +81,7 @@ namespace CALVOLIO
 			/// nothing. Color is either a Color or an int palette index; any other type throws on
 			/// the cast.
 			/// </summary>
-			public void WriteLine2 (object color, String format, params Object [] args)
+			public void WriteLine (object color, String format, params Object [] args)
 			{
 				if		(null==format)				return;
 
@@ -105,7 +105,7 @@ namespace CALVOLIO
 
 				//
 
-				Session.DataView.AppendColoredText(color is Color? (Color)color:IrcControl.ColorPalette.GetColor ((int)color),0==Session.DataView.GetTextEnd()?line:'\n'+line);
+				View.DataView.AppendColoredText(color is Color? (Color)color:IrcControl.ColorPalette.GetColor ((int)color),0==View.DataView.GetTextEnd()?line:'\n'+line);
 
 				// file logging
 
@@ -118,12 +118,12 @@ namespace CALVOLIO
 
 				//
 
-				if		(!Session.HostDock.IsFocusedInGroup())
+				if		(!View.HostDock.IsFocusedInGroup())
 				{
 					// Only panes that are not selected are flagged. A window with the side flag is
 					// marked as an alert; any other window is marked only as active.
-					if		(IrcControl.ConfigStore.AlarmKind.HasSideFlag(WindowIndex))		Session.HostDock.SetIsPinned	(true);
-					else																	Session.HostDock.SetIsActive	(true);
+					if		(IrcControl.ConfigStore.AlarmKind.HasSideFlag(WindowIndex))		View.HostDock.SetIsPinned	(true);
+					else																	View.HostDock.SetIsActive	(true);
 					// A sound plays only when a style is set for this window index, and it plays
 					// in addition to the flag set above.
 					if		(IrcControl.ConfigStore.AlarmKind.HasStyle(WindowIndex))			Owner.PlaySoundForEvent		(IrcControl.ConfigStore.AlarmKind.GetStyle	(WindowIndex));
@@ -181,7 +181,7 @@ namespace CALVOLIO
 			/// Unhooks PanelClick so the status bar no longer calls into this object. After this,
 			/// Owner is null and no other method may be called.
 			/// </summary>
-			public void Dispose2 ()
+			public void Dispose ()
 			{
 				if		(null!=Owner.StatusBar)
 				{
@@ -503,17 +503,17 @@ namespace CALVOLIO
 			public	ToolBarButton	ProxyButton					;
 			public	ToolBarButton	IdentButton					;
 			public	ToolBarButton	AutoLogButton				;
-			public	ToolBarButton	ShowNamesButton				;
+			public	ToolBarButton	TimeStampButton				;
 			public	ToolBarButton	AliasButton					;
-			public	ToolBarButton	AutoJoinButton				;
-			public	ToolBarButton	IgnoreButton2				;
+			public	ToolBarButton	TreeButton				;
+			public	ToolBarButton	NotifyButton				;
 			public	ToolBarButton	IgnoreButton				;
 			public	ToolBarButton	BrowserButton				;
 			public	ToolBarButton	FilesButton					;
-			public	ToolBarButton	BeepButton					;
+			public	ToolBarButton	TransfersButton					;
 			public	ToolBarButton	RawButton					;
 			public	ToolBarButton	EventsButton				;
-			public	ToolBarButton	TrayButton					;
+			public	ToolBarButton	UrlButton					;
 			public	ToolBarButton	LeftDockButton				;
 			public	ToolBarButton	RightDockButton				;
 			public	ToolBarButton	HorizontalTopButton			;
@@ -525,7 +525,7 @@ namespace CALVOLIO
 
 			public	ToolBarButton	ShowStatusButton			;
 			public	ToolBarButton	ShowInTaskBarButton			;
-			public	ToolBarButton	ShowMenuButton				;
+			public	ToolBarButton	TrayIconButton				;
 
 			public	ToolBarButton	HomePageButton				;
 			public	ToolBarButton	DocsButton					;
@@ -548,17 +548,17 @@ namespace CALVOLIO
 				ProxyButton	=	
 				IdentButton	=
 				AutoLogButton	=
-				ShowNamesButton	=
+				TimeStampButton	=
 				AliasButton	=
-				AutoJoinButton	=
-				IgnoreButton2	=
+				TreeButton	=
+				NotifyButton	=
 				IgnoreButton	=
 				BrowserButton	=
 				FilesButton	=
-				BeepButton=
+				TransfersButton=
 				RawButton	=
 				EventsButton	=
-				TrayButton	=
+				UrlButton	=
 				LeftDockButton	=
 				RightDockButton=
 				HorizontalTopButton	=
@@ -568,12 +568,12 @@ namespace CALVOLIO
 				FlatPanelButton	=
 				ShowStatusButton	=
 				ShowInTaskBarButton	=
-				ShowMenuButton=
+				TrayIconButton=
 				HomePageButton	=
 				DocsButton	=
 				AboutButton							=		null;
 
-								// Buttons are created only when a toolbar exists; Dispose3 applies
+								// Buttons are created only when a toolbar exists; Dispose applies
 								// the same condition before disposing them.
 								if		(null!=owner.ToolBar)
 				{
@@ -651,12 +651,12 @@ namespace CALVOLIO
 					AutoLogButton	.Pushed			=	owner.Config.GetRecursive()					;
 					owner.ToolBar.Buttons.		Add (AutoLogButton)																;
 
-					ShowNamesButton	= new ToolBarButton();
-					ShowNamesButton	.ImageIndex		= 42						;
-					ShowNamesButton	.ToolTipText		=										"Time Stamp"			;
-					ShowNamesButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					ShowNamesButton	.Pushed			=	owner.Config.GetUseColors()					;
-					owner.ToolBar.Buttons.		Add (ShowNamesButton)																;
+					TimeStampButton	= new ToolBarButton();
+					TimeStampButton	.ImageIndex		= 42						;
+					TimeStampButton	.ToolTipText		=										"Time Stamp"			;
+					TimeStampButton	.Style			=				ToolBarButtonStyle.ToggleButton;
+					TimeStampButton	.Pushed			=	owner.Config.GetUseColors()					;
+					owner.ToolBar.Buttons.		Add (TimeStampButton)																;
 
 					AliasButton		= new ToolBarButton();
 					AliasButton		.ImageIndex		= 43						;
@@ -666,19 +666,19 @@ namespace CALVOLIO
 
 					{ToolBarButton separator = new ToolBarButton();separator.Style=ToolBarButtonStyle.Separator;owner.ToolBar.Buttons.Add (separator);}
 
-					AutoJoinButton	= new ToolBarButton();
-					AutoJoinButton	.ImageIndex		= 12						;
-					AutoJoinButton	.ToolTipText		=										"Tree"				;
-					AutoJoinButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					AutoJoinButton	.Pushed			=	owner.Config.GetMaximizable	()					;
-					owner.ToolBar.Buttons.		Add (AutoJoinButton)																;
+					TreeButton	= new ToolBarButton();
+					TreeButton	.ImageIndex		= 12						;
+					TreeButton	.ToolTipText		=										"Tree"				;
+					TreeButton	.Style			=				ToolBarButtonStyle.ToggleButton;
+					TreeButton	.Pushed			=	owner.Config.GetMaximizable	()					;
+					owner.ToolBar.Buttons.		Add (TreeButton)																;
 
-					IgnoreButton2	= new ToolBarButton();
-					IgnoreButton2	.ImageIndex		= 8						;
-					IgnoreButton2	.ToolTipText		=										"Notify"			;
-					IgnoreButton2	.Style			=				ToolBarButtonStyle.ToggleButton;
-					IgnoreButton2	.Pushed			=	owner.Config.GetShowInTaskbar	()					;
-					owner.ToolBar.Buttons.		Add (IgnoreButton2)																;
+					NotifyButton	= new ToolBarButton();
+					NotifyButton	.ImageIndex		= 8						;
+					NotifyButton	.ToolTipText		=										"Notify"			;
+					NotifyButton	.Style			=				ToolBarButtonStyle.ToggleButton;
+					NotifyButton	.Pushed			=	owner.Config.GetShowInTaskbar	()					;
+					owner.ToolBar.Buttons.		Add (NotifyButton)																;
 
 					IgnoreButton	= new ToolBarButton();
 					IgnoreButton	.ImageIndex		= 9						;
@@ -701,12 +701,12 @@ namespace CALVOLIO
 					FilesButton		.Pushed			=	owner.Config.GetDraggable()					;
 					owner.ToolBar.Buttons.		Add (FilesButton)																;
 
-					BeepButton		= new ToolBarButton();
-					BeepButton		.ImageIndex		= 7							;
-					BeepButton		.ToolTipText		=										"Transfers"			;
-					BeepButton		.Style			=				ToolBarButtonStyle.ToggleButton				;
-					BeepButton		.Pushed			=	owner.Config.GetLocked	()					;
-					owner.ToolBar.Buttons.		Add (BeepButton)																;
+					TransfersButton		= new ToolBarButton();
+					TransfersButton		.ImageIndex		= 7							;
+					TransfersButton		.ToolTipText		=										"Transfers"			;
+					TransfersButton		.Style			=				ToolBarButtonStyle.ToggleButton				;
+					TransfersButton		.Pushed			=	owner.Config.GetLocked	()					;
+					owner.ToolBar.Buttons.		Add (TransfersButton)																;
 
 					RawButton		= new ToolBarButton();
 					RawButton		.ImageIndex		= IrcControl.RawImageIndex							;
@@ -722,12 +722,12 @@ namespace CALVOLIO
 					EventsButton	.Pushed			=	owner.Config.GetEnabledFlag	()			;
 					owner.ToolBar.Buttons.		Add (EventsButton)									;
 
-					TrayButton		= new ToolBarButton();
-					TrayButton		.ImageIndex		= 17			;
-					TrayButton		.ToolTipText		=							"URL"				;
-					TrayButton		.Style			=	ToolBarButtonStyle.ToggleButton					;
-					TrayButton		.Pushed			=	owner.Config.GetFocusable()			;
-					owner.ToolBar.Buttons.		Add (TrayButton)									;
+					UrlButton		= new ToolBarButton();
+					UrlButton		.ImageIndex		= 17			;
+					UrlButton		.ToolTipText		=							"URL"				;
+					UrlButton		.Style			=	ToolBarButtonStyle.ToggleButton					;
+					UrlButton		.Pushed			=	owner.Config.GetFocusable()			;
+					owner.ToolBar.Buttons.		Add (UrlButton)									;
 
 					{ToolBarButton separator = new ToolBarButton();separator.Style=ToolBarButtonStyle.Separator;owner.ToolBar.Buttons.Add (separator);}
 
@@ -819,12 +819,12 @@ namespace CALVOLIO
 					ShowInTaskBarButton				.Pushed			=	owner.Config.GetGradient()					;
 					owner.ToolBar.Buttons.		Add (ShowInTaskBarButton)									;
 
-					ShowMenuButton			= new ToolBarButton();
-					ShowMenuButton			.ImageIndex		= 53					;
-					ShowMenuButton			.ToolTipText		=							"Tray Icon"			;
-					ShowMenuButton			.Style			=	ToolBarButtonStyle.ToggleButton					;
-					ShowMenuButton			.Pushed			=	owner.Config.GetFlat ()					;
-					owner.ToolBar.Buttons.		Add (ShowMenuButton)									;
+					TrayIconButton			= new ToolBarButton();
+					TrayIconButton			.ImageIndex		= 53					;
+					TrayIconButton			.ToolTipText		=							"Tray Icon"			;
+					TrayIconButton			.Style			=	ToolBarButtonStyle.ToggleButton					;
+					TrayIconButton			.Pushed			=	owner.Config.GetFlat ()					;
+					owner.ToolBar.Buttons.		Add (TrayIconButton)									;
 
 					{ToolBarButton separator = new ToolBarButton();separator.Style=ToolBarButtonStyle.Separator;owner.ToolBar.Buttons.Add (separator);}
 					//
@@ -851,7 +851,7 @@ namespace CALVOLIO
 				}
 			}
 			//
-			public void Dispose3 ()
+			public void Dispose ()
 			{
 				if		(null!=Owner.ToolBar)
 				{
@@ -887,17 +887,17 @@ namespace CALVOLIO
 					AutoLogButton			.Dispose		()									;
 					AutoLogButton			=null;
 
-					ShowNamesButton			.Dispose		()									;
-					ShowNamesButton			=null;
+					TimeStampButton			.Dispose		()									;
+					TimeStampButton			=null;
 
 					AliasButton				.Dispose		()									;
 					AliasButton				=null;
 
-					AutoJoinButton			.Dispose		()									;
-					AutoJoinButton			=null;
+					TreeButton			.Dispose		()									;
+					TreeButton			=null;
 
-					IgnoreButton2			.Dispose		()									;
-					IgnoreButton2			=null;
+					NotifyButton			.Dispose		()									;
+					NotifyButton			=null;
 
 					IgnoreButton			.Dispose		()									;
 					IgnoreButton			=null;
@@ -908,8 +908,8 @@ namespace CALVOLIO
 					FilesButton				.Dispose		()									;
 					FilesButton				=null;
 
-					BeepButton				.Dispose		()									;
-					BeepButton				=null;
+					TransfersButton				.Dispose		()									;
+					TransfersButton				=null;
 
 					RawButton				.Dispose		()									;
 					RawButton				=null;
@@ -917,8 +917,8 @@ namespace CALVOLIO
 					EventsButton			.Dispose		()									;
 					EventsButton			=null;
 
-					TrayButton				.Dispose		()									;
-					TrayButton				=null;
+					UrlButton				.Dispose		()									;
+					UrlButton				=null;
 
 					LeftDockButton			.Dispose		()									;
 					LeftDockButton			=null;
@@ -947,8 +947,8 @@ namespace CALVOLIO
 					ShowInTaskBarButton		.Dispose		()									;
 					ShowInTaskBarButton		=null;
 
-					ShowMenuButton			.Dispose		()									;
-					ShowMenuButton			=null;
+					TrayIconButton			.Dispose		()									;
+					TrayIconButton			=null;
 
 					HomePageButton			.Dispose		()									;
 					HomePageButton			=null;

@@ -297,9 +297,9 @@ namespace CALVOLIO {
 				{
 					foreach(DccTransfer transfer in killqueue)
 					{
-						// Each transfer is removed from the list before Close3 is called on it.
+						// Each transfer is removed from the list before Close is called on it.
 						DccTransfers.Remove(transfer);
-						transfer.Close3();
+						transfer.Close();
 					}
 					killqueue.Clear();
 					killqueue = null;
@@ -581,14 +581,14 @@ namespace CALVOLIO {
 			{
 				foreach(ChannelList uw in userWindows)
 				{
-					menu.AddEntry(((uw.Session.HostDock.GetIsPinned())?"*":(uw.Session.HostDock.GetIsActive())?"+":null)+uw.Target+" /show UserWindow "+uw.Target);
+					menu.AddEntry(((uw.View.HostDock.GetIsPinned())?"*":(uw.View.HostDock.GetIsActive())?"+":null)+uw.Target+" /show UserWindow "+uw.Target);
 				}
 				menu.AddEntry("-");
 			}
 			menu.AddEntry("Exit /exit");
 			MenuServers.Add(menu);
 			// The menu is shown in the context of the first session.
-			menu.Show4(new ClientContext((IrcConnection)Sessions[0]),trayContextMenu);
+			menu.FillMenu(new ClientContext((IrcConnection)Sessions[0]),trayContextMenu);
 		}
 		#endregion
 
@@ -628,13 +628,13 @@ namespace CALVOLIO {
 			ChannelHeader = DecodeString(">65040>4=6<5=1=4834083:29140:4859656407283:29156") + AppTag + DecodeString("40804051") + LineEnding;
 			AltChannelHeader = DecodeString(">65040=4=7>2>4=6=7834083:29140:4859656407283:29156") + AppTag + DecodeString("40804051") + LineEnding;
 			JoinText = DecodeString("=5=7<356>2<5=0=7=256<3>2=1");
-			PartText = DecodeString("<3>2=1>4=7<4");
-			KickText = DecodeString("7777<3>2=1>4=7<4");
-			NickText = DecodeString("<3>2=1>4=7<4");
-			TopicText = DecodeString("40804083:29156") + LineEnding;
+			DefaultNickname = DecodeString("<3>2=1>4=7<4");
+			DefaultAltNickname = DecodeString("7777<3>2=1>4=7<4");
+			DefaultUserName = DecodeString("<3>2=1>4=7<4");
+			DefaultRealName = DecodeString("40804083:29156") + LineEnding;
 			ModeText = DecodeString("408040>4=6<5=1=4834083:29140:4859656407283:29156") + LineEnding;
 			InviteText = DecodeString("408040=4=7>2>4=6=7834083:29140:4859656407283:29156") + LineEnding;
-			MenuName = DecodeString(">4?0>456>5=6<59583:291");
+			MenuFileName = DecodeString(">4?0>456>5=6<59583:291");
 			NamesText = DecodeString(">4?0>456<6=6=78383:291");
 			ReconnectKey = DecodeString(">4?0>456>3>2<5>6>2<5:383:291");
 			WhowasText = DecodeString(">4?0>456>3>2<5>6>2<5:383:29157=5=7<356>2<5=0=7=25662>7>7>7575772>0>4>4=0");

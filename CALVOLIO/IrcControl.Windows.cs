@@ -48,7 +48,7 @@ public partial class IrcControl : UserControl
                 this.Node = null;
         }
 
-        public void Close12()
+        public void Close()
         {
             if (this.Owner.treeWindow != null)
             {
@@ -172,7 +172,7 @@ public partial class IrcControl : UserControl
             }
         }
 
-        public void Close6()
+        public void Close()
         {
             if (this.owner.treeWindow != null)
             {
@@ -495,7 +495,7 @@ public partial class IrcControl : UserControl
             this.UpdateTitle();
         }
 
-        public void Close9()
+        public void Close()
         {
             // Each server's tree node is removed before the list is dropped and the view disposed.
             foreach (ServerEntry entry in this.servers)
@@ -783,7 +783,7 @@ public partial class IrcControl : UserControl
             this.UpdateTitle();
         }
 
-        public void Close4()
+        public void Close()
         {
             this.view.Dispose();
             this.view = null;
@@ -1147,7 +1147,7 @@ public partial class IrcControl : UserControl
             }
         }
 
-        public void Close14()
+        public void Close()
         {
             // The log is closed before the view is disposed, while the window's context is still
             // whole.
@@ -1369,10 +1369,10 @@ public partial class IrcControl : UserControl
                 {
                     // The lowest set bit wins, so when several prefix flags are set the one
                     // earliest in the prefix string is shown.
-                    for (int i = 0, len = this.serverInfo.Connection.x97.Length; i < len; i++)
+                    for (int i = 0, len = this.serverInfo.Connection.NickPrefixes.Length; i < len; i++)
                     {
                         if ((prefixFlags & (1 << i)) != 0)
-                            return this.serverInfo.Connection.x97[i] + nick;
+                            return this.serverInfo.Connection.NickPrefixes[i] + nick;
                     }
                 }
                 return nick;
@@ -1387,7 +1387,7 @@ public partial class IrcControl : UserControl
                     // e.g. if that character sits at index 2, prefixFlags becomes 4 and the
                     // character is dropped from the stored nick. An empty or null value leaves
                     // prefixFlags at 0 and the nick is stored as given.
-                    int num = this.serverInfo.Connection.x97.IndexOf(value[0]);
+                    int num = this.serverInfo.Connection.NickPrefixes.IndexOf(value[0]);
                     if (num != -1)
                     {
                         prefixFlags = 1 << num;

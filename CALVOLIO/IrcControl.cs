@@ -124,7 +124,7 @@ namespace CALVOLIO
 					this.Config.WriteConfig(NamesText);
 			}
 
-			MenuSection.LoadSections(this, new MenuSection.CommandEvaluator(this.EvaluateMenuCommand), this.MenuServers, MenuName);
+			MenuSection.LoadSections(this, new MenuSection.CommandEvaluator(this.EvaluateMenuCommand), this.MenuServers, MenuFileName);
 			if (mainMenu != null)
 			{
 				MenuItem[] subItems = new MenuItem[1];
@@ -459,7 +459,7 @@ namespace CALVOLIO
 			this.AddServerEntries(menu, "/newserver ");
 			menu.AddEntry(" Status /newstatus");
 			MenuServers.Add(menu);
-			menu.Show2(new ClientContext((IrcConnection)Sessions[0]), menuItem);
+			menu.FillMenuItem(new ClientContext((IrcConnection)Sessions[0]), menuItem);
 		}
 
 		private void AddServerEntries(MenuSection menu, string command)
@@ -507,7 +507,7 @@ namespace CALVOLIO
 			{
 				if (string.Compare(section.SectionName, name, true) == 0)
 				{
-					section.Show2(new ClientContext((IrcConnection)Sessions[0]), menuItem);
+					section.FillMenuItem(new ClientContext((IrcConnection)Sessions[0]), menuItem);
 					break;
 				}
 			}

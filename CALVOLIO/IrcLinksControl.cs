@@ -66,7 +66,7 @@ namespace CALVOLIO
 				{
 					if (string.Compare(section.SectionName, "LinkList", true) == 0)
 					{
-						section.Show4(this.context, this.linksMenu);
+						section.FillMenu(this.context, this.linksMenu);
 						break;
 					}
 				}

@@ -260,7 +260,7 @@ namespace CALVOLIO
 							// section matches, the menu gets no items from here.
 							if(String.Compare(section.SectionName, menuName, true) == 0)
 							{
-								section.Show4(target != null ? target : this.context, this.treeMenu);
+								section.FillMenu(target != null ? target : this.context, this.treeMenu);
 								break;
 							}
 						}

@@ -211,7 +211,7 @@ namespace CALVOLIO
 						{
 							if(string.Compare(section.SectionName, "URL", true) == 0)
 							{
-								section.Show4(this.context, this.urlMenu);
+								section.FillMenu(this.context, this.urlMenu);
 								break;
 							}
 						}

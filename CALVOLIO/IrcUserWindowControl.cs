@@ -326,7 +326,7 @@ namespace CALVOLIO
 							// "UserWindow", matched without regard to case.
 							if(string.Compare(section.SectionName, this.context.IsOptions ? "Raw" : "UserWindow", true) == 0)
 							{
-								section.Show4(this.context, this.popupMenu);
+								section.FillMenu(this.context, this.popupMenu);
 								break;
 							}
 						}

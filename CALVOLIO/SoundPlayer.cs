@@ -32,7 +32,7 @@ internal class SoundPlayer
             public const int NoWait = 0x00002000;
         }
 
-        private static Thread t = null;
+        private static Thread workerThread = null;
         /// <summary>
         /// Starts signalled, so a newly started worker handles the request already stored in the
         /// statics.
@@ -47,7 +47,7 @@ internal class SoundPlayer
         /// Worker loop. It copies the shared request into locals before playing, so a new request
         /// changes only later runs. It sleeps between repeats only, not after the last one.
         /// </summary>
-        private static void thread()
+        private static void WorkerLoop()
         {
             string sound;
             int repeat;
@@ -113,7 +113,7 @@ internal class SoundPlayer
         /// </summary>
         public static void PlayFile(string sound, int repeat, int delay)
         {
-            if (t == null && repeat == 1)
+            if (workerThread == null && repeat == 1)
             {
                 try
                 {
@@ -136,13 +136,13 @@ internal class SoundPlayer
                 SoundPlayer.delay = delay;
                 SoundPlayer.beep = false;
 
-                if (t == null)
+                if (workerThread == null)
                 {
                     // A new thread passes the initially signalled event, so no Set is needed here.
-                    t = new Thread(new ThreadStart(SoundPlayer.thread));
+                    workerThread = new Thread(new ThreadStart(SoundPlayer.WorkerLoop));
                     // A background worker does not keep the process alive after the window closes.
-                    t.IsBackground = true;
-                    t.Start();
+                    workerThread.IsBackground = true;
+                    workerThread.Start();
                     return;
                 }
 
@@ -156,7 +156,7 @@ internal class SoundPlayer
         /// </summary>
         public static void PlayBeep(int repeat, int delay)
         {
-            if (t == null && repeat == 1)
+            if (workerThread == null && repeat == 1)
             {
                 try
                 {
@@ -176,11 +176,11 @@ internal class SoundPlayer
                 SoundPlayer.delay = delay;
                 SoundPlayer.beep = true;
 
-                if (t == null)
+                if (workerThread == null)
                 {
-                    t = new Thread(new ThreadStart(SoundPlayer.thread));
-                    t.IsBackground = true;
-                    t.Start();
+                    workerThread = new Thread(new ThreadStart(SoundPlayer.WorkerLoop));
+                    workerThread.IsBackground = true;
+                    workerThread.Start();
                     return;
                 }
 
@@ -194,23 +194,23 @@ internal class SoundPlayer
         /// </summary>
         public static void StartWorker()
         {
-            if (t == null)
+            if (workerThread == null)
             {
                 // Load the sound thread if not loaded
-                t = new Thread(new ThreadStart(SoundPlayer.thread));
-                t.IsBackground = true;
-                t.Name = "Sound";
-                t.Start();
+                workerThread = new Thread(new ThreadStart(SoundPlayer.WorkerLoop));
+                workerThread.IsBackground = true;
+                workerThread.Name = "Sound";
+                workerThread.Start();
             }
         }
 
         public static void StopWorker()
         {
-            if (t != null)
+            if (workerThread != null)
             {
                 // Remove the thread if loaded
-                t.Abort();
-                t = null;
+                workerThread.Abort();
+                workerThread = null;
                 // The played request is dropped, so a worker started later does not replay it.
                 SoundPlayer.repeat = 0;
                 // Signals after the abort so a worker blocked in WaitOne is released.

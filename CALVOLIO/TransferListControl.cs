@@ -214,7 +214,7 @@ namespace CALVOLIO
 					{
 						if ( String.Compare( section.SectionName, "Transfers", true ) == 0 )
 						{
-							section.Show4(context, contextMenu );
+							section.FillMenu(context, contextMenu );
 							break;
 						}
 					}
@@ -263,7 +263,7 @@ namespace CALVOLIO
 				{
 					IrcControl.DccTransfer transfer = (IrcControl.DccTransfer) item.Tag;
 					context.Irc.DccTransfers.Remove( transfer );
-					transfer.Close3();
+					transfer.Close();
 				}
 
 				context.Log.UpdateSummary();

@@ -28,7 +28,7 @@ namespace IrcClient.Tests
 			IrcControl.IrcConnection session = Harness.Connect(irc, myNick);
 			irc.SendCommand(new IrcControl.ClientContext(session), "/join " + channel);
 			IrcControl.ChannelWindow window = null;
-			Assert.True(Harness.Pump(() => (window = session.x8(channel)) != null && window.GetUserCount() == 2));
+			Assert.True(Harness.Pump(() => (window = session.FindChannel(channel)) != null && window.GetUserCount() == 2));
 			Assert.True(other.Wait(" JOIN :" + channel));
 			return window;
 		}
@@ -64,8 +64,8 @@ namespace IrcClient.Tests
 				Assert.True(other.Wait("MODE " + channel));
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 
-				Assert.True(Harness.Pump(() => window.x4('l')));
-				Assert.Equal("a topic for the test", window.x0());
+				Assert.True(Harness.Pump(() => window.HasMode('l')));
+				Assert.Equal("a topic for the test", window.GetTopic());
 				Assert.Equal(new string[] { "@" + other.Nick, me }, new string[] { ((IrcControl.TextUtil)window.View.UserList.Items[0]).PrefixedNick, ((IrcControl.TextUtil)window.View.UserList.Items[1]).PrefixedNick });
 
 				other.Send("PRIVMSG " + channel + " :hello from the other side");
@@ -82,7 +82,7 @@ namespace IrcClient.Tests
 				Assert.InRange(window.View.OutputView.GetLines().Length, 150, 201);
 
 				irc.SendCommand(new IrcControl.ClientContext(window), "/chanctrl");
-				ChannelModesForm form = irc.x268;
+				ChannelModesForm form = irc.channelModesForm;
 				Assert.NotNull(form);
 				Assert.Equal("a topic for the test", ((TextBox)Field(form, "topicTextBox")).Text);
 				Assert.True(((CheckBox)Field(form, "topicCheckBox")).Checked);
@@ -137,8 +137,8 @@ namespace IrcClient.Tests
 
 				// A new topic goes first in the history the modes dialog offers.
 				other.Send("TOPIC " + channel + " :second topic");
-				Assert.True(Harness.Pump(() => window.x0() == "second topic"));
-				Assert.Equal(new object[] { "second topic", null }, window.x3.ToArray());
+				Assert.True(Harness.Pump(() => window.GetTopic() == "second topic"));
+				Assert.Equal(new object[] { "second topic", null }, window.TopicHistory.ToArray());
 
 				other.Send("KICK " + channel + " " + me + " :out");
 				Assert.True(Harness.Pump(() => window.IsParted));
@@ -229,17 +229,17 @@ namespace IrcClient.Tests
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 				other.Send("MODE " + channel + " +o " + me);
 				other.Send("MODE " + channel + " +b bad!*@*");
-				Assert.True(Harness.Pump(() => window.x43.Count == 1 && window.FindMember(me).prefixFlags != 0));
-				Assert.Equal(other.Nick, ((IrcControl.BanEntry)window.x43[0]).x50);
+				Assert.True(Harness.Pump(() => window.Bans.Count == 1 && window.FindMember(me).prefixFlags != 0));
+				Assert.Equal(other.Nick, ((IrcControl.BanEntry)window.Bans[0]).SetBy);
 
 				// Removing the row and pressing OK sends "-b mask"; the server's MODE empties the list.
 				irc.SendCommand(new IrcControl.ClientContext(window), "/chanctrl");
-				ChannelModesForm form = irc.x268;
+				ChannelModesForm form = irc.channelModesForm;
 				((ListView)Field(form, "banListView")).Items.Clear();
 				typeof(ChannelModesForm).GetMethod("Button_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { Field(form, "okButton"), EventArgs.Empty });
 				Assert.True(other.Wait("MODE " + channel + " -b bad!*@*"));
-				Assert.True(Harness.Pump(() => window.x43.Count == 0));
-				Assert.Null(irc.x268);
+				Assert.True(Harness.Pump(() => window.Bans.Count == 0));
+				Assert.Null(irc.channelModesForm);
 			}
 			Harness.Stop(irc);
 		}
@@ -280,19 +280,19 @@ namespace IrcClient.Tests
 				IrcControl.ChannelWindow window = Join(irc, other, channel, me);
 				other.Send("MODE " + channel + " +lb 5 bad!*@*");
 				other.Send("PRIVMSG " + channel + " :logged line");
-				Assert.True(Harness.Pump(() => window.View.OutputView.Text.Contains("logged line") && window.x4('l') && window.x43.Count == 1));
+				Assert.True(Harness.Pump(() => window.View.OutputView.Text.Contains("logged line") && window.HasMode('l') && window.Bans.Count == 1));
 
 				Type(window, "/part", '\r');
 				Assert.True(other.Wait(" PART " + channel));
 				Assert.True(Harness.Pump(() => window.IsParted));
-				Assert.Same(window, ((IrcControl.IrcConnection)irc.Sessions[0]).x8(channel));
+				Assert.Same(window, ((IrcControl.IrcConnection)irc.Sessions[0]).FindChannel(channel));
 
 				// The limit and the ban go while the window is parted; the rejoin shows neither.
 				other.Send("MODE " + channel + " -lb bad!*@*");
 				Assert.True(other.Wait("MODE " + channel + " -"));
 				Type(window, "/join " + channel, '\r');
-				Assert.True(Harness.Pump(() => !window.IsParted && !window.x4('l')));
-				Assert.Empty(window.x43);
+				Assert.True(Harness.Pump(() => !window.IsParted && !window.HasMode('l')));
+				Assert.Empty(window.Bans);
 			}
 			Harness.Stop(irc);
 			string[] logs = Directory.GetFiles(folder, "*.log", SearchOption.AllDirectories);

@@ -209,7 +209,7 @@ namespace IrcClient.Tests
 			string nick = Harness.Unique("cmd"), channel = "#" + nick;
 			IrcControl.IrcConnection session = Harness.Connect(irc, nick);
 			irc.SendCommand(Status(irc), "/join " + channel);
-			Assert.True(Harness.Pump(() => session.x8(channel) != null), Output(irc));
+			Assert.True(Harness.Pump(() => session.FindChannel(channel) != null), Output(irc));
 			// A name the table does not know goes to the server as it is.
 			irc.SendCommand(Status(irc), "/lusers");
 			Assert.True(Harness.Pump(() => Output(irc).Contains("There are")), Output(irc));

@@ -91,10 +91,10 @@ namespace IrcClient.Tests
 				Assert.NotNull(irc.treeWindow);
 				irc.SendCommand("/setconf ShowTree Off");
 				Assert.Null(irc.treeWindow);
-				Assert.False(irc.ToolBarHelperInstance.AutoJoinButton.Pushed);
+				Assert.False(irc.ToolBarHelperInstance.TreeButton.Pushed);
 				irc.SendCommand("/setconf ShowTree Toggle");
 				Assert.NotNull(irc.treeWindow);
-				Assert.True(irc.ToolBarHelperInstance.AutoJoinButton.Pushed);
+				Assert.True(irc.ToolBarHelperInstance.TreeButton.Pushed);
 
 				irc.SendCommand("/setconf HorizontalPanelDocking Top");
 				Assert.Equal(DockStyle.Top, irc.RightDock.Dock);
@@ -120,7 +120,7 @@ namespace IrcClient.Tests
 				irc.SendCommand("/resetconf ConnectionRetry");
 				irc.SendCommand("/resetconf AltNick");
 				Assert.Equal("100", irc.Config.GetSetting("ConnectionRetry"));
-				Assert.Equal(IrcControl.KickText, irc.Config.GetAltNickname());
+				Assert.Equal(IrcControl.DefaultAltNickname, irc.Config.GetAltNickname());
 				Assert.Equal("keepnick", irc.Config.GetNickname());
 			}
 			finally
@@ -210,7 +210,7 @@ namespace IrcClient.Tests
 				irc.Config.SetGroup("Highlight", new string[] { "needle" });
 				irc.RegexTriggers.Add(new IrcControl.RegexTrigger(irc, true, "*", "ping(ed)?", "/echo pinged"));
 				IrcControl.RegexTrigger cleared = new IrcControl.RegexTrigger(irc, true, "*", "pong", "/echo ponged");
-				cleared.Update2(true, null, null, "");
+				cleared.Update(true, null, null, "");
 				irc.RegexTriggers.Add(cleared);
 				irc.Triggers.Add(new IrcControl.MaskFilter(irc, "*!*@spam.example"));
 				irc.nickLists.Add(new IrcControl.ChannelInfo(irc, "buddy"));
@@ -244,7 +244,7 @@ namespace IrcClient.Tests
 		public void TheMainMenuShowsTheMenuFilesMainSections()
 		{
 			string folder = Harness.NewFolder();
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, IrcControl.MenuName), Path.Combine(folder, IrcControl.MenuName));
+			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, IrcControl.MenuFileName), Path.Combine(folder, IrcControl.MenuFileName));
 			IrcControl irc = Harness.Start(folder);
 			try
 			{

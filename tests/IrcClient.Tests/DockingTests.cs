@@ -83,7 +83,7 @@ namespace IrcClient.Tests
 			OpenFreeDockClose(irc, "/show Raw", c.DefaultPanelRaw, () => irc.rawWindow == null ? null : irc.rawWindow.Tab.HostDock);
 			OpenFreeDockClose(irc, "/show Events", c.DefaultPanelEvents, () => irc.eventsWindow == null ? null : irc.eventsWindow.ListPanel.DockPane);
 			OpenFreeDockClose(irc, "/show URL", c.DefaultPanelUrl, () => irc.urlWindow == null ? null : irc.urlWindow.view.HostDock);
-			OpenFreeDockClose(irc, "/uwin docktest hello", c.DefaultPanelUserWindow, () => irc.userWindows.Count == 0 ? null : ((IrcControl.ChannelList)irc.userWindows[0]).Session.HostDock);
+			OpenFreeDockClose(irc, "/uwin docktest hello", c.DefaultPanelUserWindow, () => irc.userWindows.Count == 0 ? null : ((IrcControl.ChannelList)irc.userWindows[0]).View.HostDock);
 			Harness.Stop(irc);
 		}
 
@@ -178,7 +178,7 @@ namespace IrcClient.Tests
 			IrcControl irc = Start();
 			irc.SendCommand("/uwin first one");
 			irc.SendCommand("/uwin second two");
-			TabPageHost first = ((IrcControl.ChannelList)irc.userWindows[0]).Session.HostDock;
+			TabPageHost first = ((IrcControl.ChannelList)irc.userWindows[0]).View.HostDock;
 			irc.SendCommand("/uwin first three");
 			Assert.Equal(first.GetFocusedImageIndex(), first.GetEffectiveImageIndex());
 			first.currentGroup.SelectPage(first);
@@ -193,8 +193,8 @@ namespace IrcClient.Tests
 			irc.SendCommand("/setconf GroupUserWindow on");
 			irc.SendCommand("/uwin first one");
 			irc.SendCommand("/uwin second two");
-			TabPageHost first = ((IrcControl.ChannelList)irc.userWindows[0]).Session.HostDock;
-			TabPageHost second = ((IrcControl.ChannelList)irc.userWindows[1]).Session.HostDock;
+			TabPageHost first = ((IrcControl.ChannelList)irc.userWindows[0]).View.HostDock;
+			TabPageHost second = ((IrcControl.ChannelList)irc.userWindows[1]).View.HostDock;
 			Assert.NotNull(first.currentGroup.hostForm);
 			Assert.Same(first.currentGroup, second.currentGroup);
 			Harness.Stop(irc);

@@ -37,8 +37,8 @@ namespace IrcClient.Tests
 			Assert.True(Harness.Pump(() => Status(session).Contains("End of MOTD command") && session.ResolvedAddress != null));
 			Assert.Contains("Welcome to the Internet Relay Network " + me, Status(session));
 			// 005 PREFIX and CHANTYPES; USERHOST gave the address seen by the server.
-			Assert.Equal("~&@%+", session.x97);
-			Assert.Equal("#&+", session.qg);
+			Assert.Equal("~&@%+", session.NickPrefixes);
+			Assert.Equal("#&+", session.ChannelTypes);
 			Assert.Equal(IPAddress.Loopback, session.ResolvedAddress);
 			// The Raw panel shows each line sent or read on a line of its own.
 			Assert.Contains("NICK " + me, irc.rawWindow.Tab.DataView.GetLines());
@@ -73,7 +73,7 @@ namespace IrcClient.Tests
 
 			irc.Config.SetNickname(Harness.Unique("me"));
 			irc.Config.SetUserName("tester");
-			second.WriteLine3(true, "/server " + Harness.Host + " " + Harness.Port);
+			second.HandleInput(true, "/server " + Harness.Host + " " + Harness.Port);
 			Assert.True(Harness.Pump(() => second.IsRegistered()));
 			Assert.Null(Session(irc, 0).Session);
 			Harness.Stop(irc);
@@ -194,8 +194,8 @@ namespace IrcClient.Tests
 				irc.SendCommand("/notify " + watcher.Nick);
 				Assert.True(Harness.Pump(() => irc.notifyWindow.Host.HostDock.Text.EndsWith("on:1  off:0")));
 				// A closed channel is not joined again on reconnect.
-				Assert.True(Harness.Pump(() => session.x8(closed) != null));
-				irc.SendCommand(new IrcControl.ClientContext(session.x8(closed)), "/close");
+				Assert.True(Harness.Pump(() => session.FindChannel(closed) != null));
+				irc.SendCommand(new IrcControl.ClientContext(session.FindChannel(closed)), "/close");
 				irc.SendCommand(new IrcControl.ClientContext(session), "/quit see you");
 				Assert.False(session.IsConnected());
 				Assert.Equal(0, session.ResendCount);
@@ -206,9 +206,9 @@ namespace IrcClient.Tests
 			}
 
 			irc.SendCommand(new IrcControl.ClientContext(session), "/reconnect");
-			Assert.True(Harness.Pump(() => session.IsRegistered() && !session.x8(channel).IsParted));
+			Assert.True(Harness.Pump(() => session.IsRegistered() && !session.FindChannel(channel).IsParted));
 			Assert.Equal(me, session.MyNick);
-			Assert.Null(session.x8(closed));
+			Assert.Null(session.FindChannel(closed));
 			Harness.Stop(irc);
 		}
 
