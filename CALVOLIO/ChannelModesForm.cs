@@ -459,55 +459,55 @@ namespace CALVOLIO
 					// no command.
 					if (this.topicTextBox.Text != topic)
 					{
-						context.Irc.SendCommand(context, "/topic " + context.Channel.Name + " " +((TextBox)topicTextBox).Text);
+						context.Irc.SendCommand(context, "/topic " + context.Channel.Name + " " + topicTextBox.Text);
 					}
 					if (secretCheckBox.Checked && !context.Channel.HasMode('s'))
 					{
-						addModes.Append((char) 's');
+						addModes.Append('s');
 					}
 					else if (!secretCheckBox.Checked && context.Channel.HasMode('s'))
 					{
-						removeModes.Append((char) 's');
+						removeModes.Append('s');
 					}
 					if (this.privateCheckBox.Checked && !context.Channel.HasMode('p'))
 					{
-						addModes.Append((char) 'p');
+						addModes.Append('p');
 					}
 					else if (!this.privateCheckBox.Checked && context.Channel.HasMode('p'))
 					{
-						removeModes.Append((char) 'p');
+						removeModes.Append('p');
 					}
 					if (this.moderatedCheckBox.Checked && !context.Channel.HasMode('m'))
 					{
-						addModes.Append((char) 'm');
+						addModes.Append('m');
 					}
 					else if (!this.moderatedCheckBox.Checked && context.Channel.HasMode('m'))
 					{
-						removeModes.Append((char) 'm');
+						removeModes.Append('m');
 					}
 					if (this.topicCheckBox.Checked && !context.Channel.HasMode('t'))
 					{
-						addModes.Append((char) 't');
+						addModes.Append('t');
 					}
 					else if (!this.topicCheckBox.Checked && context.Channel.HasMode('t'))
 					{
-						removeModes.Append((char) 't');
+						removeModes.Append('t');
 					}
 					if (this.inviteCheckBox.Checked && !context.Channel.HasMode('i'))
 					{
-						addModes.Append((char) 'i');
+						addModes.Append('i');
 					}
 					else if (!this.inviteCheckBox.Checked && context.Channel.HasMode('i'))
 					{
-						removeModes.Append((char) 'i');
+						removeModes.Append('i');
 					}
 					if (this.noExternalCheckBox.Checked && !context.Channel.HasMode('n'))
 					{
-						addModes.Append((char) 'n');
+						addModes.Append('n');
 					}
 					else if (!this.noExternalCheckBox.Checked && context.Channel.HasMode('n'))
 					{
-						removeModes.Append((char) 'n');
+						removeModes.Append('n');
 					}
 					// Each letter or digit in the other-modes box that is not already set is
 					// added. Characters are not de-duplicated, so "aa" adds 'a' twice.

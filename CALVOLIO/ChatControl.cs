@@ -513,7 +513,7 @@ namespace CALVOLIO
 			}
 			else
 			{
-				output.ScrollTo( output.GetScrollValue() - (Int32) ( e.Delta / 40 ) );
+				output.ScrollTo( output.GetScrollValue() - e.Delta / 40);
 			}
 		}
 

@@ -478,7 +478,7 @@ namespace CALVOLIO
 			}
 			else
 			{
-				output.ScrollTo( output.GetScrollValue() - (Int32) ( e.Delta / 40 ) );
+				output.ScrollTo( output.GetScrollValue() - e.Delta / 40);
 			}
 		}
 

@@ -36,7 +36,7 @@ namespace CALVOLIO
 
 		protected override void Dispose( bool disposing )
 		{
-			if (DockPane != null) ( ( System.ComponentModel.Component )DockPane ).Dispose();
+			if (DockPane != null) DockPane.Dispose();
 			DockPane = null;
 			if( disposing && components != null )
 				components.Dispose();

@@ -41,7 +41,7 @@ namespace CALVOLIO
 		protected override void Dispose( bool disposing )
 		{
 			// The docking host is disposed with the panel and cleared so later handlers see null.
-			if (DockPane != null) ( ( System.ComponentModel.Component )DockPane ).Dispose();
+			if (DockPane != null) DockPane.Dispose();
 			DockPane = null;
 			Tag = null;
 			if( disposing && components != null )

@@ -147,7 +147,7 @@ public static int ResolveCommand(CALVOLIO.IrcControl.ClientContext context,int p
 		if(hash==entry.NameHash&&name==entry.Name) {
 			// A disabled command (flag 1) is rejected silently, with no message, unlike the checks
 			// below.
-			if((entry.Flags&1)!=0) {
+			if((entry.Flags&CommandFlags.Disabled)!=0) {
 				return -2;
 			}
 			// The minimum count is checked before the state checks. For example, "msg" with one
@@ -159,14 +159,14 @@ public static int ResolveCommand(CALVOLIO.IrcControl.ClientContext context,int p
 			// Flag 2 needs a connection and flag 4 needs a login. Flag 8 waives either check, but
 			// only when the context is a group whose State is 2. For example, "say" has flags 10
 			// (2|8), so it can still run inside such a group while offline.
-			if((entry.Flags&2)!=0&&!context.GetSession().IsConnected()) {
-				if(!context.IsGroup||(entry.Flags&8)==0||context.Group.State!=2) {
+			if((entry.Flags&CommandFlags.NeedsConnection)!=0&&!context.GetSession().IsConnected()) {
+				if(!context.IsGroup||(entry.Flags&CommandFlags.AllowOffline)==0||context.Group.State!=2) {
 					context.GetSession().WriteLine(12,"*** Not connected !",new object[0]);
 					return -2;
 				}
 			}
-			if((entry.Flags&4)!=0&&!context.GetSession().IsRegistered()) {
-				if(!context.IsGroup||(entry.Flags&8)==0||context.Group.State!=2) {
+			if((entry.Flags&CommandFlags.NeedsLogin)!=0&&!context.GetSession().IsRegistered()) {
+				if(!context.IsGroup||(entry.Flags&CommandFlags.AllowOffline)==0||context.Group.State!=2) {
 					context.GetSession().WriteLine(12,"*** Not logged !",new object[0]);
 					return -2;
 				}
@@ -223,7 +223,7 @@ public static string CycleCommandName(bool forward,string current,string prefix,
 	// disabled.
 	for(int remaining=count;remaining>0;remaining--) {
 		if(filter==""||String.Compare(commandTable[i].Name,0,filter,0,filter.Length,true)==0) {
-			if((commandTable[i].Flags&1)==0) {
+			if((commandTable[i].Flags&CommandFlags.Disabled)==0) {
 				return commandTable[i].Name;
 			}
 		}
@@ -263,7 +263,7 @@ public static void SortCommandTable() {
 public static void DisableCommand(string command) {
 	if(command==null) {
 		foreach(IrcControl.CommandTable.CommandEntry entry in commandTable) {
-			entry.Flags&=~1;
+			entry.Flags&=~CommandFlags.Disabled;
 		}
 		return;
 	}
@@ -272,7 +272,7 @@ public static void DisableCommand(string command) {
 	}
 	foreach(IrcControl.CommandTable.CommandEntry entry in commandTable) {
 		if(String.Compare(entry.Name,command,true)==0) {
-			entry.Flags|=1;
+			entry.Flags|=CommandFlags.Disabled;
 			break;
 		}
 	}

@@ -443,7 +443,7 @@ namespace CALVOLIO
 						if (String.Compare(id == 101 ? ((ChannelInfo)entry).Name : ((MaskFilter)entry).Pattern, item, true) == 0)
 							found = entry;
 					if (w1 != "-r" && found == null)
-						list.Add(id == 101 ? (object)new ChannelInfo(this, item) : new MaskFilter(this, item));
+						list.Add(id == 101 ? new ChannelInfo(this, item) : new MaskFilter(this, item));
 					else if (w1 == "-r" && found != null)
 					{
 						list.Remove(found);

@@ -287,7 +287,7 @@ namespace CALVOLIO
 				if(owner.fontDialog.ShowDialog() == DialogResult.OK && owner.fontDialog.Font != font) SetFont(owner.fontDialog.Font, name);
 			}
 			public void ResetFont() {
-				ResetFont((string)null);
+				ResetFont(null);
 			}
 			public void SetNickListWidth(string name, int width) {
 				ConfigValue group = FindGroup("NickListWidth");
@@ -392,7 +392,7 @@ namespace CALVOLIO
 				if(owner.colorDialog.ShowDialog() == DialogResult.OK && owner.colorDialog.Color != color) SetColor(owner.colorDialog.Color, name);
 			}
 			public void ResetColor() {
-				ResetColor((string)null);
+				ResetColor(null);
 			}
 			/// <summary>
 			/// Returns the text after "name " in the matching SecondServer entry, or null if there

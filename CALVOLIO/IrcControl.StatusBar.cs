@@ -374,7 +374,7 @@ namespace CALVOLIO
 													return;};
 
 				// Empty results clear the panel text, unless it is already empty.
-				if		(null==text)												{		if	(Panels[ActivePanel].Text!="")	Panels[ActivePanel].Text					= (string) null	;}
+				if		(null==text)												{		if	(Panels[ActivePanel].Text!="")	Panels[ActivePanel].Text					= null; }
 			}
 
 			//
@@ -401,7 +401,7 @@ namespace CALVOLIO
 							Panels[i].BorderStyle	=StatusBarPanelBorderStyle.Raised;
 							Panels[i].AutoSize		=StatusBarPanelAutoSize.None;
 							Panels[i].Width			=panelWidth;
-							Panels[i].Text			=(string) null;
+							Panels[i].Text			= null;
 						}
 						Owner	.StatusBar.Panels.Add (Panels[i]);
 					}
@@ -858,7 +858,7 @@ namespace CALVOLIO
 					Owner.ToolBar				.ButtonClick	-=new ToolBarButtonClickEventHandler (OnButtonClick);
 					Owner.ToolBar				.Visible		=false;
 					Owner.ToolBar				.Buttons		.Clear	()				;
-					Owner.ToolBar				.ImageList		=(ImageList)null		;
+					Owner.ToolBar				.ImageList		= null;
 
 					ConnectButton			.Dispose		()									;
 					ConnectButton			=null;

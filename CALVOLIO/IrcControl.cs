@@ -221,7 +221,7 @@ namespace CALVOLIO
 				}
 			}
 			else if (this.Config.AutoConnect == true)
-				DialogQueue.Enqueue(new ClientContext((IrcConnection)Sessions[0]), "Would you like to connect to the largest IRC network (EFnet) ?", (string)null, "Expert Mode", "No", "Yes", "/setconf Beginner Off | /saveconf", (string)null, "/server irc.efnet.net");
+				DialogQueue.Enqueue(new ClientContext((IrcConnection)Sessions[0]), "Would you like to connect to the largest IRC network (EFnet) ?", null, "Expert Mode", "No", "Yes", "/setconf Beginner Off | /saveconf", null, "/server irc.efnet.net");
 			return true;
 		}
 		public void Connect(int index, bool makeActiveConnection, string theStartup, int port, string serverPass)

@@ -841,7 +841,7 @@ namespace CALVOLIO
 					owner.Client.Config.DefaultPanelUrl = urlPanelCombo.SelectedIndex;
 				}
 
-				if( windowStateCombo.SelectedIndex == 0 && (int)owner.Client.Config.GetWindowState() != (int)System.Windows.Forms.FormWindowState.Normal )
+				if( windowStateCombo.SelectedIndex == 0 && owner.Client.Config.GetWindowState() != System.Windows.Forms.FormWindowState.Normal )
 				{
 					owner.Client.Config.SetWindowState( System.Windows.Forms.FormWindowState.Normal );
 				}

@@ -784,7 +784,7 @@ namespace CALVOLIO {
 						bool replied = false;
 
 						count = 0;
-						buffer[count++] = (byte)0x05;	// SOCKS version.
+						buffer[count++] = 0x05;	// SOCKS version.
 						if (ProxyUser != null || ProxyPassword != null) {
 							buffer[count++] = 0x02;	// Method count.
 							buffer[count++] = 0x00;	// No authentification method.
@@ -1306,7 +1306,7 @@ namespace CALVOLIO {
 						bool replied = false;
 
 						count = 0;
-						buffer[count++] = (byte)0x05;	// SOCKS version.
+						buffer[count++] = 0x05;	// SOCKS version.
 						if (ProxyUser != null || ProxyPassword != null) {
 							buffer[count++] = 0x02;	// Method count.
 							buffer[count++] = 0x00;	// No authentification method.
