@@ -36,22 +36,22 @@ namespace CALVOLIO
             config.ApplyFont(InputBox, "Input");
             config.ApplyColor(InputBox, "InputFill");
             config.ApplyColor(InputBox, "InputText");
-            OutputView.SetMaxLength(config.GetSortOrder());
+            OutputView.SetMaxLength(config.GetBufferedLines());
 
             // View mode 0 hides the nick list, 1 puts it right, 2 left.
-            if (config.GetViewMode() == 0)
+            if (config.GetNickList() == 0)
             {
                 UserSplitter.Visible = false;
                 UserList.Visible = false;
             }
-            else if (config.GetViewMode() == 2)
+            else if (config.GetNickList() == 2)
             {
                 UserSplitter.Dock = DockStyle.Left;
                 UserList.Dock = DockStyle.Left;
             }
             int width = config.GetNickListWidth(name);
-            UserList.Width = (width > 0) ? width : config.GetColumnCount();
-            UserList.DrawMode = config.GetOwnerDraw() ? DrawMode.OwnerDrawFixed : DrawMode.Normal;
+            UserList.Width = (width > 0) ? width : config.GetNickListWidth();
+            UserList.DrawMode = config.GetNickListColors() ? DrawMode.OwnerDrawFixed : DrawMode.Normal;
             OnTextBoxFontChanged(InputBox, null);
             OnTextBoxFontChanged(UserList, null);
         }
@@ -204,19 +204,19 @@ namespace CALVOLIO
                 }
                 else if (string.Compare(member.nick, ircOwner.GetSession().MyNick, true) == 0)
                 {
-                    color = config.GetBorderColor();
+                    color = config.GetNickListOwnColor();
                 }
                 else if (member.prefixFlags != 0)
                 {
-                    color = config.GetHeaderColor();
+                    color = config.GetNickListPrefixColor();
                 }
                 else if (IsNotified(member.nick))
                 {
-                    color = config.GetTextColor();
+                    color = config.GetNickListNotifyColor();
                 }
                 else if (ircOwner.Irc.MatchTriggerFields(false, member.nick, member.ident, member.host))
                 {
-                    color = config.GetBackColor();
+                    color = config.GetNickListIgnoreColor();
                 }
                 using (Brush brush = new SolidBrush(color))
                 {

@@ -462,7 +462,7 @@ namespace CALVOLIO
             {
                 if(ircOwner.IsChannel && ircOwner.IsAttached())
                 {
-                    if(ircOwner.Irc.Config.Fallback != null)
+                    if(ircOwner.Irc.Config.AliasGroup != null)
                     {
                         // The binding key is built as "/" plus optional "s" for Shift, then "c"
                         // for Ctrl, then "f" and the key number. Shift+Ctrl+F3 gives "/scf3". The
@@ -656,7 +656,7 @@ namespace CALVOLIO
         // The height allows the configured number of input lines, each font height plus 1, and a
         // 6-pixel border. The early return keeps a height that is already correct from being set
         // again.
-        int height = (InputBox.Font.Height + 1) * this.ircOwner.Irc.Config.GetItemHeightFactor() + 6;
+        int height = (InputBox.Font.Height + 1) * this.ircOwner.Irc.Config.GetInputLines() + 6;
         if(InputBox.Height != height)
         {
           InputBox.Height = height;
@@ -717,14 +717,14 @@ namespace CALVOLIO
                     this.nickHelpWindow = null;
                 }
             }
-            if(ircOwner.Irc.Config.CloseToTray && UserList.Visible && UserList.Focused)
+            if(ircOwner.Irc.Config.NickListAutoFocus && UserList.Visible && UserList.Focused)
             {
                 FocusInput();
             }
         }
         private void OnLstUserToFocus(object sender, EventArgs e)
         {
-            if(ircOwner.Irc.Config.CloseToTray && UserList.Visible && this.ContainsFocus)
+            if(ircOwner.Irc.Config.NickListAutoFocus && UserList.Visible && this.ContainsFocus)
             {
                 UserList.Focus();
             }

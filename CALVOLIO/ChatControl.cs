@@ -393,7 +393,7 @@ namespace CALVOLIO
 
 			if ( (Int32) e.KeyCode >= (Int32) Keys.F1 && (Int32) e.KeyCode <= (Int32) Keys.F12 )
 			{
-				if ( context.IsSession && context.IsAttached() && context.Irc.Config.Fallback != null )
+				if ( context.IsSession && context.IsAttached() && context.Irc.Config.AliasGroup != null )
 				{
 					// Builds the binding key: for Ctrl+Shift+F5 it is "/scf5" (Shift before Ctrl,
 					// then the number 1 to 12).
@@ -564,7 +564,7 @@ namespace CALVOLIO
 			{
 				// Input height fits the configured line count: a 15-pixel font with 2 lines gives
 				// (15 + 1) * 2 + 6 = 38.
-				int height = ( inputBox.Font.Height + 1 ) * context.Irc.Config.GetItemHeightFactor() + 6;
+				int height = ( inputBox.Font.Height + 1 ) * context.Irc.Config.GetInputLines() + 6;
 
 				if ( inputBox.Height != height )
 				{

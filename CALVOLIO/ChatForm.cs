@@ -47,7 +47,7 @@ namespace CALVOLIO
 			context.Irc.Config.ApplyColor( InputBox, "InputFill" );
 			context.Irc.Config.ApplyColor( InputBox, "InputText" );
 			OnInputFontChanged( InputBox, null );
-			output.SetMaxLength( context.Irc.Config.GetSortOrder() );
+			output.SetMaxLength( context.Irc.Config.GetBufferedLines() );
 		}
 
 		/// <summary>
@@ -377,7 +377,7 @@ namespace CALVOLIO
 
 			if ( (Int32) e.KeyCode >= (Int32) Keys.F1 && (Int32) e.KeyCode <= (Int32) Keys.F12 )
 			{
-				if ( context.IsAttached() && context.Irc.Config.Fallback != null )
+				if ( context.IsAttached() && context.Irc.Config.AliasGroup != null )
 				{
 					// Builds the binding key: for Ctrl+Shift+F5 it is "/scf5".
 					System.Text.StringBuilder key = new System.Text.StringBuilder( "/" );
@@ -525,7 +525,7 @@ namespace CALVOLIO
 		{
 			if ( sender.Equals( InputBox ) )
 			{
-				int height = ( InputBox.Font.Height + 1 ) * context.Irc.Config.GetItemHeightFactor() + 6;
+				int height = ( InputBox.Font.Height + 1 ) * context.Irc.Config.GetInputLines() + 6;
 
 				if ( InputBox.Height != height )
 				{

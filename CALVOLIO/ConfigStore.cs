@@ -17,11 +17,11 @@ namespace CALVOLIO
         public partial class ConfigStore
         {
             /// <summary>Sets the appearance of the tab strip of the docked tab control.</summary>
-            public void SetTabLayout(int value)
+            public void SetVerticalPanelStyle(int value)
             {
                 // The style index is stored in maxLines. An unchanged value skips all layout work,
                 // and any value outside 0..5 falls through to the style for 0.
-                if (maxLines != value)
+                if (verticalPanelStyle != value)
                 {
                     // The alignment, appearance and item-size changes are bracketed by
                     // SaveTabs/RestoreTabs with suspension on, so the tab strip is laid out
@@ -66,7 +66,7 @@ namespace CALVOLIO
                     }
                     // The new index is stored before RestoreTabs and RefreshLayout run, so
                     // anything those calls read already sees the new style.
-                    maxLines = value;
+                    verticalPanelStyle = value;
                     owner.BottomDock.SetSuspended(false);
                     owner.BottomDock.RestoreTabs();
                     // The tree window is optional. When it exists, its nodes are expanded again
@@ -77,9 +77,9 @@ namespace CALVOLIO
                 }
             }
 
-            public DockStyle GetTabDock()
+            public DockStyle GetVerticalPanelDocking()
             {
-                return dockStyle;
+                return verticalPanelDocking;
             }
 
             public int GetPanelWidth()
@@ -97,15 +97,15 @@ namespace CALVOLIO
                 }
             }
 
-            public int GetBottomTabStyle()
+            public int GetHorizontalPanelStyle()
             {
-                return bottomTabStyleIndex;
+                return horizontalPanelStyle;
             }
-            public void SetBottomTabStyle(int value)
+            public void SetHorizontalPanelStyle(int value)
             {
                 // Same scheme as SetTabLayout, applied to RightDock and tracked in
                 // bottomTabStyleIndex. Indices outside 0..5 use the style for 0.
-                if (bottomTabStyleIndex != value)
+                if (horizontalPanelStyle != value)
                 {
                     owner.RightDock.SaveTabs();
                     owner.RightDock.SetSuspended(true);
@@ -143,16 +143,16 @@ namespace CALVOLIO
                             if (owner.RightDock.GetPadding() != new Point(5, 3)) owner.RightDock.SetPadding(new Point(5, 3));
                             break;
                     }
-                    bottomTabStyleIndex = value;
+                    horizontalPanelStyle = value;
                     owner.RightDock.SetSuspended(false);
                     owner.RightDock.RestoreTabs();
                     RefreshLayout();
                 }
             }
 
-            public DockStyle GetBottomDock()
+            public DockStyle GetHorizontalPanelDocking()
             {
-                return alternateDock;
+                return horizontalPanelDocking;
             }
 
             public int GetPanelHeight()
@@ -170,60 +170,60 @@ namespace CALVOLIO
                 }
             }
 
-            public bool GetShowHeader()
+            public bool GetPanelLinked()
             {
-                return connecting;
+                return panelLinked;
             }
 
-            public bool GetShowFooter()
+            public bool GetPanelSorted()
             {
-                return connected;
+                return panelSorted;
             }
 
-            public bool GetAllowResize()
+            public bool GetPanelMultiLine()
             {
-                return allowResize;
+                return panelMultiLine;
             }
 
-            public bool GetSizable()
+            public bool GetPanelBalloon()
             {
                 return panelBalloon;
             }
-            public bool GetMaximizable()
+            public bool GetShowTree()
             {
-                return flashTaskbar;
+                return showTree;
             }
-            public bool GetShowInTaskbar()
+            public bool GetShowNotify()
             {
-                return hasFocus;
+                return showNotify;
             }
-            public bool GetControlBox()
+            public bool GetShowIgnore()
             {
-                return controlBox;
+                return showIgnore;
             }
-            public bool GetAutoScroll()
+            public bool GetShowBrowser()
             {
-                return autoScroll;
+                return showBrowser;
             }
-            public bool GetDraggable()
+            public bool GetShowFiles()
             {
-                return draggable;
+                return showFiles;
             }
-            public bool GetLocked()
+            public bool GetShowTransfers()
             {
-                return locked2;
+                return showTransfers;
             }
-            public bool GetVisibleFlag()
+            public bool GetShowRaw()
             {
-                return showHidden;
+                return showRaw;
             }
-            public bool GetEnabledFlag()
+            public bool GetShowEvents()
             {
-                return autoJoin;
+                return showEvents;
             }
-            public bool GetFocusable()
+            public bool GetShowUrl()
             {
-                return closing;
+                return showUrl;
             }
 
             /// <summary>The current window state.</summary>
@@ -245,28 +245,28 @@ namespace CALVOLIO
             /// <summary>The window's default position propery.</summary>
             public string GetPosition()
             {
-                return logFolder;
+                return windowLocation;
             }
             public void SetPosition(string value)
             {
                 Form F = this.owner.FindForm();
                 // The value is a string of the form "x,y", for example "120,80". It is stored
                 // before parsing, so a malformed string is kept but the form does not move.
-                if (F != null && this.logFolder != value)
+                if (F != null && this.windowLocation != value)
                 {
-                    this.logFolder = value;
-                    if (this.logFolder != null)
+                    this.windowLocation = value;
+                    if (this.windowLocation != null)
                     {
-                        int i = this.logFolder.IndexOf(",");
+                        int i = this.windowLocation.IndexOf(",");
                         if (i != -1)
                         {
                             int x;
                             // int.Parse uses the current culture. If either part fails to parse,
                             // the method returns without moving the window.
-                            try { x = int.Parse(this.logFolder.Substring(0, i)); }
+                            try { x = int.Parse(this.windowLocation.Substring(0, i)); }
                             catch { return; }
                             int y;
-                            try { y = int.Parse(this.logFolder.Substring(i + 1)); }
+                            try { y = int.Parse(this.windowLocation.Substring(i + 1)); }
                             catch { return; }
                             Point L = F.Location;
                             if (L.X != x || L.Y != y)
@@ -311,15 +311,15 @@ namespace CALVOLIO
             /// <summary>Returns true if the window is always on top.</summary>
             public bool GetTopMost()
             {
-                return loaded;
+                return windowOnTop;
             }
             public void SetTopMost(bool value)
             {
                 Form F = this.owner.FindForm();
                 // TopMost is tracked in the loaded field and is only applied when a form exists.
-                if (F != null && loaded != value)
+                if (F != null && windowOnTop != value)
                 {
-                    loaded = value;
+                    windowOnTop = value;
                     F.TopMost = value;
                 }
             }
@@ -353,12 +353,12 @@ namespace CALVOLIO
             /// <summary>Returns true if the window is see through.</summary>
             public bool GetTransparencyEnabled()
             {
-                return busy;
+                return windowTransparency;
             }
             public void SetTransparencyEnabled(bool value)
             {
                 Form F = owner.FindForm();
-                if (F != null && value != busy)
+                if (F != null && value != windowTransparency)
                 {
                     if (value)
                     {
@@ -374,40 +374,40 @@ namespace CALVOLIO
                         if (GetOpacityPercent() == 100)
                             F.AllowTransparency = false;
                     }
-                    busy = value;
+                    windowTransparency = value;
                 }
             }
 
-            public bool GetShadow()
+            public bool GetShowToolBar()
             {
-                return locked;
+                return windowToolBar;
             }
-            public bool GetRounded()
+            public bool GetShowStatusBar()
             {
-                return pendingSave;
+                return windowStatusBar;
             }
-            public bool GetGradient()
+            public bool GetShowInTaskBar()
             {
-                return gradient;
+                return windowShowInTaskBar;
             }
-            public bool GetFlat()
+            public bool GetTrayIcon()
             {
-                return flat;
+                return windowTrayIcon;
             }
-            public bool GetAnimated()
+            public bool GetUseProxy()
             {
-                return animated;
+                return useProxy;
             }
-            public int GetMinimumWidth()
+            public int GetIdentMode()
             {
                 return identType;
             }
 
-            public int GetRefreshInterval()
+            public int GetIdentPort()
             {
                 return identPort;
             }
-            public void SetRefreshInterval(int value)
+            public void SetIdentPort(int value)
             {
                 // Zero and negative values are ignored. A change restarts the ident listener only
                 // if one is already running; otherwise the value is just stored for later.
@@ -423,21 +423,21 @@ namespace CALVOLIO
                     }
                 }
             }
-            public bool GetPinned()
+            public bool GetRecoverNick()
             {
-                return pinned;
+                return recoverNick;
             }
 
             /// <summary>The time stamp mode.</summary>
-            public int GetViewMode()
+            public int GetNickList()
             {
-                return minWidth;
+                return nickList;
             }
-            public void SetViewMode(int value)
+            public void SetNickList(int value)
             {
                 // 0 hides the nick list, 1 docks it on the right and 2 on the left. Other values
                 // leave the existing channel windows unchanged.
-                if (value != minWidth)
+                if (value != nickList)
                 {
                     foreach (IrcConnection session in owner.Sessions)
                     {
@@ -467,21 +467,21 @@ namespace CALVOLIO
                 }
                 // The mode is assigned outside the change check, so it is stored even when no
                 // window was updated.
-                minWidth = value;
+                nickList = value;
             }
 
-            public int GetColumnCount()
+            public int GetNickListWidth()
             {
-                return columnCount;
+                return nickListWidth;
             }
 
-            public bool GetOwnerDraw()
+            public bool GetNickListColors()
             {
-                return hideOnMinimize;
+                return nickListColors;
             }
-            public void SetOwnerDraw(bool value)
+            public void SetNickListColors(bool value)
             {
-                if (value != hideOnMinimize)
+                if (value != nickListColors)
                 {
                     foreach (IrcConnection session in owner.Sessions)
                     {
@@ -491,15 +491,15 @@ namespace CALVOLIO
                             channel.Body.NickList.DrawMode = value ? DrawMode.OwnerDrawFixed : DrawMode.Normal;
                         }
                     }
-                    hideOnMinimize = value;
+                    nickListColors = value;
                 }
             }
 
-            public bool GetHighlightEnabled()
+            public bool GetChannelStats()
             {
                 return channelStats;
             }
-            public void SetHighlightEnabled(bool value)
+            public void SetChannelStats(bool value)
             {
                 if (channelStats != value)
                 {
@@ -514,11 +514,11 @@ namespace CALVOLIO
                 }
             }
 
-            public bool GetShowItemText()
+            public bool GetHideChannelKey()
             {
                 return hideChannelKey;
             }
-            public void SetShowItemText(bool value)
+            public void SetHideChannelKey(bool value)
             {
                 if (value != hideChannelKey)
                 {
@@ -532,59 +532,59 @@ namespace CALVOLIO
                 }
             }
 
-            public int GetItemHeightFactor()
+            public int GetInputLines()
             {
-                return dragX;
+                return inputLines;
             }
-            public void SetItemHeightFactor(int value)
+            public void SetInputLines(int value)
             {
                 // Clamps the factor to 1..10.
                 int A = value < 1 ? 1 : value > 10 ? 10 : value;
-                if (dragX != A)
+                if (inputLines != A)
                 {
-                    dragX = A;
+                    inputLines = A;
                     foreach (IrcConnection session in owner.Sessions)
                     {
                         // The input box is sized to that many text lines plus padding. For
                         // example, a font height of 13 and a factor of 2 gives (13+1)*2+6 = 34
                         // pixels. Status, channel, query and DCC chat inputs all use the same
                         // formula.
-                        session.View.inputBox.Height = (session.View.inputBox.Font.Height + 1) * dragX + 6;
+                        session.View.inputBox.Height = (session.View.inputBox.Font.Height + 1) * inputLines + 6;
                         foreach (ChannelWindow channel in session.Users)
                         {
-                            channel.Body.InputBox.Height = (channel.Body.InputBox.Font.Height + 1) * dragX + 6;
+                            channel.Body.InputBox.Height = (channel.Body.InputBox.Font.Height + 1) * inputLines + 6;
                         }
                         foreach (QueryWindow query in session.Queries)
                         {
-                            query.view.InputBox.Height = (query.view.InputBox.Font.Height + 1) * dragX + 6;
+                            query.view.InputBox.Height = (query.view.InputBox.Font.Height + 1) * inputLines + 6;
                         }
                     }
                     foreach (ButtonItem chat in owner.DccChats)
                     {
-                        chat.Window.InputBox.Height = (chat.Window.InputBox.Font.Height + 1) * dragX + 6;
+                        chat.Window.InputBox.Height = (chat.Window.InputBox.Font.Height + 1) * inputLines + 6;
                     }
                 }
             }
 
-            public int GetMaxItems()
+            public int GetRecallLines()
             {
-                return dragY;
+                return recallLines;
             }
-            public void SetMaxItems(int value)
+            public void SetRecallLines(int value)
             {
                 // Clamps the value to at least 10 and at most RetryDelayMs.
-                dragY =
+                recallLines =
                     value < 10 ? 10 :
                     value > RetryDelayMs ? RetryDelayMs :
                     value;
             }
 
-            public int GetSortOrder()
+            public int GetBufferedLines()
             {
                 return bufferedLines;
             }
 
-            public bool GetRecursive()
+            public bool GetAutoLog()
             {
                 return autoLog;
             }
@@ -626,11 +626,11 @@ namespace CALVOLIO
             }
 
             /// <summary>The maximum URL history.</summary>
-            public int GetHistoryCount()
+            public int GetMaximumUrl()
             {
                 return MaximumUrl;
             }
-            public void SetHistoryCount(int value)
+            public void SetMaximumUrl(int value)
             {
                 if (value != MaximumUrl)
                 {
@@ -644,7 +644,7 @@ namespace CALVOLIO
                         {
                             // A limit of 0 removes and releases the whole group, and the URL
                             // window is emptied.
-                            Channels.Remove(a);
+                            Groups.Remove(a);
                             a.Release();
                             if (owner.urlWindow != null)
                             {
@@ -674,75 +674,75 @@ namespace CALVOLIO
                 }
             }
 
-            public bool GetUseColors()
+            public bool GetTimeStamp()
             {
-                return splitterMoved;
+                return timeStamp;
             }
 
-            public Color GetHeaderColor()
+            public Color GetNickListPrefixColor()
             {
-                return headerColor;
+                return nickListPrefixColor;
             }
-            public void SetHeaderColor(Color value)
+            public void SetNickListPrefixColor(Color value)
             {
-                if (value != headerColor)
+                if (value != nickListPrefixColor)
                 {
-                    headerColor = value;
+                    nickListPrefixColor = value;
                     // Only existing nick lists are repainted.
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
             }
-            public Color GetBorderColor()
+            public Color GetNickListOwnColor()
             {
-                return borderColor2;
+                return nickListOwnColor;
             }
-            public void SetBorderColor(Color value)
+            public void SetNickListOwnColor(Color value)
             {
-                if (value != borderColor2)
+                if (value != nickListOwnColor)
                 {
-                    borderColor2 = value;
+                    nickListOwnColor = value;
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
             }
-            public Color GetTextColor()
+            public Color GetNickListNotifyColor()
             {
-                return noticeColor;
+                return nickListNotifyColor;
             }
-            public void SetTextColor(Color value)
+            public void SetNickListNotifyColor(Color value)
             {
-                if (value != noticeColor)
+                if (value != nickListNotifyColor)
                 {
-                    noticeColor = value;
+                    nickListNotifyColor = value;
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
             }
             /// <summary>The background color.</summary>
-            public Color GetBackColor()
+            public Color GetNickListIgnoreColor()
             {
-                return backColor;
+                return nickListIgnoreColor;
             }
-            public void SetBackColor(Color value)
+            public void SetNickListIgnoreColor(Color value)
             {
-                if (value != backColor)
+                if (value != nickListIgnoreColor)
                 {
-                    backColor = value;
+                    nickListIgnoreColor = value;
                     foreach (IrcConnection session in owner.Sessions) foreach (ChannelWindow channel in session.Users) channel.Body.NickList.Refresh();
                 }
             }
             /// <summary>The transparency key of the form.</summary>
             public Color GetTransparencyColor()
             {
-                return borderColor;
+                return transparencyColor;
             }
 
-            public int GetPageCount()
+            public int GetAlarmNewData()
             {
                 return AlarmNewData;
             }
 
             public string GetInFolder()
             {
-                return cachedHost;
+                return directoryReceive;
             }
             public void SetInFolder(string value)
             {
@@ -752,10 +752,10 @@ namespace CALVOLIO
                 {
                     if (!value.EndsWith(Path.DirectorySeparatorChar.ToString()) && !value.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
                     {
-                        cachedHost = value + Path.DirectorySeparatorChar;
+                        directoryReceive = value + Path.DirectorySeparatorChar;
                         return;
                     }
-                    cachedHost = value;
+                    directoryReceive = value;
                     return;
                 }
                 if (GetBaseFolder() != null)
@@ -763,18 +763,18 @@ namespace CALVOLIO
                     string folder = GetBaseFolder() + "In" + Path.DirectorySeparatorChar;
                     if (Directory.Exists(folder))
                     {
-                        cachedHost = folder;
+                        directoryReceive = folder;
                         return;
                     }
-                    cachedHost = null;
+                    directoryReceive = null;
                     return;
                 }
-                cachedHost = null;
+                directoryReceive = null;
             }
 
             public string GetOutFolder()
             {
-                return cachedPath;
+                return directorySend;
             }
             public void SetOutFolder(string value)
             {
@@ -784,10 +784,10 @@ namespace CALVOLIO
                 {
                     if (!value.EndsWith(Path.DirectorySeparatorChar.ToString()) && !value.EndsWith(Path.AltDirectorySeparatorChar.ToString()))
                     {
-                        cachedPath = value + Path.DirectorySeparatorChar;
+                        directorySend = value + Path.DirectorySeparatorChar;
                         return;
                     }
-                    cachedPath = value;
+                    directorySend = value;
                     return;
                 }
                 if (GetBaseFolder() != null)
@@ -795,31 +795,31 @@ namespace CALVOLIO
                     string folder = GetBaseFolder() + "Out" + Path.DirectorySeparatorChar;
                     if (Directory.Exists(folder))
                     {
-                        cachedPath = folder;
+                        directorySend = folder;
                         return;
                     }
-                    cachedPath = null;
+                    directorySend = null;
                     return;
                 }
-                cachedPath = null;
+                directorySend = null;
             }
 
-            public bool GetConnected()
+            public bool GetDccServer()
             {
-                return connected2;
+                return dccServer;
             }
-            public void SetConnected(bool value)
+            public void SetDccServer(bool value)
             {
-                if (value != connected2)
+                if (value != dccServer)
                 {
-                    connected2 = value;
+                    dccServer = value;
                     // Turning the option on starts a DCC listener only if none exists. Turning it
                     // off stops the listener and clears it.
-                    if (connected2 && owner.DccServer == null)
+                    if (dccServer && owner.DccServer == null)
                     {
-                        owner.DccServer = new DccListener(owner, new MethodInvoker(owner.HandleDccEvent), label, dccServerChat, compressed);
+                        owner.DccServer = new DccListener(owner, new MethodInvoker(owner.HandleDccEvent), nickname, dccServerChat, dccServerSend);
                     }
-                    else if (!connected2)
+                    else if (!dccServer)
                     {
                         if (owner.DccServer != null)
                         {
@@ -829,11 +829,11 @@ namespace CALVOLIO
                     }
                 }
             }
-            public int GetRetryLimit()
+            public int GetDccServerPort()
             {
                 return dccServerPort;
             }
-            public void SetRetryLimit(int value)
+            public void SetDccServerPort(int value)
             {
                 // Zero and negative values are ignored. A running DCC listener is restarted so the
                 // new value takes effect; a stopped one stays stopped.
@@ -843,22 +843,22 @@ namespace CALVOLIO
                     if (owner.DccServer != null)
                     {
                         owner.DccServer.Stop();
-                        owner.DccServer = new DccListener(owner, new MethodInvoker(owner.HandleDccEvent), label, dccServerChat, compressed);
+                        owner.DccServer = new DccListener(owner, new MethodInvoker(owner.HandleDccEvent), nickname, dccServerChat, dccServerSend);
                     }
                 }
             }
-            public bool GetSecureMode()
+            public bool GetDccServerChat()
             {
                 return dccServerChat;
             }
-            public bool GetCompressed()
+            public bool GetDccServerSend()
             {
-                return compressed;
+                return dccServerSend;
             }
 
             public string GetHostAddress()
             {
-                return defaultUser;
+                return outsideIp;
             }
             public void SetHostAddress(string value)
             {
@@ -874,18 +874,18 @@ namespace CALVOLIO
                     {
                         return;
                     }
-                    defaultUser = value;
+                    outsideIp = value;
                 }
                 else
                 {
-                    defaultUser = null;
+                    outsideIp = null;
                 }
             }
-            public bool GetLoggingEnabled()
+            public bool GetFilesShowLocation()
             {
                 return filesShowLocation;
             }
-            public void SetLoggingEnabled(bool value)
+            public void SetFilesShowLocation(bool value)
             {
                 if (value != filesShowLocation)
                 {
@@ -894,24 +894,24 @@ namespace CALVOLIO
                         owner.dccWindow.Panel.fileList.SetShowLocation(filesShowLocation);
                 }
             }
-            public bool GetDebugMode()
+            public bool GetFilesShowTree()
             {
-                return canClose;
+                return filesShowTree;
             }
-            public void SetDebugMode(bool value)
+            public void SetFilesShowTree(bool value)
             {
-                if (value != canClose)
+                if (value != filesShowTree)
                 {
-                    canClose = value;
+                    filesShowTree = value;
                     if (owner.dccWindow != null)
-                        owner.dccWindow.Panel.fileList.SetCanClose(canClose);
+                        owner.dccWindow.Panel.fileList.SetCanClose(filesShowTree);
                 }
             }
-            public bool GetVerbose()
+            public bool GetFilesShowStatusBar()
             {
                 return filesShowStatusBar;
             }
-            public void SetVerbose(bool value)
+            public void SetFilesShowStatusBar(bool value)
             {
                 if (value != filesShowStatusBar)
                 {
@@ -920,30 +920,30 @@ namespace CALVOLIO
                         owner.dccWindow.Panel.fileList.SetShowStatusBar(filesShowStatusBar);
                 }
             }
-            public bool GetAutoReconnect()
+            public bool GetFilesTrueIcons()
             {
-                return autoReconnect;
+                return filesTrueIcons;
             }
-            public void SetAutoReconnect(bool value)
+            public void SetFilesTrueIcons(bool value)
             {
-                if (value != autoReconnect)
+                if (value != filesTrueIcons)
                 {
-                    autoReconnect = value;
+                    filesTrueIcons = value;
                     if (owner.dccWindow != null)
                     {
                         // The hub state and the auto-reconnect flag are both pushed to an open
                         // file list.
-                        owner.dccWindow.Panel.fileList.SetState(autoReconnect ? FileListView.HubState.Active : FileListView.HubState.Inactive);
-                        owner.dccWindow.Panel.fileList.SetAutoReconnect(autoReconnect);
+                        owner.dccWindow.Panel.fileList.SetState(filesTrueIcons ? FileListView.HubState.Active : FileListView.HubState.Inactive);
+                        owner.dccWindow.Panel.fileList.SetAutoReconnect(filesTrueIcons);
                     }
                 }
             }
 
-            public bool GetNotifyOnStart()
+            public bool GetBrowserShowFavorites()
             {
                 return browserShowFavorites;
             }
-            public void SetNotifyOnStart(bool value)
+            public void SetBrowserShowFavorites(bool value)
             {
                 if (browserShowFavorites != value)
                 {
@@ -952,11 +952,11 @@ namespace CALVOLIO
                         owner.logWindow.Panel.Browser.SetShowFavorites(value);
                 }
             }
-            public bool GetNotifyOnError()
+            public bool GetBrowserSortFavoritesByName()
             {
                 return browserSortFavoritesByName;
             }
-            public void SetNotifyOnError(bool value)
+            public void SetBrowserSortFavoritesByName(bool value)
             {
                 if (browserSortFavoritesByName != value)
                 {
@@ -965,11 +965,11 @@ namespace CALVOLIO
                         owner.logWindow.Panel.Browser.SetSortFavoritesByName(value);
                 }
             }
-            public bool GetNotifyOnMessage()
+            public bool GetBrowserShowStatusBar()
             {
                 return browserShowStatusBar;
             }
-            public void SetNotifyOnMessage(bool value)
+            public void SetBrowserShowStatusBar(bool value)
             {
                 if (browserShowStatusBar != value)
                 {

@@ -52,7 +52,7 @@ namespace CALVOLIO
 		private void OnOkClick(object sender, EventArgs e)
 		{
 			// A wrong password keeps the dialog open with the text selected for another try.
-			if (IrcControl.LockCode(passwordBox.Text) == owner.Config.Sequence)
+			if (IrcControl.LockCode(passwordBox.Text) == owner.Config.LockCode)
 			{
 				DialogResult = DialogResult.OK;
 				return;

@@ -26,11 +26,11 @@ namespace CALVOLIO
 			ctx.Irc.Config.ApplyFont( fileList, "Files" );
 			ctx.Irc.Config.ApplyColor( fileList, "FilesFill" );
 			ctx.Irc.Config.ApplyColor( fileList, "FilesText" );
-			fileList.SetShowLocation( ctx.Irc.Config.GetLoggingEnabled() );
-			fileList.SetCanClose( ctx.Irc.Config.GetDebugMode() );
-			fileList.SetShowStatusBar( ctx.Irc.Config.GetVerbose() );
-			fileList.SetState( ctx.Irc.Config.GetAutoReconnect() ? FileListView.HubState.Active : FileListView.HubState.Inactive );
-			fileList.SetAutoReconnect( ctx.Irc.Config.GetAutoReconnect() );
+			fileList.SetShowLocation( ctx.Irc.Config.GetFilesShowLocation() );
+			fileList.SetCanClose( ctx.Irc.Config.GetFilesShowTree() );
+			fileList.SetShowStatusBar( ctx.Irc.Config.GetFilesShowStatusBar() );
+			fileList.SetState( ctx.Irc.Config.GetFilesTrueIcons() ? FileListView.HubState.Active : FileListView.HubState.Inactive );
+			fileList.SetAutoReconnect( ctx.Irc.Config.GetFilesTrueIcons() );
 			DockPane = new CALVOLIO.TabPageHost( new CALVOLIO.TabPageHost.ImageIndexSelector( IrcControl.ClientContext.GetNodeKey ), 11, 21, 22, "Files", "Files", this );
 			DockPane.Tag = ctx;
 			DockPane.CloseRequested += new System.EventHandler( CloseWindow );

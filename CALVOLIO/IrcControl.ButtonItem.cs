@@ -109,9 +109,9 @@ namespace CALVOLIO
 
 				if (this.IsListening)
 				{
-					if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetAnimated())
+					if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetUseProxy())
 					{
-						this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+						this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.ProxyType==1 ? "Socks4 proxy" : this.Owner.Config.ProxyType==2 ? "Socks5 proxy" : this.Owner.Config.ProxyType==3 ? "HTTP proxy" : "proxy", this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort);
 					}
 					else
 					{
@@ -120,7 +120,7 @@ namespace CALVOLIO
 
 					// Passive start (false, false): connect directly, or through the proxy when
 					// proxying is on.
-					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
 				}
 				else
 				{
@@ -129,7 +129,7 @@ namespace CALVOLIO
 						// Reverse request when going through a proxy, or when no host address is
 						// configured and our socket address differs from the address the server
 						// reported. The peer is then asked to open the port.
-						if ((this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) || (this.Owner.Config.GetHostAddress() == null && !((IPEndPoint)session.Session.DataSocket.LocalEndPoint).Address.Equals(session.ResolvedAddress)))
+						if ((this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) || (this.Owner.Config.GetHostAddress() == null && !((IPEndPoint)session.Session.DataSocket.LocalEndPoint).Address.Equals(session.ResolvedAddress)))
 						{
 							this.ChatId = nextChatId++;
 
@@ -138,13 +138,13 @@ namespace CALVOLIO
 							IPAddress advertisedAddress = null;
 
 							// For Socks4/5, the address advertised to the peer is the proxy's own.
-							if (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2))
+							if (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2))
 							{
-								if (CALVOLIO.SocketConnection.IsIpAddress(this.Owner.Config.FontName))
+								if (CALVOLIO.SocketConnection.IsIpAddress(this.Owner.Config.ProxyHost))
 								{
 									try
 									{
-										advertisedAddress =  IPAddress.Parse(this.Owner.Config.FontName);
+										advertisedAddress =  IPAddress.Parse(this.Owner.Config.ProxyHost);
 									}
 									catch
 									{
@@ -154,7 +154,7 @@ namespace CALVOLIO
 									// when Parse threw.
 									if (advertisedAddress == null)
 									{
-										this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.FontName);
+										this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.ProxyHost);
 										this.State = ChatStates.Disconnected;
 									}
 								}
@@ -162,7 +162,7 @@ namespace CALVOLIO
 								{
 									// The request is sent later by OnProxyAddress, once the proxy
 									// name resolves.
-									Dns.BeginResolve(this.Owner.Config.FontName, new AsyncCallback(this.OnProxyResolved), null);
+									Dns.BeginResolve(this.Owner.Config.ProxyHost, new AsyncCallback(this.OnProxyResolved), null);
 								}
 							}
 							else if (session.ResolvedAddress != null)
@@ -188,20 +188,20 @@ namespace CALVOLIO
 						{
 							// Listens on the first free port in the range; the last argument is
 							// the count, e.g. 1024..1034 gives 10.
-							this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
+							this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
 						}
 					}
 					else
 					{
-						if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetAnimated())
+						if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetUseProxy())
 						{
-						  if (this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2)
+						  if (this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2)
 							{
-								this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+								this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.ProxyType==1 ? "Socks4 proxy" : this.Owner.Config.ProxyType==2 ? "Socks5 proxy" : this.Owner.Config.ProxyType==3 ? "HTTP proxy" : "proxy", this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort);
 							}
 						}
 
-						this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
+						this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
 					}
 				}
 
@@ -248,7 +248,7 @@ namespace CALVOLIO
 
 				this.State = ChatStates.Connected;
 
-				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, socket);
+				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, socket);
 
 				if (this.Owner.treeWindow != null)
 				{
@@ -286,16 +286,16 @@ namespace CALVOLIO
 
 				this.State = ChatStates.Requesting;
 
-				if (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy)
+				if (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy)
 				{
-					this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+					this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.ProxyType==1 ? "Socks4 proxy" : this.Owner.Config.ProxyType==2 ? "Socks5 proxy" : this.Owner.Config.ProxyType==3 ? "HTTP proxy" : "proxy", this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort);
 				}
 				else
 				{
 					this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
 				}
 
-				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
 
 				if (this.Owner.treeWindow != null)
 				{
@@ -315,13 +315,13 @@ namespace CALVOLIO
 			private void Initialize()
 			{
 			  this.ReplyPending = false;
-				this.LogEnabled = this.Owner.Config.GetUseColors();
-				this.LogLimit = this.Owner.Config.GetPageCount();
+				this.LogEnabled = this.Owner.Config.GetTimeStamp();
+				this.LogLimit = this.Owner.Config.GetAlarmNewData();
 
 				this.LogWriter = null;
 				this.LogFileName = null;
 				this.LogPath = null;
-				this.Transcript = new IrcControl.InputHistory(this.Owner.Config.GetMaxItems());
+				this.Transcript = new IrcControl.InputHistory(this.Owner.Config.GetRecallLines());
 				this.Connection = null;
 
 				this.Window = new CALVOLIO.ChatForm(new CALVOLIO.IrcControl.ClientContext(this));
@@ -348,7 +348,7 @@ namespace CALVOLIO
 
 				// Groups new chat tabs with the first existing chat. The very first chat floats
 				// unless it is already floated (3).
-				if (this.Owner.Config.AutoAway2)
+				if (this.Owner.Config.GroupChat)
 				{
 					if (this.Owner.DccChats.Count > 0)
 					{
@@ -478,16 +478,16 @@ namespace CALVOLIO
 					this.RemoteHost = address;
 					this.Port = port;
 
-				  if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetAnimated())
+				  if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetUseProxy())
 					{
-						this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+						this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.ProxyType==1 ? "Socks4 proxy" : this.Owner.Config.ProxyType==2 ? "Socks5 proxy" : this.Owner.Config.ProxyType==3 ? "HTTP proxy" : "proxy", this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort);
 					}
 					else
 					{
 						this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
 					}
 
-					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
 				}
 			}
 
@@ -679,7 +679,7 @@ namespace CALVOLIO
 
 			public void Disconnect()
 			{
-				if (this.Owner.Config.GetRecursive() && this.LogWriter != null)
+				if (this.Owner.Config.GetAutoLog() && this.LogWriter != null)
 				{
 					CALVOLIO.IrcControl.CloseLogFile(this.LogWriter);
 					this.LogWriter = null;
@@ -802,7 +802,7 @@ namespace CALVOLIO
 							// Address choice order: proxy bind address (unless Any), configured
 							// host address, address the server reported, our socket's local
 							// address.
-							if (this.Owner.Config.GetAnimated() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2))
+							if (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2))
 							{
 								if (!this.Connection.LocalEndPoint.Address.Equals(IPAddress.Any))
 								{
@@ -860,7 +860,7 @@ namespace CALVOLIO
 
 					// With AutoLog on, the chat is logged from the moment it connects; the log is
 					// closed again on disconnect.
-					if (this.Owner.Config.GetRecursive() && this.LogWriter == null)
+					if (this.Owner.Config.GetAutoLog() && this.LogWriter == null)
 					{
 						this.LogWriter = CALVOLIO.IrcControl.OpenLogFile(new IrcControl.ClientContext(this));
 					}
@@ -937,7 +937,7 @@ namespace CALVOLIO
 						  this.PrintStatus(0, "<{0}> {1}", this.Nick, this.Connection.StatusText);
 						}
 
-						if (this.Owner.Config.AutoCollapse)
+						if (this.Owner.Config.CatchUrl)
 						{
 							this.Owner.Config.CatchUrls(this.Nick, this.Connection.StatusText);
 						}
@@ -945,7 +945,7 @@ namespace CALVOLIO
 				}
 				else if (this.Connection.StatusCode == 13)
 				{
-					if (this.Owner.Config.GetRecursive() && this.LogWriter != null)
+					if (this.Owner.Config.GetAutoLog() && this.LogWriter != null)
 					{
 						CALVOLIO.IrcControl.CloseLogFile(this.LogWriter);
 						this.LogWriter = null;
@@ -1017,7 +1017,7 @@ namespace CALVOLIO
 					{
 						if (proxyAddress == null)
 						{
-							this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.FontName);
+							this.PrintStatus(20, "*** Unable to resolve proxy host: {0}", this.Owner.Config.ProxyHost);
 							this.State = ChatStates.Disconnected;
 
 					    this.UpdateTitle();

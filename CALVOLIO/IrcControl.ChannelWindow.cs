@@ -62,9 +62,9 @@ namespace CALVOLIO
 				this.Name = name;
 
 				IrcControl owner = connection.Owner;
-				this.ShowTimestamps = owner.Config.GetUseColors();
-				this.WindowId = owner.Config.GetPageCount();
-				this.InputHistory = new InputHistory(owner.Config.GetMaxItems());
+				this.ShowTimestamps = owner.Config.GetTimeStamp();
+				this.WindowId = owner.Config.GetAlarmNewData();
+				this.InputHistory = new InputHistory(owner.Config.GetRecallLines());
 				this.Members = new ArrayList();
 				this.TopicHistory = new ArrayList();
 				this.TopicHistory.Add(null);
@@ -72,19 +72,19 @@ namespace CALVOLIO
 				this.Bans = new ArrayList();
 				this.View = new ChannelView(new ClientContext(this));
 
-				if (owner.Config.BufferSize == 1)
+				if (owner.Config.DefaultPanelChannel == 1)
 					owner.BottomDock.AddPage(this.View.Node);
-				else if (owner.Config.BufferSize == 2)
+				else if (owner.Config.DefaultPanelChannel == 2)
 					owner.RightDock.AddPage(this.View.Node);
-				else if (owner.Config.BufferSize == 0)
+				else if (owner.Config.DefaultPanelChannel == 0)
 					owner.LeftDock.AddPage(this.View.Node);
-				else if (owner.Config.BufferSize == 3)
+				else if (owner.Config.DefaultPanelChannel == 3)
 				{
 					owner.LeftDock.AddPage(this.View.Node);
 					this.View.Node.PopOutAtHost();
 				}
 
-				if (owner.Config.AlwaysOnTop)
+				if (owner.Config.GroupChannel)
 				{
 					bool attached = false;
 					// The new channel joins the group of the first open channel of any session; this
@@ -98,7 +98,7 @@ namespace CALVOLIO
 							break;
 						}
 					}
-					if (!attached && owner.Config.BufferSize != 3)
+					if (!attached && owner.Config.DefaultPanelChannel != 3)
 						this.View.Node.PopOutAtHost();
 				}
 				this.View.Node.FocusTab();
@@ -106,7 +106,7 @@ namespace CALVOLIO
 				this.TreeItem = (owner.treeWindow != null) ? owner.treeWindow.AddNode(this) : null;
 				this.RefreshDisplay();
 
-				if (owner.Config.GetRecursive())
+				if (owner.Config.GetAutoLog())
 					this.Log = IrcControl.OpenLogFile(new ClientContext(this));
 			}
 
@@ -274,7 +274,7 @@ namespace CALVOLIO
 				string m = GetModeString();
 				if (m != "")
 					title.Append(" [").Append(m).Append(']');
-				if (Connection.Owner.Config.GetHighlightEnabled())
+				if (Connection.Owner.Config.GetChannelStats())
 				{
 					// "#c [+nt] 5 users @1 +2" counts each member under its highest prefix.
 					title.Append(' ').Append(Members.Count).Append(" users");
@@ -349,7 +349,7 @@ namespace CALVOLIO
 				{
 					if (c == 'l')
 						s.Append(' ').Append(Limit);
-					else if (c == 'k' && Key != null && !Connection.Owner.Config.GetShowItemText())
+					else if (c == 'k' && Key != null && !Connection.Owner.Config.GetHideChannelKey())
 						s.Append(' ').Append(Key);
 				}
 				return s.ToString();
@@ -466,7 +466,7 @@ namespace CALVOLIO
 				View.UserList.Items.AddRange(Members.ToArray());
 				View.UserList.EndUpdate();
 				RefreshDisplay();
-				if (whoOnNames && GetUserCount() <= Connection.Owner.Config.Step)
+				if (whoOnNames && GetUserCount() <= Connection.Owner.Config.WhoOnJoinLimit)
 				{
 					WhoPending = true;
 					Connection.SendMessage("WHO {0}", Name);

@@ -107,7 +107,7 @@ namespace CALVOLIO
 				if( e.Button == LockButton) {
 					// Sequence 0 means this click starts the restrict flow. Any other value locks the
 					// program at once.
-					if( Owner.Config.Sequence == 0) {
+					if( Owner.Config.LockCode == 0) {
 						Owner.SendCommand("/config Restrict");
 						return;
 					}
@@ -124,7 +124,7 @@ namespace CALVOLIO
 					// Proxy cannot be turned on until both values are set. The button is released
 					// and the proxy settings page is opened instead.
 					if( e.Button.Pushed == true) {
-						if( Owner.Config.FontSize == 0 || Owner.Config.FontName == null) {
+						if( Owner.Config.ProxyType == 0 || Owner.Config.ProxyHost == null) {
 							e.Button.Pushed = false;
 							Owner.SendCommand("/configure Connection Proxy");
 							return;

@@ -323,19 +323,19 @@ private IrcControl owner;
 public int ConfigVersion;
 private string nickOverride;
 private string key;
-public bool AutoConnect;
+public bool Beginner;
 public bool LoadServers;
-private string label;
+private string nickname;
 private string altNickName;
 private string userName;
+private string realName;
 private string quitMessage;
-private string commentText;
 private int mainPanelStyle;
-private int maxLines;
-private DockStyle dockStyle;
+private int verticalPanelStyle;
+private DockStyle verticalPanelDocking;
 private int panelWidth;
-private int bottomTabStyleIndex;
-private DockStyle alternateDock;
+private int horizontalPanelStyle;
+private DockStyle horizontalPanelDocking;
 private int horizontalPanelHeight;
 public int DefaultPanelTree;
 public int DefaultPanelNotify;
@@ -343,53 +343,53 @@ public int DefaultPanelIgnore;
 public int DefaultPanelBrowser;
 public int DefaultPanelFiles;
 public int DefaultPanelStatus;
-public int BufferSize;
+public int DefaultPanelChannel;
 public int DefaultPanelQuery;
 public int DefaultPanelChannelList;
-public int ChannelLimit;
+public int DefaultPanelLinkList;
 public int DefaultPanelChat;
 public int DefaultPanelUserWindow;
 public int DefaultPanelTransfers;
 public int DefaultPanelRaw;
 public int DefaultPanelEvents;
 public int DefaultPanelUrl;
-public bool AlwaysOnTop;
+public bool GroupChannel;
 public bool GroupQuery;
-public bool AutoAway2;
+public bool GroupChat;
 public bool GroupUserWindow;
-private bool connecting;
-private bool connected;
-private bool allowResize;
+private bool panelLinked;
+private bool panelSorted;
+private bool panelMultiLine;
 private bool panelBalloon;
-private bool flashTaskbar;
-private bool hasFocus;
-private bool controlBox;
-private bool autoScroll;
-private bool draggable;
-private bool locked2;
-private bool showHidden;
-private bool autoJoin;
-private bool closing;
+private bool showTree;
+private bool showNotify;
+private bool showIgnore;
+private bool showBrowser;
+private bool showFiles;
+private bool showTransfers;
+private bool showRaw;
+private bool showEvents;
+private bool showUrl;
 private System.Windows.Forms.FormWindowState windowState;
-private string logFolder;
+private string windowLocation;
 private string size;
-private bool loaded;
+private bool windowOnTop;
 private int opacityPercent;
-private bool busy;
-private bool locked;
-private bool pendingSave;
+private bool windowTransparency;
+private bool windowToolBar;
+private bool windowStatusBar;
 public int StatusBarSelection;
-private bool gradient;
-private bool flat;
-private bool animated;
-public int FontSize;
-public string FontName;
+private bool windowShowInTaskBar;
+private bool windowTrayIcon;
+private bool useProxy;
+public int ProxyType;
+public string ProxyHost;
 public int ProxyPort;
-public string BackgroundImage;
+public string ProxyUser;
 public string ProxyPassword;
 public bool ServerThroughProxy;
 public bool ChatThroughProxy;
-public bool ShowStatusBar;
+public bool TransfersThroughProxy;
 private int identType;
 private int identPort;
 public bool IdentShowRequests;
@@ -398,63 +398,63 @@ public int ConnectionRetryTimeout;
 public bool AutoReconnect;
 public bool AutoAway;
 public int AutoAwayTimeout;
-public bool AutoReconnect2;
+public bool RedirectToActiveInvite;
 public bool RedirectToActiveNotice;
 public bool RedirectToActiveNotify;
-public bool IsCollapsible;
+public bool RedirectToActiveWhois;
 public bool RedirectToActiveCtcp;
 public bool RedirectToActiveDns;
 public bool RedirectToActiveIdent;
-public bool LogChannels;
-public bool LogQueries;
-public bool LogServer;
-public bool ColorNicks;
+public bool RedirectToActiveDcc;
+public bool ShowPingPong;
+public bool PingServer;
+public bool SkipMotd;
 public bool ModeInvisible;
 public bool IgnoreCtcp;
-private bool pinned;
+private bool recoverNick;
 public bool FilterChannelTopic;
-public bool ConfirmQuit;
-public bool ConfirmClose;
+public bool FilterChannelQuit;
+public bool FilterChannelJoin;
 public bool FilterChannelPart;
-public bool AutoSave;
-public bool AutoOpenDcc;
+public bool FilterChannelKick;
+public bool FilterChannelMode;
 public bool FilterChannelNickChange;
 public bool FilterChannelUserHost;
-private int minWidth;
-private int columnCount;
-private bool hideOnMinimize;
-public bool CloseToTray;
+private int nickList;
+private int nickListWidth;
+private bool nickListColors;
+public bool NickListAutoFocus;
 public bool NickListBalloon;
 public bool AutoJoinOnInvite;
 public bool AutoRejoinOnReconnect;
-public bool AnimateTabs;
+public bool AutoRejoinOnKick;
 public bool PrefixNick;
 private bool channelStats;
 private bool hideChannelKey;
 public bool IgnoreKick;
-private int dragX;
-private int dragY;
+private int inputLines;
+private int recallLines;
 private int bufferedLines;
 private bool autoLog;
 private string directoryLog;
-public bool AutoCollapse;
+public bool CatchUrl;
 public int MaximumUrl;
 public bool LogUrl;
-private bool splitterMoved;
-public bool CompactMode;
+private bool timeStamp;
+public bool Highlight;
 public bool HighlightOwnNick;
-public bool Fullscreen;
-private System.Drawing.Color headerColor;
-private System.Drawing.Color borderColor2;
-private System.Drawing.Color noticeColor;
-private System.Drawing.Color backColor;
-public System.Drawing.Color ActionColor;
-public System.Drawing.Color LinkColor;
-private System.Drawing.Color borderColor;
+public bool HighlightWindow;
+private System.Drawing.Color nickListPrefixColor;
+private System.Drawing.Color nickListOwnColor;
+private System.Drawing.Color nickListNotifyColor;
+private System.Drawing.Color nickListIgnoreColor;
+public System.Drawing.Color HighlightColor;
+public System.Drawing.Color NickHighlightColor;
+private System.Drawing.Color transparencyColor;
 public string FileSoundOne;
-public string AwayMessage;
+public string FileSoundTwo;
 public string FileSoundThree;
-public string BanMask;
+public string FileSoundFour;
 public string FileSoundFive;
 public string FileSoundSix;
 public bool PcSpeaker;
@@ -474,45 +474,45 @@ public int AlarmNotifyOnline;
 public int AlarmNotifyOffline;
 public int ActionChatRequest;
 public int ActionReceiveRequest;
-private string cachedHost;
-private string cachedPath;
-public bool AllowReconnect;
-public bool Muted;
-public int Level;
+private string directoryReceive;
+private string directorySend;
+public bool TransfersClearCompleted;
+public bool TransfersClearIncomplete;
+public int TransfersTimeout;
 public int ListeningPortFirst;
 public int ListeningPortLast;
-private bool connected2;
+private bool dccServer;
 private int dccServerPort;
 private bool dccServerChat;
-private bool compressed;
-private string defaultUser;
+private bool dccServerSend;
+private string outsideIp;
 private bool filesShowLocation;
-private bool canClose;
+private bool filesShowTree;
 private bool filesShowStatusBar;
-private bool autoReconnect;
+private bool filesTrueIcons;
 public bool BrowserInternal;
 private bool browserShowFavorites;
 private bool browserSortFavoritesByName;
 private bool browserShowStatusBar;
-public int Sequence;
+public int LockCode;
 public bool LockOnStart;
-public bool Hidden;
+public bool WhoisOnQuery;
 public bool NewQueryToBack;
-public int Offset;
-public int Step;
-public bool AutoHide;
+public int HostMaskLevel;
+public int WhoOnJoinLimit;
+public bool ConfirmExit;
 public bool SpareMemory;
-public bool Bold;
-public bool Italic;
+public bool SocketKeepAlive;
+public bool SaveOnExit;
 private string baseFolder;
 public string LicenseType;
 public string LicenseNumber;
 private static string[] keyNames;
 private static string[] panelNames;
-public System.Collections.ArrayList Channels;
-public CALVOLIO.IrcControl.ConfigStore.ConfigValue FirstServer;
-public CALVOLIO.IrcControl.ConfigStore.ConfigValue SecondServer;
-public CALVOLIO.IrcControl.ConfigStore.ConfigValue Fallback;
+public System.Collections.ArrayList Groups;
+public CALVOLIO.IrcControl.ConfigStore.ConfigValue HighlightGroup;
+public CALVOLIO.IrcControl.ConfigStore.ConfigValue DoubleClickGroup;
+public CALVOLIO.IrcControl.ConfigStore.ConfigValue AliasGroup;
 internal bool IsBusy;
 internal bool IsUpdating;
 internal bool IsVisible;
@@ -612,7 +612,7 @@ public void SetKey(string value) {
 	}
 }
 public string GetNickname() {
-	return label;
+	return nickname;
 }
 public string GetAltNickname() {
 	return altNickName;
@@ -658,24 +658,24 @@ public void SetUserName(string value) {
 	}
 }
 public string GetRealName() {
-	return quitMessage;
+	return realName;
 }
 /// <summary>
 /// Null or empty becomes a default text, so GetRealName never returns empty once the setter has
 /// run.
 /// </summary>
 public void SetRealName(string value) {
-	if(quitMessage!=value) {
+	if(realName!=value) {
 		if(value==null||value=="") {
-			quitMessage=IrcControl.DefaultRealName;
+			realName=IrcControl.DefaultRealName;
 		}
 		else {
-			quitMessage=value;
+			realName=value;
 		}
 	}
 }
 public string GetQuitMessage() {
-	return commentText;
+	return quitMessage;
 }
 /// <summary>
 /// Null picks a default, which depends on IsVisible. A non-null value is stored only when IsLoaded
@@ -683,11 +683,11 @@ public string GetQuitMessage() {
 /// </summary>
 public void SetQuitMessage(string value) {
 	if(value==null) {
-		commentText=IsVisible?IrcControl.InviteText:IrcControl.ModeText;
+		quitMessage=IsVisible?IrcControl.InviteText:IrcControl.ModeText;
 	}
 	else {
 		if(IsLoaded) {
-			commentText=value;
+			quitMessage=value;
 		}
 	}
 }
@@ -772,8 +772,8 @@ public void SetStyle(int style) {
 		RefreshLayout();
 	}
 }
-public int GetMaxLines() {
-	return maxLines;
+public int GetVerticalPanelStyle() {
+	return verticalPanelStyle;
 }
 }
 }

@@ -98,8 +98,8 @@ namespace CALVOLIO
 						me.SendCommand(12, "*** Invalid alias: {0}", words.Rest[1]);
 					return;
 				case 9:		// aliases
-					if (Config.Fallback != null)
-						foreach (string entry in Config.Fallback.Items)
+					if (Config.AliasGroup != null)
+						foreach (string entry in Config.AliasGroup.Items)
 							me.SendCommand(9, "{0}", entry);
 					return;
 				case 10:		// unalias
@@ -719,7 +719,7 @@ namespace CALVOLIO
 				{
 					DccListener.DccConnection dcc = DccServer != null && words.Count > 3 ? DccServer.FindConnection(w2, ToInt(Arg(words, 3))) : null;
 					if (words.Count < 3)
-						Config.SetConnected(ConfigStore.ParseOnOff(Config.GetConnected(), w1 ?? "Toggle"));
+						Config.SetDccServer(ConfigStore.ParseOnOff(Config.GetDccServer(), w1 ?? "Toggle"));
 					else if (dcc == null)
 						me.SendCommand(20, "*** DCC Server: no request from {0} ({1})", w2, Arg(words, 3));
 					else if (String.Compare(w1, "refuse", true) == 0)
@@ -758,7 +758,7 @@ namespace CALVOLIO
 			if (length > 0 && length >= dcc.Position)
 			{
 				DccServer.Reject(dcc);
-				((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC: File {0} already completed", new object[] { file });
+				((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC: File {0} already completed", new object[] { file });
 				return;
 			}
 			DccServer.Resume(dcc, length);
@@ -983,9 +983,9 @@ namespace CALVOLIO
 			if (nick.IndexOfAny(new char[] { '!', '@' }) != -1)
 				return nick;
 			TextUtil member = me.IsChannel ? me.Channel.FindMember(nick) : null;
-			if (member == null || member.host == null || Config.Offset == ConfigStore.HostMaskLevelKind.Nick)
+			if (member == null || member.host == null || Config.HostMaskLevel == ConfigStore.HostMaskLevelKind.Nick)
 				return nick + "!*@*";
-			return Config.Offset == ConfigStore.HostMaskLevelKind.User ? "*!" + member.ident + "@*" : "*!*@" + member.host;
+			return Config.HostMaskLevel == ConfigStore.HostMaskLevelKind.User ? "*!" + member.ident + "@*" : "*!*@" + member.host;
 		}
 
 		private PendingRequest FindVariable(string name)

@@ -29,7 +29,7 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"LicenseKey",true)==0) {
 					SetKey(value);
 				} else if(String.Compare(name,"Beginner",true)==0) {
-					AutoConnect=ParseOnOff(AutoConnect,value);
+					Beginner=ParseOnOff(Beginner,value);
 				} else if(String.Compare(name,"LoadServers",true)==0) {
 					LoadServers=ParseOnOff(LoadServers,value);
 				} else if(String.Compare(name,"Nick",true)==0) {
@@ -53,7 +53,7 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"VerticalPanelStyle",true)==0) {
 					Int32 style=ConfigStore.PanelDocking.Parse(value);
 					if(style!=-1) {
-						SetTabLayout(style);
+						SetVerticalPanelStyle(style);
 					}
 				} else if(String.Compare(name,"VerticalPanelDocking",true)==0) {
 					// Only "Right" (any case) docks the vertical panel on the right. Every other
@@ -75,7 +75,7 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"HorizontalPanelStyle",true)==0) {
 					Int32 style=ConfigStore.PanelDocking.Parse(value);
 					if(style!=-1) {
-						SetBottomTabStyle(style);
+						SetHorizontalPanelStyle(style);
 					}
 				} else if(String.Compare(name,"HorizontalPanelDocking",true)==0) {
 					// Only "Top" (any case) moves the horizontal panel up. Any other text docks it
@@ -128,7 +128,7 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"DefaultPanelChannel",true)==0) {
 					Int32 panel=ConfigStore.DefaultPanelKind.Parse(value);
 					if(panel!=-1) {
-						BufferSize=panel;
+						DefaultPanelChannel=panel;
 					}
 				} else if(String.Compare(name,"DefaultPanelQuery",true)==0) {
 					Int32 panel=ConfigStore.DefaultPanelKind.Parse(value);
@@ -143,7 +143,7 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"DefaultPanelLinkList",true)==0) {
 					Int32 panel=ConfigStore.DefaultPanelKind.Parse(value);
 					if(panel!=-1) {
-						ChannelLimit=panel;
+						DefaultPanelLinkList=panel;
 					}
 				} else if(String.Compare(name,"DefaultPanelChat",true)==0) {
 					Int32 panel=ConfigStore.DefaultPanelKind.Parse(value);
@@ -176,41 +176,41 @@ namespace CALVOLIO
 						DefaultPanelUrl=panel;
 					}
 				} else if(String.Compare(name,"GroupChannel",true)==0) {
-					AlwaysOnTop=ParseOnOff(AlwaysOnTop,value);
+					GroupChannel=ParseOnOff(GroupChannel,value);
 				} else if(String.Compare(name,"GroupQuery",true)==0) {
 					this.GroupQuery=ParseOnOff(this.GroupQuery,value);
 				} else if(String.Compare(name,"GroupChat",true)==0) {
-					AutoAway2=ParseOnOff(AutoAway2,value);
+					GroupChat=ParseOnOff(GroupChat,value);
 				} else if(String.Compare(name,"GroupUserWindow",true)==0) {
 					GroupUserWindow=ParseOnOff(GroupUserWindow,value);
 				} else if(String.Compare(name,"PanelLinked",true)==0) {
 					// ParseOnOff receives the current value alongside the text, so the existing
 					// state is available when the text is neither on nor off.
-					SetPanelLinked(ParseOnOff(GetShowHeader(),value));
+					SetPanelLinked(ParseOnOff(GetPanelLinked(),value));
 				} else if(String.Compare(name,"PanelSorted",true)==0) {
-					this.SetPanelSorted(ParseOnOff(GetShowFooter(),value));
+					this.SetPanelSorted(ParseOnOff(GetPanelSorted(),value));
 				} else if(String.Compare(name,"PanelMultiLine",true)==0) {
-					SetPanelMultiLine(ParseOnOff(GetAllowResize(),value));
+					SetPanelMultiLine(ParseOnOff(GetPanelMultiLine(),value));
 				} else if(String.Compare(name,"PanelBalloon",true)==0) {
-					this.SetPanelBalloon(ParseOnOff(this.GetSizable(),value));
+					this.SetPanelBalloon(ParseOnOff(this.GetPanelBalloon(),value));
 				} else if(String.Compare(name,"ShowTree",true)==0) {
-					this.SetShowTree(ParseOnOff(GetMaximizable(),value));
+					this.SetShowTree(ParseOnOff(GetShowTree(),value));
 				} else if(String.Compare(name,"ShowNotify",true)==0) {
-					this.SetShowNotify(ParseOnOff(GetShowInTaskbar(),value));
+					this.SetShowNotify(ParseOnOff(GetShowNotify(),value));
 				} else if(String.Compare(name,"ShowIgnore",true)==0) {
-					this.SetShowIgnore(ParseOnOff(GetControlBox(),value));
+					this.SetShowIgnore(ParseOnOff(GetShowIgnore(),value));
 				} else if(String.Compare(name,"ShowBrowser",true)==0) {
-					this.SetShowBrowser(ParseOnOff(GetAutoScroll(),value));
+					this.SetShowBrowser(ParseOnOff(GetShowBrowser(),value));
 				} else if(String.Compare(name,"ShowFiles",true)==0) {
-					SetShowFiles(ParseOnOff(GetDraggable(),value));
+					SetShowFiles(ParseOnOff(GetShowFiles(),value));
 				} else if(String.Compare(name,"ShowTransfers",true)==0) {
-					this.SetShowTransfers(ParseOnOff(GetLocked(),value));
+					this.SetShowTransfers(ParseOnOff(GetShowTransfers(),value));
 				} else if(String.Compare(name,"ShowRaw",true)==0) {
-					SetShowRaw(ParseOnOff(this.GetVisibleFlag(),value));
+					SetShowRaw(ParseOnOff(this.GetShowRaw(),value));
 				} else if(String.Compare(name,"ShowEvents",true)==0) {
-					SetShowEvents(ParseOnOff(this.GetEnabledFlag(),value));
+					SetShowEvents(ParseOnOff(this.GetShowEvents(),value));
 				} else if(String.Compare(name,"ShowURL",true)==0) {
-					SetShowUrl(ParseOnOff(GetFocusable(),value));
+					SetShowUrl(ParseOnOff(GetShowUrl(),value));
 				} else if(String.Compare(name,"WindowState",true)==0) {
 					// Only the three FormWindowState names are accepted. Any other value,
 					// including Empty, leaves the window state unchanged.
@@ -238,9 +238,9 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"WindowTransparency",true)==0) {
 					SetTransparencyEnabled(ParseOnOff(GetTransparencyEnabled(),value));
 				} else if(String.Compare(name,"WindowToolBar",true)==0) {
-					SetShowToolBar(ParseOnOff(GetShadow(),value));
+					SetShowToolBar(ParseOnOff(GetShowToolBar(),value));
 				} else if(String.Compare(name,"WindowStatusBar",true)==0) {
-					SetShowStatusBar(ParseOnOff(this.GetRounded(),value));
+					SetShowStatusBar(ParseOnOff(this.GetShowStatusBar(),value));
 				} else if(String.Compare(name,"WindowStatusBarSelection",true)==0) {
 					// The status bar selection is looked up by panel name, not by number, and an
 					// unknown name (-1) keeps the current selection.
@@ -249,18 +249,18 @@ namespace CALVOLIO
 						StatusBarSelection=selection;
 					}
 				} else if(String.Compare(name,"WindowShowInTaskBar",true)==0) {
-					SetShowInTaskBar(ParseOnOff(GetGradient(),value));
+					SetShowInTaskBar(ParseOnOff(GetShowInTaskBar(),value));
 				} else if(String.Compare(name,"WindowTrayIcon",true)==0) {
-					SetTrayIcon(ParseOnOff(this.GetFlat(),value));
+					SetTrayIcon(ParseOnOff(this.GetTrayIcon(),value));
 				} else if(String.Compare(name,"Proxy",true)==0) {
-					SetUseProxy(ParseOnOff(this.GetAnimated(),value));
+					SetUseProxy(ParseOnOff(this.GetUseProxy(),value));
 				} else if(String.Compare(name,"ProxyType",true)==0) {
 					Int32 proxyType=CALVOLIO.SocketConnection.ProxyType.Parse(value);
 					if(proxyType!=-1) {
-						FontSize=proxyType;
+						ProxyType=proxyType;
 					}
 				} else if(String.Compare(name,"ProxyHost",true)==0) {
-					FontName=value;
+					ProxyHost=value;
 				} else if(String.Compare(name,"ProxyPort",true)==0) {
 					// A port that does not parse keeps its previous value. Any negative result,
 					// whether parsed or previous, is clamped to zero, so ProxyPort is never below
@@ -272,7 +272,7 @@ namespace CALVOLIO
 						ProxyPort=0;
 					}
 				} else if(String.Compare(name,"ProxyUser",true)==0) {
-					BackgroundImage=value;
+					ProxyUser=value;
 				} else if(String.Compare(name,"ProxyPassword",true)==0) {
 					ProxyPassword=value;
 				} else if(String.Compare(name,"ServerThroughProxy",true)==0) {
@@ -280,7 +280,7 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"ChatThroughProxy",true)==0) {
 					ChatThroughProxy=ParseOnOff(ChatThroughProxy,value);
 				} else if(String.Compare(name,"TransfersThroughProxy",true)==0) {
-					ShowStatusBar=ParseOnOff(ShowStatusBar,value);
+					TransfersThroughProxy=ParseOnOff(TransfersThroughProxy,value);
 				} else if(String.Compare(name,"Ident",true)==0) {
 					// The ident mode is resolved by format name, and it is applied only when the
 					// name is recognised.
@@ -290,7 +290,7 @@ namespace CALVOLIO
 					}
 				} else if(String.Compare(name,"IdentPort",true)==0) {
 					try {
-						SetRefreshInterval(Int32.Parse(value));
+						SetIdentPort(Int32.Parse(value));
 					} catch (Exception) {}
 				} else if(String.Compare(name,"IdentShowRequests",true)==0) {
 					IdentShowRequests=ParseOnOff(IdentShowRequests,value);
@@ -313,13 +313,13 @@ namespace CALVOLIO
 						AutoAwayTimeout=Int32.Parse(value);
 					} catch (Exception) {}
 				} else if(String.Compare(name,"RedirectToActiveInvite",true)==0) {
-					AutoReconnect2=ParseOnOff(AutoReconnect2,value);
+					RedirectToActiveInvite=ParseOnOff(RedirectToActiveInvite,value);
 				} else if(String.Compare(name,"RedirectToActiveNotice",true)==0) {
 					RedirectToActiveNotice=ParseOnOff(RedirectToActiveNotice,value);
 				} else if(String.Compare(name,"RedirectToActiveNotify",true)==0) {
 					RedirectToActiveNotify=ParseOnOff(RedirectToActiveNotify,value);
 				} else if(String.Compare(name,"RedirectToActiveWhois",true)==0) {
-					this.IsCollapsible=ParseOnOff(this.IsCollapsible,value);
+					this.RedirectToActiveWhois=ParseOnOff(this.RedirectToActiveWhois,value);
 				} else if(String.Compare(name,"RedirectToActiveCTCP",true)==0) {
 					RedirectToActiveCtcp=ParseOnOff(RedirectToActiveCtcp,value);
 				} else if(String.Compare(name,"RedirectToActiveDNS",true)==0) {
@@ -327,31 +327,31 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"RedirectToActiveIdent",true)==0) {
 					RedirectToActiveIdent=ParseOnOff(RedirectToActiveIdent,value);
 				} else if(String.Compare(name,"RedirectToActiveDCC",true)==0) {
-					LogChannels=ParseOnOff(LogChannels,value);
+					RedirectToActiveDcc=ParseOnOff(RedirectToActiveDcc,value);
 				} else if(String.Compare(name,"ShowPingPong",true)==0) {
-					LogQueries=ParseOnOff(LogQueries,value);
+					ShowPingPong=ParseOnOff(ShowPingPong,value);
 				} else if(String.Compare(name,"PingServer",true)==0) {
-					LogServer=ParseOnOff(LogServer,value);
+					PingServer=ParseOnOff(PingServer,value);
 				} else if(String.Compare(name,"SkipMOTD",true)==0) {
-					ColorNicks=ParseOnOff(ColorNicks,value);
+					SkipMotd=ParseOnOff(SkipMotd,value);
 				} else if(String.Compare(name,"ModeInvisible",true)==0) {
 					ModeInvisible=ParseOnOff(ModeInvisible,value);
 				} else if(String.Compare(name,"IgnoreCTCP",true)==0) {
 					IgnoreCtcp=ParseOnOff(IgnoreCtcp,value);
 				} else if(String.Compare(name,"RecoverNick",true)==0) {
-					SetRecoverNick(ParseOnOff(this.GetPinned(),value));
+					SetRecoverNick(ParseOnOff(this.GetRecoverNick(),value));
 				} else if(String.Compare(name,"FilterChannelTopic",true)==0) {
 					FilterChannelTopic=ParseOnOff(FilterChannelTopic,value);
 				} else if(String.Compare(name,"FilterChannelQuit",true)==0) {
-					ConfirmQuit=ParseOnOff(ConfirmQuit,value);
+					FilterChannelQuit=ParseOnOff(FilterChannelQuit,value);
 				} else if(String.Compare(name,"FilterChannelJoin",true)==0) {
-					ConfirmClose=ParseOnOff(ConfirmClose,value);
+					FilterChannelJoin=ParseOnOff(FilterChannelJoin,value);
 				} else if(String.Compare(name,"FilterChannelPart",true)==0) {
 					FilterChannelPart=ParseOnOff(FilterChannelPart,value);
 				} else if(String.Compare(name,"FilterChannelKick",true)==0) {
-					AutoSave=ParseOnOff(AutoSave,value);
+					FilterChannelKick=ParseOnOff(FilterChannelKick,value);
 				} else if(String.Compare(name,"FilterChannelMode",true)==0) {
-					AutoOpenDcc=ParseOnOff(AutoOpenDcc,value);
+					FilterChannelMode=ParseOnOff(FilterChannelMode,value);
 				} else if(String.Compare(name,"FilterChannelNickChange",true)==0) {
 					FilterChannelNickChange=ParseOnOff(FilterChannelNickChange,value);
 				} else if(String.Compare(name,"FilterChannelUserHost",true)==0) {
@@ -359,7 +359,7 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"NickList",true)==0) {
 					Int32 dockSide=CALVOLIO.IrcControl.ConfigStore.DockSide.Parse(value);
 					if(dockSide!=-1) {
-						SetViewMode(dockSide);
+						SetNickList(dockSide);
 					}
 				} else if(String.Compare(name,"NickListWidth",true)==0) {
 					// A width that is not a number falls back to DefaultColumnCount instead of
@@ -370,9 +370,9 @@ namespace CALVOLIO
 						SetNickListWidth(IrcControl.DefaultColumnCount);
 					}
 				} else if(String.Compare(name,"NickListColors",true)==0) {
-					SetOwnerDraw(ParseOnOff(GetOwnerDraw(),value));
+					SetNickListColors(ParseOnOff(GetNickListColors(),value));
 				} else if(String.Compare(name,"NickListAutoFocus",true)==0) {
-					CloseToTray=ParseOnOff(CloseToTray,value);
+					NickListAutoFocus=ParseOnOff(NickListAutoFocus,value);
 				} else if(String.Compare(name,"NickListBalloon",true)==0) {
 					NickListBalloon=ParseOnOff(NickListBalloon,value);
 				} else if(String.Compare(name,"AutoJoinOnInvite",true)==0) {
@@ -380,57 +380,57 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"AutoRejoinOnReconnect",true)==0) {
 					AutoRejoinOnReconnect=ParseOnOff(AutoRejoinOnReconnect,value);
 				} else if(String.Compare(name,"AutoRejoinOnKick",true)==0) {
-					AnimateTabs=ParseOnOff(AnimateTabs,value);
+					AutoRejoinOnKick=ParseOnOff(AutoRejoinOnKick,value);
 				} else if(String.Compare(name,"PrefixNick",true)==0) {
 					PrefixNick=ParseOnOff(PrefixNick,value);
 				} else if(String.Compare(name,"ChannelStats",true)==0) {
-					SetHighlightEnabled(ParseOnOff(GetHighlightEnabled(),value));
+					SetChannelStats(ParseOnOff(GetChannelStats(),value));
 				} else if(String.Compare(name,"HideChannelKey",true)==0) {
-					SetShowItemText(ParseOnOff(GetShowItemText(),value));
+					SetHideChannelKey(ParseOnOff(GetHideChannelKey(),value));
 				} else if(String.Compare(name,"IgnoreKick",true)==0) {
 					IgnoreKick=ParseOnOff(IgnoreKick,value);
 				} else if(String.Compare(name,"InputLines",true)==0) {
 					// These line counts keep their old value on bad input and pass any parsed
 					// integer, including zero or a negative number, straight to the setter.
 					try {
-						SetItemHeightFactor(Int32.Parse(value));
+						SetInputLines(Int32.Parse(value));
 					} catch (Exception) {}
 				} else if(String.Compare(name,"RecallLines",true)==0) {
 					try {
-						SetMaxItems(Int32.Parse(value));
+						SetRecallLines(Int32.Parse(value));
 					} catch (Exception) {}
 				} else if(String.Compare(name,"BufferedLines",true)==0) {
 					try {
 						SetBufferedLines(Int32.Parse(value));
 					} catch (Exception) {}
 				} else if(String.Compare(name,"AutoLog",true)==0) {
-					SetAutoLog(ParseOnOff(GetRecursive(),value));
+					SetAutoLog(ParseOnOff(GetAutoLog(),value));
 				} else if(String.Compare(name,"DirectoryLog",true)==0) {
 					SetLogFolder(value);
 				} else if(String.Compare(name,"CatchURL",true)==0) {
-					AutoCollapse=ParseOnOff(AutoCollapse,value);
+					CatchUrl=ParseOnOff(CatchUrl,value);
 				} else if(String.Compare(name,"MaximumURL",true)==0) {
 					try {
-						SetHistoryCount(Int32.Parse(value));
+						SetMaximumUrl(Int32.Parse(value));
 					} catch (Exception) {}
 				} else if(String.Compare(name,"LogURL",true)==0) {
 					LogUrl=ParseOnOff(LogUrl,value);
 				} else if(String.Compare(name,"TimeStamp",true)==0) {
-					SetTimeStamp(ParseOnOff(GetUseColors(),value));
+					SetTimeStamp(ParseOnOff(GetTimeStamp(),value));
 				} else if(String.Compare(name,"Highlight",true)==0) {
-					this.CompactMode=ParseOnOff(this.CompactMode,value);
+					this.Highlight=ParseOnOff(this.Highlight,value);
 				} else if(String.Compare(name,"HighlightOwnNick",true)==0) {
 					HighlightOwnNick=ParseOnOff(HighlightOwnNick,value);
 				} else if(String.Compare(name,"HighlightWindow",true)==0) {
-					Fullscreen=ParseOnOff(Fullscreen,value);
+					HighlightWindow=ParseOnOff(HighlightWindow,value);
 				} else if(String.Compare(name,"FileSoundOne",true)==0) {
 					FileSoundOne=value;
 				} else if(String.Compare(name,"FileSoundTwo",true)==0) {
-					AwayMessage=value;
+					FileSoundTwo=value;
 				} else if(String.Compare(name,"FileSoundThree",true)==0) {
 					FileSoundThree=value;
 				} else if(String.Compare(name,"FileSoundFour",true)==0) {
-					BanMask=value;
+					FileSoundFour=value;
 				} else if(String.Compare(name,"FileSoundFive",true)==0) {
 					FileSoundFive=value;
 				} else if(String.Compare(name,"FileSoundSix",true)==0) {
@@ -485,12 +485,12 @@ namespace CALVOLIO
 				} else if(String.Compare(name,"DirectorySend",true)==0) {
 					SetOutFolder(value);
 				} else if(String.Compare(name,"TransfersClearCompleted",true)==0) {
-					AllowReconnect=ParseOnOff(AllowReconnect,value);
+					TransfersClearCompleted=ParseOnOff(TransfersClearCompleted,value);
 				} else if(String.Compare(name,"TransfersClearIncomplete",true)==0) {
-					Muted=ParseOnOff(Muted,value);
+					TransfersClearIncomplete=ParseOnOff(TransfersClearIncomplete,value);
 				} else if(String.Compare(name,"TransfersTimeout",true)==0) {
 					try {
-						Level=Int32.Parse(value);
+						TransfersTimeout=Int32.Parse(value);
 					} catch (Exception) {}
 				} else if(String.Compare(name,"ListeningPortFirst",true)==0) {
 					// The first listening port is read before the range is repaired, so a value
@@ -523,62 +523,62 @@ namespace CALVOLIO
 						ListeningPortFirst=ListeningPortLast;
 					}
 				} else if(String.Compare(name,"DCCServer",true)==0) {
-					SetConnected(ParseOnOff(GetConnected(),value));
+					SetDccServer(ParseOnOff(GetDccServer(),value));
 				} else if(String.Compare(name,"DCCServerPort",true)==0) {
 					try {
-						SetRetryLimit(Int32.Parse(value));
+						SetDccServerPort(Int32.Parse(value));
 					} catch (Exception) {}
 				} else if(String.Compare(name,"DCCServerChat",true)==0) {
-					SetDccServerChat(ParseOnOff(GetSecureMode(),value));
+					SetDccServerChat(ParseOnOff(GetDccServerChat(),value));
 				} else if(String.Compare(name,"DCCServerSend",true)==0) {
-					SetDccServerSend(ParseOnOff(GetCompressed(),value));
+					SetDccServerSend(ParseOnOff(GetDccServerSend(),value));
 				} else if(String.Compare(name,"OutsideIP",true)==0) {
 					SetHostAddress(value);
 				} else if(String.Compare(name,"FilesShowLocation",true)==0) {
-					SetLoggingEnabled(ParseOnOff(GetLoggingEnabled(),value));
+					SetFilesShowLocation(ParseOnOff(GetFilesShowLocation(),value));
 				} else if(String.Compare(name,"FilesShowTree",true)==0) {
-					SetDebugMode(ParseOnOff(GetDebugMode(),value));
+					SetFilesShowTree(ParseOnOff(GetFilesShowTree(),value));
 				} else if(String.Compare(name,"FilesShowStatusBar",true)==0) {
-					this.SetVerbose(ParseOnOff(GetVerbose(),value));
+					this.SetFilesShowStatusBar(ParseOnOff(GetFilesShowStatusBar(),value));
 				} else if(String.Compare(name,"FilesTrueIcons",true)==0) {
-					SetAutoReconnect(ParseOnOff(GetAutoReconnect(),value));
+					SetFilesTrueIcons(ParseOnOff(GetFilesTrueIcons(),value));
 				} else if(String.Compare(name,"BrowserInternal",true)==0) {
 					BrowserInternal=ParseOnOff(BrowserInternal,value);
 				} else if(String.Compare(name,"BrowserShowFavorites",true)==0) {
-					SetNotifyOnStart(ParseOnOff(GetNotifyOnStart(),value));
+					SetBrowserShowFavorites(ParseOnOff(GetBrowserShowFavorites(),value));
 				} else if(String.Compare(name,"BrowserSortFavoritesByName",true)==0) {
-					SetNotifyOnError(ParseOnOff(GetNotifyOnError(),value));
+					SetBrowserSortFavoritesByName(ParseOnOff(GetBrowserSortFavoritesByName(),value));
 				} else if(String.Compare(name,"BrowserShowStatusBar",true)==0) {
-					SetNotifyOnMessage(ParseOnOff(GetNotifyOnMessage(),value));
+					SetBrowserShowStatusBar(ParseOnOff(GetBrowserShowStatusBar(),value));
 				} else if(String.Compare(name,"LockCode",true)==0) {
 					// The lock code is stored as hexadecimal text, parsed with
 					// NumberStyles.HexNumber. That style accepts no "0x" prefix, so such text
 					// fails to parse and the previous value stays. For example, "1F" gives 31.
 					try {
-						Sequence=Int32.Parse(value,System.Globalization.NumberStyles.HexNumber);
+						LockCode=Int32.Parse(value,System.Globalization.NumberStyles.HexNumber);
 					} catch (Exception) {}
 				} else if(String.Compare(name,"LockOnStart",true)==0) {
 					LockOnStart=ParseOnOff(LockOnStart,value);
 				} else if(String.Compare(name,"WhoisOnQuery",true)==0) {
-					Hidden=ParseOnOff(Hidden,value);
+					WhoisOnQuery=ParseOnOff(WhoisOnQuery,value);
 				} else if(String.Compare(name,"NewQueryToBack",true)==0) {
 					NewQueryToBack=ParseOnOff(NewQueryToBack,value);
 				} else if(String.Compare(name,"HostMaskLevel",true)==0) {
 					// The host mask level is assigned with no -1 check, so whatever FieldIndex
 					// returns for unknown text is stored as is.
-					Offset=ConfigStore.HostMaskLevelKind.FieldIndex(value);
+					HostMaskLevel=ConfigStore.HostMaskLevelKind.FieldIndex(value);
 				} else if(String.Compare(name,"WhoOnJoinLimit",true)==0) {
 					try {
-						Step=Int32.Parse(value);
+						WhoOnJoinLimit=Int32.Parse(value);
 					} catch (Exception) {}
 				} else if(String.Compare(name,"ConfirmExit",true)==0) {
-					AutoHide=ParseOnOff(AutoHide,value);
+					ConfirmExit=ParseOnOff(ConfirmExit,value);
 				} else if(String.Compare(name,"SpareMemory",true)==0) {
 					SpareMemory=ParseOnOff(SpareMemory,value);
 				} else if(String.Compare(name,"SocketKeepAlive",true)==0) {
-					Bold=ParseOnOff(Bold,value);
+					SocketKeepAlive=ParseOnOff(SocketKeepAlive,value);
 				} else if(String.Compare(name,"SaveOnExit",true)==0) {
-					Italic=ParseOnOff(Italic,value);
+					SaveOnExit=ParseOnOff(SaveOnExit,value);
 				}
 			}
 		}

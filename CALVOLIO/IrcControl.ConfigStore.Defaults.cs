@@ -29,23 +29,23 @@ namespace CALVOLIO
         // getters, which decide what to return when nothing has been set.
         this.nickOverride = null;
         this.key = null;
-        this.AutoConnect = true;
+        this.Beginner = true;
         this.LoadServers = true;
-        this.label = IrcControl.DefaultNickname;
+        this.nickname = IrcControl.DefaultNickname;
         this.altNickName = IrcControl.DefaultAltNickname;
         this.userName = IrcControl.DefaultUserName;
-        this.quitMessage = IrcControl.DefaultRealName;
-        this.commentText = null;
+        this.realName = IrcControl.DefaultRealName;
+        this.quitMessage = null;
         this.mainPanelStyle = 0;
-        this.maxLines = 0;
+        this.verticalPanelStyle = 0;
         // Together with the width of 144 below, the vertical panel starts docked on the left.
         // GetSetting reports any dock other than Right as "Left".
-        this.dockStyle = DockStyle.Left;
+        this.verticalPanelDocking = DockStyle.Left;
         this.panelWidth = 144;
-        this.bottomTabStyleIndex = 1;
+        this.horizontalPanelStyle = 1;
         // The horizontal panel starts at the bottom with a height of 114. GetSetting reports any
         // dock other than Top as "Bottom".
-        this.alternateDock = DockStyle.Bottom;
+        this.horizontalPanelDocking = DockStyle.Bottom;
         this.horizontalPanelHeight = 114;
         // These integers are indexes that DefaultPanelKind.GetName turns into text when read back.
         // A value it does not know depends on how that method handles it.
@@ -58,61 +58,61 @@ namespace CALVOLIO
         // BufferSize and ChannelLimit hold the default-panel values that are read back under
         // "DefaultPanelChannel" and "DefaultPanelLinkList", so they must stay valid
         // DefaultPanelKind indexes.
-        this.BufferSize = 0;
+        this.DefaultPanelChannel = 0;
         this.DefaultPanelQuery = 0;
         this.DefaultPanelChannelList = 0;
-        this.ChannelLimit = 0;
+        this.DefaultPanelLinkList = 0;
         this.DefaultPanelChat = 0;
         this.DefaultPanelUserWindow = 0;
         this.DefaultPanelTransfers = 2;
         this.DefaultPanelRaw = 2;
         this.DefaultPanelEvents = 2;
         this.DefaultPanelUrl = 2;
-        this.AlwaysOnTop = false;
+        this.GroupChannel = false;
         this.GroupQuery = false;
         // AutoAway2 is the field read back as "GroupChat", and AlwaysOnTop is the one read back as
         // "GroupChannel".
-        this.AutoAway2 = false;
+        this.GroupChat = false;
         this.GroupUserWindow = false;
-        this.connecting = false;
-        this.connected = true;
-        this.allowResize = true;
+        this.panelLinked = false;
+        this.panelSorted = true;
+        this.panelMultiLine = true;
         this.panelBalloon = true;
-        this.flashTaskbar = true;
-        this.hasFocus = true;
-        this.controlBox = true;
-        this.autoScroll = true;
-        this.draggable = true;
-        this.locked2 = true;
-        this.showHidden = true;
-        this.autoJoin = true;
-        this.closing = true;
+        this.showTree = true;
+        this.showNotify = true;
+        this.showIgnore = true;
+        this.showBrowser = true;
+        this.showFiles = true;
+        this.showTransfers = true;
+        this.showRaw = true;
+        this.showEvents = true;
+        this.showUrl = true;
         // Only Normal, Minimized and Maximized have a text form in GetSetting.
         this.windowState = FormWindowState.Normal;
-        this.logFolder = null;
+        this.windowLocation = null;
         this.size = null;
-        this.loaded = false;
+        this.windowOnTop = false;
         // Opacity is a whole percentage. 100 means fully opaque and is reported as "100".
         this.opacityPercent = 100;
-        this.busy = false;
-        this.locked = true;
-        this.pendingSave = true;
+        this.windowTransparency = false;
+        this.windowToolBar = true;
+        this.windowStatusBar = true;
         // This is an index into StatusBarController.PanelNames, not a count.
         this.StatusBarSelection = 2;
-        this.gradient = true;
-        this.flat = true;
-        this.animated = false;
+        this.windowShowInTaskBar = true;
+        this.windowTrayIcon = true;
+        this.useProxy = false;
         // FontSize and FontName are read back as ProxyType and ProxyHost. A FontSize of 0 is
         // passed unchanged to SocketConnection.ProxyType.GetName.
-        this.FontSize = 0;
-        this.FontName = null;
+        this.ProxyType = 0;
+        this.ProxyHost = null;
         // A ProxyPort of 0 means "no port". GetSetting returns null for it instead of "0".
         this.ProxyPort = 0;
-        this.BackgroundImage = null;
+        this.ProxyUser = null;
         this.ProxyPassword = null;
         this.ServerThroughProxy = true;
         this.ChatThroughProxy = true;
-        this.ShowStatusBar = true;
+        this.TransfersThroughProxy = true;
         this.identType = 1;
         this.identPort = IrcControl.IdentPort;
         this.IdentShowRequests = true;
@@ -123,66 +123,66 @@ namespace CALVOLIO
         this.AutoReconnect = true;
         this.AutoAway = true;
         this.AutoAwayTimeout = IrcControl.AutoAwayDefaultSeconds;
-        this.AutoReconnect2 = false;
+        this.RedirectToActiveInvite = false;
         this.RedirectToActiveNotice = false;
         this.RedirectToActiveNotify = false;
-        this.IsCollapsible = false;
+        this.RedirectToActiveWhois = false;
         this.RedirectToActiveCtcp = false;
         this.RedirectToActiveDns = false;
         this.RedirectToActiveIdent = false;
-        this.LogChannels = false;
-        this.LogQueries = false;
-        this.LogServer = true;
-        this.ColorNicks = false;
+        this.RedirectToActiveDcc = false;
+        this.ShowPingPong = false;
+        this.PingServer = true;
+        this.SkipMotd = false;
         this.ModeInvisible = true;
         this.IgnoreCtcp = false;
-        this.pinned = true;
+        this.recoverNick = true;
         this.FilterChannelTopic = false;
-        this.ConfirmQuit = false;
-        this.ConfirmClose = false;
+        this.FilterChannelQuit = false;
+        this.FilterChannelJoin = false;
         this.FilterChannelPart = false;
-        this.AutoSave = false;
-        this.AutoOpenDcc = false;
+        this.FilterChannelKick = false;
+        this.FilterChannelMode = false;
         this.FilterChannelNickChange = false;
         this.FilterChannelUserHost = false;
         // minWidth is a format index that IdentFormats.ToName turns into the "Ident" text. The
         // starting value of 1 matches identType.
-        this.minWidth = 1;
-        this.columnCount = IrcControl.DefaultColumnCount;
-        this.hideOnMinimize = true;
-        this.CloseToTray = true;
+        this.nickList = 1;
+        this.nickListWidth = IrcControl.DefaultColumnCount;
+        this.nickListColors = true;
+        this.NickListAutoFocus = true;
         this.NickListBalloon = true;
         this.AutoJoinOnInvite = false;
         this.AutoRejoinOnReconnect = true;
-        this.AnimateTabs = false;
+        this.AutoRejoinOnKick = false;
         this.PrefixNick = false;
         this.channelStats = true;
         this.hideChannelKey = false;
         this.IgnoreKick = false;
-        this.dragX = 1;
-        this.dragY = 50;
+        this.inputLines = 1;
+        this.recallLines = 50;
         this.bufferedLines = IrcControl.DefaultBufferedLines;
         this.autoLog = false;
         this.directoryLog = null;
-        this.AutoCollapse = true;
+        this.CatchUrl = true;
         this.MaximumUrl = 100;
         this.LogUrl = false;
-        this.splitterMoved = false;
-        this.CompactMode = true;
+        this.timeStamp = false;
+        this.Highlight = true;
         this.HighlightOwnNick = true;
-        this.Fullscreen = false;
-        this.headerColor = Color.Red;
+        this.HighlightWindow = false;
+        this.nickListPrefixColor = Color.Red;
         // 143 - 16 gives 127, so this colour is RGB(127, 0, 0).
-        this.borderColor2 = Color.FromArgb(143 - 16, 0, 0);
-        this.noticeColor = Color.DarkGreen;
-        this.backColor = Color.Red;
-        this.ActionColor = Color.Blue;
-        this.LinkColor = Color.FromArgb(212, 0, 0);
-        this.borderColor = Color.Magenta;
+        this.nickListOwnColor = Color.FromArgb(143 - 16, 0, 0);
+        this.nickListNotifyColor = Color.DarkGreen;
+        this.nickListIgnoreColor = Color.Red;
+        this.HighlightColor = Color.Blue;
+        this.NickHighlightColor = Color.FromArgb(212, 0, 0);
+        this.transparencyColor = Color.Magenta;
         this.FileSoundOne = null;
-        this.AwayMessage = null;
+        this.FileSoundTwo = null;
         this.FileSoundThree = null;
-        this.BanMask = null;
+        this.FileSoundFour = null;
         this.FileSoundFive = null;
         this.FileSoundSix = null;
         this.PcSpeaker = false;
@@ -204,53 +204,53 @@ namespace CALVOLIO
         this.AlarmNotifyOffline = 0;
         this.ActionChatRequest = 0;
         this.ActionReceiveRequest = 0;
-        this.cachedHost = null;
-        this.cachedPath = null;
-        this.AllowReconnect = true;
-        this.Muted = false;
+        this.directoryReceive = null;
+        this.directorySend = null;
+        this.TransfersClearCompleted = true;
+        this.TransfersClearIncomplete = false;
         // Level holds the transfer timeout and is reported under "TransfersTimeout".
-        this.Level = IrcControl.DefaultIdleTimeout;
+        this.TransfersTimeout = IrcControl.DefaultIdleTimeout;
         // With both listening ports at 0, no DCC port range is configured. The values are still
         // reported as "0" and not as null.
         this.ListeningPortFirst = 0;
         this.ListeningPortLast = 0;
-        this.connected2 = false;
+        this.dccServer = false;
         this.dccServerPort = DefaultDccServerPort;
         this.dccServerChat = true;
-        this.compressed = true;
-        this.defaultUser = null;
+        this.dccServerSend = true;
+        this.outsideIp = null;
         this.filesShowLocation = true;
-        this.canClose = true;
+        this.filesShowTree = true;
         this.filesShowStatusBar = true;
-        this.autoReconnect = false;
+        this.filesTrueIcons = false;
         this.BrowserInternal = true;
         this.browserShowFavorites = false;
         this.browserSortFavoritesByName = false;
         this.browserShowStatusBar = true;
         // Sequence holds the lock code. A value of 0 means no lock code is set, and any other
         // value is written in upper-case hex. For example, 255 becomes "FF".
-        this.Sequence = 0;
+        this.LockCode = 0;
         this.LockOnStart = false;
-        this.Hidden = false;
+        this.WhoisOnQuery = false;
         this.NewQueryToBack = false;
         // Offset is a HostMaskLevelKind value, and Step is the limit reported as "WhoOnJoinLimit"
         // (200 by default).
-        this.Offset = 1;
-        this.Step = 200;
-        this.AutoHide = false;
+        this.HostMaskLevel = 1;
+        this.WhoOnJoinLimit = 200;
+        this.ConfirmExit = false;
         this.SpareMemory = false;
-        this.Bold = true;
-        this.Italic = true;
+        this.SocketKeepAlive = true;
+        this.SaveOnExit = true;
         this.baseFolder = null;
         this.LicenseType = null;
         this.LicenseNumber = null;
         // Channels always starts as an empty list and is never left null, so callers can add to it
         // at once.
-        this.Channels = new ArrayList();
+        this.Groups = new ArrayList();
         // With no first, second or fallback server set, the server entries start out null.
-        this.FirstServer = null;
-        this.SecondServer = null;
-        this.Fallback = null;
+        this.HighlightGroup = null;
+        this.DoubleClickGroup = null;
+        this.AliasGroup = null;
         this.IsBusy = false;
         this.IsUpdating = false;
         this.IsVisible = true;
@@ -281,7 +281,7 @@ namespace CALVOLIO
         if ( String.Compare( name, "LicenseNumber", true ) == 0 ) { return this.LicenseNumber; }
         // "Beginner" reads the AutoConnect field. The key and the field name differ, and only the
         // key is visible to callers.
-        if ( String.Compare( name, "Beginner", true ) == 0 ) { return BoolToOnOff( this.AutoConnect ); }
+        if ( String.Compare( name, "Beginner", true ) == 0 ) { return BoolToOnOff( this.Beginner ); }
         if ( String.Compare( name, "LoadServers", true ) == 0 ) { return BoolToOnOff( this.LoadServers ); }
 
         // User -------------------------------
@@ -294,11 +294,11 @@ namespace CALVOLIO
         // Main -------------------------------
         if ( String.Compare( name, "MainPanelStyle", true ) == 0 ) { return ConfigStore.PanelDocking.GetName( this.GetStyle() ); }
         // "VerticalPanelStyle" is built from GetMaxLines through PanelDocking.GetName.
-        if ( String.Compare( name, "VerticalPanelStyle", true ) == 0 ) { return ConfigStore.PanelDocking.GetName( this.GetMaxLines() ); }
-        if ( String.Compare( name, "VerticalPanelDocking", true ) == 0 ) { if ( this.GetTabDock() == DockStyle.Right ) { return "Right"; } return "Left"; }
+        if ( String.Compare( name, "VerticalPanelStyle", true ) == 0 ) { return ConfigStore.PanelDocking.GetName( this.GetVerticalPanelStyle() ); }
+        if ( String.Compare( name, "VerticalPanelDocking", true ) == 0 ) { if ( this.GetVerticalPanelDocking() == DockStyle.Right ) { return "Right"; } return "Left"; }
         if ( String.Compare( name, "VerticalPanelWidth", true ) == 0 ) { return this.GetPanelWidth().ToString(); }
-        if ( String.Compare( name, "HorizontalPanelStyle", true ) == 0 ) { return ConfigStore.PanelDocking.GetName( this.GetBottomTabStyle() ); }
-        if ( String.Compare( name, "HorizontalPanelDocking", true ) == 0 ) { if ( this.GetBottomDock() == DockStyle.Top ) { return "Top"; } return "Bottom"; }
+        if ( String.Compare( name, "HorizontalPanelStyle", true ) == 0 ) { return ConfigStore.PanelDocking.GetName( this.GetHorizontalPanelStyle() ); }
+        if ( String.Compare( name, "HorizontalPanelDocking", true ) == 0 ) { if ( this.GetHorizontalPanelDocking() == DockStyle.Top ) { return "Top"; } return "Bottom"; }
         if ( String.Compare( name, "HorizontalPanelHeight", true ) == 0 ) { return this.GetPanelHeight().ToString(); }
 
         if ( String.Compare( name, "DefaultPanelTree", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelTree ); }
@@ -309,10 +309,10 @@ namespace CALVOLIO
         if ( String.Compare( name, "DefaultPanelStatus", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelStatus ); }
         // From here on several keys map to fields with different names. Follow the field named on
         // each line, not the key text, when tracing a value.
-        if ( String.Compare( name, "DefaultPanelChannel", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.BufferSize ); }
+        if ( String.Compare( name, "DefaultPanelChannel", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelChannel ); }
         if ( String.Compare( name, "DefaultPanelQuery", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelQuery ); }
         if ( String.Compare( name, "DefaultPanelChannelList", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelChannelList ); }
-        if ( String.Compare( name, "DefaultPanelLinkList", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.ChannelLimit ); }
+        if ( String.Compare( name, "DefaultPanelLinkList", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelLinkList ); }
         if ( String.Compare( name, "DefaultPanelChat", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelChat ); }
         if ( String.Compare( name, "DefaultPanelUserWindow", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelUserWindow ); }
         // These four lines read the fields without this., which resolves to the same instance
@@ -324,27 +324,27 @@ namespace CALVOLIO
 
         // The Group keys report the AlwaysOnTop, GroupQuery, AutoAway2 and GroupUserWindow fields
         // in that order.
-        if( String.Compare( name, "GroupChannel", true ) == 0 ) { return BoolToOnOff( this.AlwaysOnTop ); }
+        if( String.Compare( name, "GroupChannel", true ) == 0 ) { return BoolToOnOff( this.GroupChannel ); }
         if ( String.Compare( name, "GroupQuery", true ) == 0 ) { return BoolToOnOff( this.GroupQuery ); }
-        if ( String.Compare( name, "GroupChat", true ) == 0 ) { return BoolToOnOff( this.AutoAway2 ); }
+        if ( String.Compare( name, "GroupChat", true ) == 0 ) { return BoolToOnOff( this.GroupChat ); }
         if ( String.Compare( name, "GroupUserWindow", true ) == 0 ) { return BoolToOnOff( this.GroupUserWindow ); }
 
         // The Panel and Show keys go through getter methods, not fields. Their text is whatever
         // those getters return, converted by BoolToOnOff.
-        if ( String.Compare( name, "PanelLinked", true ) == 0 ) { return BoolToOnOff( this.GetShowHeader() ); }
-        if ( String.Compare( name, "PanelSorted", true ) == 0 ) { return BoolToOnOff( this.GetShowFooter() ); }
-        if ( String.Compare( name, "PanelMultiLine", true ) == 0 ) { return BoolToOnOff( this.GetAllowResize() ); }
-        if ( String.Compare( name, "PanelBalloon", true ) == 0 ) { return BoolToOnOff( this.GetSizable() ); }
+        if ( String.Compare( name, "PanelLinked", true ) == 0 ) { return BoolToOnOff( this.GetPanelLinked() ); }
+        if ( String.Compare( name, "PanelSorted", true ) == 0 ) { return BoolToOnOff( this.GetPanelSorted() ); }
+        if ( String.Compare( name, "PanelMultiLine", true ) == 0 ) { return BoolToOnOff( this.GetPanelMultiLine() ); }
+        if ( String.Compare( name, "PanelBalloon", true ) == 0 ) { return BoolToOnOff( this.GetPanelBalloon() ); }
 
-        if ( String.Compare( name, "ShowTree", true ) == 0 ) { return BoolToOnOff( this.GetMaximizable() ); }
-        if ( String.Compare( name, "ShowNotify", true ) == 0 ) { return BoolToOnOff( this.GetShowInTaskbar() ); }
-        if ( String.Compare( name, "ShowIgnore", true ) == 0 ) { return BoolToOnOff( this.GetControlBox() ); }
-        if ( String.Compare( name, "ShowBrowser", true ) == 0 ) { return BoolToOnOff( this.GetAutoScroll() ); }
-        if ( String.Compare( name, "ShowFiles", true ) == 0 ) { return BoolToOnOff( this.GetDraggable() ); }
-        if ( String.Compare( name, "ShowTransfers", true ) == 0 ) { return BoolToOnOff( this.GetLocked() ); }
-        if ( String.Compare( name, "ShowRaw", true ) == 0 ) { return BoolToOnOff( this.GetVisibleFlag() ); }
-        if ( String.Compare( name, "ShowEvents", true ) == 0 ) { return BoolToOnOff( this.GetEnabledFlag() ); }
-        if ( String.Compare( name, "ShowURL", true ) == 0 ) { return BoolToOnOff( this.GetFocusable() ); }
+        if ( String.Compare( name, "ShowTree", true ) == 0 ) { return BoolToOnOff( this.GetShowTree() ); }
+        if ( String.Compare( name, "ShowNotify", true ) == 0 ) { return BoolToOnOff( this.GetShowNotify() ); }
+        if ( String.Compare( name, "ShowIgnore", true ) == 0 ) { return BoolToOnOff( this.GetShowIgnore() ); }
+        if ( String.Compare( name, "ShowBrowser", true ) == 0 ) { return BoolToOnOff( this.GetShowBrowser() ); }
+        if ( String.Compare( name, "ShowFiles", true ) == 0 ) { return BoolToOnOff( this.GetShowFiles() ); }
+        if ( String.Compare( name, "ShowTransfers", true ) == 0 ) { return BoolToOnOff( this.GetShowTransfers() ); }
+        if ( String.Compare( name, "ShowRaw", true ) == 0 ) { return BoolToOnOff( this.GetShowRaw() ); }
+        if ( String.Compare( name, "ShowEvents", true ) == 0 ) { return BoolToOnOff( this.GetShowEvents() ); }
+        if ( String.Compare( name, "ShowURL", true ) == 0 ) { return BoolToOnOff( this.GetShowUrl() ); }
 
         // If the window state is none of the three listed values, this block returns nothing. The
         // search then carries on through the later keys and ends with null.
@@ -358,23 +358,23 @@ namespace CALVOLIO
         if ( String.Compare( name, "WindowOnTop", true ) == 0 ) { return BoolToOnOff( this.GetTopMost() ); }
         if ( String.Compare( name, "WindowOpacity", true ) == 0 ) { return this.GetOpacityPercent().ToString(); }
         if ( String.Compare( name, "WindowTransparency", true ) == 0 ) { return BoolToOnOff( this.GetTransparencyEnabled() ); }
-        if ( String.Compare( name, "WindowToolBar", true ) == 0 ) { return BoolToOnOff( this.GetShadow() ); }
-        if ( String.Compare( name, "WindowStatusBar", true ) == 0 ) { return BoolToOnOff( this.GetRounded() ); }
+        if ( String.Compare( name, "WindowToolBar", true ) == 0 ) { return BoolToOnOff( this.GetShowToolBar() ); }
+        if ( String.Compare( name, "WindowStatusBar", true ) == 0 ) { return BoolToOnOff( this.GetShowStatusBar() ); }
         // StatusBarSelection is turned into a panel name rather than a number.
         if ( String.Compare( name, "WindowStatusBarSelection", true ) == 0 ) { return IrcControl.StatusBarController.PanelNames.GetPanelName( this.StatusBarSelection ); }
-        if ( String.Compare( name, "WindowShowInTaskBar", true ) == 0 ) { return BoolToOnOff( this.GetGradient() ); }
-        if ( String.Compare( name, "WindowTrayIcon", true ) == 0 ) { return BoolToOnOff( this.GetFlat() ); }
+        if ( String.Compare( name, "WindowShowInTaskBar", true ) == 0 ) { return BoolToOnOff( this.GetShowInTaskBar() ); }
+        if ( String.Compare( name, "WindowTrayIcon", true ) == 0 ) { return BoolToOnOff( this.GetTrayIcon() ); }
 
         // Proxy -------------------------------
-        if ( String.Compare( name, "Proxy", true ) == 0 ) { return BoolToOnOff( this.GetAnimated() ); }
+        if ( String.Compare( name, "Proxy", true ) == 0 ) { return BoolToOnOff( this.GetUseProxy() ); }
         // ProxyType is built from FontSize, ProxyHost from FontName, and ProxyUser from
         // BackgroundImage.
-        if ( String.Compare( name, "ProxyType", true ) == 0 ) { return CALVOLIO.SocketConnection.ProxyType.GetName( this.FontSize ); }
+        if ( String.Compare( name, "ProxyType", true ) == 0 ) { return CALVOLIO.SocketConnection.ProxyType.GetName( this.ProxyType ); }
         // A ProxyPort of 0 is reported as null, so a missing key and an unset port read the same
         // to callers.
         if ( String.Compare( name, "ProxyPort", true ) == 0 ) { if ( this.ProxyPort != 0 ) { return this.ProxyPort.ToString(); } return null; }
-        if ( String.Compare( name, "ProxyHost", true ) == 0 ) { return this.FontName; }
-        if ( String.Compare( name, "ProxyUser", true ) == 0 ) { return this.BackgroundImage; }
+        if ( String.Compare( name, "ProxyHost", true ) == 0 ) { return this.ProxyHost; }
+        if ( String.Compare( name, "ProxyUser", true ) == 0 ) { return this.ProxyUser; }
         // The password is returned as stored text.
         if ( String.Compare( name, "ProxyPassword", true ) == 0 ) { return this.ProxyPassword; }
 
@@ -382,93 +382,93 @@ namespace CALVOLIO
         if ( String.Compare( name, "ServerThroughProxy", true ) == 0 ) { return BoolToOnOff( this.ServerThroughProxy ); }
         if ( String.Compare( name, "ChatThroughProxy", true ) == 0 ) { return BoolToOnOff( this.ChatThroughProxy ); }
         // "Ident" and "IdentPort" come from GetMinimumWidth and GetRefreshInterval.
-        if ( String.Compare( name, "Ident", true ) == 0 ) { return CALVOLIO.IrcControl.IdentServer2.IdentFormats.ToName( this.GetMinimumWidth() ); }
-        if ( String.Compare( name, "IdentPort", true ) == 0 ) { return this.GetRefreshInterval().ToString(); }
+        if ( String.Compare( name, "Ident", true ) == 0 ) { return CALVOLIO.IrcControl.IdentServer2.IdentFormats.ToName( this.GetIdentMode() ); }
+        if ( String.Compare( name, "IdentPort", true ) == 0 ) { return this.GetIdentPort().ToString(); }
         if ( String.Compare( name, "IdentShowRequests", true ) == 0 ) { return BoolToOnOff( this.IdentShowRequests ); }
         if ( String.Compare( name, "ConnectionRetry", true ) == 0 ) { return this.ConnectionRetry.ToString(); }
         if ( String.Compare( name, "ConnectionRetryTimeout", true ) == 0 ) { return this.ConnectionRetryTimeout.ToString(); }
         // "TransfersThroughProxy" reports the ShowStatusBar field.
-        if ( String.Compare( name, "TransfersThroughProxy", true ) == 0 ) { return BoolToOnOff( this.ShowStatusBar ); }
+        if ( String.Compare( name, "TransfersThroughProxy", true ) == 0 ) { return BoolToOnOff( this.TransfersThroughProxy ); }
         if ( String.Compare( name, "AutoReconnect", true ) == 0 ) { return BoolToOnOff( this.AutoReconnect ); }
         if ( String.Compare( name, "AutoAway", true ) == 0 ) { return BoolToOnOff( this.AutoAway ); }
         if ( String.Compare( name, "AutoAwayTimeout", true ) == 0 ) { return this.AutoAwayTimeout.ToString(); }
         // Several RedirectToActive, Ping and SkipMOTD keys read fields with other names, such as
         // AutoReconnect2, IsCollapsible, LogChannels, LogQueries, LogServer and ColorNicks.
-        if ( String.Compare( name, "RedirectToActiveInvite", true ) == 0 ) { return BoolToOnOff( this.AutoReconnect2 ); }
+        if ( String.Compare( name, "RedirectToActiveInvite", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveInvite ); }
         if ( String.Compare( name, "RedirectToActiveNotice", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveNotice ); }
         if ( String.Compare( name, "RedirectToActiveNotify", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveNotify ); }
-        if ( String.Compare( name, "RedirectToActiveWhois", true ) == 0 ) { return BoolToOnOff( this.IsCollapsible ); }
+        if ( String.Compare( name, "RedirectToActiveWhois", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveWhois ); }
         if ( String.Compare( name, "RedirectToActiveCTCP", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveCtcp ); }
         if ( String.Compare( name, "RedirectToActiveDNS", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveDns ); }
         if ( String.Compare( name, "RedirectToActiveIdent", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveIdent ); }
-        if ( String.Compare( name, "RedirectToActiveDCC", true ) == 0 ) { return BoolToOnOff( this.LogChannels ); }
-        if ( String.Compare( name, "ShowPingPong", true ) == 0 ) { return BoolToOnOff( this.LogQueries ); }
-        if ( String.Compare( name, "PingServer", true ) == 0 ) { return BoolToOnOff( this.LogServer ); }
-        if ( String.Compare( name, "SkipMOTD", true ) == 0 ) { return BoolToOnOff( this.ColorNicks ); }
+        if ( String.Compare( name, "RedirectToActiveDCC", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveDcc ); }
+        if ( String.Compare( name, "ShowPingPong", true ) == 0 ) { return BoolToOnOff( this.ShowPingPong ); }
+        if ( String.Compare( name, "PingServer", true ) == 0 ) { return BoolToOnOff( this.PingServer ); }
+        if ( String.Compare( name, "SkipMOTD", true ) == 0 ) { return BoolToOnOff( this.SkipMotd ); }
         if ( String.Compare( name, "ModeInvisible", true ) == 0 ) { return BoolToOnOff( this.ModeInvisible ); }
         if ( String.Compare( name, "IgnoreCTCP", true ) == 0 ) { return BoolToOnOff( this.IgnoreCtcp ); }
-        if ( String.Compare( name, "RecoverNick", true ) == 0 ) { return BoolToOnOff( this.GetPinned() ); }
+        if ( String.Compare( name, "RecoverNick", true ) == 0 ) { return BoolToOnOff( this.GetRecoverNick() ); }
 
         if ( String.Compare( name, "FilterChannelTopic", true ) == 0 ) { return BoolToOnOff( this.FilterChannelTopic ); }
         // FilterChannelQuit, Join, Kick and Mode read ConfirmQuit, ConfirmClose, AutoSave and
         // AutoOpenDcc.
-        if ( String.Compare( name, "FilterChannelQuit", true ) == 0 ) { return BoolToOnOff( this.ConfirmQuit ); }
-        if ( String.Compare( name, "FilterChannelJoin", true ) == 0 ) { return BoolToOnOff( this.ConfirmClose ); }
+        if ( String.Compare( name, "FilterChannelQuit", true ) == 0 ) { return BoolToOnOff( this.FilterChannelQuit ); }
+        if ( String.Compare( name, "FilterChannelJoin", true ) == 0 ) { return BoolToOnOff( this.FilterChannelJoin ); }
         if ( String.Compare( name, "FilterChannelPart", true ) == 0 ) { return BoolToOnOff( this.FilterChannelPart ); }
-        if ( String.Compare( name, "FilterChannelKick", true ) == 0 ) { return BoolToOnOff( this.AutoSave ); }
-        if ( String.Compare( name, "FilterChannelMode", true ) == 0 ) { return BoolToOnOff( this.AutoOpenDcc ); }
+        if ( String.Compare( name, "FilterChannelKick", true ) == 0 ) { return BoolToOnOff( this.FilterChannelKick ); }
+        if ( String.Compare( name, "FilterChannelMode", true ) == 0 ) { return BoolToOnOff( this.FilterChannelMode ); }
         if ( String.Compare( name, "FilterChannelNickChange", true ) == 0 ) { return BoolToOnOff( this.FilterChannelNickChange ); }
         if ( String.Compare( name, "FilterChannelUserHost", true ) == 0 ) { return BoolToOnOff( this.FilterChannelUserHost ); }
 
         // "NickList" is built from GetViewMode through DockSide.GetName, and its width from
         // GetColumnCount.
-        if ( String.Compare( name, "NickList", true ) == 0 ) { return ConfigStore.DockSide.GetName( this.GetViewMode() ); }
-        if ( String.Compare( name, "NickListWidth", true ) == 0 ) { return this.GetColumnCount().ToString(); }
-        if ( String.Compare( name, "NickListColors", true ) == 0 ) { return BoolToOnOff( this.GetOwnerDraw() ); }
-        if ( String.Compare( name, "NickListAutoFocus", true ) == 0 ) { return BoolToOnOff( this.CloseToTray ); }
+        if ( String.Compare( name, "NickList", true ) == 0 ) { return ConfigStore.DockSide.GetName( this.GetNickList() ); }
+        if ( String.Compare( name, "NickListWidth", true ) == 0 ) { return this.GetNickListWidth().ToString(); }
+        if ( String.Compare( name, "NickListColors", true ) == 0 ) { return BoolToOnOff( this.GetNickListColors() ); }
+        if ( String.Compare( name, "NickListAutoFocus", true ) == 0 ) { return BoolToOnOff( this.NickListAutoFocus ); }
         if ( String.Compare( name, "NickListBalloon", true ) == 0 ) { return BoolToOnOff( this.NickListBalloon ); }
 
         if ( String.Compare( name, "AutoJoinOnInvite", true ) == 0 ) { return BoolToOnOff( this.AutoJoinOnInvite ); }
         if ( String.Compare( name, "AutoRejoinOnReconnect", true ) == 0 ) { return BoolToOnOff( this.AutoRejoinOnReconnect ); }
-        if ( String.Compare( name, "AutoRejoinOnKick", true ) == 0 ) { return BoolToOnOff( this.AnimateTabs ); }
+        if ( String.Compare( name, "AutoRejoinOnKick", true ) == 0 ) { return BoolToOnOff( this.AutoRejoinOnKick ); }
         if ( String.Compare( name, "PrefixNick", true ) == 0 ) { return BoolToOnOff( this.PrefixNick ); }
-        if ( String.Compare( name, "ChannelStats", true ) == 0 ) { return BoolToOnOff( this.GetHighlightEnabled() ); }
-        if ( String.Compare( name, "HideChannelKey", true ) == 0 ) { return BoolToOnOff( this.GetShowItemText() ); }
+        if ( String.Compare( name, "ChannelStats", true ) == 0 ) { return BoolToOnOff( this.GetChannelStats() ); }
+        if ( String.Compare( name, "HideChannelKey", true ) == 0 ) { return BoolToOnOff( this.GetHideChannelKey() ); }
         if ( String.Compare( name, "IgnoreKick", true ) == 0 ) { return BoolToOnOff( this.IgnoreKick ); }
 
         // The line counts come from GetItemHeightFactor, GetMaxItems and GetSortOrder.
-        if ( String.Compare( name, "InputLines", true ) == 0 ) { return this.GetItemHeightFactor().ToString(); }
-        if ( String.Compare( name, "RecallLines", true ) == 0 ) { return this.GetMaxItems().ToString(); }
-        if ( String.Compare( name, "BufferedLines", true ) == 0 ) { return this.GetSortOrder().ToString(); }
+        if ( String.Compare( name, "InputLines", true ) == 0 ) { return this.GetInputLines().ToString(); }
+        if ( String.Compare( name, "RecallLines", true ) == 0 ) { return this.GetRecallLines().ToString(); }
+        if ( String.Compare( name, "BufferedLines", true ) == 0 ) { return this.GetBufferedLines().ToString(); }
 
-        if ( String.Compare( name, "AutoLog", true ) == 0 ) { return BoolToOnOff( this.GetRecursive() ); }
+        if ( String.Compare( name, "AutoLog", true ) == 0 ) { return BoolToOnOff( this.GetAutoLog() ); }
         if ( String.Compare( name, "DirectoryLog", true ) == 0 ) { return this.GetLogFolder(); }
 
         // "CatchURL" reads AutoCollapse, and "MaximumURL" comes from GetHistoryCount.
-        if ( String.Compare( name, "CatchURL", true ) == 0 ) { return BoolToOnOff( this.AutoCollapse ); }
-        if ( String.Compare( name, "MaximumURL", true ) == 0 ) { return this.GetHistoryCount().ToString(); }
+        if ( String.Compare( name, "CatchURL", true ) == 0 ) { return BoolToOnOff( this.CatchUrl ); }
+        if ( String.Compare( name, "MaximumURL", true ) == 0 ) { return this.GetMaximumUrl().ToString(); }
         if ( String.Compare( name, "LogURL", true ) == 0 ) { return BoolToOnOff( this.LogUrl ); }
 
-        if ( String.Compare( name, "TimeStamp", true ) == 0 ) { return BoolToOnOff( this.GetUseColors() ); }
+        if ( String.Compare( name, "TimeStamp", true ) == 0 ) { return BoolToOnOff( this.GetTimeStamp() ); }
 
         // Highlight -------------------------------
-        if ( String.Compare( name, "Highlight", true ) == 0 ) { return BoolToOnOff( this.CompactMode ); }
+        if ( String.Compare( name, "Highlight", true ) == 0 ) { return BoolToOnOff( this.Highlight ); }
         if ( String.Compare( name, "HighlightOwnNick", true ) == 0 ) { return BoolToOnOff( this.HighlightOwnNick ); }
-        if ( String.Compare( name, "HighlightWindow", true ) == 0 ) { return BoolToOnOff( this.Fullscreen ); }
+        if ( String.Compare( name, "HighlightWindow", true ) == 0 ) { return BoolToOnOff( this.HighlightWindow ); }
 
         // Audio -------------------------------
         if ( String.Compare( name, "FileSoundOne", true ) == 0 ) { return this.FileSoundOne; }
         // FileSoundTwo and FileSoundFour are stored in AwayMessage and BanMask. A null file means
         // no sound is set and is returned as null.
-        if ( String.Compare( name, "FileSoundTwo", true ) == 0 ) { return this.AwayMessage; }
+        if ( String.Compare( name, "FileSoundTwo", true ) == 0 ) { return this.FileSoundTwo; }
         if ( String.Compare( name, "FileSoundThree", true ) == 0 ) { return this.FileSoundThree; }
-        if ( String.Compare( name, "FileSoundFour", true ) == 0 ) { return this.BanMask; }
+        if ( String.Compare( name, "FileSoundFour", true ) == 0 ) { return this.FileSoundFour; }
         if ( String.Compare( name, "FileSoundFive", true ) == 0 ) { return this.FileSoundFive; }
         if ( String.Compare( name, "FileSoundSix", true ) == 0 ) { return this.FileSoundSix; }
         if ( String.Compare( name, "PCSpeaker", true ) == 0 ) { return BoolToOnOff( this.PcSpeaker ); }
 
         // "AlarmNewData" is taken from GetPageCount, not from the AlarmNewData field.
-        if ( String.Compare( name, "AlarmNewData", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.GetPageCount() ); }
+        if ( String.Compare( name, "AlarmNewData", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.GetAlarmNewData() ); }
         if ( String.Compare( name, "AlarmHighlight", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.AlarmHighlight ); }
         if ( String.Compare( name, "AlarmNotice", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.AlarmNotice ); }
         if ( String.Compare( name, "AlarmDisconnected", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.AlarmDisconnected ); }
@@ -493,54 +493,54 @@ namespace CALVOLIO
         if ( String.Compare( name, "DirectorySend", true ) == 0 ) { return this.GetOutFolder(); }
         // TransfersClearCompleted, TransfersClearIncomplete and TransfersTimeout read
         // AllowReconnect, Muted and Level.
-        if ( String.Compare( name, "TransfersClearCompleted", true ) == 0 ) { return BoolToOnOff( this.AllowReconnect ); }
-        if ( String.Compare( name, "TransfersClearIncomplete", true ) == 0 ) { return BoolToOnOff( this.Muted ); }
-        if ( String.Compare( name, "TransfersTimeout", true ) == 0 ) { return this.Level.ToString(); }
+        if ( String.Compare( name, "TransfersClearCompleted", true ) == 0 ) { return BoolToOnOff( this.TransfersClearCompleted ); }
+        if ( String.Compare( name, "TransfersClearIncomplete", true ) == 0 ) { return BoolToOnOff( this.TransfersClearIncomplete ); }
+        if ( String.Compare( name, "TransfersTimeout", true ) == 0 ) { return this.TransfersTimeout.ToString(); }
 
         // DCC -------------------------------
         if ( String.Compare( name, "ListeningPortFirst", true ) == 0 ) { return this.ListeningPortFirst.ToString(); }
         if ( String.Compare( name, "ListeningPortLast", true ) == 0 ) { return this.ListeningPortLast.ToString(); }
 
-        if ( String.Compare( name, "DCCServer", true ) == 0 ) { return BoolToOnOff( this.GetConnected() ); }
+        if ( String.Compare( name, "DCCServer", true ) == 0 ) { return BoolToOnOff( this.GetDccServer() ); }
         // "DCCServerPort" is taken from GetRetryLimit.
-        if ( String.Compare( name, "DCCServerPort", true ) == 0 ) { return this.GetRetryLimit().ToString(); }
-        if ( String.Compare( name, "DCCServerChat", true ) == 0 ) { return BoolToOnOff( this.GetSecureMode() ); }
-        if ( String.Compare( name, "DCCServerSend", true ) == 0 ) { return BoolToOnOff( this.GetCompressed() ); }
+        if ( String.Compare( name, "DCCServerPort", true ) == 0 ) { return this.GetDccServerPort().ToString(); }
+        if ( String.Compare( name, "DCCServerChat", true ) == 0 ) { return BoolToOnOff( this.GetDccServerChat() ); }
+        if ( String.Compare( name, "DCCServerSend", true ) == 0 ) { return BoolToOnOff( this.GetDccServerSend() ); }
 
         // The outside address comes from GetHostAddress and may be null.
         if ( String.Compare( name, "OutsideIP", true ) == 0 ) { return this.GetHostAddress(); }
 
         // Files -------------------------------
-        if ( String.Compare( name, "FilesShowLocation", true ) == 0 ) { return BoolToOnOff( this.GetLoggingEnabled() ); }
-        if ( String.Compare( name, "FilesShowTree", true ) == 0 ) { return BoolToOnOff( this.GetDebugMode() ); }
-        if ( String.Compare( name, "FilesShowStatusBar", true ) == 0 ) { return BoolToOnOff( this.GetVerbose() ); }
-        if ( String.Compare( name, "FilesTrueIcons", true ) == 0 ) { return BoolToOnOff( this.GetAutoReconnect() ); }
+        if ( String.Compare( name, "FilesShowLocation", true ) == 0 ) { return BoolToOnOff( this.GetFilesShowLocation() ); }
+        if ( String.Compare( name, "FilesShowTree", true ) == 0 ) { return BoolToOnOff( this.GetFilesShowTree() ); }
+        if ( String.Compare( name, "FilesShowStatusBar", true ) == 0 ) { return BoolToOnOff( this.GetFilesShowStatusBar() ); }
+        if ( String.Compare( name, "FilesTrueIcons", true ) == 0 ) { return BoolToOnOff( this.GetFilesTrueIcons() ); }
 
         // Browser -------------------------------
         if ( String.Compare( name, "BrowserInternal", true ) == 0 ) { return BoolToOnOff( this.BrowserInternal ); }
-        if ( String.Compare( name, "BrowserShowFavorites", true ) == 0 ) { return BoolToOnOff( this.GetNotifyOnStart() ); }
-        if ( String.Compare( name, "BrowserSortFavoritesByName", true ) == 0 ) { return BoolToOnOff( this.GetNotifyOnError() ); }
-        if ( String.Compare( name, "BrowserShowStatusBar", true ) == 0 ) { return BoolToOnOff( this.GetNotifyOnMessage() ); }
+        if ( String.Compare( name, "BrowserShowFavorites", true ) == 0 ) { return BoolToOnOff( this.GetBrowserShowFavorites() ); }
+        if ( String.Compare( name, "BrowserSortFavoritesByName", true ) == 0 ) { return BoolToOnOff( this.GetBrowserSortFavoritesByName() ); }
+        if ( String.Compare( name, "BrowserShowStatusBar", true ) == 0 ) { return BoolToOnOff( this.GetBrowserShowStatusBar() ); }
 
         // Security -------------------------------
-        if ( String.Compare( name, "LockCode", true ) == 0 ) { if ( this.Sequence == 0 ) { return null; } return this.Sequence.ToString( "X" ); }
+        if ( String.Compare( name, "LockCode", true ) == 0 ) { if ( this.LockCode == 0 ) { return null; } return this.LockCode.ToString( "X" ); }
         if ( String.Compare( name, "LockOnStart", true ) == 0 ) { return BoolToOnOff( this.LockOnStart ); }
 
         // More -------------------------------
-        if ( String.Compare( name, "WhoisOnQuery", true ) == 0 ) { return BoolToOnOff( this.Hidden ); }
+        if ( String.Compare( name, "WhoisOnQuery", true ) == 0 ) { return BoolToOnOff( this.WhoisOnQuery ); }
         if ( String.Compare( name, "NewQueryToBack", true ) == 0 ) { return BoolToOnOff( this.NewQueryToBack ); }
 
         // Offset is turned into a field name by HostMaskLevelKind.FieldName.
-        if ( String.Compare( name, "HostMaskLevel", true ) == 0 ) { return IrcControl.ConfigStore.HostMaskLevelKind.FieldName( this.Offset ); }
-        if ( String.Compare( name, "WhoOnJoinLimit", true ) == 0 ) { return this.Step.ToString(); }
+        if ( String.Compare( name, "HostMaskLevel", true ) == 0 ) { return IrcControl.ConfigStore.HostMaskLevelKind.FieldName( this.HostMaskLevel ); }
+        if ( String.Compare( name, "WhoOnJoinLimit", true ) == 0 ) { return this.WhoOnJoinLimit.ToString(); }
 
-        if ( String.Compare( name, "ConfirmExit", true ) == 0 ) { return BoolToOnOff( this.AutoHide ); }
+        if ( String.Compare( name, "ConfirmExit", true ) == 0 ) { return BoolToOnOff( this.ConfirmExit ); }
 
         if ( String.Compare( name, "SpareMemory", true ) == 0 ) { return BoolToOnOff( this.SpareMemory ); }
         // "SocketKeepAlive" and "SaveOnExit" read the Bold and Italic fields.
-        if ( String.Compare( name, "SocketKeepAlive", true ) == 0 ) { return BoolToOnOff( this.Bold ); }
+        if ( String.Compare( name, "SocketKeepAlive", true ) == 0 ) { return BoolToOnOff( this.SocketKeepAlive ); }
 
-        if ( String.Compare( name, "SaveOnExit", true ) == 0 ) { return BoolToOnOff( this.Italic ); }
+        if ( String.Compare( name, "SaveOnExit", true ) == 0 ) { return BoolToOnOff( this.SaveOnExit ); }
 
         // No key matched, so the result is null. Callers cannot tell an unknown name from a known
         // setting whose value is null.

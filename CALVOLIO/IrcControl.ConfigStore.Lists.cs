@@ -25,8 +25,8 @@ namespace CALVOLIO
 						if(term != null && lowered.IndexOf(term.ToLower()) != -1) return true;
 					}
 				}
-				if(FirstServer == null) return false;
-				foreach(string term in FirstServer.Items) {
+				if(HighlightGroup == null) return false;
+				foreach(string term in HighlightGroup.Items) {
 					if(lowered.IndexOf(term) != -1) return true;
 				}
 				return false;
@@ -40,7 +40,7 @@ namespace CALVOLIO
 				ConfigValue group = FindGroup(groupName);
 				if(group == null) {
 					group = new ConfigValue(groupName);
-					Channels.Add(group);
+					Groups.Add(group);
 				}
 				// Any entry whose first word is this server is removed first, so the server
 				// appears only once and moves to the top.
@@ -73,7 +73,7 @@ namespace CALVOLIO
 				ConfigValue group = FindGroup("AutoConnect");
 				if(group == null) {
 					group = new ConfigValue("AutoConnect");
-					Channels.Add(group);
+					Groups.Add(group);
 				}
 				StringBuilder line = new StringBuilder();
 				if(secure) line.Append('$');
@@ -106,7 +106,7 @@ namespace CALVOLIO
 					if(IrcControl.StartsWithWord(key, entry, ' ', true)) {
 						group.Items.Remove(entry);
 						if(group.Items.Count == 0) {
-							Channels.Remove(group);
+							Groups.Remove(group);
 							group.Release();
 						}
 						return;
@@ -128,7 +128,7 @@ namespace CALVOLIO
 			/// stored.
 			/// </summary>
 			public bool CatchUrls(string source, string text) {
-				if(text == null || text == "" || GetHistoryCount() == 0) return false;
+				if(text == null || text == "" || GetMaximumUrl() == 0) return false;
 				bool added = false;
 				int start = 0;
 				char[] terminators = new char[] { ')', ' ', '\'', '"', '\n' };
@@ -184,7 +184,7 @@ namespace CALVOLIO
 			/// 0.
 			/// </summary>
 			public bool AddUrl(string url) {
-				if(url == null || url == "" || GetHistoryCount() == 0) return false;
+				if(url == null || url == "" || GetMaximumUrl() == 0) return false;
 				url = IrcControl.NormalizeUrl(url);
 				ConfigValue group = FindGroup("URL");
 				if(group != null) {
@@ -195,13 +195,13 @@ namespace CALVOLIO
 					// never exceeds the cap after the add. With a cap of 3 and 3 entries, one is
 					// removed and then the new one is appended. The open link window is kept in
 					// step with each removal.
-					while(group.Items.Count >= GetHistoryCount()) {
+					while(group.Items.Count >= GetMaximumUrl()) {
 						if(owner.urlWindow != null) owner.urlWindow.RemoveUrl((string)group.Items[0]);
 						group.Items.RemoveAt(0);
 					}
 				} else {
 					group = new ConfigValue("URL");
-					Channels.Add(group);
+					Groups.Add(group);
 				}
 				group.Items.Add(url);
 				if(owner.urlWindow != null) {
@@ -238,7 +238,7 @@ namespace CALVOLIO
 						// An empty group is removed from the store and released. Later lookups
 						// then see null and take the early return.
 						if(group.Items.Count == 0) {
-							Channels.Remove(group);
+							Groups.Remove(group);
 							group.Release();
 						}
 						if(owner.urlWindow != null) {
@@ -293,7 +293,7 @@ namespace CALVOLIO
 				ConfigValue group = FindGroup("NickListWidth");
 				if(group == null) {
 					group = new ConfigValue("NickListWidth");
-					Channels.Add(group);
+					Groups.Add(group);
 				}
 				foreach(string entry in group.Items) {
 					if(IrcControl.StartsWithWord(name, entry, ' ', true)) {
@@ -311,7 +311,7 @@ namespace CALVOLIO
 					if(IrcControl.StartsWithWord(name, entry, ' ', true)) {
 						group.Items.Remove(entry);
 						if(group.Items.Count == 0) {
-							Channels.Remove(group);
+							Groups.Remove(group);
 							group.Release();
 						}
 						return;
@@ -399,8 +399,8 @@ namespace CALVOLIO
 			/// is none.
 			/// </summary>
 			public string GetOptionValue(string name) {
-				if(SecondServer == null) return null;
-				foreach(string entry in SecondServer.Items) {
+				if(DoubleClickGroup == null) return null;
+				foreach(string entry in DoubleClickGroup.Items) {
 					if(IrcControl.StartsWithWord(name, entry, ' ', true) && entry.Length > name.Length + 1) return entry.Substring(name.Length + 1);
 				}
 				return null;

@@ -36,14 +36,14 @@ namespace CALVOLIO
                SetStyle (0);
 
             if (option == null || String.Compare (option, "VerticalPanelStyle", true) == 0)
-               SetTabLayout (0);
+               SetVerticalPanelStyle (0);
             if (option == null || String.Compare (option, "VerticalPanelDocking", true) == 0)
                SetVerticalPanelDocking (DockStyle.Left);
             if (option == null || String.Compare (option, "VerticalPanelWidth", true) == 0)
                SetPanelWidth (144);
 
             if (option == null || String.Compare (option, "HorizontalPanelStyle", true) == 0)
-               SetBottomTabStyle (1);
+               SetHorizontalPanelStyle (1);
             if (option == null || String.Compare (option, "HorizontalPanelDocking", true) == 0)
                SetHorizontalPanelDocking (DockStyle.Bottom);
             if (option == null || String.Compare (option, "HorizontalPanelHeight", true) == 0)
@@ -64,13 +64,13 @@ namespace CALVOLIO
                DefaultPanelStatus = 0;
 
             if (option == null || String.Compare (option, "DefaultPanelChannel", true) == 0)
-               BufferSize = 0;
+               DefaultPanelChannel = 0;
             if (option == null || String.Compare (option, "DefaultPanelQuery", true) == 0)
                DefaultPanelQuery = 0;
             if (option == null || String.Compare (option, "DefaultPanelChannelList", true) == 0)
                DefaultPanelChannelList = 0;
             if (option == null || String.Compare (option, "DefaultPanelLinkList", true) == 0)
-               ChannelLimit = 0;
+               DefaultPanelLinkList = 0;
 
             if (option == null || String.Compare (option, "DefaultPanelChat", true) == 0)
                DefaultPanelChat = 0;
@@ -86,11 +86,11 @@ namespace CALVOLIO
                DefaultPanelUrl = 2;
 
             if (option == null || String.Compare (option, "GroupChannel", true) == 0)
-               AlwaysOnTop = false;
+               GroupChannel = false;
             if (option == null || String.Compare (option, "GroupQuery", true) == 0)
                GroupQuery = false;
             if (option == null || String.Compare (option, "GroupChat", true) == 0)
-               AutoAway2 = false;
+               GroupChat = false;
             if (option == null || String.Compare (option, "GroupUserWindow", true) == 0)
                GroupUserWindow = false;
 
@@ -148,13 +148,13 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "Proxy", true) == 0)
                SetUseProxy (false);
             if (option == null || String.Compare (option, "ProxyType", true) == 0)
-               FontSize = 0;
+               ProxyType = 0;
             if (option == null || String.Compare (option, "ProxyHost", true) == 0)
-               FontName = null;
+               ProxyHost = null;
             if (option == null || String.Compare (option, "ProxyPort", true) == 0)
                ProxyPort = 0;
             if (option == null || String.Compare (option, "ProxyUser", true) == 0)
-               BackgroundImage = null;
+               ProxyUser = null;
             if (option == null || String.Compare (option, "ProxyPassword", true) == 0)
                ProxyPassword = null;
             if (option == null || String.Compare (option, "ServerThroughProxy", true) == 0)
@@ -162,12 +162,12 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "ChatThroughProxy", true) == 0)
                ChatThroughProxy = true;
             if (option == null || String.Compare (option, "TransfersThroughProxy", true) == 0)
-               ShowStatusBar = true;
+               TransfersThroughProxy = true;
 
             if (option == null || String.Compare (option, "Ident", true) == 0)
                SetIdentMode (1);
             if (option == null || String.Compare (option, "IdentPort", true) == 0)
-               SetRefreshInterval (IrcControl.IdentPort);
+               SetIdentPort (IrcControl.IdentPort);
             if (option == null || String.Compare (option, "IdentShowRequests", true) == 0)
                IdentShowRequests = true;
             if (option == null || String.Compare (option, "ConnectionRetry", true) == 0)
@@ -182,13 +182,13 @@ namespace CALVOLIO
                AutoAwayTimeout = IrcControl.AutoAwayDefaultSeconds;
 
             if (option == null || String.Compare (option, "RedirectToActiveInvite", true) == 0)
-               AutoReconnect2 = false;
+               RedirectToActiveInvite = false;
             if (option == null || String.Compare (option, "RedirectToActiveNotice", true) == 0)
                RedirectToActiveNotice = false;
             if (option == null || String.Compare (option, "RedirectToActiveNotify", true) == 0)
                RedirectToActiveNotify = false;
             if (option == null || String.Compare (option, "RedirectToActiveWhois", true) == 0)
-               IsCollapsible = false;
+               RedirectToActiveWhois = false;
             if (option == null || String.Compare (option, "RedirectToActiveCTCP", true) == 0)
                RedirectToActiveCtcp = false;
             if (option == null || String.Compare (option, "RedirectToActiveDNS", true) == 0)
@@ -196,13 +196,13 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "RedirectToActiveIdent", true) == 0)
                RedirectToActiveIdent = false;
             if (option == null || String.Compare (option, "RedirectToActiveDCC", true) == 0)
-               LogChannels = false;
+               RedirectToActiveDcc = false;
             if (option == null || String.Compare (option, "ShowPingPong", true) == 0)
-               LogQueries = false;
+               ShowPingPong = false;
             if (option == null || String.Compare (option, "PingServer", true) == 0)
-               LogServer = true;
+               PingServer = true;
             if (option == null || String.Compare (option, "SkipMOTD", true) == 0)
-               ColorNicks = false;
+               SkipMotd = false;
             if (option == null || String.Compare (option, "ModeInvisible", true) == 0)
                ModeInvisible = true;
             if (option == null || String.Compare (option, "IgnoreCTCP", true) == 0)
@@ -213,28 +213,28 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "FilterChannelTopic", true) == 0)
                FilterChannelTopic = false;
             if (option == null || String.Compare (option, "FilterChannelQuit", true) == 0)
-               ConfirmQuit = false;
+               FilterChannelQuit = false;
             if (option == null || String.Compare (option, "FilterChannelJoin", true) == 0)
-               ConfirmClose = false;
+               FilterChannelJoin = false;
             if (option == null || String.Compare (option, "FilterChannelPart", true) == 0)
                FilterChannelPart = false;
             if (option == null || String.Compare (option, "FilterChannelKick", true) == 0)
-               AutoSave = false;
+               FilterChannelKick = false;
             if (option == null || String.Compare (option, "FilterChannelMode", true) == 0)
-               AutoOpenDcc = false;
+               FilterChannelMode = false;
             if (option == null || String.Compare (option, "FilterChannelNickChange", true) == 0)
                FilterChannelNickChange = false;
             if (option == null || String.Compare (option, "FilterChannelUserHost", true) == 0)
                FilterChannelUserHost = false;
 
             if (option == null || String.Compare (option, "NickList", true) == 0)
-               SetViewMode (1);
+               SetNickList (1);
             if (option == null || String.Compare (option, "NickListWidth", true) == 0)
                SetNickListWidth (0);
             if (option == null || String.Compare (option, "NickListColors", true) == 0)
-               SetOwnerDraw (true);
+               SetNickListColors (true);
             if (option == null || String.Compare (option, "NickListAutoFocus", true) == 0)
-               CloseToTray = true;
+               NickListAutoFocus = true;
             if (option == null || String.Compare (option, "NickListBalloon", true) == 0)
                NickListBalloon = true;
 
@@ -243,20 +243,20 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "AutoRejoinOnReconnect", true) == 0)
                AutoRejoinOnReconnect = true;
             if (option == null || String.Compare (option, "AutoRejoinOnKick", true) == 0)
-               AnimateTabs = false;
+               AutoRejoinOnKick = false;
             if (option == null || String.Compare (option, "PrefixNick", true) == 0)
                PrefixNick = false;
             if (option == null || String.Compare (option, "ChannelStats", true) == 0)
-               SetHighlightEnabled (true);
+               SetChannelStats (true);
             if (option == null || String.Compare (option, "HideChannelKey", true) == 0)
-               SetShowItemText (false);
+               SetHideChannelKey (false);
             if (option == null || String.Compare (option, "IgnoreKick", true) == 0)
                IgnoreKick = false;
 
             if (option == null || String.Compare (option, "InputLines", true) == 0)
-               SetItemHeightFactor (1);
+               SetInputLines (1);
             if (option == null || String.Compare (option, "RecallLines", true) == 0)
-               SetMaxItems (50);
+               SetRecallLines (50);
             if (option == null || String.Compare (option, "BufferedLines", true) == 0)
                SetBufferedLines (IrcControl.DefaultBufferedLines);
             if (option == null || String.Compare (option, "AutoLog", true) == 0)
@@ -264,29 +264,29 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "DirectoryLog", true) == 0)
                SetLogFolder (null);
             if (option == null || String.Compare (option, "CatchURL", true) == 0)
-               AutoCollapse = true;
+               CatchUrl = true;
             if (option == null || String.Compare (option, "MaximumURL", true) == 0)
-               SetHistoryCount (100);
+               SetMaximumUrl (100);
             if (option == null || String.Compare (option, "LogURL", true) == 0)
                LogUrl = false;
 
             if (option == null || String.Compare (option, "TimeStamp", true) == 0)
                SetTimeStamp (false);
             if (option == null || String.Compare (option, "Highlight", true) == 0)
-               CompactMode = true;
+               Highlight = true;
             if (option == null || String.Compare (option, "HighlightOwnNick", true) == 0)
                HighlightOwnNick = true;
             if (option == null || String.Compare (option, "HighlightWindow", true) == 0)
-               Fullscreen = false;
+               HighlightWindow = false;
 
             if (option == null || String.Compare (option, "FileSoundOne", true) == 0)
                FileSoundOne = null;
             if (option == null || String.Compare (option, "FileSoundTwo", true) == 0)
-               AwayMessage = null;
+               FileSoundTwo = null;
             if (option == null || String.Compare (option, "FileSoundThree", true) == 0)
                FileSoundThree = null;
             if (option == null || String.Compare (option, "FileSoundFour", true) == 0)
-               BanMask = null;
+               FileSoundFour = null;
             if (option == null || String.Compare (option, "FileSoundFive", true) == 0)
                FileSoundFive = null;
             if (option == null || String.Compare (option, "FileSoundSix", true) == 0)
@@ -334,19 +334,19 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "DirectorySend", true) == 0)
                SetOutFolder (null);
             if (option == null || String.Compare (option, "TransfersClearCompleted", true) == 0)
-               AllowReconnect = true;
+               TransfersClearCompleted = true;
             if (option == null || String.Compare (option, "TransfersClearIncomplete", true) == 0)
-               Muted = false;
+               TransfersClearIncomplete = false;
             if (option == null || String.Compare (option, "TransfersTimeout", true) == 0)
-               Level = IrcControl.DefaultIdleTimeout;
+               TransfersTimeout = IrcControl.DefaultIdleTimeout;
             if (option == null || String.Compare (option, "ListeningPortFirst", true) == 0)
                ListeningPortFirst = 0;
             if (option == null || String.Compare (option, "ListeningPortLast", true) == 0)
                ListeningPortLast = 0;
             if (option == null || String.Compare (option, "DCCServer", true) == 0)
-               SetConnected (false);
+               SetDccServer (false);
             if (option == null || String.Compare (option, "DCCServerPort", true) == 0)
-               SetRetryLimit (DefaultDccServerPort);
+               SetDccServerPort (DefaultDccServerPort);
             if (option == null || String.Compare (option, "DCCServerChat", true) == 0)
                SetDccServerChat (true);
             if (option == null || String.Compare (option, "DCCServerSend", true) == 0)
@@ -355,44 +355,44 @@ namespace CALVOLIO
                SetHostAddress (null);
 
             if (option == null || String.Compare (option, "FilesShowLocation", true) == 0)
-               SetLoggingEnabled (true);
+               SetFilesShowLocation (true);
             if (option == null || String.Compare (option, "FilesShowTree", true) == 0)
-               SetDebugMode (true);
+               SetFilesShowTree (true);
             if (option == null || String.Compare (option, "FilesShowStatusBar", true) == 0)
-               SetVerbose (true);
+               SetFilesShowStatusBar (true);
             if (option == null || String.Compare (option, "FilesTrueIcons", true) == 0)
-               SetAutoReconnect (false);
+               SetFilesTrueIcons (false);
 
             if (option == null || String.Compare (option, "BrowserInternal", true) == 0)
                BrowserInternal = true;
             if (option == null || String.Compare (option, "BrowserShowFavorites", true) == 0)
-               SetNotifyOnStart (false);
+               SetBrowserShowFavorites (false);
             if (option == null || String.Compare (option, "BrowserSortFavoritesByName", true) == 0)
-               SetNotifyOnError (false);
+               SetBrowserSortFavoritesByName (false);
             if (option == null || String.Compare (option, "BrowserShowStatusBar", true) == 0)
-               SetNotifyOnMessage (true);
+               SetBrowserShowStatusBar (true);
 
             if (option == null || String.Compare (option, "LockCode", true) == 0)
-               Sequence = 0;
+               LockCode = 0;
             if (option == null || String.Compare (option, "LockOnStart", true) == 0)
                LockOnStart = false;
 
             if (option == null || String.Compare (option, "WhoisOnQuery", true) == 0)
-               Hidden = false;
+               WhoisOnQuery = false;
             if (option == null || String.Compare (option, "NewQueryToBack", true) == 0)
                NewQueryToBack = false;
             if (option == null || String.Compare (option, "HostMaskLevel", true) == 0)
-               Offset = 1;
+               HostMaskLevel = 1;
             if (option == null || String.Compare (option, "WhoOnJoinLimit", true) == 0)
-               Step = 200;
+               WhoOnJoinLimit = 200;
             if (option == null || String.Compare (option, "ConfirmExit", true) == 0)
-               AutoHide = false;
+               ConfirmExit = false;
             if (option == null || String.Compare (option, "SpareMemory", true) == 0)
                SpareMemory = false;
             if (option == null || String.Compare (option, "SocketKeepAlive", true) == 0)
-               Bold = true;
+               SocketKeepAlive = true;
             if (option == null || String.Compare (option, "SaveOnExit", true) == 0)
-               Italic = true;
+               SaveOnExit = true;
          }
 
 #endregion
@@ -407,7 +407,7 @@ namespace CALVOLIO
          {
             // Get Option..
 
-            foreach (ConfigStore.ConfigValue group in Channels)
+            foreach (ConfigStore.ConfigValue group in Groups)
                if (String.Compare (group.Label, label, true) == 0)
                   return group;
 
@@ -449,15 +449,15 @@ namespace CALVOLIO
                // Remove..
 
                if (String.Compare (label, "Highlight", true) == 0)
-                  FirstServer = null;
+                  HighlightGroup = null;
                else if (String.Compare (label, "DoubleClick", true) == 0)
-                  SecondServer = null;
+                  DoubleClickGroup = null;
                else if (String.Compare (label, "Alias", true) == 0)
-                  Fallback = null;
+                  AliasGroup = null;
 
                // The group is taken out of Channels before it is released, so a lookup never finds
                // a released group.
-               Channels.Remove (group);
+               Groups.Remove (group);
                group.Release ();
 
                // Clearing the Disable group passes null to DisableCommand once, after the group is
@@ -478,14 +478,14 @@ namespace CALVOLIO
                   // holds.
                   group = new ConfigStore.ConfigValue (label);
 
-                  Channels.Add (group);
+                  Groups.Add (group);
 
                   if (String.Compare (label, "Highlight", true) == 0)
-                     FirstServer = group;
+                     HighlightGroup = group;
                   else if (String.Compare (label, "DoubleClick", true) == 0)
-                     SecondServer = group;
+                     DoubleClickGroup = group;
                   else if (String.Compare (label, "Alias", true) == 0)
-                     Fallback = group;
+                     AliasGroup = group;
                }
 
                // Null and empty strings are skipped here too, so a group never holds an empty
@@ -533,7 +533,7 @@ namespace CALVOLIO
                {
                   group = new ConfigStore.ConfigValue (label);
 
-                  Channels.Add (group);
+                  Groups.Add (group);
                }
                else
                   group.Items.Clear ();
@@ -550,7 +550,7 @@ namespace CALVOLIO
                      // section also drops a group that was loaded earlier.
                      if (group != null && group.Items.Count == 0)
                      {
-                        Channels.Remove (group);
+                        Groups.Remove (group);
 
                         group.Release ();}
 
@@ -813,7 +813,7 @@ namespace CALVOLIO
 
             // Only the Colors and Fonts groups are written, and only when they have items. Other
             // groups are not saved here.
-            foreach (ConfigStore.ConfigValue group in Channels)
+            foreach (ConfigStore.ConfigValue group in Groups)
                if (String.Compare (group.Label, "Colors", true) == 0 || String.Compare (group.Label, "Fonts", true) == 0)
                   if (group.Items.Count > 0)
                   {
@@ -846,26 +846,26 @@ namespace CALVOLIO
                return false;
 
             // The Alias group is created on first use and added to Channels, as SetGroup would do.
-            if (Fallback == null)
+            if (AliasGroup == null)
             {
-               Fallback = new CALVOLIO.IrcControl.ConfigStore.ConfigValue ("Alias");
+               AliasGroup = new CALVOLIO.IrcControl.ConfigStore.ConfigValue ("Alias");
 
-               Channels.Add (Fallback);
+               Groups.Add (AliasGroup);
             }
 
-            if (Fallback != null)
+            if (AliasGroup != null)
             {
-               foreach (string entry in Fallback.Items)
+               foreach (string entry in AliasGroup.Items)
                   if (IrcControl.StartsWithWord (alias, entry, ' '))
                   {
                      // Removing breaks out of the loop at once, since changing the list while
                      // enumerating it would throw.
-                     Fallback.Items.Remove (entry);
+                     AliasGroup.Items.Remove (entry);
 
                      break;
                   }
 
-               Fallback.Items.Add (alias);
+               AliasGroup.Items.Add (alias);
             }
 
             return true;
@@ -880,20 +880,20 @@ namespace CALVOLIO
          {
             // Remove Alias..
 
-            if (Fallback == null || alias == null || alias == "" || alias [0] != '/')
+            if (AliasGroup == null || alias == null || alias == "" || alias [0] != '/')
                return false;
 
-            foreach (string entry in Fallback.Items)
+            foreach (string entry in AliasGroup.Items)
                if (IrcControl.StartsWithWord (alias, entry, ' '))
                {
-                  Fallback.Items.Remove (entry);
+                  AliasGroup.Items.Remove (entry);
 
-                  if (Fallback.Items.Count == 0)
+                  if (AliasGroup.Items.Count == 0)
                   {
-                     Channels.Remove (Fallback);
-                     Fallback.Release ();
+                     Groups.Remove (AliasGroup);
+                     AliasGroup.Release ();
 
-                     Fallback = null;
+                     AliasGroup = null;
                   }
 
                   return true;
@@ -911,10 +911,10 @@ namespace CALVOLIO
          {
             // Exist Alias String..
 
-            if (Fallback == null || alias == null || alias == "" || alias [0] != '/')
+            if (AliasGroup == null || alias == null || alias == "" || alias [0] != '/')
                return null;
 
-            foreach (string entry in Fallback.Items)
+            foreach (string entry in AliasGroup.Items)
                if (IrcControl.StartsWithWord (alias, entry, ' ') && entry.Length > alias.Length + 1)
                   return entry.Substring (alias.Length + 1);
 

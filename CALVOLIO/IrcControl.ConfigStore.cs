@@ -20,17 +20,17 @@ namespace CALVOLIO
             /// <summary>Sets the nickname. Null or empty gives the default; an invalid nick is ignored.</summary>
             public void SetNickname(string value)
             {
-                if (label != value)
+                if (nickname != value)
                 {
                     if (value == null || value == "" || IrcControl.IsValidNick(value, true))
                     {
                         if (value == null || value == "")
-                            label = IrcControl.DefaultNickname;
+                            nickname = IrcControl.DefaultNickname;
                         else
-                            label = value;
+                            nickname = value;
                         // The DCC server answers with the nickname, so it follows the change.
                         if (owner.DccServer != null)
-                            owner.DccServer.SessionName = label;
+                            owner.DccServer.SessionName = nickname;
                     }
                 }
             }
@@ -38,7 +38,7 @@ namespace CALVOLIO
             /// <summary>Docks the vertical panel and its splitter on the left or the right.</summary>
             public void SetVerticalPanelDocking(DockStyle value)
             {
-                dockStyle = value;
+                verticalPanelDocking = value;
                 // The dock's DockChanged event calls back here; the checks end that round.
                 if (owner.BottomDock.Dock != value)
                     owner.BottomDock.Dock = value;
@@ -50,7 +50,7 @@ namespace CALVOLIO
             /// <summary>Docks the horizontal panel and its splitter at the top or the bottom.</summary>
             public void SetHorizontalPanelDocking(DockStyle value)
             {
-                alternateDock = value;
+                horizontalPanelDocking = value;
                 if (owner.RightDock.Dock != value)
                     owner.RightDock.Dock = value;
                 if (owner.rightSplitter.Dock != value)
@@ -61,21 +61,21 @@ namespace CALVOLIO
             /// <summary>While on, the main window owns the panels' floating windows.</summary>
             public void SetPanelLinked(bool value)
             {
-                connecting = value;
+                panelLinked = value;
                 foreach (DockableTabControl dock in DockableTabControl.instances)
                     dock.ownerForm = value ? owner.FindForm() : null;
             }
 
             public void SetPanelSorted(bool value)
             {
-                connected = value;
+                panelSorted = value;
                 foreach (DockableTabControl dock in DockableTabControl.instances)
                     dock.SetKeepSorted(value);
             }
 
             public void SetPanelMultiLine(bool value)
             {
-                allowResize = value;
+                panelMultiLine = value;
                 foreach (DockableTabControl dock in DockableTabControl.instances)
                     dock.SetMultiline(value);
             }
@@ -89,7 +89,7 @@ namespace CALVOLIO
 
             public void SetShowTree(bool value)
             {
-                flashTaskbar = value;
+                showTree = value;
                 if (IsBusy)
                     return;
                 if (value && owner.treeWindow == null)
@@ -104,7 +104,7 @@ namespace CALVOLIO
 
             public void SetShowNotify(bool value)
             {
-                hasFocus = value;
+                showNotify = value;
                 if (IsBusy)
                     return;
                 if (value && owner.notifyWindow == null)
@@ -119,7 +119,7 @@ namespace CALVOLIO
 
             public void SetShowIgnore(bool value)
             {
-                controlBox = value;
+                showIgnore = value;
                 if (IsBusy)
                     return;
                 if (value && owner.ignoreWindow == null)
@@ -134,7 +134,7 @@ namespace CALVOLIO
 
             public void SetShowBrowser(bool value)
             {
-                autoScroll = value;
+                showBrowser = value;
                 if (IsBusy)
                     return;
                 if (value && owner.logWindow == null)
@@ -149,7 +149,7 @@ namespace CALVOLIO
 
             public void SetShowFiles(bool value)
             {
-                draggable = value;
+                showFiles = value;
                 if (IsBusy)
                     return;
                 if (value && owner.dccWindow == null)
@@ -164,7 +164,7 @@ namespace CALVOLIO
 
             public void SetShowTransfers(bool value)
             {
-                locked2 = value;
+                showTransfers = value;
                 if (IsBusy)
                     return;
                 if (value && owner.transferWindow == null)
@@ -179,7 +179,7 @@ namespace CALVOLIO
 
             public void SetShowRaw(bool value)
             {
-                showHidden = value;
+                showRaw = value;
                 if (IsBusy)
                     return;
                 if (value && owner.rawWindow == null)
@@ -194,7 +194,7 @@ namespace CALVOLIO
 
             public void SetShowEvents(bool value)
             {
-                autoJoin = value;
+                showEvents = value;
                 if (IsBusy)
                     return;
                 if (value && owner.eventsWindow == null)
@@ -209,7 +209,7 @@ namespace CALVOLIO
 
             public void SetShowUrl(bool value)
             {
-                closing = value;
+                showUrl = value;
                 if (IsBusy)
                     return;
                 if (value && owner.urlWindow == null)
@@ -225,7 +225,7 @@ namespace CALVOLIO
             /// <summary>Builds or removes the toolbar buttons, as LoadConf does at start.</summary>
             public void SetShowToolBar(bool value)
             {
-                locked = value;
+                windowToolBar = value;
                 if (IsBusy)
                     return;
                 if (value && owner.ToolBarHelperInstance == null && owner.ToolBar != null)
@@ -239,7 +239,7 @@ namespace CALVOLIO
 
             public void SetShowStatusBar(bool value)
             {
-                pendingSave = value;
+                windowStatusBar = value;
                 if (IsBusy)
                     return;
                 if (value && owner.StatusBarHelperInstance == null && owner.StatusBar != null)
@@ -254,7 +254,7 @@ namespace CALVOLIO
 
             public void SetShowInTaskBar(bool value)
             {
-                gradient = value;
+                windowShowInTaskBar = value;
                 Form form = owner.FindForm();
                 if (!IsBusy && form != null && form.ShowInTaskbar != value)
                     form.ShowInTaskbar = value;
@@ -263,7 +263,7 @@ namespace CALVOLIO
 
             public void SetTrayIcon(bool value)
             {
-                flat = value;
+                windowTrayIcon = value;
                 if (!IsBusy && owner.TrayIcon != null && owner.TrayIcon.Visible != value)
                     owner.TrayIcon.Visible = value;
                 RefreshLayout();
@@ -272,7 +272,7 @@ namespace CALVOLIO
             /// <summary>Stored only: the proxy is read when a connection starts.</summary>
             public void SetUseProxy(bool value)
             {
-                animated = value;
+                useProxy = value;
                 RefreshLayout();
             }
 
@@ -294,7 +294,7 @@ namespace CALVOLIO
 
             public void SetRecoverNick(bool value)
             {
-                pinned = value;
+                recoverNick = value;
             }
 
             /// <summary>
@@ -303,7 +303,7 @@ namespace CALVOLIO
             /// </summary>
             public void SetNickListWidth(int width)
             {
-                columnCount = width;
+                nickListWidth = width;
                 if (width <= 0)
                     return;
                 foreach (IrcConnection session in owner.Sessions)
@@ -360,7 +360,7 @@ namespace CALVOLIO
             /// <summary>The open windows take the new time stamp setting; new ones copy it.</summary>
             public void SetTimeStamp(bool value)
             {
-                splitterMoved = value;
+                timeStamp = value;
                 foreach (IrcConnection session in owner.Sessions)
                 {
                     session.UseColors = value;
@@ -391,7 +391,7 @@ namespace CALVOLIO
 
             public void SetDccServerSend(bool value)
             {
-                compressed = value;
+                dccServerSend = value;
                 if (owner.DccServer != null)
                     owner.DccServer.SendEnabled = value;
             }
@@ -402,29 +402,29 @@ namespace CALVOLIO
                 StatusButton bar = owner.ToolBarHelperInstance;
                 if (bar == null || bar.ProxyButton == null)
                     return;
-                bar.ProxyButton.Pushed = GetAnimated();
+                bar.ProxyButton.Pushed = GetUseProxy();
                 bar.IdentButton.Pushed = owner.IdentServer != null;
-                bar.AutoLogButton.Pushed = GetRecursive();
-                bar.TimeStampButton.Pushed = GetUseColors();
-                bar.TreeButton.Pushed = GetMaximizable();
-                bar.NotifyButton.Pushed = GetShowInTaskbar();
-                bar.IgnoreButton.Pushed = GetControlBox();
-                bar.BrowserButton.Pushed = GetAutoScroll();
-                bar.FilesButton.Pushed = GetDraggable();
-                bar.TransfersButton.Pushed = GetLocked();
-                bar.RawButton.Pushed = GetVisibleFlag();
-                bar.EventsButton.Pushed = GetEnabledFlag();
-                bar.UrlButton.Pushed = GetFocusable();
-                bar.LeftDockButton.Pushed = GetTabDock() == DockStyle.Left;
-                bar.RightDockButton.Pushed = GetTabDock() == DockStyle.Right;
-                bar.HorizontalTopButton.Pushed = GetBottomDock() == DockStyle.Top;
-                bar.BottomDockButton.Pushed = GetBottomDock() == DockStyle.Bottom;
-                bar.TabPanelButton.Pushed = GetStyle() == 0 && GetMaxLines() == 0 && (GetBottomDock() == DockStyle.Bottom && GetBottomTabStyle() == 1 || GetBottomDock() == DockStyle.Top && GetBottomTabStyle() == 0);
-                bar.ButtonPanelButton.Pushed = GetStyle() == 2 && GetMaxLines() == 2 && GetBottomTabStyle() == 2;
-                bar.FlatPanelButton.Pushed = GetStyle() == 4 && GetMaxLines() == 4 && GetBottomTabStyle() == 4;
-                bar.ShowStatusButton.Pushed = GetRounded();
-                bar.ShowInTaskBarButton.Pushed = GetGradient();
-                bar.TrayIconButton.Pushed = GetFlat();
+                bar.AutoLogButton.Pushed = GetAutoLog();
+                bar.TimeStampButton.Pushed = GetTimeStamp();
+                bar.TreeButton.Pushed = GetShowTree();
+                bar.NotifyButton.Pushed = GetShowNotify();
+                bar.IgnoreButton.Pushed = GetShowIgnore();
+                bar.BrowserButton.Pushed = GetShowBrowser();
+                bar.FilesButton.Pushed = GetShowFiles();
+                bar.TransfersButton.Pushed = GetShowTransfers();
+                bar.RawButton.Pushed = GetShowRaw();
+                bar.EventsButton.Pushed = GetShowEvents();
+                bar.UrlButton.Pushed = GetShowUrl();
+                bar.LeftDockButton.Pushed = GetVerticalPanelDocking() == DockStyle.Left;
+                bar.RightDockButton.Pushed = GetVerticalPanelDocking() == DockStyle.Right;
+                bar.HorizontalTopButton.Pushed = GetHorizontalPanelDocking() == DockStyle.Top;
+                bar.BottomDockButton.Pushed = GetHorizontalPanelDocking() == DockStyle.Bottom;
+                bar.TabPanelButton.Pushed = GetStyle() == 0 && GetVerticalPanelStyle() == 0 && (GetHorizontalPanelDocking() == DockStyle.Bottom && GetHorizontalPanelStyle() == 1 || GetHorizontalPanelDocking() == DockStyle.Top && GetHorizontalPanelStyle() == 0);
+                bar.ButtonPanelButton.Pushed = GetStyle() == 2 && GetVerticalPanelStyle() == 2 && GetHorizontalPanelStyle() == 2;
+                bar.FlatPanelButton.Pushed = GetStyle() == 4 && GetVerticalPanelStyle() == 4 && GetHorizontalPanelStyle() == 4;
+                bar.ShowStatusButton.Pushed = GetShowStatusBar();
+                bar.ShowInTaskBarButton.Pushed = GetShowInTaskBar();
+                bar.TrayIconButton.Pushed = GetTrayIcon();
             }
 
             // Colours and fonts -------------------------------
@@ -473,7 +473,7 @@ namespace CALVOLIO
                     if (value == null)
                         return;
                     group = new ConfigValue(label);
-                    Channels.Add(group);
+                    Groups.Add(group);
                 }
                 foreach (string entry in group.Items)
                 {
@@ -487,7 +487,7 @@ namespace CALVOLIO
                     group.Items.Add(name + " " + value);
                 if (group.Items.Count == 0)
                 {
-                    Channels.Remove(group);
+                    Groups.Remove(group);
                     group.Release();
                 }
             }
@@ -540,20 +540,20 @@ namespace CALVOLIO
                         ColorPalette.SetColor(name.Substring(7), color);
                 }
                 else if (string.Compare(name, "NickListPrefix", true) == 0)
-                    SetHeaderColor(value);
+                    SetNickListPrefixColor(value);
                 else if (string.Compare(name, "NickListOwn", true) == 0)
-                    SetBorderColor(value);
+                    SetNickListOwnColor(value);
                 else if (string.Compare(name, "NickListNotify", true) == 0)
-                    SetTextColor(value);
+                    SetNickListNotifyColor(value);
                 else if (string.Compare(name, "NickListIgnore", true) == 0)
-                    SetBackColor(value);
+                    SetNickListIgnoreColor(value);
                 else if (string.Compare(name, "Highlight", true) == 0)
-                    ActionColor = value;
+                    HighlightColor = value;
                 else if (string.Compare(name, "NickHighlight", true) == 0)
-                    LinkColor = value;
+                    NickHighlightColor = value;
                 else if (string.Compare(name, "Transparent", true) == 0)
                 {
-                    borderColor = value;
+                    transparencyColor = value;
                     Form form = owner.FindForm();
                     if (form != null && GetTransparencyEnabled())
                         form.TransparencyKey = value;
@@ -586,7 +586,7 @@ namespace CALVOLIO
                 ConfigValue group = FindGroup("Colors");
                 if (group != null)
                 {
-                    Channels.Remove(group);
+                    Groups.Remove(group);
                     group.Release();
                 }
                 ColorPalette.Reset(null);
@@ -607,7 +607,7 @@ namespace CALVOLIO
                 ConfigValue group = FindGroup("Fonts");
                 if (group != null)
                 {
-                    Channels.Remove(group);
+                    Groups.Remove(group);
                     group.Release();
                 }
                 SetFont(null, "Tab");
@@ -646,12 +646,12 @@ namespace CALVOLIO
                             }
                         }
                     }
-                    Channels.Remove(group);
+                    Groups.Remove(group);
                     group.Release();
                 }
-                FirstServer = FindGroup("Highlight");
-                SecondServer = FindGroup("DoubleClick");
-                Fallback = FindGroup("Alias");
+                HighlightGroup = FindGroup("Highlight");
+                DoubleClickGroup = FindGroup("DoubleClick");
+                AliasGroup = FindGroup("Alias");
                 if ((group = FindGroup("Disable")) != null)
                     foreach (string item in group.Items)
                         IrcControl.CommandTable.DisableCommand(item);
@@ -666,21 +666,21 @@ namespace CALVOLIO
                         if (trigger != null)
                             owner.RegexTriggers.Add(trigger);
                     }
-                    Channels.Remove(group);
+                    Groups.Remove(group);
                     group.Release();
                 }
                 if ((group = FindGroup("Ignore")) != null)
                 {
                     foreach (string item in group.Items)
                         owner.Triggers.Add(new MaskFilter(owner, item));
-                    Channels.Remove(group);
+                    Groups.Remove(group);
                     group.Release();
                 }
                 if ((group = FindGroup("Notify")) != null)
                 {
                     foreach (string item in group.Items)
                         owner.nickLists.Add(new ChannelInfo(owner, item));
-                    Channels.Remove(group);
+                    Groups.Remove(group);
                     group.Release();
                 }
                 IsBusy = false;
@@ -717,7 +717,7 @@ namespace CALVOLIO
                 }
                 writer.WriteLine("");
 
-                foreach (ConfigValue group in Channels)
+                foreach (ConfigValue group in Groups)
                     WriteSection(writer, group.Label, group.Items);
 
                 ArrayList items = new ArrayList();

@@ -172,11 +172,11 @@ namespace CALVOLIO
 				else if (this.Owner.Config.ActionChatRequest == 2)
 				{
 					this.SendMessage("NOTICE {0} :\u0001DCC REJECT CHAT chat\u0001", nick);
-					this.PrintLine(this.Owner.Config.LogChannels, 20, "*** DCC: Auto refusing chat from {0} ({1})", nick, ip.ToString());
+					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto refusing chat from {0} ({1})", nick, ip.ToString());
 				}
 				else if (this.Owner.Config.ActionChatRequest == 3)
 				{
-					this.PrintLine(this.Owner.Config.LogChannels, 20, "*** DCC: Auto ignoring chat from {0} ({1})", nick, ip.ToString());
+					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto ignoring chat from {0} ({1})", nick, ip.ToString());
 				}
 			}
 
@@ -234,7 +234,7 @@ namespace CALVOLIO
 					if (resume && new FileInfo(path).Length >= size)
 					{
 						this.SendMessage("NOTICE {0} :\u0001DCC REJECT SEND {1}\u0001", nick, words.Words[1]);
-						this.PrintLine(this.Owner.Config.LogChannels, 20, "*** DCC: File {0} already completed", path);
+						this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: File {0} already completed", path);
 						return;
 					}
 					this.Owner.DccTransfers.Add(new DccTransfer(this, true, ip.ToString(), port, id, fileName, resume, size, nick, user, host));
@@ -248,11 +248,11 @@ namespace CALVOLIO
 				else if (this.Owner.Config.ActionReceiveRequest == 2)
 				{
 					this.SendMessage("NOTICE {0} :\u0001DCC REJECT SEND {1}\u0001", nick, words.Words[1]);
-					this.PrintLine(this.Owner.Config.LogChannels, 20, "*** DCC: Auto refusing send from {0} ({1})", nick, ip.ToString());
+					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto refusing send from {0} ({1})", nick, ip.ToString());
 				}
 				else if (this.Owner.Config.ActionReceiveRequest == 3)
 				{
-					this.PrintLine(this.Owner.Config.LogChannels, 20, "*** DCC: Auto ignoring send from {0} ({1})", nick, ip.ToString());
+					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto ignoring send from {0} ({1})", nick, ip.ToString());
 				}
 			}
 

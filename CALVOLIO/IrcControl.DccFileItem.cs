@@ -27,7 +27,7 @@ internal TreeNode Node;
 public DccFileItem(IrcControl owner) {
 	this.Owner=owner;
 	// The view id is the page count at the moment of creation.
-	this.ViewId=owner.Config.GetPageCount();
+	this.ViewId=owner.Config.GetAlarmNewData();
 
 	// Starts sorted on column 1, but no sort is applied until SortBy is called.
 	this.Sorter=new TransferSorter(1);

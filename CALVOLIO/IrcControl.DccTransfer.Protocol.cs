@@ -78,8 +78,8 @@ void ProcessState() {
 				bool useBoundAddress=false;
 				// The address the socket is bound to is used only under this combination of
 				// settings, and only when it is not the wildcard address.
-				if(this.Owner.Config.GetAnimated()==true && this.Owner.Config.ShowStatusBar==true) {
-					if(this.Owner.Config.FontSize==1 || this.Owner.Config.FontSize==2) {
+				if(this.Owner.Config.GetUseProxy()==true && this.Owner.Config.TransfersThroughProxy==true) {
+					if(this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2) {
 						useBoundAddress=true;
 						if(!this.Connection.LocalEndPoint.Address.Equals(System.Net.IPAddress.Any)) {
 							address=this.Connection.LocalEndPoint.Address; 

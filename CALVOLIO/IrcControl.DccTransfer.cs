@@ -102,7 +102,7 @@ namespace CALVOLIO
 				{
 					ErrorCode = 1;
 					Phase = 3;
-					connection.PrintLine(Owner.Config.LogChannels, 20, "*** Unable to open file: {0}", new object[1] { FullPath });
+					connection.PrintLine(Owner.Config.RedirectToActiveDcc, 20, "*** Unable to open file: {0}", new object[1] { FullPath });
 				}
 				else
 				{
@@ -125,24 +125,24 @@ namespace CALVOLIO
 					{
 						if (!preparedResume)
 						{
-							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.Bold, false,
-								(Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) ? Owner.Config.FontSize : 0, Owner.Config.FontName, Owner.Config.ProxyPort, Owner.Config.BackgroundImage, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
+								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 						}
 					}
 					else if (!isDownload)
 					{
-						if ((Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) || (Owner.Config.GetHostAddress() == null && !((IPEndPoint)(connection.Session.DataSocket.LocalEndPoint)).Address.Equals(connection.ResolvedAddress)))
+						if ((Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) || (Owner.Config.GetHostAddress() == null && !((IPEndPoint)(connection.Session.DataSocket.LocalEndPoint)).Address.Equals(connection.ResolvedAddress)))
 						{
 							BytesTotal = NextId++;
 							IsPassive = true;
 							IPAddress ip = null;
-							if (Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar && ((Owner.Config.FontSize == 1) || (Owner.Config.FontSize == 2)))
+							if (Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy && ((Owner.Config.ProxyType == 1) || (Owner.Config.ProxyType == 2)))
 							{
-								if (SocketConnection.IsIpAddress(Owner.Config.FontName))
+								if (SocketConnection.IsIpAddress(Owner.Config.ProxyHost))
 								{
 									try
 									{
-										ip = IPAddress.Parse(Owner.Config.FontName);
+										ip = IPAddress.Parse(Owner.Config.ProxyHost);
 									}
 									catch
 									{
@@ -156,7 +156,7 @@ namespace CALVOLIO
 								}
 								else
 								{
-									Dns.BeginResolve(Owner.Config.FontName, new AsyncCallback(OnHostResolved), null);
+									Dns.BeginResolve(Owner.Config.ProxyHost, new AsyncCallback(OnHostResolved), null);
 								}
 							}
 							else if (connection.ResolvedAddress != null)
@@ -177,14 +177,14 @@ namespace CALVOLIO
 						}
 						else
 						{
-							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.Bold, false,
-								(Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) ? Owner.Config.FontSize : 0, Owner.Config.FontName, Owner.Config.ProxyPort, Owner.Config.BackgroundImage, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
+							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
+								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
 						}
 					}
 					else
 					{
-						Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.Bold, false,
-							(Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) ? Owner.Config.FontSize : 0, Owner.Config.FontName, Owner.Config.ProxyPort, Owner.Config.BackgroundImage, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
+						Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
+							(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
 					}
 				}
 
@@ -284,7 +284,7 @@ namespace CALVOLIO
 					Phase = 3;
 					if (Session != null)
 					{
-						Session.PrintLine(owner.Config.LogChannels, 20, "*** Unable to open file: {0}", new object[1] { FullPath });
+						Session.PrintLine(owner.Config.RedirectToActiveDcc, 20, "*** Unable to open file: {0}", new object[1] { FullPath });
 					}
 				}
 				else
@@ -297,7 +297,7 @@ namespace CALVOLIO
 						BytesAtLastCheck = File.Position;
 						BytesTransferred = AckedBytes = BytesAtLastCheck;
 					}
-					Connection = new SocketConnection(owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, owner.Config.Bold, false, socket);
+					Connection = new SocketConnection(owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, owner.Config.SocketKeepAlive, false, socket);
 				}
 
 				if (owner.transferWindow != null)
@@ -396,7 +396,7 @@ namespace CALVOLIO
 					Phase = 3;
 					if (Session != null)
 					{
-						Session.PrintLine(Owner.Config.LogChannels, 20, "*** Unable to open file: {0}", new object[1] { FullPath });
+						Session.PrintLine(Owner.Config.RedirectToActiveDcc, 20, "*** Unable to open file: {0}", new object[1] { FullPath });
 					}
 				}
 				else
@@ -404,8 +404,8 @@ namespace CALVOLIO
 					ErrorCode = 0;
 					Phase = 0;
 					FileSize = File.Length;
-					Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.Bold, true,
-						(Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) ? Owner.Config.FontSize : 0, Owner.Config.FontName, Owner.Config.ProxyPort, Owner.Config.BackgroundImage, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+					Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, true,
+						(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 				}
 
 				if (Owner.transferWindow != null)
@@ -589,8 +589,8 @@ namespace CALVOLIO
 						BytesTransferred = AckedBytes = BytesAtLastCheck = position;
 						if (IsPassive)
 						{
-							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.Bold, false,
-								(Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) ? Owner.Config.FontSize : 0, Owner.Config.FontName, Owner.Config.ProxyPort, Owner.Config.BackgroundImage, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
+								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 						}
 						NeedsRefresh = true;
 					}
@@ -625,8 +625,8 @@ namespace CALVOLIO
 				{
 					Alias = address;
 					BytesDone = port;
-					Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.Bold, false,
-						(Owner.Config.GetAnimated() && Owner.Config.ShowStatusBar) ? Owner.Config.FontSize : 0, Owner.Config.FontName, Owner.Config.ProxyPort, Owner.Config.BackgroundImage, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+					Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
+						(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 				}
 			}
 			
@@ -725,16 +725,16 @@ namespace CALVOLIO
 							{
 								elapsedText = String.Format("{0}:{1:00}", Elapsed.Minutes, Elapsed.Seconds);
 							}
-							target.PrintLine(Owner.Config.LogChannels, 20, "*** DCC: File \"{0}\" succesfully {1} ({2} {3} K/s)", new object[4] { FullPath, IsDownload ? "received" : "sent", elapsedText, (((double)Progress) / 1024).ToString("n1", NumberFormatInfo.InvariantInfo) });
+							target.PrintLine(Owner.Config.RedirectToActiveDcc, 20, "*** DCC: File \"{0}\" succesfully {1} ({2} {3} K/s)", new object[4] { FullPath, IsDownload ? "received" : "sent", elapsedText, (((double)Progress) / 1024).ToString("n1", NumberFormatInfo.InvariantInfo) });
 						}
 						else
 						{
-							target.PrintLine(Owner.Config.LogChannels, 20, "*** DCC: File \"{0}\" not {1} ({2})", new object[3] { FullPath, IsDownload ? "received" : "sent", GetErrorText() });
+							target.PrintLine(Owner.Config.RedirectToActiveDcc, 20, "*** DCC: File \"{0}\" not {1} ({2})", new object[3] { FullPath, IsDownload ? "received" : "sent", GetErrorText() });
 						}
 					}
 					if (Owner.transferWindow != null)
 					{
-						if (((ErrorCode == 0) && !Owner.Config.AllowReconnect) || ((ErrorCode != 0) && !Owner.Config.Muted))
+						if (((ErrorCode == 0) && !Owner.Config.TransfersClearCompleted) || ((ErrorCode != 0) && !Owner.Config.TransfersClearIncomplete))
 						{
 							Owner.transferWindow.UpdateState();
 						}

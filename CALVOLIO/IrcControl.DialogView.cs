@@ -22,7 +22,7 @@ internal TreeNode Node;
 public DialogView(IrcControl owner) {
 	this.Owner=owner;
 	// The view id is the page count at the moment of creation.
-	this.ViewId=owner.Config.GetPageCount();
+	this.ViewId=owner.Config.GetAlarmNewData();
 
 	// Starts with no sort column.
 	this.Sorter=new TriggerSorter(0);

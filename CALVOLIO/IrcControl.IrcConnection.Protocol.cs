@@ -159,7 +159,7 @@ namespace CALVOLIO
 
 			private void StopIdent()
 			{
-				if (this.Owner.Config.GetMinimumWidth() == 2 && this.Owner.IdentServer != null)
+				if (this.Owner.Config.GetIdentMode() == 2 && this.Owner.IdentServer != null)
 				{
 					this.Owner.IdentServer.Stop();
 					this.Owner.IdentServer = null;
@@ -476,7 +476,7 @@ namespace CALVOLIO
 					case 375:
 					case 376:
 						// SkipMOTD
-						if (this.Owner.Config.ColorNicks)
+						if (this.Owner.Config.SkipMotd)
 						{
 							return;
 						}
@@ -492,7 +492,7 @@ namespace CALVOLIO
 						if (!this.registered && p.Length > 1 && String.Compare(p[1], this.Owner.Config.GetNickname(), true) == 0 && this.Owner.Config.GetAltNickname() != null)
 						{
 							this.SendMessage("NICK {0}", this.Owner.Config.GetAltNickname());
-							this.NickRetryPending = this.Owner.Config.GetPinned();
+							this.NickRetryPending = this.Owner.Config.GetRecoverNick();
 							this.LastNickAttempt = DateTime.Now;
 						}
 						break;
@@ -583,14 +583,14 @@ namespace CALVOLIO
 				if (command == "PING")
 				{
 					this.SendMessage("PONG :{0}", text);
-					if (this.Owner.Config.LogQueries)
+					if (this.Owner.Config.ShowPingPong)
 					{
 						this.WriteLine(12, "*** PING? PONG! {0}", text);
 					}
 				}
 				else if (command == "PONG")
 				{
-					if (this.Owner.Config.LogQueries)
+					if (this.Owner.Config.ShowPingPong)
 					{
 						this.WriteLine(12, "*** PONG {0}", text);
 					}
@@ -613,7 +613,7 @@ namespace CALVOLIO
 						channel.AddMember(nick, user, host);
 					}
 					// FilterChannelJoin hides the joins of others.
-					if (channel != null && (isSelf || !this.Owner.Config.ConfirmClose))
+					if (channel != null && (isSelf || !this.Owner.Config.FilterChannelJoin))
 					{
 						channel.WriteLine(3, "*** {0} ({1}@{2}) has joined {3}", nick, user, host, text);
 					}
@@ -641,7 +641,7 @@ namespace CALVOLIO
 					{
 						channel.RemoveMember(p[1]);
 						// FilterChannelKick
-						if (kickedSelf || !this.Owner.Config.AutoSave)
+						if (kickedSelf || !this.Owner.Config.FilterChannelKick)
 						{
 							channel.WriteLine(5, "*** {0} was kicked by {1} ({2})", p[1], nick, text);
 						}
@@ -651,7 +651,7 @@ namespace CALVOLIO
 							this.UpdateNameList();
 							this.Alarm(this.Owner.Config.AlarmKicked, channel.View.Node);
 							// AutoRejoinOnKick
-							if (this.Owner.Config.AnimateTabs)
+							if (this.Owner.Config.AutoRejoinOnKick)
 							{
 								this.SendMessage("JOIN {0} {1}", channel.Name, channel.Key != null ? channel.Key : "");
 							}
@@ -664,7 +664,7 @@ namespace CALVOLIO
 					// its query.
 					foreach (IrcControl.ChannelWindow userChannel in this.Users)
 					{
-						if (userChannel.RemoveMember(nick) && !this.Owner.Config.ConfirmQuit)
+						if (userChannel.RemoveMember(nick) && !this.Owner.Config.FilterChannelQuit)
 						{
 							userChannel.WriteLine(1, "*** {0} has quit ({1})", nick, text);
 						}
@@ -715,7 +715,7 @@ namespace CALVOLIO
 					{
 						channel.ApplyModes(nick, false, p, 1);
 						// FilterChannelMode
-						if (!this.Owner.Config.AutoOpenDcc)
+						if (!this.Owner.Config.FilterChannelMode)
 						{
 							channel.WriteLine(6, "*** {0} sets mode {1}", nick, JoinParams(p, 1));
 						}
@@ -740,7 +740,7 @@ namespace CALVOLIO
 				{
 					if (!this.Owner.MatchTriggerFields(true, nick, user, host))
 					{
-						this.PrintLine(this.Owner.Config.AutoReconnect2, 14, "*** {0} ({1}@{2}) invites you to join {3}", nick, user, host, text);
+						this.PrintLine(this.Owner.Config.RedirectToActiveInvite, 14, "*** {0} ({1}@{2}) invites you to join {3}", nick, user, host, text);
 						this.Alarm(this.Owner.Config.AlarmInvited, this.View.tree);
 						if (this.Owner.Config.AutoJoinOnInvite)
 						{
@@ -798,11 +798,11 @@ namespace CALVOLIO
 					return;
 				}
 
-				int color = isNotice ? 15 : isAction ? 7 : this.Owner.Config.CompactMode && this.Owner.Config.ContainsAnyTerm(text, this.Owner.Config.HighlightOwnNick ? this.MyNick : null) ? 18 : 0;
+				int color = isNotice ? 15 : isAction ? 7 : this.Owner.Config.Highlight && this.Owner.Config.ContainsAnyTerm(text, this.Owner.Config.HighlightOwnNick ? this.MyNick : null) ? 18 : 0;
 				string format = isNotice ? "-{0}- {1}" : isAction ? "* {0} {1}" : "<{0}> {1}";
 				int alarm = color == 18 ? this.Owner.Config.AlarmHighlight : isNotice ? this.Owner.Config.AlarmNotice : 0;
 
-				if (this.Owner.Config.AutoCollapse)
+				if (this.Owner.Config.CatchUrl)
 				{
 					this.Owner.Config.CatchUrls(nick, text);
 				}
@@ -837,7 +837,7 @@ namespace CALVOLIO
 					this.Alarm(this.Owner.Config.AlarmNewQuery, query.view.Page);
 
 					// WhoisOnQuery
-					if (this.Owner.Config.Hidden)
+					if (this.Owner.Config.WhoisOnQuery)
 					{
 						this.SendMessage("WHOIS {0}", nick);
 					}

@@ -76,9 +76,9 @@ namespace CALVOLIO
 				this.Users = new ArrayList();
 				this.Queries = new ArrayList();
 				this.TimedCommands = new ArrayList();
-				this.UseColors = owner.Config.GetUseColors();
-				this.WindowId = owner.Config.GetPageCount();
-				this.Transcript = new IrcControl.InputHistory(owner.Config.GetMaxItems());
+				this.UseColors = owner.Config.GetTimeStamp();
+				this.WindowId = owner.Config.GetAlarmNewData();
+				this.Transcript = new IrcControl.InputHistory(owner.Config.GetRecallLines());
 				this.LastActivity = DateTime.Now;
 
 				this.View = new ChatControl(new IrcControl.ClientContext(this));
@@ -111,7 +111,7 @@ namespace CALVOLIO
 					this.TreeNode = null;
 				}
 
-				if (owner.Config.GetRecursive())
+				if (owner.Config.GetAutoLog())
 				{
 					this.LogWriter = IrcControl.OpenLogFile(new IrcControl.ClientContext(this));
 				}
@@ -155,7 +155,7 @@ namespace CALVOLIO
 
 			public void InitializeTitleBar()
 			{
-				this.View.inputBox.Height = (this.View.inputBox.Font.Height + 1) * this.Owner.Config.GetItemHeightFactor() + 6;
+				this.View.inputBox.Height = (this.View.inputBox.Font.Height + 1) * this.Owner.Config.GetInputLines() + 6;
 				this.UpdateTitle();
 			}
 
@@ -289,22 +289,22 @@ namespace CALVOLIO
 				this.Nick = null;
 
 				// Ident mode 2 (OnConnect) runs the ident server while connecting.
-				if (this.Owner.Config.GetMinimumWidth() == 2 && this.Owner.IdentServer == null)
+				if (this.Owner.Config.GetIdentMode() == 2 && this.Owner.IdentServer == null)
 				{
 					this.Owner.IdentServer = new IdentServer2(this.Owner, new MethodInvoker(this.Owner.HandleIdentEvent), this.Owner.Config.GetUserName());
 				}
 
-				bool useProxy = this.Owner.Config.GetAnimated() && this.Owner.Config.ServerThroughProxy;
+				bool useProxy = this.Owner.Config.GetUseProxy() && this.Owner.Config.ServerThroughProxy;
 				if (useProxy)
 				{
-					this.WriteLine(12, "*** Connecting to {0} {1} ({2})", this.Owner.Config.FontSize==1 ? "Socks4 proxy" : this.Owner.Config.FontSize==2 ? "Socks5 proxy" : this.Owner.Config.FontSize==3 ? "HTTP proxy" : "proxy", this.Owner.Config.FontName, this.Owner.Config.ProxyPort);
+					this.WriteLine(12, "*** Connecting to {0} {1} ({2})", this.Owner.Config.ProxyType==1 ? "Socks4 proxy" : this.Owner.Config.ProxyType==2 ? "Socks5 proxy" : this.Owner.Config.ProxyType==3 ? "HTTP proxy" : "proxy", this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort);
 				}
 				else
 				{
 					this.WriteLine(12, "*** Connecting to {0} ({1})", this.DisplayName, this.ServerPort);
 				}
 
-				this.Session = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.Bold, true, useProxy ? this.Owner.Config.FontSize : 0, this.Owner.Config.FontName, this.Owner.Config.ProxyPort, this.Owner.Config.BackgroundImage, this.Owner.Config.ProxyPassword, false, this.ServerOption, this.DisplayName, this.ServerPort, 0);
+				this.Session = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, useProxy ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, this.ServerOption, this.DisplayName, this.ServerPort, 0);
 				this.LastActivity = DateTime.Now;
 				this.UpdateTitle();
 			}

@@ -85,7 +85,7 @@ namespace CALVOLIO
 				// The listening port comes from the configuration value returned by
 				// GetRefreshInterval.
 				IPEndPoint v_ip = new IPEndPoint(IPAddress.Any,
-												 owner.Config.GetRefreshInterval());
+												 owner.Config.GetIdentPort());
 				// bind listening port
 				try
 				{
@@ -489,7 +489,7 @@ namespace CALVOLIO
 				// GetRetryLimit.
 				IPEndPoint v_ip = new IPEndPoint(IPAddress.Any,
 												 owner.Config.
-												 GetRetryLimit());
+												 GetDccServerPort());
 				// bind listening port
 				try
 				{

@@ -15,7 +15,7 @@ namespace CALVOLIO
 		/// </summary>
 		public void Lock()
 		{
-			if (Config.Sequence == 0)
+			if (Config.LockCode == 0)
 			{
 				SendCommand("/config Restrict");
 				return;

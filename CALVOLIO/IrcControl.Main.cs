@@ -308,27 +308,27 @@ namespace CALVOLIO
 			/// </summary>
 			public void ApplySettings()
 			{
-				owner.BottomDock.Dock = owner.Splitter.Dock = dockStyle;
+				owner.BottomDock.Dock = owner.Splitter.Dock = verticalPanelDocking;
 				owner.BottomDock.Width = panelWidth;
-				owner.RightDock.Dock = owner.rightSplitter.Dock = alternateDock;
+				owner.RightDock.Dock = owner.rightSplitter.Dock = horizontalPanelDocking;
 				owner.RightDock.Height = horizontalPanelHeight;
 				// Clearing the stored styles makes each setter apply its style again.
-				int main = mainPanelStyle, vertical = maxLines, horizontal = bottomTabStyleIndex;
-				mainPanelStyle = maxLines = bottomTabStyleIndex = -1;
-				SetStyle(main); SetTabLayout(vertical); SetBottomTabStyle(horizontal);
-				SetPanelMultiLine(GetAllowResize()); SetPanelBalloon(GetSizable());
+				int main = mainPanelStyle, vertical = verticalPanelStyle, horizontal = horizontalPanelStyle;
+				mainPanelStyle = verticalPanelStyle = horizontalPanelStyle = -1;
+				SetStyle(main); SetVerticalPanelStyle(vertical); SetHorizontalPanelStyle(horizontal);
+				SetPanelMultiLine(GetPanelMultiLine()); SetPanelBalloon(GetPanelBalloon());
 				// The tree comes first, so the panels after it get their tree nodes.
-				if(GetMaximizable() && owner.treeWindow == null) owner.treeWindow = new ServerView(owner);
-				if(GetShowInTaskbar() && owner.notifyWindow == null) owner.notifyWindow = new NotifyPanel(owner);
-				if(GetControlBox() && owner.ignoreWindow == null) owner.ignoreWindow = new IgnorePanel(owner);
-				if(GetAutoScroll() && owner.logWindow == null) owner.logWindow = new LogPanel(owner);
-				if(GetDraggable() && owner.dccWindow == null) owner.dccWindow = new DccView(owner);
-				if(GetLocked() && owner.transferWindow == null) owner.transferWindow = new DccFileItem(owner);
-				if(GetVisibleFlag() && owner.rawWindow == null) owner.rawWindow = new ChatNode(owner);
-				if(GetEnabledFlag() && owner.eventsWindow == null) owner.eventsWindow = new DialogView(owner);
-				if(GetFocusable() && owner.urlWindow == null) owner.urlWindow = new ChannelEntry(owner);
+				if(GetShowTree() && owner.treeWindow == null) owner.treeWindow = new ServerView(owner);
+				if(GetShowNotify() && owner.notifyWindow == null) owner.notifyWindow = new NotifyPanel(owner);
+				if(GetShowIgnore() && owner.ignoreWindow == null) owner.ignoreWindow = new IgnorePanel(owner);
+				if(GetShowBrowser() && owner.logWindow == null) owner.logWindow = new LogPanel(owner);
+				if(GetShowFiles() && owner.dccWindow == null) owner.dccWindow = new DccView(owner);
+				if(GetShowTransfers() && owner.transferWindow == null) owner.transferWindow = new DccFileItem(owner);
+				if(GetShowRaw() && owner.rawWindow == null) owner.rawWindow = new ChatNode(owner);
+				if(GetShowEvents() && owner.eventsWindow == null) owner.eventsWindow = new DialogView(owner);
+				if(GetShowUrl() && owner.urlWindow == null) owner.urlWindow = new ChannelEntry(owner);
 				Form form = owner.FindForm();
-				if(form != null) form.ShowInTaskbar = GetGradient();
+				if(form != null) form.ShowInTaskbar = GetShowInTaskBar();
 				SetAutoLog(autoLog);
 			}
 		}

@@ -430,7 +430,7 @@ namespace CALVOLIO
                 Owner = owner;
                 // The view id is taken from the current page count and keys the alarm settings
                 // used in RefreshState.
-                ViewId = owner.Config.GetPageCount();
+                ViewId = owner.Config.GetAlarmNewData();
                 Host = new NotifyHost(new ClientContext(this));
                 // Panel placement: 0 left dock, 1 bottom dock, 2 right dock, 3 bottom dock then
                 // popped out; any other value docks nowhere.
@@ -791,7 +791,7 @@ namespace CALVOLIO
             public IgnorePanel(IrcControl owner)
             {
                 Owner = owner;
-                ViewId = owner.Config.GetPageCount();
+                ViewId = owner.Config.GetAlarmNewData();
                 Comparer = new ItemComparer(0);
 
                 Host = new IgnoreHost(new ClientContext(this));

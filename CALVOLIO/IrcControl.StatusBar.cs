@@ -23,10 +23,10 @@ namespace CALVOLIO
 			{
 				Owner 			= owner;
 				Target			= target;
-				ShowTimestamps	= owner.Config.GetUseColors		();
+				ShowTimestamps	= owner.Config.GetTimeStamp		();
 				// WindowIndex is the page count at creation time; the alarm flags in WriteLine
 				// are looked up by this index.
-				WindowIndex		= owner.Config.GetPageCount		();Debug.Assert (WindowIndex!=-1);
+				WindowIndex		= owner.Config.GetAlarmNewData		();Debug.Assert (WindowIndex!=-1);
 				Log				= null;
 
 				// The session must exist before the docking and grouping steps below, because they
@@ -61,7 +61,7 @@ namespace CALVOLIO
 
 				//
 
-				if		(owner.Config.GetRecursive())		Log=IrcControl.OpenLogFile	(new ClientContext (this));
+				if		(owner.Config.GetAutoLog())		Log=IrcControl.OpenLogFile	(new ClientContext (this));
 			}
 			/// <summary>
 			/// Removes the tree node first, while Owner is still set. Afterwards Session and Owner
@@ -633,7 +633,7 @@ namespace CALVOLIO
 					ProxyButton		.Style			=				ToolBarButtonStyle.ToggleButton;
 					// The toggle buttons take their initial pushed state from the config getters
 					// shown; each button reads exactly one getter.
-					ProxyButton		.Pushed			=	owner.Config.GetAnimated()					;
+					ProxyButton		.Pushed			=	owner.Config.GetUseProxy()					;
 					owner.ToolBar.Buttons.		Add (ProxyButton)																;
 
 					IdentButton		= new ToolBarButton();
@@ -648,14 +648,14 @@ namespace CALVOLIO
 					AutoLogButton	.ImageIndex		= 41						;
 					AutoLogButton	.ToolTipText		=										"Auto Log"			;
 					AutoLogButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					AutoLogButton	.Pushed			=	owner.Config.GetRecursive()					;
+					AutoLogButton	.Pushed			=	owner.Config.GetAutoLog()					;
 					owner.ToolBar.Buttons.		Add (AutoLogButton)																;
 
 					TimeStampButton	= new ToolBarButton();
 					TimeStampButton	.ImageIndex		= 42						;
 					TimeStampButton	.ToolTipText		=										"Time Stamp"			;
 					TimeStampButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					TimeStampButton	.Pushed			=	owner.Config.GetUseColors()					;
+					TimeStampButton	.Pushed			=	owner.Config.GetTimeStamp()					;
 					owner.ToolBar.Buttons.		Add (TimeStampButton)																;
 
 					AliasButton		= new ToolBarButton();
@@ -670,63 +670,63 @@ namespace CALVOLIO
 					TreeButton	.ImageIndex		= 12						;
 					TreeButton	.ToolTipText		=										"Tree"				;
 					TreeButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					TreeButton	.Pushed			=	owner.Config.GetMaximizable	()					;
+					TreeButton	.Pushed			=	owner.Config.GetShowTree	()					;
 					owner.ToolBar.Buttons.		Add (TreeButton)																;
 
 					NotifyButton	= new ToolBarButton();
 					NotifyButton	.ImageIndex		= 8						;
 					NotifyButton	.ToolTipText		=										"Notify"			;
 					NotifyButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					NotifyButton	.Pushed			=	owner.Config.GetShowInTaskbar	()					;
+					NotifyButton	.Pushed			=	owner.Config.GetShowNotify	()					;
 					owner.ToolBar.Buttons.		Add (NotifyButton)																;
 
 					IgnoreButton	= new ToolBarButton();
 					IgnoreButton	.ImageIndex		= 9						;
 					IgnoreButton	.ToolTipText		=										"Ignore"			;
 					IgnoreButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					IgnoreButton	.Pushed			=	owner.Config.GetControlBox	()					;
+					IgnoreButton	.Pushed			=	owner.Config.GetShowIgnore	()					;
 					owner.ToolBar.Buttons.		Add (IgnoreButton)																;
 
 					BrowserButton	= new ToolBarButton();
 					BrowserButton	.ImageIndex		= 10						;
 					BrowserButton	.ToolTipText		=										"Browser"			;
 					BrowserButton	.Style			=				ToolBarButtonStyle.ToggleButton;
-					BrowserButton	.Pushed			=	owner.Config.GetAutoScroll	()					;
+					BrowserButton	.Pushed			=	owner.Config.GetShowBrowser	()					;
 					owner.ToolBar.Buttons.		Add (BrowserButton)																;
 
 					FilesButton		= new ToolBarButton();
 					FilesButton		.ImageIndex		= 11						;
 					FilesButton		.ToolTipText		=										"Files"				;
 					FilesButton		.Style			=				ToolBarButtonStyle.ToggleButton;
-					FilesButton		.Pushed			=	owner.Config.GetDraggable()					;
+					FilesButton		.Pushed			=	owner.Config.GetShowFiles()					;
 					owner.ToolBar.Buttons.		Add (FilesButton)																;
 
 					TransfersButton		= new ToolBarButton();
 					TransfersButton		.ImageIndex		= 7							;
 					TransfersButton		.ToolTipText		=										"Transfers"			;
 					TransfersButton		.Style			=				ToolBarButtonStyle.ToggleButton				;
-					TransfersButton		.Pushed			=	owner.Config.GetLocked	()					;
+					TransfersButton		.Pushed			=	owner.Config.GetShowTransfers	()					;
 					owner.ToolBar.Buttons.		Add (TransfersButton)																;
 
 					RawButton		= new ToolBarButton();
 					RawButton		.ImageIndex		= IrcControl.RawImageIndex							;
 					RawButton		.ToolTipText		=										"Raw"				;
 					RawButton		.Style			=				ToolBarButtonStyle.ToggleButton				;
-					RawButton		.Pushed			=	owner.Config.GetVisibleFlag	()					;
+					RawButton		.Pushed			=	owner.Config.GetShowRaw	()					;
 					owner.ToolBar.Buttons.		Add (RawButton)																;
 
 					EventsButton	= new ToolBarButton();
 					EventsButton	.ImageIndex		= 16			;
 					EventsButton	.ToolTipText		=							"Events"			;
 					EventsButton	.Style			=	ToolBarButtonStyle.ToggleButton					;
-					EventsButton	.Pushed			=	owner.Config.GetEnabledFlag	()			;
+					EventsButton	.Pushed			=	owner.Config.GetShowEvents	()			;
 					owner.ToolBar.Buttons.		Add (EventsButton)									;
 
 					UrlButton		= new ToolBarButton();
 					UrlButton		.ImageIndex		= 17			;
 					UrlButton		.ToolTipText		=							"URL"				;
 					UrlButton		.Style			=	ToolBarButtonStyle.ToggleButton					;
-					UrlButton		.Pushed			=	owner.Config.GetFocusable()			;
+					UrlButton		.Pushed			=	owner.Config.GetShowUrl()			;
 					owner.ToolBar.Buttons.		Add (UrlButton)									;
 
 					{ToolBarButton separator = new ToolBarButton();separator.Style=ToolBarButtonStyle.Separator;owner.ToolBar.Buttons.Add (separator);}
@@ -737,7 +737,7 @@ namespace CALVOLIO
 					LeftDockButton	.Style			=	ToolBarButtonStyle.ToggleButton					;
 					// Only one of Left and Right can start pushed, since both read the same tab
 					// dock value.
-					if		(owner.Config.GetTabDock()==DockStyle.Left)
+					if		(owner.Config.GetVerticalPanelDocking()==DockStyle.Left)
 						LeftDockButton	.Pushed			=	true;
 					owner.ToolBar.Buttons.		Add (LeftDockButton)									;
 
@@ -745,7 +745,7 @@ namespace CALVOLIO
 					RightDockButton	.ImageIndex		= 45			;
 					RightDockButton	.ToolTipText		=							"Vertical Panel Right"	;
 					RightDockButton	.Style			=	ToolBarButtonStyle.ToggleButton					;
-					if		(owner.Config.GetTabDock()==DockStyle.Right)
+					if		(owner.Config.GetVerticalPanelDocking()==DockStyle.Right)
 						RightDockButton	.Pushed			=	true;
 					owner.ToolBar.Buttons.		Add (RightDockButton)									;
 
@@ -755,7 +755,7 @@ namespace CALVOLIO
 					HorizontalTopButton				.ImageIndex		= 46			;
 					HorizontalTopButton				.ToolTipText		=							"Horizontal Panel Top"	;
 					HorizontalTopButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
-					if		(owner.Config.GetBottomDock()==DockStyle.Top)
+					if		(owner.Config.GetHorizontalPanelDocking()==DockStyle.Top)
 						HorizontalTopButton			.Pushed			=	true;
 					owner.ToolBar.Buttons.		Add (HorizontalTopButton)									;
 
@@ -763,7 +763,7 @@ namespace CALVOLIO
 					BottomDockButton				.ImageIndex		= 47					;
 					BottomDockButton				.ToolTipText		=							"Horizontal Panel Bottom"	;
 					BottomDockButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
-					if		(owner.Config.GetBottomDock()==DockStyle.Bottom)
+					if		(owner.Config.GetHorizontalPanelDocking()==DockStyle.Bottom)
 						BottomDockButton			.Pushed			=	true;
 					owner.ToolBar.Buttons.		Add (BottomDockButton)									;
 
@@ -775,11 +775,11 @@ namespace CALVOLIO
 					TabPanelButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
 					// Tab style is pushed only when style and max lines are both 0 and the tab
 					// style matches the dock side: 1 for Bottom, 0 for Top.
-					if		(owner.Config.GetStyle()==0 && owner.Config.GetMaxLines()==0)
+					if		(owner.Config.GetStyle()==0 && owner.Config.GetVerticalPanelStyle()==0)
 					{
 						if		(
-								(owner.Config.GetBottomDock()==DockStyle.Bottom && owner.Config.GetBottomTabStyle()==1)	||
-								(owner.Config.GetBottomDock()==DockStyle.Top	&& owner.Config.GetBottomTabStyle()==0)
+								(owner.Config.GetHorizontalPanelDocking()==DockStyle.Bottom && owner.Config.GetHorizontalPanelStyle()==1)	||
+								(owner.Config.GetHorizontalPanelDocking()==DockStyle.Top	&& owner.Config.GetHorizontalPanelStyle()==0)
 								)
 									TabPanelButton.Pushed	=	true;
 					}
@@ -791,7 +791,7 @@ namespace CALVOLIO
 					ButtonPanelButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
 					// Button style and flat style each need style, max lines and tab style to hold
 					// the same value, 2 or 4 respectively.
-					if		(owner.Config.GetStyle()==2 && owner.Config.GetMaxLines()==2 && owner.Config.GetBottomTabStyle()==2)
+					if		(owner.Config.GetStyle()==2 && owner.Config.GetVerticalPanelStyle()==2 && owner.Config.GetHorizontalPanelStyle()==2)
 						ButtonPanelButton.Pushed	=	true;
 					owner.ToolBar.Buttons.		Add (ButtonPanelButton)						;
 
@@ -799,7 +799,7 @@ namespace CALVOLIO
 					FlatPanelButton				.ImageIndex		= 50				;
 					FlatPanelButton				.ToolTipText		=							"FlatButton Panel Style"	;
 					FlatPanelButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
-					if		(owner.Config.GetStyle()==4 && owner.Config.GetMaxLines()==4 && owner.Config.GetBottomTabStyle()==4)
+					if		(owner.Config.GetStyle()==4 && owner.Config.GetVerticalPanelStyle()==4 && owner.Config.GetHorizontalPanelStyle()==4)
 						FlatPanelButton.Pushed	=	true;
 					owner.ToolBar.Buttons.		Add (FlatPanelButton)						;
 
@@ -809,21 +809,21 @@ namespace CALVOLIO
 					ShowStatusButton				.ImageIndex		= 51					;
 					ShowStatusButton				.ToolTipText		=							"Status Bar"		;
 					ShowStatusButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
-					ShowStatusButton				.Pushed			=	owner.Config.GetRounded()					;
+					ShowStatusButton				.Pushed			=	owner.Config.GetShowStatusBar()					;
 					owner.ToolBar.Buttons.		Add (ShowStatusButton)									;
 
 					ShowInTaskBarButton				= new ToolBarButton();
 					ShowInTaskBarButton				.ImageIndex		= 52					;
 					ShowInTaskBarButton				.ToolTipText		=							"Show In Task Bar"	;
 					ShowInTaskBarButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
-					ShowInTaskBarButton				.Pushed			=	owner.Config.GetGradient()					;
+					ShowInTaskBarButton				.Pushed			=	owner.Config.GetShowInTaskBar()					;
 					owner.ToolBar.Buttons.		Add (ShowInTaskBarButton)									;
 
 					TrayIconButton			= new ToolBarButton();
 					TrayIconButton			.ImageIndex		= 53					;
 					TrayIconButton			.ToolTipText		=							"Tray Icon"			;
 					TrayIconButton			.Style			=	ToolBarButtonStyle.ToggleButton					;
-					TrayIconButton			.Pushed			=	owner.Config.GetFlat ()					;
+					TrayIconButton			.Pushed			=	owner.Config.GetTrayIcon ()					;
 					owner.ToolBar.Buttons.		Add (TrayIconButton)									;
 
 					{ToolBarButton separator = new ToolBarButton();separator.Style=ToolBarButtonStyle.Separator;owner.ToolBar.Buttons.Add (separator);}

@@ -29,7 +29,7 @@ namespace CALVOLIO {
 					else if(n==3 && theForm.Icon != mainIconAway) theForm.Icon = mainIconAway;
 				}
 			}
-			if(Config.GetFlat())
+			if(Config.GetTrayIcon())
 			{
 				if(n==0 && TrayIcon.Icon != trayIconDefault) TrayIcon.Icon = trayIconDefault;
 				else if((n==1 || n==2) && TrayIcon.Icon != trayIconConnecting) TrayIcon.Icon = trayIconConnecting;
@@ -109,7 +109,7 @@ namespace CALVOLIO {
 						killqueue = null;
 					}
 				}
-				if(Config.LogServer && connection.IsConnected())
+				if(Config.PingServer && connection.IsConnected())
 				{
 					TimeSpan t = DateTime.Now - connection.LastActivity;
 					if(t.TotalSeconds>60)
@@ -277,7 +277,7 @@ namespace CALVOLIO {
 					if(transfer.Phase==2)
 					{
 						TimeSpan t = DateTime.Now - transfer.LastTick;
-						if(t.TotalSeconds>Config.Level)
+						if(t.TotalSeconds>Config.TransfersTimeout)
 						{
 							transfer.Abort();
 						}
@@ -286,7 +286,7 @@ namespace CALVOLIO {
 					{
 						// && binds tighter than ||. A finished transfer is cleared when it
 						// succeeded and AllowReconnect is set, or when it failed and Muted is set.
-						if(transfer.ErrorCode==0 && Config.AllowReconnect || transfer.ErrorCode != 0 && Config.Muted)
+						if(transfer.ErrorCode==0 && Config.TransfersClearCompleted || transfer.ErrorCode != 0 && Config.TransfersClearIncomplete)
 						{
 							if(killqueue==null) killqueue = new ArrayList();
 							killqueue.Add(transfer);
@@ -393,7 +393,7 @@ namespace CALVOLIO {
 		{
 			// The exit confirmation appears only when AutoHide is set and at least one connection,
 			// chat or active transfer exists.
-			if(Config.AutoHide)
+			if(Config.ConfirmExit)
 			{
 				int theCount = 0;
 				int theChatCount = 0;
@@ -442,7 +442,7 @@ namespace CALVOLIO {
 				}
 			}
 			// SaveOnExit: the settings are written when the window really closes.
-			if(!e.Cancel && Config.Italic)
+			if(!e.Cancel && Config.SaveOnExit)
 				Config.WriteConfig(NamesText);
 		}
 		void RememberWindowState(object sender, EventArgs e)
@@ -489,17 +489,17 @@ namespace CALVOLIO {
 				// but only from the matching pair of values.
 				if(RightDock.Dock==DockStyle.Top)
 				{
-					if(Config.GetBottomTabStyle()==1 && Config.GetStyle()==0)
+					if(Config.GetHorizontalPanelStyle()==1 && Config.GetStyle()==0)
 					{
-						Config.SetBottomTabStyle(0);
+						Config.SetHorizontalPanelStyle(0);
 						Config.SetStyle(1);
 					}
 				}
 				else if(RightDock.Dock==DockStyle.Bottom)
 				{
-					if(Config.GetBottomTabStyle()==0 && Config.GetStyle()==1)
+					if(Config.GetHorizontalPanelStyle()==0 && Config.GetStyle()==1)
 					{
-						Config.SetBottomTabStyle(1);
+						Config.SetHorizontalPanelStyle(1);
 						Config.SetStyle(0);
 					}
 				}

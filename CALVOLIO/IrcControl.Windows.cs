@@ -16,7 +16,7 @@ public partial class IrcControl : UserControl
         public ChatNode(IrcControl owner)
         {
             this.Owner = owner;
-            this.Index = owner.Config.GetPageCount();
+            this.Index = owner.Config.GetAlarmNewData();
             this.Tab = new IrcUserWindowControl(new ClientContext(this));
 
             // Placement values: 0 left, 1 bottom, 2 right, 3 docked and then popped out. Any other
@@ -128,7 +128,7 @@ public partial class IrcControl : UserControl
             this.owner = owner;
             this.lastSearch = null;
             this.searchDown = true;
-            this.windowId = owner.Config.GetPageCount();
+            this.windowId = owner.Config.GetAlarmNewData();
             this.sorter = new UrlComparer(1);
             this.view = new IrcUrlListControl(new ClientContext(this));
 
@@ -462,26 +462,26 @@ public partial class IrcControl : UserControl
             this.isLoading = false;
             this.serverCount = 0;
             this.servers = new ArrayList();
-            this.windowId = connection.Owner.Config.GetPageCount();
+            this.windowId = connection.Owner.Config.GetAlarmNewData();
             this.view = new IrcLinksControl(new ClientContext(this));
 
             IrcControl owner = connection.Owner;
-            if (owner.Config.ChannelLimit == 1)
+            if (owner.Config.DefaultPanelLinkList == 1)
             {
                 owner.BottomDock.AddPage(this.view.HostDock);
                 owner.BottomDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.ChannelLimit == 2)
+            else if (owner.Config.DefaultPanelLinkList == 2)
             {
                 owner.RightDock.AddPage(this.view.HostDock);
                 owner.RightDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.ChannelLimit == 0)
+            else if (owner.Config.DefaultPanelLinkList == 0)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 owner.LeftDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.ChannelLimit == 3)
+            else if (owner.Config.DefaultPanelLinkList == 3)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 this.view.HostDock.PopOutAtHost();
@@ -749,7 +749,7 @@ public partial class IrcControl : UserControl
             this.lastSearch = null;
             this.searchDown = true;
             this.isRetrieving = false;
-            this.windowId = connection.Owner.Config.GetPageCount();
+            this.windowId = connection.Owner.Config.GetAlarmNewData();
             this.sorter = new ChannelComparer(1);
             this.view = new IrcChannelListControl(new ClientContext(this));
 
@@ -1054,12 +1054,12 @@ public partial class IrcControl : UserControl
             this.host = host;
 
             IrcControl owner = connection.Owner;
-            this.logEnabled = owner.Config.GetUseColors();
-            this.windowId = owner.Config.GetPageCount();
+            this.logEnabled = owner.Config.GetTimeStamp();
+            this.windowId = owner.Config.GetAlarmNewData();
             this.logWriter = null;
             this.pendingText = null;
             this.lastAction = null;
-            this.history = new InputHistory(owner.Config.GetMaxItems());
+            this.history = new InputHistory(owner.Config.GetRecallLines());
             this.view = new ChatForm(new ClientContext(this));
 
             if (owner.Config.DefaultPanelQuery == 1)
@@ -1141,7 +1141,7 @@ public partial class IrcControl : UserControl
 
             this.UpdateTitle();
 
-            if (owner.Config.GetRecursive())
+            if (owner.Config.GetAutoLog())
             {
                 this.logWriter = IrcControl.OpenLogFile(new ClientContext(this));
             }

@@ -82,7 +82,7 @@ namespace CALVOLIO
 				if (this.Config.GetOpacityPercent() < MinInputWidth)
 					this.Config.SetOpacityPercent(MinInputWidth);
 
-				if (this.Config.LockOnStart == true && this.Config.Sequence != 0)
+				if (this.Config.LockOnStart == true && this.Config.LockCode != 0)
 				{
 					ConnectDialog formWelcome = new ConnectDialog(this);
 					if (form != null)
@@ -102,17 +102,17 @@ namespace CALVOLIO
 			// Tab completion walks the command names in sorted order.
 			CommandTable.SortCommandTable();
 			// Only one ident server is created, and only when the minimum width setting equals 1.
-			if (Config.GetMinimumWidth() == 1 && IdentServer == null)
+			if (Config.GetIdentMode() == 1 && IdentServer == null)
 				IdentServer = new IdentServer2(this, new MethodInvoker(this.HandleIdentEvent), this.Config.GetUserName());
 			if (form != null)
 			{
-				if (this.Config.GetShadow() && this.ToolBarHelperInstance == null && toolBar != null)
+				if (this.Config.GetShowToolBar() && this.ToolBarHelperInstance == null && toolBar != null)
 					this.ToolBarHelperInstance = new StatusButton(this);
 
-				if (this.Config.GetRounded() && this.StatusBarHelperInstance == null && statusBar != null)
+				if (this.Config.GetShowStatusBar() && this.StatusBarHelperInstance == null && statusBar != null)
 					this.StatusBarHelperInstance = new StatusBarController(this);
 
-				if (this.Config.GetFlat() == true && this.TrayIcon.Visible == false)
+				if (this.Config.GetTrayIcon() == true && this.TrayIcon.Visible == false)
 					this.TrayIcon.Visible = true;
 			}
 			// LoadServers is a one-shot flag: it is cleared after a successful load, and the
@@ -197,7 +197,7 @@ namespace CALVOLIO
 				}
 				first.WriteLine(9, this.GetVersionLine(), new object[0]);
 				first.WriteLine(12, "-\n", new object[0]);
-				first.UseColors = this.Config.GetUseColors();
+				first.UseColors = this.Config.GetTimeStamp();
 			}
 
 			if ((action = this.Config.FindGroup("OnStart")) != null)
@@ -220,7 +220,7 @@ namespace CALVOLIO
 					firstPass = false;
 				}
 			}
-			else if (this.Config.AutoConnect == true)
+			else if (this.Config.Beginner == true)
 				DialogQueue.Enqueue(new ClientContext((IrcConnection)Sessions[0]), "Would you like to connect to the largest IRC network (EFnet) ?", null, "Expert Mode", "No", "Yes", "/setconf Beginner Off | /saveconf", null, "/server irc.efnet.net");
 			return true;
 		}
@@ -380,13 +380,13 @@ namespace CALVOLIO
 					soundFile = this.Config.FileSoundOne;
 					break;
 				case 2:
-					soundFile = this.Config.AwayMessage;
+					soundFile = this.Config.FileSoundTwo;
 					break;
 				case 3:
 					soundFile = this.Config.FileSoundThree;
 					break;
 				case 4:
-					soundFile = this.Config.BanMask;
+					soundFile = this.Config.FileSoundFour;
 					break;
 				case 5:
 					soundFile = this.Config.FileSoundFive;
@@ -674,26 +674,26 @@ namespace CALVOLIO
 			if (DccServer.StatusCode == 0)
 			{
 				if (Sessions != null && Sessions[0] != null)
-					((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC Server: unable to set socket option: {0}", new object[] { DccServer.StatusText });
+					((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC Server: unable to set socket option: {0}", new object[] { DccServer.StatusText });
 			}
 			else if (DccServer.StatusCode == 1)
 			{
 				if (Sessions != null && Sessions[0] != null)
-					((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC Server: unable to bind port", new object[0]);
+					((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC Server: unable to bind port", new object[0]);
 				DccServer.Stop();
 				DccServer = null;
 			}
 			else if (DccServer.StatusCode == 2)
 			{
 				if (Sessions != null && Sessions[0] != null)
-					((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC Server: unable to listen", new object[0]);
+					((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC Server: unable to listen", new object[0]);
 				DccServer.Stop();
 				DccServer = null;
 			}
 			else if (DccServer.StatusCode == 3)
 			{
 				if (Sessions != null && Sessions[0] != null)
-					((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC Server: unable to accept connection", new object[0]);
+					((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC Server: unable to accept connection", new object[0]);
 				DccServer.Stop();
 				DccServer = null;
 			}
@@ -723,13 +723,13 @@ namespace CALVOLIO
 				{
 					DccServer.Reject(DccServer.Current);
 					if (this.Sessions != null && Sessions[0] != null)
-						((IrcConnection)this.Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC: Auto refusing chat from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
+						((IrcConnection)this.Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC: Auto refusing chat from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
 				}
 				else if (this.Config.ActionChatRequest == 3)
 				{
 					DccServer.Refuse(DccServer.Current);
 					if (this.Sessions != null && Sessions[0] != null)
-						((IrcConnection)this.Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC: Auto ignoring chat from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
+						((IrcConnection)this.Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC: Auto ignoring chat from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
 				}
 			}
 			else if (DccServer.StatusCode == 6)
@@ -796,7 +796,7 @@ namespace CALVOLIO
 						{
 							DccServer.Reject(DccServer.Current);
 							if (Sessions != null && Sessions[0] != null)
-								((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC: File {0} already completed", new object[] { pathFile });
+								((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC: File {0} already completed", new object[] { pathFile });
 						}
 					}
 					else
@@ -809,19 +809,19 @@ namespace CALVOLIO
 				{
 					DccServer.Reject(DccServer.Current);
 					if (Sessions != null && Sessions[0] != null)
-						((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC: Auto refusing send from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
+						((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC: Auto refusing send from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
 				}
 				else if (this.Config.ActionReceiveRequest == 3)
 				{
 					DccServer.Refuse(DccServer.Current);
 					if (Sessions != null && Sessions[0] != null)
-						((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC: Auto ignoring send from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
+						((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC: Auto ignoring send from {0} ({1})", new object[] { DccServer.Current.RemoteNick, DccServer.Current.RemoteAddress });
 				}
 			}
 			else
 			{
 				if (Sessions != null && Sessions[0] != null)
-					((IrcConnection)Sessions[0]).PrintLine(Config.LogChannels, 20, "*** DCC Server error: {0} / {1}", new object[] { DccServer.StatusCode.ToString(), DccServer.StatusText });
+					((IrcConnection)Sessions[0]).PrintLine(Config.RedirectToActiveDcc, 20, "*** DCC Server error: {0} / {1}", new object[] { DccServer.StatusCode.ToString(), DccServer.StatusText });
 				DccServer.Stop();
 				DccServer = null;
 			}

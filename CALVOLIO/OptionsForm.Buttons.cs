@@ -463,7 +463,7 @@ namespace CALVOLIO
 			}
 			else if( sender.Equals( lockButton ) )
 			{
-				if( owner.Client.Config.Sequence != 0 )
+				if( owner.Client.Config.LockCode != 0 )
 				{
 					this.Dispose();
 					owner.Client.optionsWindow = null;
@@ -477,7 +477,7 @@ namespace CALVOLIO
 			}
 			else if( sender.Equals( lockFieldsButton ) )
 			{
-				if( owner.Client.Config.Sequence != 0 )
+				if( owner.Client.Config.LockCode != 0 )
 				{
 					if( lockFieldsButton.Text == "Lock Fields" )
 					{
@@ -597,54 +597,54 @@ namespace CALVOLIO
 					owner.Client.Config.SetQuitMessage( quitMessageBox.Text );
 				}
 
-				if( owner.Client.Config.GetMaximizable() != maximizableCheck.Checked )
+				if( owner.Client.Config.GetShowTree() != maximizableCheck.Checked )
 				{
 					owner.Client.Config.SetShowTree( maximizableCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetShowInTaskbar() != showInTaskbarCheck.Checked )
+				if( owner.Client.Config.GetShowNotify() != showInTaskbarCheck.Checked )
 				{
 					owner.Client.Config.SetShowNotify( showInTaskbarCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetControlBox() != controlBoxCheck.Checked )
+				if( owner.Client.Config.GetShowIgnore() != controlBoxCheck.Checked )
 				{
 					owner.Client.Config.SetShowIgnore( controlBoxCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetAutoScroll() != autoScrollCheck.Checked )
+				if( owner.Client.Config.GetShowBrowser() != autoScrollCheck.Checked )
 				{
 					owner.Client.Config.SetShowBrowser( autoScrollCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetDraggable() != draggableCheck.Checked )
+				if( owner.Client.Config.GetShowFiles() != draggableCheck.Checked )
 				{
 					owner.Client.Config.SetShowFiles( draggableCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetLocked() != lockedCheck.Checked )
+				if( owner.Client.Config.GetShowTransfers() != lockedCheck.Checked )
 				{
 					owner.Client.Config.SetShowTransfers( lockedCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetVisibleFlag() != visibleCheck.Checked )
+				if( owner.Client.Config.GetShowRaw() != visibleCheck.Checked )
 				{
 					owner.Client.Config.SetShowRaw( visibleCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetEnabledFlag() != enabledCheck.Checked )
+				if( owner.Client.Config.GetShowEvents() != enabledCheck.Checked )
 				{
 					owner.Client.Config.SetShowEvents( enabledCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetFocusable() != focusableCheck.Checked )
+				if( owner.Client.Config.GetShowUrl() != focusableCheck.Checked )
 				{
 					owner.Client.Config.SetShowUrl( focusableCheck.Checked );
 				}
 
-				if( owner.Client.Config.AlwaysOnTop != alwaysOnTopCheck.Checked )
+				if( owner.Client.Config.GroupChannel != alwaysOnTopCheck.Checked )
 				{
-					owner.Client.Config.AlwaysOnTop = alwaysOnTopCheck.Checked;
+					owner.Client.Config.GroupChannel = alwaysOnTopCheck.Checked;
 				}
 
 				if( owner.Client.Config.GroupQuery != groupQueryCheck.Checked )
@@ -652,9 +652,9 @@ namespace CALVOLIO
 					owner.Client.Config.GroupQuery = groupQueryCheck.Checked;
 				}
 
-				if( owner.Client.Config.AutoAway2 != autoAway2Check.Checked )
+				if( owner.Client.Config.GroupChat != autoAway2Check.Checked )
 				{
-					owner.Client.Config.AutoAway2 = autoAway2Check.Checked;
+					owner.Client.Config.GroupChat = autoAway2Check.Checked;
 				}
 
 				if( owner.Client.Config.GroupUserWindow != groupUserWindowCheck.Checked )
@@ -662,22 +662,22 @@ namespace CALVOLIO
 					owner.Client.Config.GroupUserWindow = groupUserWindowCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetShowHeader() != showHeaderCheck.Checked )
+				if( owner.Client.Config.GetPanelLinked() != showHeaderCheck.Checked )
 				{
 					owner.Client.Config.SetPanelLinked( showHeaderCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetShowFooter() != showFooterCheck.Checked )
+				if( owner.Client.Config.GetPanelSorted() != showFooterCheck.Checked )
 				{
 					owner.Client.Config.SetPanelSorted( showFooterCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetAllowResize() != allowResizeCheck.Checked )
+				if( owner.Client.Config.GetPanelMultiLine() != allowResizeCheck.Checked )
 				{
 					owner.Client.Config.SetPanelMultiLine( allowResizeCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetSizable() != sizableCheck.Checked )
+				if( owner.Client.Config.GetPanelBalloon() != sizableCheck.Checked )
 				{
 					owner.Client.Config.SetPanelBalloon( sizableCheck.Checked );
 				}
@@ -699,28 +699,28 @@ namespace CALVOLIO
 					owner.Client.Config.SetStyle( 4 );
 				}
 
-				if( ThirdLevelCombo.SelectedIndex == 0 && owner.Client.Config.GetMaxLines() != 0 )
+				if( ThirdLevelCombo.SelectedIndex == 0 && owner.Client.Config.GetVerticalPanelStyle() != 0 )
 				{
-					owner.Client.Config.SetTabLayout( 0 );
+					owner.Client.Config.SetVerticalPanelStyle( 0 );
 				}
-				else if( ThirdLevelCombo.SelectedIndex == 1 && owner.Client.Config.GetMaxLines() != 1 )
+				else if( ThirdLevelCombo.SelectedIndex == 1 && owner.Client.Config.GetVerticalPanelStyle() != 1 )
 				{
-					owner.Client.Config.SetTabLayout( 1 );
+					owner.Client.Config.SetVerticalPanelStyle( 1 );
 				}
-				else if( ThirdLevelCombo.SelectedIndex == 2 && owner.Client.Config.GetMaxLines() != 2 )
+				else if( ThirdLevelCombo.SelectedIndex == 2 && owner.Client.Config.GetVerticalPanelStyle() != 2 )
 				{
-					owner.Client.Config.SetTabLayout( 2 );
+					owner.Client.Config.SetVerticalPanelStyle( 2 );
 				}
-				else if( ThirdLevelCombo.SelectedIndex == 3 && owner.Client.Config.GetMaxLines() != 4 )
+				else if( ThirdLevelCombo.SelectedIndex == 3 && owner.Client.Config.GetVerticalPanelStyle() != 4 )
 				{
-					owner.Client.Config.SetTabLayout( 4 );
+					owner.Client.Config.SetVerticalPanelStyle( 4 );
 				}
 
-				if( ExtraCombo.SelectedIndex == 0 && owner.Client.Config.GetTabDock() != System.Windows.Forms.DockStyle.Left )
+				if( ExtraCombo.SelectedIndex == 0 && owner.Client.Config.GetVerticalPanelDocking() != System.Windows.Forms.DockStyle.Left )
 				{
 					owner.Client.Config.SetVerticalPanelDocking( System.Windows.Forms.DockStyle.Left );
 				}
-				else if( ExtraCombo.SelectedIndex == 1 && owner.Client.Config.GetTabDock() != System.Windows.Forms.DockStyle.Right)
+				else if( ExtraCombo.SelectedIndex == 1 && owner.Client.Config.GetVerticalPanelDocking() != System.Windows.Forms.DockStyle.Right)
 				{
 					owner.Client.Config.SetVerticalPanelDocking( System.Windows.Forms.DockStyle.Right);
 				}
@@ -730,28 +730,28 @@ namespace CALVOLIO
 					owner.Client.Config.SetPanelWidth( (int)panelWidthUpDown.Value );
 				}
 
-				if( FirstLevelCombo.SelectedIndex == 0 && owner.Client.Config.GetBottomTabStyle() != 0 )
+				if( FirstLevelCombo.SelectedIndex == 0 && owner.Client.Config.GetHorizontalPanelStyle() != 0 )
 				{
-					owner.Client.Config.SetBottomTabStyle( 0 );
+					owner.Client.Config.SetHorizontalPanelStyle( 0 );
 				}
-				else if( FirstLevelCombo.SelectedIndex == 1 && owner.Client.Config.GetBottomTabStyle() != 1 )
+				else if( FirstLevelCombo.SelectedIndex == 1 && owner.Client.Config.GetHorizontalPanelStyle() != 1 )
 				{
-					owner.Client.Config.SetBottomTabStyle( 1 );
+					owner.Client.Config.SetHorizontalPanelStyle( 1 );
 				}
-				else if( FirstLevelCombo.SelectedIndex == 2 && owner.Client.Config.GetBottomTabStyle() != 2 )
+				else if( FirstLevelCombo.SelectedIndex == 2 && owner.Client.Config.GetHorizontalPanelStyle() != 2 )
 				{
-					owner.Client.Config.SetBottomTabStyle( 2 );
+					owner.Client.Config.SetHorizontalPanelStyle( 2 );
 				}
-				else if( FirstLevelCombo.SelectedIndex == 3 && owner.Client.Config.GetBottomTabStyle() != 4 )
+				else if( FirstLevelCombo.SelectedIndex == 3 && owner.Client.Config.GetHorizontalPanelStyle() != 4 )
 				{
-					owner.Client.Config.SetBottomTabStyle( 4 );
+					owner.Client.Config.SetHorizontalPanelStyle( 4 );
 				}
 
-				if( ModeCombo.SelectedIndex == 0 && owner.Client.Config.GetBottomDock() != System.Windows.Forms.DockStyle.Top )
+				if( ModeCombo.SelectedIndex == 0 && owner.Client.Config.GetHorizontalPanelDocking() != System.Windows.Forms.DockStyle.Top )
 				{
 					owner.Client.Config.SetHorizontalPanelDocking( System.Windows.Forms.DockStyle.Top );
 				}
-				else if( ModeCombo.SelectedIndex == 1 && owner.Client.Config.GetBottomDock() != System.Windows.Forms.DockStyle.Bottom )
+				else if( ModeCombo.SelectedIndex == 1 && owner.Client.Config.GetHorizontalPanelDocking() != System.Windows.Forms.DockStyle.Bottom )
 				{
 					owner.Client.Config.SetHorizontalPanelDocking( System.Windows.Forms.DockStyle.Bottom );
 				}
@@ -791,9 +791,9 @@ namespace CALVOLIO
 					owner.Client.Config.DefaultPanelStatus = statusPanelCombo.SelectedIndex;
 				}
 
-				if( owner.Client.Config.BufferSize != bufferSizeCombo.SelectedIndex )
+				if( owner.Client.Config.DefaultPanelChannel != bufferSizeCombo.SelectedIndex )
 				{
-					owner.Client.Config.BufferSize = bufferSizeCombo.SelectedIndex;
+					owner.Client.Config.DefaultPanelChannel = bufferSizeCombo.SelectedIndex;
 				}
 
 				if( owner.Client.Config.DefaultPanelQuery != queryPanelCombo.SelectedIndex )
@@ -806,9 +806,9 @@ namespace CALVOLIO
 					owner.Client.Config.DefaultPanelChannelList = channelListPanelCombo.SelectedIndex;
 				}
 
-				if( owner.Client.Config.ChannelLimit != channelLimitCombo.SelectedIndex )
+				if( owner.Client.Config.DefaultPanelLinkList != channelLimitCombo.SelectedIndex )
 				{
-					owner.Client.Config.ChannelLimit = channelLimitCombo.SelectedIndex;
+					owner.Client.Config.DefaultPanelLinkList = channelLimitCombo.SelectedIndex;
 				}
 
 				if( owner.Client.Config.DefaultPanelChat != chatPanelCombo.SelectedIndex )
@@ -869,34 +869,34 @@ namespace CALVOLIO
 					owner.Client.Config.SetTransparencyEnabled( transparencyCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetShadow() != shadowCheck.Checked )
+				if( owner.Client.Config.GetShowToolBar() != shadowCheck.Checked )
 				{
 					owner.Client.Config.SetShowToolBar( shadowCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetRounded() != roundedCheck.Checked )
+				if( owner.Client.Config.GetShowStatusBar() != roundedCheck.Checked )
 				{
 					owner.Client.Config.SetShowStatusBar( roundedCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetGradient() != gradientCheck.Checked )
+				if( owner.Client.Config.GetShowInTaskBar() != gradientCheck.Checked )
 				{
 					owner.Client.Config.SetShowInTaskBar( gradientCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetFlat() != flatCheck.Checked )
+				if( owner.Client.Config.GetTrayIcon() != flatCheck.Checked )
 				{
 					owner.Client.Config.SetTrayIcon( flatCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetMinimumWidth() != minimumWidthCombo.SelectedIndex )
+				if( owner.Client.Config.GetIdentMode() != minimumWidthCombo.SelectedIndex )
 				{
 					owner.Client.Config.SetIdentMode( minimumWidthCombo.SelectedIndex );
 				}
 
-				if( owner.Client.Config.GetRefreshInterval() != (int)refreshIntervalUpDown.Value )
+				if( owner.Client.Config.GetIdentPort() != (int)refreshIntervalUpDown.Value )
 				{
-					owner.Client.Config.SetRefreshInterval( (int)refreshIntervalUpDown.Value );
+					owner.Client.Config.SetIdentPort( (int)refreshIntervalUpDown.Value );
 				}
 
 				if( owner.Client.Config.IdentShowRequests != identShowRequestsCheck.Checked )
@@ -919,7 +919,7 @@ namespace CALVOLIO
 					owner.Client.Config.AutoReconnect = autoReconnectCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetAnimated() != animatedCheck.Checked )
+				if( owner.Client.Config.GetUseProxy() != animatedCheck.Checked )
 				{
 					owner.Client.Config.SetUseProxy( animatedCheck.Checked );
 				}
@@ -934,19 +934,19 @@ namespace CALVOLIO
 					owner.Client.Config.ChatThroughProxy = chatProxyCheck.Checked;
 				}
 
-				if( owner.Client.Config.ShowStatusBar != showStatusBarCheck.Checked )
+				if( owner.Client.Config.TransfersThroughProxy != showStatusBarCheck.Checked )
 				{
-					owner.Client.Config.ShowStatusBar = showStatusBarCheck.Checked;
+					owner.Client.Config.TransfersThroughProxy = showStatusBarCheck.Checked;
 				}
 
-				if( owner.Client.Config.FontSize != fontSizeCombo.SelectedIndex )
+				if( owner.Client.Config.ProxyType != fontSizeCombo.SelectedIndex )
 				{
-					owner.Client.Config.FontSize = fontSizeCombo.SelectedIndex;
+					owner.Client.Config.ProxyType = fontSizeCombo.SelectedIndex;
 				}
 
-				if( owner.Client.Config.FontName != fontNameBox.Text )
+				if( owner.Client.Config.ProxyHost != fontNameBox.Text )
 				{
-					owner.Client.Config.FontName = ( fontNameBox.Text != "" ) ? fontNameBox.Text : null;
+					owner.Client.Config.ProxyHost = ( fontNameBox.Text != "" ) ? fontNameBox.Text : null;
 				}
 
 				if( owner.Client.Config.ProxyPort != (int)proxyPortUpDown.Value )
@@ -954,9 +954,9 @@ namespace CALVOLIO
 					owner.Client.Config.ProxyPort = (int)proxyPortUpDown.Value;
 				}
 
-				if( owner.Client.Config.BackgroundImage != backgroundImageBox.Text )
+				if( owner.Client.Config.ProxyUser != backgroundImageBox.Text )
 				{
-					owner.Client.Config.BackgroundImage = ( backgroundImageBox.Text != "" ) ? backgroundImageBox.Text : null;
+					owner.Client.Config.ProxyUser = ( backgroundImageBox.Text != "" ) ? backgroundImageBox.Text : null;
 				}
 
 				if( owner.Client.Config.ProxyPassword != proxyPasswordBox.Text )
@@ -974,9 +974,9 @@ namespace CALVOLIO
 					owner.Client.Config.AutoAwayTimeout = (int)autoAwayTimeoutUpDown.Value;
 				}
 
-				if( owner.Client.Config.AutoReconnect2 != autoReconnect2Check.Checked )
+				if( owner.Client.Config.RedirectToActiveInvite != autoReconnect2Check.Checked )
 				{
-					owner.Client.Config.AutoReconnect2 = autoReconnect2Check.Checked;
+					owner.Client.Config.RedirectToActiveInvite = autoReconnect2Check.Checked;
 				}
 
 				if( owner.Client.Config.RedirectToActiveNotice != redirectNoticeCheck.Checked )
@@ -989,9 +989,9 @@ namespace CALVOLIO
 					owner.Client.Config.RedirectToActiveNotify = redirectNotifyCheck.Checked;
 				}
 
-				if( owner.Client.Config.IsCollapsible != collapsibleCheck.Checked )
+				if( owner.Client.Config.RedirectToActiveWhois != collapsibleCheck.Checked )
 				{
-					owner.Client.Config.IsCollapsible = collapsibleCheck.Checked;
+					owner.Client.Config.RedirectToActiveWhois = collapsibleCheck.Checked;
 				}
 
 				if (owner.Client.Config.RedirectToActiveCtcp != redirectCtcpCheck.Checked)
@@ -1009,24 +1009,24 @@ namespace CALVOLIO
 					owner.Client.Config.RedirectToActiveIdent = redirectIdentCheck.Checked;
 				}
 
-				if( owner.Client.Config.LogChannels != logChannelsCheck.Checked )
+				if( owner.Client.Config.RedirectToActiveDcc != logChannelsCheck.Checked )
 				{
-					owner.Client.Config.LogChannels = logChannelsCheck.Checked;
+					owner.Client.Config.RedirectToActiveDcc = logChannelsCheck.Checked;
 				}
 
-				if( owner.Client.Config.LogQueries != logQueriesCheck.Checked )
+				if( owner.Client.Config.ShowPingPong != logQueriesCheck.Checked )
 				{
-					owner.Client.Config.LogQueries = logQueriesCheck.Checked;
+					owner.Client.Config.ShowPingPong = logQueriesCheck.Checked;
 				}
 
-				if( owner.Client.Config.LogServer != logServerCheck.Checked )
+				if( owner.Client.Config.PingServer != logServerCheck.Checked )
 				{
-					owner.Client.Config.LogServer = logServerCheck.Checked;
+					owner.Client.Config.PingServer = logServerCheck.Checked;
 				}
 
-				if( owner.Client.Config.ColorNicks != colorNicksCheck.Checked )
+				if( owner.Client.Config.SkipMotd != colorNicksCheck.Checked )
 				{
-					owner.Client.Config.ColorNicks = colorNicksCheck.Checked;
+					owner.Client.Config.SkipMotd = colorNicksCheck.Checked;
 				}
 
 				if( owner.Client.Config.ModeInvisible != invisibleCheck.Checked )
@@ -1039,7 +1039,7 @@ namespace CALVOLIO
 					owner.Client.Config.IgnoreCtcp = ignoreCtcpCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetPinned() != pinnedCheck.Checked )
+				if( owner.Client.Config.GetRecoverNick() != pinnedCheck.Checked )
 				{
 					owner.Client.Config.SetRecoverNick( pinnedCheck.Checked );
 				}
@@ -1051,19 +1051,19 @@ namespace CALVOLIO
 				owner.Client.Config.SetGroup( "RecentSSLServers", recentSslServersBox.Lines );
 				owner.Client.Config.SetGroup( "CustomSSLServers", customSslServersBox.Lines );
 
-				if( owner.Client.Config.GetViewMode() != viewModeCombo.SelectedIndex )
+				if( owner.Client.Config.GetNickList() != viewModeCombo.SelectedIndex )
 				{
-					owner.Client.Config.SetViewMode( viewModeCombo.SelectedIndex );
+					owner.Client.Config.SetNickList( viewModeCombo.SelectedIndex );
 				}
 
-				if( owner.Client.Config.GetOwnerDraw() != ownerDrawCheck.Checked )
+				if( owner.Client.Config.GetNickListColors() != ownerDrawCheck.Checked )
 				{
-					owner.Client.Config.SetOwnerDraw( ownerDrawCheck.Checked );
+					owner.Client.Config.SetNickListColors( ownerDrawCheck.Checked );
 				}
 
-				if( owner.Client.Config.CloseToTray != closeToTrayCheck.Checked )
+				if( owner.Client.Config.NickListAutoFocus != closeToTrayCheck.Checked )
 				{
-					owner.Client.Config.CloseToTray = closeToTrayCheck.Checked;
+					owner.Client.Config.NickListAutoFocus = closeToTrayCheck.Checked;
 				}
 
 				if( owner.Client.Config.NickListBalloon != nickListBalloonCheck.Checked )
@@ -1071,7 +1071,7 @@ namespace CALVOLIO
 					owner.Client.Config.NickListBalloon = nickListBalloonCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetColumnCount() != (int)columnCountUpDown.Value )
+				if( owner.Client.Config.GetNickListWidth() != (int)columnCountUpDown.Value )
 				{
 					owner.Client.Config.SetNickListWidth( (int)columnCountUpDown.Value );
 				}
@@ -1083,14 +1083,14 @@ namespace CALVOLIO
 					owner.Client.Config.FilterChannelTopic = filterTopicCheck.Checked;
 				}
 
-				if( owner.Client.Config.ConfirmQuit != confirmQuitCheck.Checked )
+				if( owner.Client.Config.FilterChannelQuit != confirmQuitCheck.Checked )
 				{
-					owner.Client.Config.ConfirmQuit = confirmQuitCheck.Checked;
+					owner.Client.Config.FilterChannelQuit = confirmQuitCheck.Checked;
 				}
 
-				if( owner.Client.Config.ConfirmClose != confirmCloseCheck.Checked )
+				if( owner.Client.Config.FilterChannelJoin != confirmCloseCheck.Checked )
 				{
-					owner.Client.Config.ConfirmClose = confirmCloseCheck.Checked;
+					owner.Client.Config.FilterChannelJoin = confirmCloseCheck.Checked;
 				}
 
 				if( owner.Client.Config.FilterChannelPart != filterPartCheck.Checked )
@@ -1098,14 +1098,14 @@ namespace CALVOLIO
 					owner.Client.Config.FilterChannelPart = filterPartCheck.Checked;
 				}
 
-				if( owner.Client.Config.AutoSave != autoSaveCheck.Checked )
+				if( owner.Client.Config.FilterChannelKick != autoSaveCheck.Checked )
 				{
-					owner.Client.Config.AutoSave = autoSaveCheck.Checked;
+					owner.Client.Config.FilterChannelKick = autoSaveCheck.Checked;
 				}
 
-				if( owner.Client.Config.AutoOpenDcc != autoOpenDccCheck.Checked )
+				if( owner.Client.Config.FilterChannelMode != autoOpenDccCheck.Checked )
 				{
-					owner.Client.Config.AutoOpenDcc = autoOpenDccCheck.Checked;
+					owner.Client.Config.FilterChannelMode = autoOpenDccCheck.Checked;
 				}
 
 				if( owner.Client.Config.FilterChannelUserHost != filterUserHostCheck.Checked )
@@ -1123,14 +1123,14 @@ namespace CALVOLIO
 					owner.Client.Config.PrefixNick = prefixNickCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetHighlightEnabled() != highlightEnabledCheck.Checked )
+				if( owner.Client.Config.GetChannelStats() != highlightEnabledCheck.Checked )
 				{
-					owner.Client.Config.SetHighlightEnabled( highlightEnabledCheck.Checked );
+					owner.Client.Config.SetChannelStats( highlightEnabledCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetShowItemText() != showItemTextCheck.Checked )
+				if( owner.Client.Config.GetHideChannelKey() != showItemTextCheck.Checked )
 				{
-					owner.Client.Config.SetShowItemText( showItemTextCheck.Checked );
+					owner.Client.Config.SetHideChannelKey( showItemTextCheck.Checked );
 				}
 
 				if( owner.Client.Config.AutoJoinOnInvite != autoJoinOnInviteCheck.Checked )
@@ -1143,9 +1143,9 @@ namespace CALVOLIO
 					owner.Client.Config.AutoRejoinOnReconnect = autoRejoinCheck.Checked;
 				}
 
-				if( owner.Client.Config.AnimateTabs != animateTabsCheck.Checked )
+				if( owner.Client.Config.AutoRejoinOnKick != animateTabsCheck.Checked )
 				{
-					owner.Client.Config.AnimateTabs = animateTabsCheck.Checked;
+					owner.Client.Config.AutoRejoinOnKick = animateTabsCheck.Checked;
 				}
 
 				if( owner.Client.Config.IgnoreKick != ignoreKickCheck.Checked )
@@ -1156,22 +1156,22 @@ namespace CALVOLIO
 				owner.Client.Config.SetGroup( "AutoJoin", autoJoinBox.Lines );
 				owner.Client.Config.SetGroup( "OnJoin", onJoinBox.Lines );
 
-				if( owner.Client.Config.GetItemHeightFactor() != (int)itemHeightUpDown.Value )
+				if( owner.Client.Config.GetInputLines() != (int)itemHeightUpDown.Value )
 				{
-					owner.Client.Config.SetItemHeightFactor( (int)itemHeightUpDown.Value );
+					owner.Client.Config.SetInputLines( (int)itemHeightUpDown.Value );
 				}
 
-				if( owner.Client.Config.GetMaxItems() != (int)maxItemsUpDown.Value )
+				if( owner.Client.Config.GetRecallLines() != (int)maxItemsUpDown.Value )
 				{
-					owner.Client.Config.SetMaxItems( (int)maxItemsUpDown.Value );
+					owner.Client.Config.SetRecallLines( (int)maxItemsUpDown.Value );
 				}
 
-				if( owner.Client.Config.GetSortOrder() != (int)sortOrderUpDown.Value )
+				if( owner.Client.Config.GetBufferedLines() != (int)sortOrderUpDown.Value )
 				{
 					owner.Client.Config.SetBufferedLines( (int)sortOrderUpDown.Value );
 				}
 
-				if( owner.Client.Config.GetRecursive() != recursiveCheck.Checked )
+				if( owner.Client.Config.GetAutoLog() != recursiveCheck.Checked )
 				{
 					owner.Client.Config.SetAutoLog( recursiveCheck.Checked );
 				}
@@ -1181,14 +1181,14 @@ namespace CALVOLIO
 					owner.Client.Config.SetLogFolder( ( logFolderButton.Text != "" ) ? logFolderButton.Text : null );
 				}
 
-				if( owner.Client.Config.AutoCollapse != autoCollapseCheck.Checked )
+				if( owner.Client.Config.CatchUrl != autoCollapseCheck.Checked )
 				{
-					owner.Client.Config.AutoCollapse = autoCollapseCheck.Checked;
+					owner.Client.Config.CatchUrl = autoCollapseCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetHistoryCount() != (int)historyCountUpDown.Value )
+				if( owner.Client.Config.GetMaximumUrl() != (int)historyCountUpDown.Value )
 				{
-					owner.Client.Config.SetHistoryCount( (int)historyCountUpDown.Value );
+					owner.Client.Config.SetMaximumUrl( (int)historyCountUpDown.Value );
 				}
 
 				if( owner.Client.Config.LogUrl != logUrlCheck.Checked )
@@ -1196,14 +1196,14 @@ namespace CALVOLIO
 					owner.Client.Config.LogUrl = logUrlCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetUseColors() != useColorsCheck.Checked )
+				if( owner.Client.Config.GetTimeStamp() != useColorsCheck.Checked )
 				{
 					owner.Client.Config.SetTimeStamp( useColorsCheck.Checked );
 				}
 
-				if( owner.Client.Config.CompactMode != compactModeCheck.Checked )
+				if( owner.Client.Config.Highlight != compactModeCheck.Checked )
 				{
-					owner.Client.Config.CompactMode = compactModeCheck.Checked;
+					owner.Client.Config.Highlight = compactModeCheck.Checked;
 				}
 
 				if( owner.Client.Config.HighlightOwnNick != highlightOwnNickCheck.Checked )
@@ -1211,9 +1211,9 @@ namespace CALVOLIO
 					owner.Client.Config.HighlightOwnNick = highlightOwnNickCheck.Checked;
 				}
 
-				if( owner.Client.Config.Fullscreen != fullscreenCheck.Checked )
+				if( owner.Client.Config.HighlightWindow != fullscreenCheck.Checked )
 				{
-					owner.Client.Config.Fullscreen = fullscreenCheck.Checked;
+					owner.Client.Config.HighlightWindow = fullscreenCheck.Checked;
 				}
 
 				owner.Client.Config.SetGroup( "Highlight", highlightBox.Lines );
@@ -1617,13 +1617,13 @@ namespace CALVOLIO
 					owner.Client.Config.FileSoundOne = soundFileButton1.Text;
 				}
 
-				if( defaultSoundRadio2.Checked && owner.Client.Config.AwayMessage != null )
+				if( defaultSoundRadio2.Checked && owner.Client.Config.FileSoundTwo != null )
 				{
-					owner.Client.Config.AwayMessage = null;
+					owner.Client.Config.FileSoundTwo = null;
 				}
-				else if( !defaultSoundRadio2.Checked && soundFileButton2.Text != "Other" && soundFileButton2.Text != owner.Client.Config.AwayMessage )
+				else if( !defaultSoundRadio2.Checked && soundFileButton2.Text != "Other" && soundFileButton2.Text != owner.Client.Config.FileSoundTwo )
 				{
-					owner.Client.Config.AwayMessage = soundFileButton2.Text;
+					owner.Client.Config.FileSoundTwo = soundFileButton2.Text;
 				}
 
 				if( defaultSoundRadio3.Checked && owner.Client.Config.FileSoundThree != null )
@@ -1635,13 +1635,13 @@ namespace CALVOLIO
 					owner.Client.Config.FileSoundThree = soundFileButton3.Text;
 				}
 
-				if( defaultSoundRadio4.Checked && owner.Client.Config.BanMask != null )
+				if( defaultSoundRadio4.Checked && owner.Client.Config.FileSoundFour != null )
 				{
-					owner.Client.Config.BanMask = null;
+					owner.Client.Config.FileSoundFour = null;
 				}
-				else if( !defaultSoundRadio4.Checked && soundFileButton4.Text != "Other" && soundFileButton4.Text != owner.Client.Config.BanMask )
+				else if( !defaultSoundRadio4.Checked && soundFileButton4.Text != "Other" && soundFileButton4.Text != owner.Client.Config.FileSoundFour )
 				{
-					owner.Client.Config.BanMask = soundFileButton4.Text;
+					owner.Client.Config.FileSoundFour = soundFileButton4.Text;
 				}
 
 				if( defaultSoundRadio5.Checked && owner.Client.Config.FileSoundFive != null )
@@ -1667,7 +1667,7 @@ namespace CALVOLIO
 					owner.Client.Config.PcSpeaker = pcSpeakerRadio.Checked;
 				}
 
-				if( owner.Client.Config.GetPageCount() != IrcControl.ConfigStore.AlarmKind.WithSideFlag( pageAlarmCombo.SelectedIndex, pageAlarmSideCheck.Checked ) )
+				if( owner.Client.Config.GetAlarmNewData() != IrcControl.ConfigStore.AlarmKind.WithSideFlag( pageAlarmCombo.SelectedIndex, pageAlarmSideCheck.Checked ) )
 				{
 					owner.Client.Config.SetAlarmNewData( IrcControl.ConfigStore.AlarmKind.WithSideFlag( pageAlarmCombo.SelectedIndex, pageAlarmSideCheck.Checked ) );
 				}
@@ -1757,22 +1757,22 @@ namespace CALVOLIO
 					owner.Client.Config.ActionChatRequest = chatRequestActionCombo.SelectedIndex;
 				}
 
-				if( owner.Client.Config.GetConnected() != connectedCheck.Checked )
+				if( owner.Client.Config.GetDccServer() != connectedCheck.Checked )
 				{
-					owner.Client.Config.SetConnected( connectedCheck.Checked );
+					owner.Client.Config.SetDccServer( connectedCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetRetryLimit() != (int)retryLimitUpDown.Value )
+				if( owner.Client.Config.GetDccServerPort() != (int)retryLimitUpDown.Value )
 				{
-					owner.Client.Config.SetRetryLimit( (int)retryLimitUpDown.Value );
+					owner.Client.Config.SetDccServerPort( (int)retryLimitUpDown.Value );
 				}
 
-				if( owner.Client.Config.GetSecureMode() != secureModeCheck.Checked )
+				if( owner.Client.Config.GetDccServerChat() != secureModeCheck.Checked )
 				{
 					owner.Client.Config.SetDccServerChat( secureModeCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetCompressed() != compressedCheck.Checked )
+				if( owner.Client.Config.GetDccServerSend() != compressedCheck.Checked )
 				{
 					owner.Client.Config.SetDccServerSend( compressedCheck.Checked );
 				}
@@ -1792,19 +1792,19 @@ namespace CALVOLIO
 					owner.Client.Config.SetOutFolder( ( outFolderButton.Text != "" ) ? outFolderButton.Text : null );
 				}
 
-				if( owner.Client.Config.AllowReconnect != allowReconnectCheck.Checked )
+				if( owner.Client.Config.TransfersClearCompleted != allowReconnectCheck.Checked )
 				{
-					owner.Client.Config.AllowReconnect = allowReconnectCheck.Checked;
+					owner.Client.Config.TransfersClearCompleted = allowReconnectCheck.Checked;
 				}
 
-				if( owner.Client.Config.Muted != mutedCheck.Checked )
+				if( owner.Client.Config.TransfersClearIncomplete != mutedCheck.Checked )
 				{
-					owner.Client.Config.Muted = mutedCheck.Checked;
+					owner.Client.Config.TransfersClearIncomplete = mutedCheck.Checked;
 				}
 
-				if( owner.Client.Config.Level != (int)levelUpDown.Value )
+				if( owner.Client.Config.TransfersTimeout != (int)levelUpDown.Value )
 				{
-					owner.Client.Config.Level = (int)levelUpDown.Value;
+					owner.Client.Config.TransfersTimeout = (int)levelUpDown.Value;
 				}
 
 				owner.Client.Config.SetGroup( "DoubleClick", doubleClickBox.Lines );
@@ -1816,20 +1816,20 @@ namespace CALVOLIO
 					System.Windows.Forms.MessageBox.Show( "Lock password & confirm don't match !" );
 					closeAfterSave = false;
 				}
-				else if( owner.Client.Config.Sequence == 0 )
+				else if( owner.Client.Config.LockCode == 0 )
 				{
 					if( lockPasswordBox.Text != "" )
 					{
-						owner.Client.Config.Sequence = IrcControl.LockCode( lockPasswordBox.Text );
+						owner.Client.Config.LockCode = IrcControl.LockCode( lockPasswordBox.Text );
 					}
 				}
 				else if( lockPasswordBox.Text == "" )
 				{
-					owner.Client.Config.Sequence = 0;
+					owner.Client.Config.LockCode = 0;
 				}
-				else if( owner.Client.Config.Sequence.ToString() != lockPasswordBox.Text )
+				else if( owner.Client.Config.LockCode.ToString() != lockPasswordBox.Text )
 				{
-					owner.Client.Config.Sequence = IrcControl.LockCode( lockPasswordBox.Text );
+					owner.Client.Config.LockCode = IrcControl.LockCode( lockPasswordBox.Text );
 				}
 
 				if( owner.Client.Config.LockOnStart != lockOnStartCheck.Checked )
@@ -1844,44 +1844,44 @@ namespace CALVOLIO
 					owner.Client.Config.BrowserInternal = internalBrowserCheck.Checked;
 				}
 
-				if( owner.Client.Config.GetNotifyOnStart() != notifyOnStartCheck.Checked )
+				if( owner.Client.Config.GetBrowserShowFavorites() != notifyOnStartCheck.Checked )
 				{
-					owner.Client.Config.SetNotifyOnStart( notifyOnStartCheck.Checked );
+					owner.Client.Config.SetBrowserShowFavorites( notifyOnStartCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetNotifyOnMessage() != notifyOnMessageCheck.Checked )
+				if( owner.Client.Config.GetBrowserShowStatusBar() != notifyOnMessageCheck.Checked )
 				{
-					owner.Client.Config.SetNotifyOnMessage( notifyOnMessageCheck.Checked );
+					owner.Client.Config.SetBrowserShowStatusBar( notifyOnMessageCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetNotifyOnError() != notifyOnErrorCheck.Checked )
+				if( owner.Client.Config.GetBrowserSortFavoritesByName() != notifyOnErrorCheck.Checked )
 				{
-					owner.Client.Config.SetNotifyOnError( notifyOnErrorCheck.Checked );
+					owner.Client.Config.SetBrowserSortFavoritesByName( notifyOnErrorCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetLoggingEnabled() != loggingCheck.Checked )
+				if( owner.Client.Config.GetFilesShowLocation() != loggingCheck.Checked )
 				{
-					owner.Client.Config.SetLoggingEnabled( loggingCheck.Checked );
+					owner.Client.Config.SetFilesShowLocation( loggingCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetDebugMode() != debugModeCheck.Checked )
+				if( owner.Client.Config.GetFilesShowTree() != debugModeCheck.Checked )
 				{
-					owner.Client.Config.SetDebugMode( debugModeCheck.Checked );
+					owner.Client.Config.SetFilesShowTree( debugModeCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetVerbose() != verboseCheck.Checked )
+				if( owner.Client.Config.GetFilesShowStatusBar() != verboseCheck.Checked )
 				{
-					owner.Client.Config.SetVerbose( verboseCheck.Checked );
+					owner.Client.Config.SetFilesShowStatusBar( verboseCheck.Checked );
 				}
 
-				if( owner.Client.Config.GetAutoReconnect() != reconnectCheck.Checked )
+				if( owner.Client.Config.GetFilesTrueIcons() != reconnectCheck.Checked )
 				{
-					owner.Client.Config.SetAutoReconnect( reconnectCheck.Checked );
+					owner.Client.Config.SetFilesTrueIcons( reconnectCheck.Checked );
 				}
 
-				if( owner.Client.Config.Hidden != hiddenCheck.Checked )
+				if( owner.Client.Config.WhoisOnQuery != hiddenCheck.Checked )
 				{
-					owner.Client.Config.Hidden = hiddenCheck.Checked;
+					owner.Client.Config.WhoisOnQuery = hiddenCheck.Checked;
 				}
 
 				if( owner.Client.Config.NewQueryToBack != newQueryToBackCheck.Checked )
@@ -1889,29 +1889,29 @@ namespace CALVOLIO
 					owner.Client.Config.NewQueryToBack = newQueryToBackCheck.Checked;
 				}
 
-				if( owner.Client.Config.AutoHide != autoHideCheck.Checked )
+				if( owner.Client.Config.ConfirmExit != autoHideCheck.Checked )
 				{
-					owner.Client.Config.AutoHide = autoHideCheck.Checked;
+					owner.Client.Config.ConfirmExit = autoHideCheck.Checked;
 				}
 
-				if( owner.Client.Config.Bold != boldCheck.Checked )
+				if( owner.Client.Config.SocketKeepAlive != boldCheck.Checked )
 				{
-					owner.Client.Config.Bold = boldCheck.Checked;
+					owner.Client.Config.SocketKeepAlive = boldCheck.Checked;
 				}
 
-				if( owner.Client.Config.Italic != italicCheck.Checked )
+				if( owner.Client.Config.SaveOnExit != italicCheck.Checked )
 				{
-					owner.Client.Config.Italic = italicCheck.Checked;
+					owner.Client.Config.SaveOnExit = italicCheck.Checked;
 				}
 
-				if( owner.Client.Config.Offset != offsetCombo.SelectedIndex )
+				if( owner.Client.Config.HostMaskLevel != offsetCombo.SelectedIndex )
 				{
-					owner.Client.Config.Offset = offsetCombo.SelectedIndex;
+					owner.Client.Config.HostMaskLevel = offsetCombo.SelectedIndex;
 				}
 
-				if( owner.Client.Config.Step != (int)stepUpDown.Value )
+				if( owner.Client.Config.WhoOnJoinLimit != (int)stepUpDown.Value )
 				{
-					owner.Client.Config.Step = (int)stepUpDown.Value;
+					owner.Client.Config.WhoOnJoinLimit = (int)stepUpDown.Value;
 				}
 
 				owner.Client.Config.WriteConfig( IrcControl.NamesText );

@@ -140,29 +140,29 @@ namespace CALVOLIO
 
 			// Styles 2/3 are buttons and 4/5 flat buttons, top and bottom alike.
 			SecondLevelCombo.SelectedIndex = (config.GetStyle() < 2) ? config.GetStyle() : config.GetStyle() / 2 + 1;
-			ThirdLevelCombo.SelectedIndex = (config.GetMaxLines() < 2) ? config.GetMaxLines() : config.GetMaxLines() / 2 + 1;
-			FirstLevelCombo.SelectedIndex = (config.GetBottomTabStyle() < 2) ? config.GetBottomTabStyle() : config.GetBottomTabStyle() / 2 + 1;
-			ExtraCombo.SelectedIndex = (config.GetTabDock() == DockStyle.Right) ? 1 : 0;
-			ModeCombo.SelectedIndex = (config.GetBottomDock() == DockStyle.Bottom) ? 1 : 0;
+			ThirdLevelCombo.SelectedIndex = (config.GetVerticalPanelStyle() < 2) ? config.GetVerticalPanelStyle() : config.GetVerticalPanelStyle() / 2 + 1;
+			FirstLevelCombo.SelectedIndex = (config.GetHorizontalPanelStyle() < 2) ? config.GetHorizontalPanelStyle() : config.GetHorizontalPanelStyle() / 2 + 1;
+			ExtraCombo.SelectedIndex = (config.GetVerticalPanelDocking() == DockStyle.Right) ? 1 : 0;
+			ModeCombo.SelectedIndex = (config.GetHorizontalPanelDocking() == DockStyle.Bottom) ? 1 : 0;
 			panelWidthUpDown.Value = config.GetPanelWidth();
 			panelHeightUpDown.Value = config.GetPanelHeight();
 
-			showHeaderCheck.Checked = config.GetShowHeader();
-			showFooterCheck.Checked = config.GetShowFooter();
-			allowResizeCheck.Checked = config.GetAllowResize();
-			sizableCheck.Checked = config.GetSizable();
-			maximizableCheck.Checked = config.GetMaximizable();
-			showInTaskbarCheck.Checked = config.GetShowInTaskbar();
-			controlBoxCheck.Checked = config.GetControlBox();
-			autoScrollCheck.Checked = config.GetAutoScroll();
-			draggableCheck.Checked = config.GetDraggable();
-			lockedCheck.Checked = config.GetLocked();
-			visibleCheck.Checked = config.GetVisibleFlag();
-			enabledCheck.Checked = config.GetEnabledFlag();
-			focusableCheck.Checked = config.GetFocusable();
-			alwaysOnTopCheck.Checked = config.AlwaysOnTop;
+			showHeaderCheck.Checked = config.GetPanelLinked();
+			showFooterCheck.Checked = config.GetPanelSorted();
+			allowResizeCheck.Checked = config.GetPanelMultiLine();
+			sizableCheck.Checked = config.GetPanelBalloon();
+			maximizableCheck.Checked = config.GetShowTree();
+			showInTaskbarCheck.Checked = config.GetShowNotify();
+			controlBoxCheck.Checked = config.GetShowIgnore();
+			autoScrollCheck.Checked = config.GetShowBrowser();
+			draggableCheck.Checked = config.GetShowFiles();
+			lockedCheck.Checked = config.GetShowTransfers();
+			visibleCheck.Checked = config.GetShowRaw();
+			enabledCheck.Checked = config.GetShowEvents();
+			focusableCheck.Checked = config.GetShowUrl();
+			alwaysOnTopCheck.Checked = config.GroupChannel;
 			groupQueryCheck.Checked = config.GroupQuery;
-			autoAway2Check.Checked = config.AutoAway2;
+			autoAway2Check.Checked = config.GroupChat;
 			groupUserWindowCheck.Checked = config.GroupUserWindow;
 
 			treePanelCombo.SelectedIndex = config.DefaultPanelTree;
@@ -171,10 +171,10 @@ namespace CALVOLIO
 			browserPanelCombo.SelectedIndex = config.DefaultPanelBrowser;
 			filesPanelCombo.SelectedIndex = config.DefaultPanelFiles;
 			statusPanelCombo.SelectedIndex = config.DefaultPanelStatus;
-			bufferSizeCombo.SelectedIndex = config.BufferSize;
+			bufferSizeCombo.SelectedIndex = config.DefaultPanelChannel;
 			queryPanelCombo.SelectedIndex = config.DefaultPanelQuery;
 			channelListPanelCombo.SelectedIndex = config.DefaultPanelChannelList;
-			channelLimitCombo.SelectedIndex = config.ChannelLimit;
+			channelLimitCombo.SelectedIndex = config.DefaultPanelLinkList;
 			chatPanelCombo.SelectedIndex = config.DefaultPanelChat;
 			userWindowPanelCombo.SelectedIndex = config.DefaultPanelUserWindow;
 			transfersPanelCombo.SelectedIndex = config.DefaultPanelTransfers;
@@ -186,43 +186,43 @@ namespace CALVOLIO
 			opacityUpDown.Value = config.GetOpacityPercent();
 			topMostCheck.Checked = config.GetTopMost();
 			transparencyCheck.Checked = config.GetTransparencyEnabled();
-			shadowCheck.Checked = config.GetShadow();
-			roundedCheck.Checked = config.GetRounded();
-			gradientCheck.Checked = config.GetGradient();
-			flatCheck.Checked = config.GetFlat();
+			shadowCheck.Checked = config.GetShowToolBar();
+			roundedCheck.Checked = config.GetShowStatusBar();
+			gradientCheck.Checked = config.GetShowInTaskBar();
+			flatCheck.Checked = config.GetTrayIcon();
 
-			minimumWidthCombo.SelectedIndex = config.GetMinimumWidth();
-			refreshIntervalUpDown.Value = config.GetRefreshInterval();
+			minimumWidthCombo.SelectedIndex = config.GetIdentMode();
+			refreshIntervalUpDown.Value = config.GetIdentPort();
 			identShowRequestsCheck.Checked = config.IdentShowRequests;
 			connectionRetryUpDown.Value = config.ConnectionRetry;
 			connectionRetryTimeoutUpDown.Value = config.ConnectionRetryTimeout;
 			autoReconnectCheck.Checked = config.AutoReconnect;
 			autoAwayCheck.Checked = config.AutoAway;
 			autoAwayTimeoutUpDown.Value = config.AutoAwayTimeout;
-			autoReconnect2Check.Checked = config.AutoReconnect2;
+			autoReconnect2Check.Checked = config.RedirectToActiveInvite;
 			redirectNoticeCheck.Checked = config.RedirectToActiveNotice;
 			redirectNotifyCheck.Checked = config.RedirectToActiveNotify;
-			collapsibleCheck.Checked = config.IsCollapsible;
+			collapsibleCheck.Checked = config.RedirectToActiveWhois;
 			redirectCtcpCheck.Checked = config.RedirectToActiveCtcp;
 			redirectDnsCheck.Checked = config.RedirectToActiveDns;
 			redirectIdentCheck.Checked = config.RedirectToActiveIdent;
-			logChannelsCheck.Checked = config.LogChannels;
-			logQueriesCheck.Checked = config.LogQueries;
-			logServerCheck.Checked = config.LogServer;
-			colorNicksCheck.Checked = config.ColorNicks;
+			logChannelsCheck.Checked = config.RedirectToActiveDcc;
+			logQueriesCheck.Checked = config.ShowPingPong;
+			logServerCheck.Checked = config.PingServer;
+			colorNicksCheck.Checked = config.SkipMotd;
 			invisibleCheck.Checked = config.ModeInvisible;
 			ignoreCtcpCheck.Checked = config.IgnoreCtcp;
-			pinnedCheck.Checked = config.GetPinned();
+			pinnedCheck.Checked = config.GetRecoverNick();
 
-			animatedCheck.Checked = config.GetAnimated();
-			fontSizeCombo.SelectedIndex = config.FontSize;
-			fontNameBox.Text = config.FontName;
+			animatedCheck.Checked = config.GetUseProxy();
+			fontSizeCombo.SelectedIndex = config.ProxyType;
+			fontNameBox.Text = config.ProxyHost;
 			proxyPortUpDown.Value = config.ProxyPort;
-			backgroundImageBox.Text = config.BackgroundImage;
+			backgroundImageBox.Text = config.ProxyUser;
 			proxyPasswordBox.Text = config.ProxyPassword;
 			serverProxyCheck.Checked = config.ServerThroughProxy;
 			chatProxyCheck.Checked = config.ChatThroughProxy;
-			showStatusBarCheck.Checked = config.ShowStatusBar;
+			showStatusBarCheck.Checked = config.TransfersThroughProxy;
 
 			autoConnectBox.Lines = GroupLines("AutoConnect");
 			onConnectBox.Lines = GroupLines("OnConnect");
@@ -231,43 +231,43 @@ namespace CALVOLIO
 			recentSslServersBox.Lines = GroupLines("RecentSSLServers");
 			customSslServersBox.Lines = GroupLines("CustomSSLServers");
 
-			viewModeCombo.SelectedIndex = config.GetViewMode();
-			columnCountUpDown.Value = config.GetColumnCount();
-			ownerDrawCheck.Checked = config.GetOwnerDraw();
-			closeToTrayCheck.Checked = config.CloseToTray;
+			viewModeCombo.SelectedIndex = config.GetNickList();
+			columnCountUpDown.Value = config.GetNickListWidth();
+			ownerDrawCheck.Checked = config.GetNickListColors();
+			closeToTrayCheck.Checked = config.NickListAutoFocus;
 			nickListBalloonCheck.Checked = config.NickListBalloon;
 			nickListWidthBox.Lines = GroupLines("NickListWidth");
 
 			filterTopicCheck.Checked = config.FilterChannelTopic;
-			confirmQuitCheck.Checked = config.ConfirmQuit;
-			confirmCloseCheck.Checked = config.ConfirmClose;
+			confirmQuitCheck.Checked = config.FilterChannelQuit;
+			confirmCloseCheck.Checked = config.FilterChannelJoin;
 			filterPartCheck.Checked = config.FilterChannelPart;
-			autoSaveCheck.Checked = config.AutoSave;
-			autoOpenDccCheck.Checked = config.AutoOpenDcc;
+			autoSaveCheck.Checked = config.FilterChannelKick;
+			autoOpenDccCheck.Checked = config.FilterChannelMode;
 			filterUserHostCheck.Checked = config.FilterChannelUserHost;
 			filterNickChangeCheck.Checked = config.FilterChannelNickChange;
 			prefixNickCheck.Checked = config.PrefixNick;
-			highlightEnabledCheck.Checked = config.GetHighlightEnabled();
-			showItemTextCheck.Checked = config.GetShowItemText();
+			highlightEnabledCheck.Checked = config.GetChannelStats();
+			showItemTextCheck.Checked = config.GetHideChannelKey();
 			autoJoinOnInviteCheck.Checked = config.AutoJoinOnInvite;
 			autoRejoinCheck.Checked = config.AutoRejoinOnReconnect;
-			animateTabsCheck.Checked = config.AnimateTabs;
+			animateTabsCheck.Checked = config.AutoRejoinOnKick;
 			ignoreKickCheck.Checked = config.IgnoreKick;
 			autoJoinBox.Lines = GroupLines("AutoJoin");
 			onJoinBox.Lines = GroupLines("OnJoin");
 
-			itemHeightUpDown.Value = config.GetItemHeightFactor();
-			maxItemsUpDown.Value = config.GetMaxItems();
-			sortOrderUpDown.Value = config.GetSortOrder();
-			recursiveCheck.Checked = config.GetRecursive();
+			itemHeightUpDown.Value = config.GetInputLines();
+			maxItemsUpDown.Value = config.GetRecallLines();
+			sortOrderUpDown.Value = config.GetBufferedLines();
+			recursiveCheck.Checked = config.GetAutoLog();
 			logFolderButton.Text = config.GetLogFolder();
-			autoCollapseCheck.Checked = config.AutoCollapse;
-			historyCountUpDown.Value = config.GetHistoryCount();
+			autoCollapseCheck.Checked = config.CatchUrl;
+			historyCountUpDown.Value = config.GetMaximumUrl();
 			logUrlCheck.Checked = config.LogUrl;
-			useColorsCheck.Checked = config.GetUseColors();
-			compactModeCheck.Checked = config.CompactMode;
+			useColorsCheck.Checked = config.GetTimeStamp();
+			compactModeCheck.Checked = config.Highlight;
 			highlightOwnNickCheck.Checked = config.HighlightOwnNick;
-			fullscreenCheck.Checked = config.Fullscreen;
+			fullscreenCheck.Checked = config.HighlightWindow;
 			highlightBox.Lines = GroupLines("Highlight");
 
 			// A radio tagged "!" keeps only its fill; the others carry fill and text.
@@ -313,13 +313,13 @@ namespace CALVOLIO
 
 			pcSpeakerRadio.Checked = config.PcSpeaker;
 			LoadSound(defaultSoundRadio1, soundFileButton1, config.FileSoundOne);
-			LoadSound(defaultSoundRadio2, soundFileButton2, config.AwayMessage);
+			LoadSound(defaultSoundRadio2, soundFileButton2, config.FileSoundTwo);
 			LoadSound(defaultSoundRadio3, soundFileButton3, config.FileSoundThree);
-			LoadSound(defaultSoundRadio4, soundFileButton4, config.BanMask);
+			LoadSound(defaultSoundRadio4, soundFileButton4, config.FileSoundFour);
 			LoadSound(defaultSoundRadio5, soundFileButton5, config.FileSoundFive);
 			LoadSound(defaultSoundRadio6, soundFileButton6, config.FileSoundSix);
 
-			LoadAlarm(pageAlarmCombo, pageAlarmSideCheck, config.GetPageCount());
+			LoadAlarm(pageAlarmCombo, pageAlarmSideCheck, config.GetAlarmNewData());
 			LoadAlarm(highlightAlarmCombo, highlightAlarmSideCheck, config.AlarmHighlight);
 			LoadAlarm(noticeAlarmCombo, noticeAlarmSideCheck, config.AlarmNotice);
 			LoadAlarm(disconnectedAlarmCombo, disconnectedAlarmSideCheck, config.AlarmDisconnected);
@@ -339,16 +339,16 @@ namespace CALVOLIO
 			MaximumUpDown.Value = config.ListeningPortLast;
 			hostAddressBox.Text = config.GetHostAddress();
 			chatRequestActionCombo.SelectedIndex = config.ActionChatRequest;
-			connectedCheck.Checked = config.GetConnected();
-			retryLimitUpDown.Value = config.GetRetryLimit();
-			secureModeCheck.Checked = config.GetSecureMode();
-			compressedCheck.Checked = config.GetCompressed();
+			connectedCheck.Checked = config.GetDccServer();
+			retryLimitUpDown.Value = config.GetDccServerPort();
+			secureModeCheck.Checked = config.GetDccServerChat();
+			compressedCheck.Checked = config.GetDccServerSend();
 			receiveRequestActionCombo.SelectedIndex = config.ActionReceiveRequest;
 			inFolderButton.Text = config.GetInFolder();
 			outFolderButton.Text = config.GetOutFolder();
-			allowReconnectCheck.Checked = config.AllowReconnect;
-			mutedCheck.Checked = config.Muted;
-			levelUpDown.Value = config.Level;
+			allowReconnectCheck.Checked = config.TransfersClearCompleted;
+			mutedCheck.Checked = config.TransfersClearIncomplete;
+			levelUpDown.Value = config.TransfersTimeout;
 
 			doubleClickBox.Lines = GroupLines("DoubleClick");
 			aliasBox.Lines = GroupLines("Alias");
@@ -356,9 +356,9 @@ namespace CALVOLIO
 
 			// The save pass takes an unchanged Sequence.ToString() as "no new password"; with a
 			// password set, the restrict fields open locked.
-			if (config.Sequence != 0)
+			if (config.LockCode != 0)
 			{
-				lockPasswordBox.Text = lockConfirmBox.Text = config.Sequence.ToString();
+				lockPasswordBox.Text = lockConfirmBox.Text = config.LockCode.ToString();
 				lockFieldsButton.Text = "Unlock Fields";
 				lockPasswordBox.Enabled = lockConfirmBox.Enabled = lockOnStartCheck.Enabled = disableBox.Enabled = false;
 			}
@@ -366,20 +366,20 @@ namespace CALVOLIO
 			disableBox.Lines = GroupLines("Disable");
 
 			internalBrowserCheck.Checked = config.BrowserInternal;
-			notifyOnStartCheck.Checked = config.GetNotifyOnStart();
-			notifyOnMessageCheck.Checked = config.GetNotifyOnMessage();
-			notifyOnErrorCheck.Checked = config.GetNotifyOnError();
-			loggingCheck.Checked = config.GetLoggingEnabled();
-			debugModeCheck.Checked = config.GetDebugMode();
-			verboseCheck.Checked = config.GetVerbose();
-			reconnectCheck.Checked = config.GetAutoReconnect();
-			hiddenCheck.Checked = config.Hidden;
+			notifyOnStartCheck.Checked = config.GetBrowserShowFavorites();
+			notifyOnMessageCheck.Checked = config.GetBrowserShowStatusBar();
+			notifyOnErrorCheck.Checked = config.GetBrowserSortFavoritesByName();
+			loggingCheck.Checked = config.GetFilesShowLocation();
+			debugModeCheck.Checked = config.GetFilesShowTree();
+			verboseCheck.Checked = config.GetFilesShowStatusBar();
+			reconnectCheck.Checked = config.GetFilesTrueIcons();
+			hiddenCheck.Checked = config.WhoisOnQuery;
 			newQueryToBackCheck.Checked = config.NewQueryToBack;
-			autoHideCheck.Checked = config.AutoHide;
-			boldCheck.Checked = config.Bold;
-			italicCheck.Checked = config.Italic;
-			offsetCombo.SelectedIndex = config.Offset;
-			stepUpDown.Value = config.Step;
+			autoHideCheck.Checked = config.ConfirmExit;
+			boldCheck.Checked = config.SocketKeepAlive;
+			italicCheck.Checked = config.SaveOnExit;
+			offsetCombo.SelectedIndex = config.HostMaskLevel;
+			stepUpDown.Value = config.WhoOnJoinLimit;
 		}
 
 		private string[] GroupLines(string label)

@@ -20,9 +20,9 @@ namespace CALVOLIO
 			this.Browser = new BrowserPane();
 			this.Browser.Dock = DockStyle.Fill;
 			this.Controls.Add(this.Browser);
-			this.Browser.SetShowFavorites(ctx.Irc.Config.GetNotifyOnStart());
-			this.Browser.SetSortFavoritesByName(ctx.Irc.Config.GetNotifyOnError());
-			this.Browser.SetShowStatusBar(ctx.Irc.Config.GetNotifyOnMessage());
+			this.Browser.SetShowFavorites(ctx.Irc.Config.GetBrowserShowFavorites());
+			this.Browser.SetSortFavoritesByName(ctx.Irc.Config.GetBrowserSortFavoritesByName());
+			this.Browser.SetShowStatusBar(ctx.Irc.Config.GetBrowserShowStatusBar());
 			this.HostDock = new TabPageHost(new TabPageHost.ImageIndexSelector(IrcControl.ClientContext.GetNodeKey), 10, 21, 22, "Browser", "Browser", this);
 			this.HostDock.Tag = ctx;
 			this.HostDock.CloseRequested += new EventHandler(this.CloseWindow);

@@ -189,9 +189,9 @@ namespace IrcClient.Tests
 				irc.Config.SetColor(highlight, "Highlight");
 				irc.SendCommand("/savescheme scheme.txt");
 				irc.SendCommand("/resetscheme");
-				Assert.Equal(Color.Blue, irc.Config.ActionColor);
+				Assert.Equal(Color.Blue, irc.Config.HighlightColor);
 				irc.SendCommand("/loadscheme scheme.txt");
-				Assert.Equal(highlight, irc.Config.ActionColor);
+				Assert.Equal(highlight, irc.Config.HighlightColor);
 			}
 			finally
 			{
@@ -225,7 +225,7 @@ namespace IrcClient.Tests
 			try
 			{
 				Assert.Equal("/say hi", irc.Config.GetAliasTarget("/hi"));
-				Assert.Same(irc.Config.FindGroup("Highlight"), irc.Config.FirstServer);
+				Assert.Same(irc.Config.FindGroup("Highlight"), irc.Config.HighlightGroup);
 				Assert.Equal(2, irc.RegexTriggers.Count);
 				Assert.Equal("ping(ed)?", ((IrcControl.RegexTrigger)irc.RegexTriggers[0]).Pattern);
 				Assert.Null(((IrcControl.RegexTrigger)irc.RegexTriggers[1]).Command);
@@ -275,7 +275,7 @@ namespace IrcClient.Tests
 				Assert.NotNull(irc.optionsWindow);
 				irc.optionsWindow.Dispose();
 
-				irc.Config.Sequence = IrcControl.LockCode("secret");
+				irc.Config.LockCode = IrcControl.LockCode("secret");
 				dialog.Show();
 				dialog.passwordBox.Text = "wrong";
 				dialog.okButton.PerformClick();

@@ -93,7 +93,7 @@ namespace IrcClient.Tests
 			IrcControl irc = Start();
 			IrcControl.IrcConnection session = Harness.Connect(irc, Harness.Unique("dock"));
 			OpenFreeDockClose(irc, "/list", irc.Config.DefaultPanelChannelList, () => session.ListWindow == null ? null : session.ListWindow.view.HostDock);
-			OpenFreeDockClose(irc, "/links", irc.Config.ChannelLimit, () => session.LinksWindow == null ? null : session.LinksWindow.view.HostDock);
+			OpenFreeDockClose(irc, "/links", irc.Config.DefaultPanelLinkList, () => session.LinksWindow == null ? null : session.LinksWindow.view.HostDock);
 			Harness.Stop(irc);
 		}
 

@@ -42,14 +42,14 @@ namespace IrcClient.Tests
 				Assert.Equal(config.GetNickname(), Get<TextBox>(form, "nicknameBox").Text);
 				Assert.Equal(config.AutoReconnect, Get<CheckBox>(form, "autoReconnectCheck").Checked);
 				Assert.Equal(config.IgnoreCtcp, Get<CheckBox>(form, "ignoreCtcpCheck").Checked);
-				Assert.Equal(config.GetViewMode(), Get<ComboBox>(form, "viewModeCombo").SelectedIndex);
+				Assert.Equal(config.GetNickList(), Get<ComboBox>(form, "viewModeCombo").SelectedIndex);
 				Assert.Equal(config.DefaultPanelTransfers, Get<ComboBox>(form, "transfersPanelCombo").SelectedIndex);
 				Assert.Equal(config.ConnectionRetry, (int)Get<NumericUpDown>(form, "connectionRetryUpDown").Value);
 				Assert.Equal(config.GetPanelWidth(), (int)Get<NumericUpDown>(form, "panelWidthUpDown").Value);
 				Assert.Equal(config.GetColor("MessageJoin"), Get<Button>(form, "joinColorButton").ForeColor);
 
 				bool ignoreCtcp = !config.IgnoreCtcp;
-				int viewMode = (config.GetViewMode() + 1) % 3;
+				int viewMode = (config.GetNickList() + 1) % 3;
 				Color join = Color.FromArgb(1, 2, 3);
 				Get<TextBox>(form, "nicknameBox").Text = "optnick";
 				Get<CheckBox>(form, "ignoreCtcpCheck").Checked = ignoreCtcp;
@@ -65,12 +65,12 @@ namespace IrcClient.Tests
 				Assert.Equal("optnick", config.GetNickname());
 				Assert.Equal(ignoreCtcp, config.IgnoreCtcp);
 				Assert.True(config.PcSpeaker);
-				Assert.Equal(viewMode, config.GetViewMode());
+				Assert.Equal(viewMode, config.GetNickList());
 				Assert.Equal(7, config.ConnectionRetry);
 				Assert.Equal("/hi /say hi", (string)config.FindGroup("Alias").Items[0]);
 				Assert.Equal(join.ToArgb(), config.GetColor("MessageJoin").ToArgb());
 				// An empty box leaves an unset setting unset.
-				Assert.Null(config.FontName);
+				Assert.Null(config.ProxyHost);
 
 				string saved = File.ReadAllText(Path.Combine(folder, IrcControl.NamesText));
 				Assert.Contains(" Nick optnick", saved);
@@ -132,7 +132,7 @@ namespace IrcClient.Tests
 				OptionsForm form = Open(irc, "/config");
 				Get<Button>(form, "reloadButton").PerformClick();
 				Assert.Null(irc.optionsWindow);
-				Assert.Equal(Color.Blue, irc.Config.ActionColor);
+				Assert.Equal(Color.Blue, irc.Config.HighlightColor);
 			}
 			finally
 			{
@@ -165,7 +165,7 @@ namespace IrcClient.Tests
 			{
 				irc.Config.SetStyle(5);
 				irc.Config.AlarmNewQuery = 11;
-				irc.Config.Sequence = 12345;
+				irc.Config.LockCode = 12345;
 				OptionsForm form = Open(irc, "/config Restrict");
 				// Styles 4/5 (flat buttons) are the fourth entry; alarm 11 is sound three with the side flag.
 				Assert.Equal(3, Get<ComboBox>(form, "SecondLevelCombo").SelectedIndex);
@@ -176,7 +176,7 @@ namespace IrcClient.Tests
 
 				// Saving the unchanged lock box keeps the lock code; the alarm round-trips.
 				Get<Button>(form, "okButton").PerformClick();
-				Assert.Equal(12345, irc.Config.Sequence);
+				Assert.Equal(12345, irc.Config.LockCode);
 				Assert.Equal(11, irc.Config.AlarmNewQuery);
 			}
 			finally

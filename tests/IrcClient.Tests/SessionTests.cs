@@ -151,7 +151,7 @@ namespace IrcClient.Tests
 			});
 
 			IrcControl irc = Harness.Start();
-			irc.Config.SetRefreshInterval(identPort);
+			irc.Config.SetIdentPort(identPort);
 			irc.Config.SetIdentMode(2);
 			irc.Config.SetUserName("tester");
 			Assert.Null(irc.IdentServer);
