@@ -948,7 +948,7 @@ namespace CALVOLIO
 			/// Otherwise it goes to the session, so a context with no flag and no session fails at
 			/// that last call.
 			/// </summary>
-			public void SendCommand(object color, string format, params object[] args) {
+			public void WriteLine(object color, string format, params object[] args) {
 				if( IsGroup == true) {
 					Group.WriteLine(color, format, args);
 					return;

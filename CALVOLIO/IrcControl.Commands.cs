@@ -56,7 +56,7 @@ namespace CALVOLIO
 				if (session.IsConnected())
 					session.SendMessage(name.ToUpper() + (words.Count > 1 ? " " + words.Rest[1] : ""));
 				else
-					me.SendCommand(12, "*** Unknown command: {0}", name);
+					me.WriteLine(12, "*** Unknown command: {0}", name);
 				return;
 			}
 			string w1 = Arg(words, 1), w2 = Arg(words, 2);
@@ -95,25 +95,25 @@ namespace CALVOLIO
 					return;
 				case 8:		// alias /name /command
 					if (!Config.AddAlias(words.Rest[1]))
-						me.SendCommand(12, "*** Invalid alias: {0}", words.Rest[1]);
+						me.WriteLine(12, "*** Invalid alias: {0}", words.Rest[1]);
 					return;
 				case 9:		// aliases
 					if (Config.AliasGroup != null)
 						foreach (string entry in Config.AliasGroup.Items)
-							me.SendCommand(9, "{0}", entry);
+							me.WriteLine(9, "{0}", entry);
 					return;
 				case 10:		// unalias
 					if (!Config.RemoveAlias(w1))
-						me.SendCommand(12, "*** No such alias: {0}", w1);
+						me.WriteLine(12, "*** No such alias: {0}", w1);
 					return;
 				case 11:		// timers
 					foreach (TimedCommand tc in session.TimedCommands)
-						me.SendCommand(9, "{0} {1} {2} {3}", tc.Name, tc.RemainingRuns, tc.Interval, tc.Command);
+						me.WriteLine(9, "{0} {1} {2} {3}", tc.Name, tc.RemainingRuns, tc.Interval, tc.Command);
 					return;
 				case 12:		// timer name repetitions seconds command (0 repetitions: no end); timer name stops it
 					if (words.Count > 2 && words.Count < 5)
 					{
-						me.SendCommand(12, "*** Not enough parameters !");
+						me.WriteLine(12, "*** Not enough parameters !");
 						return;
 					}
 					foreach (TimedCommand tc in session.TimedCommands)
@@ -153,10 +153,10 @@ namespace CALVOLIO
 				}
 				case 18: case 19:		// vars, variables
 					foreach (PendingRequest variable in pendingRequests)
-						me.SendCommand(9, "{0} = {1}", variable.File, variable.Size);
+						me.WriteLine(9, "{0} = {1}", variable.File, variable.Size);
 					return;
 				case 20:		// echo
-					me.SendCommand(12, "{0}", Tail(words, 1) ?? "");
+					me.WriteLine(12, "{0}", Tail(words, 1) ?? "");
 					return;
 				case 21:		// say
 					me.SendLine(words.Rest[1]);
@@ -213,7 +213,7 @@ namespace CALVOLIO
 					int kind = Array.IndexOf(new string[] { "default", "text", "save", "browsefolder", "openfiles", "openfile", "prompt" }, w1.ToLower());
 					if (kind == -1)
 					{
-						me.SendCommand(12, "*** Unknown dialog: {0}", w1);
+						me.WriteLine(12, "*** Unknown dialog: {0}", w1);
 						return;
 					}
 					bool file = kind >= DialogQueue.DialogRequest.RequestKind.Save && kind <= DialogQueue.DialogRequest.RequestKind.OpenFile;
@@ -241,7 +241,7 @@ namespace CALVOLIO
 					}
 					catch (Exception e)
 					{
-						me.SendCommand(17, "*** {0}", e.Message);
+						me.WriteLine(17, "*** {0}", e.Message);
 					}
 					return;
 				case 43: case 44:		// cycle, hop #channel: leave this channel and join that one
@@ -292,11 +292,11 @@ namespace CALVOLIO
 					if (session.ChannelTypes.IndexOf(w1[0]) == -1)
 						goto case 88;
 					session.SendMessage("PRIVMSG " + w1 + " :" + words.Rest[2]);
-					me.SendCommand(8, "-> *{0}* {1}", w1, words.Rest[2]);
+					me.WriteLine(8, "-> *{0}* {1}", w1, words.Rest[2]);
 					return;
 				case 55:		// notice target text
 					session.SendMessage("NOTICE " + w1 + " :" + words.Rest[2]);
-					me.SendCommand(8, "-> -{0}- {1}", w1, words.Rest[2]);
+					me.WriteLine(8, "-> -{0}- {1}", w1, words.Rest[2]);
 					return;
 				case 56:		// ctcpreply target text
 					session.SendMessage("NOTICE " + w1 + " :\u0001" + words.Rest[2] + "\u0001");
@@ -305,10 +305,10 @@ namespace CALVOLIO
 					if (w1 != null)
 						session.SendMessage("PRIVMSG " + w1 + " :\u0001VERSION\u0001");
 					else
-						me.SendCommand(9, "{0}", GetVersionLine());
+						me.WriteLine(9, "{0}", GetVersionLine());
 					return;
 				case 58:		// about
-					me.SendCommand(9, "{0}", GetVersionLine());
+					me.WriteLine(9, "{0}", GetVersionLine());
 					return;
 				case 59:		// help: the command names
 				{
@@ -321,7 +321,7 @@ namespace CALVOLIO
 						if (next == first)
 							break;
 					}
-					me.SendCommand(9, "{0}", names);
+					me.WriteLine(9, "{0}", names);
 					return;
 				}
 				case 60:		// ping target
@@ -432,7 +432,7 @@ namespace CALVOLIO
 					string item = w1 == "-r" ? w2 : w1;
 					if (item == null)
 					{
-						me.SendCommand(12, "*** Not enough parameters !");
+						me.WriteLine(12, "*** Not enough parameters !");
 						return;
 					}
 					if (id == 102)
@@ -502,7 +502,7 @@ namespace CALVOLIO
 					}
 					catch (Exception e)
 					{
-						me.SendCommand(17, "*** {0}", e.Message);
+						me.WriteLine(17, "*** {0}", e.Message);
 					}
 					return;
 				case 122:		// find [-r] [text]: no text repeats the last search
@@ -539,7 +539,7 @@ namespace CALVOLIO
 				{
 					string url = w1 == "-n" ? Tail(words, 2) : words.Rest[1];
 					if (url == null)
-						me.SendCommand(12, "*** Not enough parameters !");
+						me.WriteLine(12, "*** Not enough parameters !");
 					else if (Config.BrowserInternal)
 						SendCommand(me, "/browse " + url);
 					else
@@ -631,7 +631,7 @@ namespace CALVOLIO
 					Config.ApplyConfigSetting(w1, Tail(words, 2));
 					return;
 				case 139:		// getconf name
-					me.SendCommand(9, "{0} {1}", w1, Config.GetSetting(w1));
+					me.WriteLine(9, "{0} {1}", w1, Config.GetSetting(w1));
 					return;
 				case 140:		// saveconf
 					Config.WriteConfig(NamesText);
@@ -640,10 +640,10 @@ namespace CALVOLIO
 					Config.ApplyOption(w1);
 					return;
 				case 148:		// sysinfo
-					me.SendCommand(9, "*** {0}, CLR {1}, {2} processors, {3} MB in use", Environment.OSVersion, Environment.Version, Environment.ProcessorCount, Environment.WorkingSet / 1048576);
+					me.WriteLine(9, "*** {0}, CLR {1}, {2} processors, {3} MB in use", Environment.OSVersion, Environment.Version, Environment.ProcessorCount, Environment.WorkingSet / 1048576);
 					return;
 				case 149:		// uptime
-					me.SendCommand(9, "*** System up {0}, client up {1}", TimeSpan.FromMilliseconds(Environment.TickCount & int.MaxValue), DateTime.Now - Process.GetCurrentProcess().StartTime);
+					me.WriteLine(9, "*** System up {0}, client up {1}", TimeSpan.FromMilliseconds(Environment.TickCount & int.MaxValue), DateTime.Now - Process.GetCurrentProcess().StartTime);
 					return;
 				case 150:		// beep [times]
 					SoundPlayer.PlayBeep(Math.Max(1, ToInt(w1)), 50);
@@ -658,7 +658,7 @@ namespace CALVOLIO
 					PlaySoundForEvent(ToInt(w1));
 					return;
 				case 154: case 165:		// homepage, update
-					me.SendCommand(12, "*** {0}: no address is known", name);
+					me.WriteLine(12, "*** {0}: no address is known", name);
 					return;
 				case 155:		// register [name key]
 					if (words.Count > 2)
@@ -666,7 +666,7 @@ namespace CALVOLIO
 						Config.SetTitle(w1);
 						Config.SetKey(w2);
 					}
-					me.SendCommand(12, Config.IsLoaded ? "*** Registered to {0}" : "*** Not registered", Config.GetTitle());
+					me.WriteLine(12, Config.IsLoaded ? "*** Registered to {0}" : "*** Not registered", Config.GetTitle());
 					return;
 				case 156: case 157:		// config, configure [page]
 					if (optionsWindow == null)
@@ -692,7 +692,7 @@ namespace CALVOLIO
 					RegexTrigger trigger = new RegexTrigger(this, true, w1, w2, words.Rest[3]);
 					if (trigger.ErrorMessage != null)
 					{
-						me.SendCommand(17, "*** Regex Error: {0}", trigger.ErrorMessage);
+						me.WriteLine(17, "*** Regex Error: {0}", trigger.ErrorMessage);
 						trigger.Detach();
 					}
 					else
@@ -721,7 +721,7 @@ namespace CALVOLIO
 					if (words.Count < 3)
 						Config.SetDccServer(ConfigStore.ParseOnOff(Config.GetDccServer(), w1 ?? "Toggle"));
 					else if (dcc == null)
-						me.SendCommand(20, "*** DCC Server: no request from {0} ({1})", w2, Arg(words, 3));
+						me.WriteLine(20, "*** DCC Server: no request from {0} ({1})", w2, Arg(words, 3));
 					else if (String.Compare(w1, "refuse", true) == 0)
 						DccServer.Reject(dcc);
 					else if (String.Compare(w1, "ignore", true) == 0)
@@ -792,7 +792,7 @@ namespace CALVOLIO
 					break;
 				case 86: case 87:		// dir, ls [folder]
 					foreach (string entry in Directory.GetFileSystemEntries(w1 ?? Directory.GetCurrentDirectory()))
-						me.SendCommand(9, Directory.Exists(entry) ? "{0}" + Path.DirectorySeparatorChar : "{0}", Path.GetFileName(entry));
+						me.WriteLine(9, Directory.Exists(entry) ? "{0}" + Path.DirectorySeparatorChar : "{0}", Path.GetFileName(entry));
 					break;
 				case 98:		// mkdir folder
 					Directory.CreateDirectory(w1);
@@ -804,7 +804,7 @@ namespace CALVOLIO
 					Directory.SetCurrentDirectory(w1);
 					break;
 				case 105:		// pwd
-					me.SendCommand(9, "{0}", Directory.GetCurrentDirectory());
+					me.WriteLine(9, "{0}", Directory.GetCurrentDirectory());
 					break;
 				case 106: case 107:		// run, exec program [arguments]
 					Process.Start(w1, Tail(words, 2) ?? "");
