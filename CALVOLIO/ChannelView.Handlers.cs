@@ -39,12 +39,12 @@ namespace CALVOLIO
             OutputView.SetMaxLength(config.GetBufferedLines());
 
             // View mode 0 hides the nick list, 1 puts it right, 2 left.
-            if (config.GetNickList() == 0)
+            if (config.GetNickList() == IrcControl.ConfigStore.DockSide.None)
             {
                 UserSplitter.Visible = false;
                 UserList.Visible = false;
             }
-            else if (config.GetNickList() == 2)
+            else if (config.GetNickList() == IrcControl.ConfigStore.DockSide.Left)
             {
                 UserSplitter.Dock = DockStyle.Left;
                 UserList.Dock = DockStyle.Left;

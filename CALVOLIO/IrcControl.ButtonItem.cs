@@ -71,7 +71,7 @@ namespace CALVOLIO
 
 			public bool IsConnected()
 			{
-				if (this.Connection != null && this.Connection.State == 2)
+				if (this.Connection != null && this.Connection.State == SocketConnection.ConnectionState.Connected)
 				{
 					return true;
 				}
@@ -120,7 +120,7 @@ namespace CALVOLIO
 
 					// Passive start (false, false): connect directly, or through the proxy when
 					// proxying is on.
-					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : SocketConnection.ProxyType.None, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
 				}
 				else
 				{
@@ -138,7 +138,7 @@ namespace CALVOLIO
 							IPAddress advertisedAddress = null;
 
 							// For Socks4/5, the address advertised to the peer is the proxy's own.
-							if (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2))
+							if (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks4 || this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks5))
 							{
 								if (CALVOLIO.SocketConnection.IsIpAddress(this.Owner.Config.ProxyHost))
 								{
@@ -188,20 +188,20 @@ namespace CALVOLIO
 						{
 							// Listens on the first free port in the range; the last argument is
 							// the count, e.g. 1024..1034 gives 10.
-							this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
+							this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : SocketConnection.ProxyType.None, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
 						}
 					}
 					else
 					{
 						if (this.Owner.Config.ChatThroughProxy && this.Owner.Config.GetUseProxy())
 						{
-						  if (this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2)
+						  if (this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks4 || this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks5)
 							{
 								this.PrintStatus(20, "*** Connecting to {0} {1} ({2})", this.Owner.Config.ProxyType==1 ? "Socks4 proxy" : this.Owner.Config.ProxyType==2 ? "Socks5 proxy" : this.Owner.Config.ProxyType==3 ? "HTTP proxy" : "proxy", this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort);
 							}
 						}
 
-						this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
+						this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : SocketConnection.ProxyType.None, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, true, false, this.RemoteHost, this.Owner.Config.ListeningPortFirst, this.Owner.Config.ListeningPortLast - this.Owner.Config.ListeningPortFirst);
 					}
 				}
 
@@ -295,7 +295,7 @@ namespace CALVOLIO
 					this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
 				}
 
-				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+				this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : SocketConnection.ProxyType.None, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
 
 				if (this.Owner.treeWindow != null)
 				{
@@ -487,7 +487,7 @@ namespace CALVOLIO
 						this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
 					}
 
-					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
+					this.Connection = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy) ? this.Owner.Config.ProxyType : SocketConnection.ProxyType.None, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, false, this.RemoteHost, this.Port, 0);
 				}
 			}
 
@@ -694,7 +694,7 @@ namespace CALVOLIO
 				  this.Connection.Disconnect();
 					this.Connection = null;
 
-				  if (connectionState == 2)
+				  if (connectionState == SocketConnection.ConnectionState.Connected)
 					{
 						this.PrintStatus(20, "*** Disconnected");
 					}
@@ -721,7 +721,7 @@ namespace CALVOLIO
 				  return;
 				}
 
-				if (this.Connection.StatusCode == 0)
+				if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.ResolveFailed)
 				{
 					this.PrintStatus(20, "*** Unable to resolve {0}", this.Connection.StatusText);
 
@@ -729,39 +729,39 @@ namespace CALVOLIO
 					this.Connection = null;
 					this.State = ChatStates.Disconnected;
 				}
-				else if (this.Connection.StatusCode == 1)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.OptionFailed)
 				{
 					this.PrintStatus(20, "*** Unable to set socket option: {0}", this.Connection.StatusText);
 				}
-				else if (this.Connection.StatusCode == 2)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.BindFailed)
 				{
 					this.PrintStatus(20, "*** Unable to bind port (check port range)");
 					this.Connection.Disconnect();
 					this.Connection = null;
 					this.State = ChatStates.Disconnected;
 				}
-				else if (this.Connection.StatusCode == 3)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.ListenFailed)
 				{
 					this.PrintStatus(20, "*** Unable to listen");
 					this.Connection.Disconnect();
 					this.Connection = null;
 					this.State = ChatStates.Disconnected;
 				}
-				else if (this.Connection.StatusCode == 4)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.AcceptFailed)
 				{
 					this.PrintStatus(20, "*** Unable to accept connection");
 					this.Connection.Disconnect();
 					this.Connection = null;
 					this.State = ChatStates.Disconnected;
 				}
-				else if (this.Connection.StatusCode == 5)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.ConnectFailed)
 				{
 					this.PrintStatus(20, "*** Unable to connect to {0}", this.Connection.StatusText);
 					this.Connection.Disconnect();
 					this.Connection = null;
 					this.State = ChatStates.Disconnected;
 				}
-				else if (this.Connection.StatusCode == 8)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.ProxyConnected)
 				{
 					if (!this.IsListening)
 					{
@@ -772,7 +772,7 @@ namespace CALVOLIO
 				    this.PrintStatus(20, "*** Connecting to {0} ({1})", this.RemoteHost, this.Port);
 					}
 				}
-				else if (this.Connection.StatusCode == 9)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.Error)
 				{
 					if (this.Connection.StatusText == null)
 					{
@@ -787,7 +787,7 @@ namespace CALVOLIO
 					this.Connection = null;
 					this.State = ChatStates.Disconnected;
 				}
-				else if (this.Connection.StatusCode == 10)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.Negotiating)
 				{
 					// The port is open. When we listen, we now advertise the address and port
 					// through the server.
@@ -802,7 +802,7 @@ namespace CALVOLIO
 							// Address choice order: proxy bind address (unless Any), configured
 							// host address, address the server reported, our socket's local
 							// address.
-							if (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2))
+							if (this.Owner.Config.GetUseProxy() && this.Owner.Config.ChatThroughProxy && (this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks4 || this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks5))
 							{
 								if (!this.Connection.LocalEndPoint.Address.Equals(IPAddress.Any))
 								{
@@ -854,7 +854,7 @@ namespace CALVOLIO
 						this.UpdateTitle();
 					}
 				}
-				else if (this.Connection.StatusCode == 11)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.Established)
 				{
 					this.State = ChatStates.Connected;
 
@@ -887,7 +887,7 @@ namespace CALVOLIO
 
 					this.UpdateTitle();
 				}
-				else if (this.Connection.StatusCode == 12)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.DataReceived)
 				{
 					if (this.IsIncoming && this.IsOutgoing && this.ReplyPending)
 					{
@@ -943,7 +943,7 @@ namespace CALVOLIO
 						}
 					}
 				}
-				else if (this.Connection.StatusCode == 13)
+				else if (this.Connection.StatusCode == SocketConnection.ConnectionStatus.Closed)
 				{
 					if (this.Owner.Config.GetAutoLog() && this.LogWriter != null)
 					{

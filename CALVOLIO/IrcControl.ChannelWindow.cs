@@ -72,13 +72,13 @@ namespace CALVOLIO
 				this.Bans = new ArrayList();
 				this.View = new ChannelView(new ClientContext(this));
 
-				if (owner.Config.DefaultPanelChannel == 1)
+				if (owner.Config.DefaultPanelChannel == ConfigStore.DefaultPanelKind.Vertical)
 					owner.BottomDock.AddPage(this.View.Node);
-				else if (owner.Config.DefaultPanelChannel == 2)
+				else if (owner.Config.DefaultPanelChannel == ConfigStore.DefaultPanelKind.Horizontal)
 					owner.RightDock.AddPage(this.View.Node);
-				else if (owner.Config.DefaultPanelChannel == 0)
+				else if (owner.Config.DefaultPanelChannel == ConfigStore.DefaultPanelKind.Main)
 					owner.LeftDock.AddPage(this.View.Node);
-				else if (owner.Config.DefaultPanelChannel == 3)
+				else if (owner.Config.DefaultPanelChannel == ConfigStore.DefaultPanelKind.Free)
 				{
 					owner.LeftDock.AddPage(this.View.Node);
 					this.View.Node.PopOutAtHost();
@@ -98,7 +98,7 @@ namespace CALVOLIO
 							break;
 						}
 					}
-					if (!attached && owner.Config.DefaultPanelChannel != 3)
+					if (!attached && owner.Config.DefaultPanelChannel != ConfigStore.DefaultPanelKind.Free)
 						this.View.Node.PopOutAtHost();
 				}
 				this.View.Node.FocusTab();

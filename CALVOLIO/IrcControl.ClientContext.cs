@@ -124,7 +124,7 @@ namespace CALVOLIO
 					// Proxy cannot be turned on until both values are set. The button is released
 					// and the proxy settings page is opened instead.
 					if( e.Button.Pushed == true) {
-						if( Owner.Config.ProxyType == 0 || Owner.Config.ProxyHost == null) {
+						if( Owner.Config.ProxyType == SocketConnection.ProxyType.None || Owner.Config.ProxyHost == null) {
 							e.Button.Pushed = false;
 							Owner.SendCommand("/configure Connection Proxy");
 							return;

@@ -160,13 +160,13 @@ public static int ResolveCommand(CALVOLIO.IrcControl.ClientContext context,int p
 			// only when the context is a group whose State is 2. For example, "say" has flags 10
 			// (2|8), so it can still run inside such a group while offline.
 			if((entry.Flags&CommandFlags.NeedsConnection)!=0&&!context.GetSession().IsConnected()) {
-				if(!context.IsGroup||(entry.Flags&CommandFlags.AllowOffline)==0||context.Group.State!=2) {
+				if(!context.IsGroup||(entry.Flags&CommandFlags.AllowOffline)==0||context.Group.State!=IrcControl.ButtonItem.ChatStates.Connected) {
 					context.GetSession().WriteLine(12,"*** Not connected !",new object[0]);
 					return -2;
 				}
 			}
 			if((entry.Flags&CommandFlags.NeedsLogin)!=0&&!context.GetSession().IsRegistered()) {
-				if(!context.IsGroup||(entry.Flags&CommandFlags.AllowOffline)==0||context.Group.State!=2) {
+				if(!context.IsGroup||(entry.Flags&CommandFlags.AllowOffline)==0||context.Group.State!=IrcControl.ButtonItem.ChatStates.Connected) {
 					context.GetSession().WriteLine(12,"*** Not logged !",new object[0]);
 					return -2;
 				}

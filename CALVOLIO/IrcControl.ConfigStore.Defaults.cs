@@ -104,7 +104,7 @@ namespace CALVOLIO
         this.useProxy = false;
         // FontSize and FontName are read back as ProxyType and ProxyHost. A FontSize of 0 is
         // passed unchanged to SocketConnection.ProxyType.GetName.
-        this.ProxyType = 0;
+        this.ProxyType = CALVOLIO.SocketConnection.ProxyType.None;
         this.ProxyHost = null;
         // A ProxyPort of 0 means "no port". GetSetting returns null for it instead of "0".
         this.ProxyPort = 0;

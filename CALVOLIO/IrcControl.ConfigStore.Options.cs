@@ -148,7 +148,7 @@ namespace CALVOLIO
             if (option == null || String.Compare (option, "Proxy", true) == 0)
                SetUseProxy (false);
             if (option == null || String.Compare (option, "ProxyType", true) == 0)
-               ProxyType = 0;
+               ProxyType = CALVOLIO.SocketConnection.ProxyType.None;
             if (option == null || String.Compare (option, "ProxyHost", true) == 0)
                ProxyHost = null;
             if (option == null || String.Compare (option, "ProxyPort", true) == 0)

@@ -419,9 +419,9 @@ namespace CALVOLIO
                 bar.RightDockButton.Pushed = GetVerticalPanelDocking() == DockStyle.Right;
                 bar.HorizontalTopButton.Pushed = GetHorizontalPanelDocking() == DockStyle.Top;
                 bar.BottomDockButton.Pushed = GetHorizontalPanelDocking() == DockStyle.Bottom;
-                bar.TabPanelButton.Pushed = GetStyle() == 0 && GetVerticalPanelStyle() == 0 && (GetHorizontalPanelDocking() == DockStyle.Bottom && GetHorizontalPanelStyle() == 1 || GetHorizontalPanelDocking() == DockStyle.Top && GetHorizontalPanelStyle() == 0);
-                bar.ButtonPanelButton.Pushed = GetStyle() == 2 && GetVerticalPanelStyle() == 2 && GetHorizontalPanelStyle() == 2;
-                bar.FlatPanelButton.Pushed = GetStyle() == 4 && GetVerticalPanelStyle() == 4 && GetHorizontalPanelStyle() == 4;
+                bar.TabPanelButton.Pushed = GetStyle() == PanelDocking.TopTab && GetVerticalPanelStyle() == PanelDocking.TopTab && (GetHorizontalPanelDocking() == DockStyle.Bottom && GetHorizontalPanelStyle() == PanelDocking.BottomTab || GetHorizontalPanelDocking() == DockStyle.Top && GetHorizontalPanelStyle() == PanelDocking.TopTab);
+                bar.ButtonPanelButton.Pushed = GetStyle() == PanelDocking.TopButton && GetVerticalPanelStyle() == PanelDocking.TopButton && GetHorizontalPanelStyle() == PanelDocking.TopButton;
+                bar.FlatPanelButton.Pushed = GetStyle() == PanelDocking.TopFlatButton && GetVerticalPanelStyle() == PanelDocking.TopFlatButton && GetHorizontalPanelStyle() == PanelDocking.TopFlatButton;
                 bar.ShowStatusButton.Pushed = GetShowStatusBar();
                 bar.ShowInTaskBarButton.Pushed = GetShowInTaskBar();
                 bar.TrayIconButton.Pushed = GetTrayIcon();

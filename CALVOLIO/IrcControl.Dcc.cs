@@ -157,11 +157,11 @@ namespace CALVOLIO
 
 				if (!accept && this.Owner.Config.ActionChatRequest < 2)
 					this.Alarm(this.Owner.Config.AlarmChatRequest, this.View.tree);
-				if (accept || this.Owner.Config.ActionChatRequest == 1)
+				if (accept || this.Owner.Config.ActionChatRequest == ConfigStore.ActionKind.Accept)
 				{
 					this.Owner.DccChats.Add(new ButtonItem(this, false, ip.ToString(), port, id, nick, user, host));
 				}
-				else if (this.Owner.Config.ActionChatRequest == 0)
+				else if (this.Owner.Config.ActionChatRequest == ConfigStore.ActionKind.Ask)
 				{
 					// The offer reaches the commands as words ($1 nick, $2- offer), never as
 					// template text, so a "|" or "$" in it stays plain text.
@@ -169,12 +169,12 @@ namespace CALVOLIO
 						"Ignore", "Refuse", "Accept", new CommandLine("- " + nick + ' ' + text, true, 0),
 						null, 0, "/ctcpreply $1 DCC REJECT CHAT chat", 0, "/dcc accept $1 $2-", 0);
 				}
-				else if (this.Owner.Config.ActionChatRequest == 2)
+				else if (this.Owner.Config.ActionChatRequest == ConfigStore.ActionKind.Refuse)
 				{
 					this.SendMessage("NOTICE {0} :\u0001DCC REJECT CHAT chat\u0001", nick);
 					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto refusing chat from {0} ({1})", nick, ip.ToString());
 				}
-				else if (this.Owner.Config.ActionChatRequest == 3)
+				else if (this.Owner.Config.ActionChatRequest == ConfigStore.ActionKind.Ignore)
 				{
 					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto ignoring chat from {0} ({1})", nick, ip.ToString());
 				}
@@ -218,7 +218,7 @@ namespace CALVOLIO
 
 				if (!accept && this.Owner.Config.ActionReceiveRequest < 2)
 					this.Alarm(this.Owner.Config.AlarmReceiveRequest, this.View.tree);
-				if (accept || this.Owner.Config.ActionReceiveRequest == 1)
+				if (accept || this.Owner.Config.ActionReceiveRequest == ConfigStore.ActionKind.Accept)
 				{
 					string fileName = IrcControl.GetReceivedFileName(words.Words[1]);
 					string folder = this.Owner.Config.GetInFolder();
@@ -239,18 +239,18 @@ namespace CALVOLIO
 					}
 					this.Owner.DccTransfers.Add(new DccTransfer(this, true, ip.ToString(), port, id, fileName, resume, size, nick, user, host));
 				}
-				else if (this.Owner.Config.ActionReceiveRequest == 0)
+				else if (this.Owner.Config.ActionReceiveRequest == ConfigStore.ActionKind.Ask)
 				{
 					DialogQueue.Enqueue(new ClientContext(this), DialogQueue.DialogRequest.RequestKind.Default, nick + " (" + ip.ToString() + ") wants to send you:\n\n" + words.Words[1] + " (" + size.ToString("n0", NumberFormatInfo.InvariantInfo) + " bytes)", null,
 						"Ignore", "Refuse", "Accept", new CommandLine("- " + nick + ' ' + text, true, 0),
 						null, 0, "/ctcpreply $1 DCC REJECT SEND $3", 0, "/dcc accept $1 $2-", 0);
 				}
-				else if (this.Owner.Config.ActionReceiveRequest == 2)
+				else if (this.Owner.Config.ActionReceiveRequest == ConfigStore.ActionKind.Refuse)
 				{
 					this.SendMessage("NOTICE {0} :\u0001DCC REJECT SEND {1}\u0001", nick, words.Words[1]);
 					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto refusing send from {0} ({1})", nick, ip.ToString());
 				}
-				else if (this.Owner.Config.ActionReceiveRequest == 3)
+				else if (this.Owner.Config.ActionReceiveRequest == ConfigStore.ActionKind.Ignore)
 				{
 					this.PrintLine(this.Owner.Config.RedirectToActiveDcc, 20, "*** DCC: Auto ignoring send from {0} ({1})", nick, ip.ToString());
 				}

@@ -28,49 +28,49 @@ void ProcessState() {
 	if(this.Connection==null) {
 		return;
 	}
-	else if(this.Connection.StatusCode==0) {
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.ResolveFailed) {
 		this.Connection.Disconnect();
 		this.Connection=null;
 		this.ErrorCode=4;
 		this.Phase=TransferPhase.Completed;
 		this.NeedsRefresh=true;
 	} 
-	else if(this.Connection.StatusCode==2) {
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.BindFailed) {
 		this.Connection.Disconnect();
 		this.Connection=null;
 		this.ErrorCode=6;
 		this.Phase=TransferPhase.Completed;
 		this.NeedsRefresh=true;
 	} 
-	else if(this.Connection.StatusCode==3) {
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.ListenFailed) {
 		this.Connection.Disconnect();
 		this.Connection=null;
 		this.ErrorCode=7;
 		this.Phase=TransferPhase.Completed;
 		this.NeedsRefresh=true;
 	} 
-	else if(this.Connection.StatusCode==4) {
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.AcceptFailed) {
 		this.Connection.Disconnect();
 		this.Connection=null;
 		this.ErrorCode=8;
 		this.Phase=TransferPhase.Completed;
 		this.NeedsRefresh=true;
 	} 
-	else if(this.Connection.StatusCode==5) {
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.ConnectFailed) {
 		this.Connection.Disconnect();
 		this.Connection=null;
 		this.ErrorCode=9;
 		this.Phase=TransferPhase.Completed;
 		this.NeedsRefresh=true;
 	}  
-	else if(this.Connection.StatusCode==9) {
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.Error) {
 		this.Connection.Disconnect();
 		this.Connection=null;
 		this.ErrorCode=10;
 		this.Phase=TransferPhase.Completed;
 		this.NeedsRefresh=true;
 	}  
-	else if(this.Connection.StatusCode==10) {                                  // Preparing to accept.
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.Negotiating) { // Preparing to accept.
 		this.Phase=TransferPhase.Connecting;
 		if(this.IsPassive==false) {
 			if(this.Session!=null) {                                           // Do send the DCC.
@@ -79,7 +79,7 @@ void ProcessState() {
 				// The address the socket is bound to is used only under this combination of
 				// settings, and only when it is not the wildcard address.
 				if(this.Owner.Config.GetUseProxy()==true && this.Owner.Config.TransfersThroughProxy==true) {
-					if(this.Owner.Config.ProxyType==1 || this.Owner.Config.ProxyType==2) {
+					if(this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks4 || this.Owner.Config.ProxyType==SocketConnection.ProxyType.Socks5) {
 						useBoundAddress=true;
 						if(!this.Connection.LocalEndPoint.Address.Equals(System.Net.IPAddress.Any)) {
 							address=this.Connection.LocalEndPoint.Address; 
@@ -121,7 +121,7 @@ void ProcessState() {
 		} 
 		this.NeedsRefresh=true;
 	}  
-	else if(this.Connection.StatusCode==11) {                                  // Accepted connection.
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.Established) { // Accepted connection.
 		this.Phase=TransferPhase.Transferring;
 		this.LastTick=System.DateTime.Now;
 		if(this.IsCompleted==false && this.IsDownload==false) {
@@ -149,7 +149,7 @@ void ProcessState() {
 			this.Owner.transferWindow.UpdateState();
 		}
 	}  
-	else if(this.Connection.StatusCode==12)                                    // Data is available.
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.DataReceived)  // Data is available.
 	{                                                                                  
 		this.LastTick=System.DateTime.Now;
 		// Only a "121" reply goes on to resume. Any other reply finishes the transfer and returns
@@ -269,7 +269,7 @@ void ProcessState() {
 		}
 		this.NeedsRefresh=true;
 	}  
-	else if(this.Connection.StatusCode==13) {                                  // Closed normally.
+	else if(this.Connection.StatusCode==SocketConnection.ConnectionStatus.Closed) {      // Closed normally.
 		this.Connection.Disconnect();
 		this.Connection=null;
 		// A close from the peer before every byte has arrived counts as failure code 12 rather

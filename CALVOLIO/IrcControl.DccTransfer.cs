@@ -126,7 +126,7 @@ namespace CALVOLIO
 						if (!preparedResume)
 						{
 							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
-								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : SocketConnection.ProxyType.None, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 						}
 					}
 					else if (!isDownload)
@@ -136,7 +136,7 @@ namespace CALVOLIO
 							BytesTotal = NextId++;
 							IsPassive = true;
 							IPAddress ip = null;
-							if (Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy && ((Owner.Config.ProxyType == 1) || (Owner.Config.ProxyType == 2)))
+							if (Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy && ((Owner.Config.ProxyType == SocketConnection.ProxyType.Socks4) || (Owner.Config.ProxyType == SocketConnection.ProxyType.Socks5)))
 							{
 								if (SocketConnection.IsIpAddress(Owner.Config.ProxyHost))
 								{
@@ -178,13 +178,13 @@ namespace CALVOLIO
 						else
 						{
 							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
-								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
+								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : SocketConnection.ProxyType.None, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
 						}
 					}
 					else
 					{
 						Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
-							(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
+							(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : SocketConnection.ProxyType.None, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, true, false, Alias, Owner.Config.ListeningPortFirst, Owner.Config.ListeningPortLast - Owner.Config.ListeningPortFirst);
 					}
 				}
 
@@ -405,7 +405,7 @@ namespace CALVOLIO
 					Phase = 0;
 					FileSize = File.Length;
 					Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, true,
-						(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+						(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : SocketConnection.ProxyType.None, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 				}
 
 				if (Owner.transferWindow != null)
@@ -590,7 +590,7 @@ namespace CALVOLIO
 						if (IsPassive)
 						{
 							Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
-								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+								(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : SocketConnection.ProxyType.None, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 						}
 						NeedsRefresh = true;
 					}
@@ -626,7 +626,7 @@ namespace CALVOLIO
 					Alias = address;
 					BytesDone = port;
 					Connection = new SocketConnection(Owner, new MethodInvoker(ProcessState), 32 * 1024, 32 * 1024, Owner.Config.SocketKeepAlive, false,
-						(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : 0, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
+						(Owner.Config.GetUseProxy() && Owner.Config.TransfersThroughProxy) ? Owner.Config.ProxyType : SocketConnection.ProxyType.None, Owner.Config.ProxyHost, Owner.Config.ProxyPort, Owner.Config.ProxyUser, Owner.Config.ProxyPassword, false, false, Alias, BytesDone, 0);
 				}
 			}
 			

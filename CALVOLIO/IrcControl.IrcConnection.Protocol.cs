@@ -26,11 +26,11 @@ namespace CALVOLIO
 				int status = this.Session.StatusCode;
 				string text = this.Session.StatusText;
 
-				if (status == 12)
+				if (status == SocketConnection.ConnectionStatus.DataReceived)
 				{
 					this.ProcessLine(text);
 				}
-				else if (status == 11)
+				else if (status == SocketConnection.ConnectionStatus.Established)
 				{
 					this.WriteLine(12, "*** Connected to {0} ({1})", this.DisplayName, this.ServerPort);
 
@@ -42,34 +42,34 @@ namespace CALVOLIO
 					this.SendMessage("USER {0} 0 * :{1}", this.Owner.Config.GetUserName(), this.Owner.Config.GetRealName());
 					this.UpdateTitle();
 				}
-				else if (status == 1)
+				else if (status == SocketConnection.ConnectionStatus.OptionFailed)
 				{
 					this.WriteLine(12, "*** Unable to set socket option: {0}", text);
 				}
-				else if (status == 8)
+				else if (status == SocketConnection.ConnectionStatus.ProxyConnected)
 				{
 					this.WriteLine(12, "*** Connecting to {0} ({1})", this.DisplayName, this.ServerPort);
 				}
-				else if (status == 7 || status == 10)
+				else if (status == SocketConnection.ConnectionStatus.ProxyConnecting || status == SocketConnection.ConnectionStatus.Negotiating)
 				{
 					return;
 				}
 				else
 				{
 					// Terminal codes: the connection is gone.
-					if (status == 0)
+					if (status == SocketConnection.ConnectionStatus.ResolveFailed)
 					{
 						this.WriteLine(12, "*** Unable to resolve {0}", text);
 					}
-					else if (status == 5)
+					else if (status == SocketConnection.ConnectionStatus.ConnectFailed)
 					{
 						this.WriteLine(12, "*** Unable to connect to {0}", text);
 					}
-					else if (status == 6)
+					else if (status == SocketConnection.ConnectionStatus.Disconnected)
 					{
 						this.WriteLine(12, "*** SSL negotiation failed ({0})", text);
 					}
-					else if (status == 9)
+					else if (status == SocketConnection.ConnectionStatus.Error)
 					{
 						this.WriteLine(12, text == null ? "*** Proxy disconnected" : "*** Proxy disconnected ({0})", text);
 					}
@@ -159,7 +159,7 @@ namespace CALVOLIO
 
 			private void StopIdent()
 			{
-				if (this.Owner.Config.GetIdentMode() == 2 && this.Owner.IdentServer != null)
+				if (this.Owner.Config.GetIdentMode() == IdentServer2.IdentFormats.ModeOnConnect && this.Owner.IdentServer != null)
 				{
 					this.Owner.IdentServer.Stop();
 					this.Owner.IdentServer = null;

@@ -84,19 +84,19 @@ namespace CALVOLIO
 				this.View = new ChatControl(new IrcControl.ClientContext(this));
 
 				// 0 = left, 1 = bottom, 2 = right, 3 = left then floated.
-				if (owner.Config.DefaultPanelStatus == 1)
+				if (owner.Config.DefaultPanelStatus == ConfigStore.DefaultPanelKind.Vertical)
 				{
 					owner.BottomDock.AddPage(this.View.tree);
 				}
-				else if (owner.Config.DefaultPanelStatus == 2)
+				else if (owner.Config.DefaultPanelStatus == ConfigStore.DefaultPanelKind.Horizontal)
 				{
 					owner.RightDock.AddPage(this.View.tree);
 				}
-				else if (owner.Config.DefaultPanelStatus == 0)
+				else if (owner.Config.DefaultPanelStatus == ConfigStore.DefaultPanelKind.Main)
 				{
 					owner.LeftDock.AddPage(this.View.tree);
 				}
-				else if (owner.Config.DefaultPanelStatus == 3)
+				else if (owner.Config.DefaultPanelStatus == ConfigStore.DefaultPanelKind.Free)
 				{
 					owner.LeftDock.AddPage(this.View.tree);
 					this.View.tree.PopOutAtHost();
@@ -130,7 +130,7 @@ namespace CALVOLIO
 
 			public bool IsConnected()
 			{
-				return this.Session != null && this.Session.State == 2;
+				return this.Session != null && this.Session.State == SocketConnection.ConnectionState.Connected;
 			}
 
 			public bool IsRegistered()
@@ -289,7 +289,7 @@ namespace CALVOLIO
 				this.Nick = null;
 
 				// Ident mode 2 (OnConnect) runs the ident server while connecting.
-				if (this.Owner.Config.GetIdentMode() == 2 && this.Owner.IdentServer == null)
+				if (this.Owner.Config.GetIdentMode() == IdentServer2.IdentFormats.ModeOnConnect && this.Owner.IdentServer == null)
 				{
 					this.Owner.IdentServer = new IdentServer2(this.Owner, new MethodInvoker(this.Owner.HandleIdentEvent), this.Owner.Config.GetUserName());
 				}
@@ -304,7 +304,7 @@ namespace CALVOLIO
 					this.WriteLine(12, "*** Connecting to {0} ({1})", this.DisplayName, this.ServerPort);
 				}
 
-				this.Session = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, useProxy ? this.Owner.Config.ProxyType : 0, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, this.ServerOption, this.DisplayName, this.ServerPort, 0);
+				this.Session = new SocketConnection(this.Owner, new MethodInvoker(this.OnSocketEvent), 8192, 8192, this.Owner.Config.SocketKeepAlive, true, useProxy ? this.Owner.Config.ProxyType : SocketConnection.ProxyType.None, this.Owner.Config.ProxyHost, this.Owner.Config.ProxyPort, this.Owner.Config.ProxyUser, this.Owner.Config.ProxyPassword, false, this.ServerOption, this.DisplayName, this.ServerPort, 0);
 				this.LastActivity = DateTime.Now;
 				this.UpdateTitle();
 			}

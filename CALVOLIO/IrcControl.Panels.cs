@@ -795,23 +795,23 @@ namespace CALVOLIO
                 Comparer = new ItemComparer(0);
 
                 Host = new IgnoreHost(new ClientContext(this));
-                if (owner.Config.DefaultPanelIgnore == 1)
+                if (owner.Config.DefaultPanelIgnore == ConfigStore.DefaultPanelKind.Vertical)
                 {
                     owner.BottomDock.AddPage(Host.HostDock);
                     owner.BottomDock.SelectPage(Host.HostDock);
                 }
-                else if (owner.Config.DefaultPanelIgnore == 2)
+                else if (owner.Config.DefaultPanelIgnore == ConfigStore.DefaultPanelKind.Horizontal)
                 {
                     owner.RightDock.AddPage(Host.HostDock);
                     owner.RightDock.SelectPage(Host.HostDock);
                 }
-                else if (owner.Config.DefaultPanelIgnore == 0)
+                else if (owner.Config.DefaultPanelIgnore == ConfigStore.DefaultPanelKind.Main)
                 {
                     owner.LeftDock.AddPage(Host.HostDock);
                     owner.LeftDock.SelectPage(Host.HostDock);
                 }
                 else
-                    if (owner.Config.DefaultPanelIgnore == 3)
+                    if (owner.Config.DefaultPanelIgnore == ConfigStore.DefaultPanelKind.Free)
                     {
                         owner.BottomDock.AddPage(Host.HostDock);
                         Host.HostDock.PopOutAtHost();
@@ -1027,23 +1027,23 @@ namespace CALVOLIO
                 Owner = owner;
 
                 Panel = new ServerHost(new ClientContext(this));
-                if (owner.Config.DefaultPanelBrowser == 1)
+                if (owner.Config.DefaultPanelBrowser == ConfigStore.DefaultPanelKind.Vertical)
                 {
                     owner.BottomDock.AddPage(Panel.HostDock);
                     owner.BottomDock.SelectPage(Panel.HostDock);
                 }
-                else if (owner.Config.DefaultPanelBrowser == 2)
+                else if (owner.Config.DefaultPanelBrowser == ConfigStore.DefaultPanelKind.Horizontal)
                 {
                     owner.RightDock.AddPage(Panel.HostDock);
                     owner.RightDock.SelectPage(Panel.HostDock);
                 }
-                else if (owner.Config.DefaultPanelBrowser == 0)
+                else if (owner.Config.DefaultPanelBrowser == ConfigStore.DefaultPanelKind.Main)
                 {
                     owner.LeftDock.AddPage(Panel.HostDock);
                     owner.LeftDock.SelectPage(Panel.HostDock);
                 }
                 else
-                    if (owner.Config.DefaultPanelBrowser == 3)
+                    if (owner.Config.DefaultPanelBrowser == ConfigStore.DefaultPanelKind.Free)
                     {
                         owner.BottomDock.AddPage(Panel.HostDock);
                         Panel.HostDock.PopOutAtHost();
@@ -1088,23 +1088,23 @@ namespace CALVOLIO
                 Owner = owner;
 
                 Panel = new FilesPanel(new ClientContext(this));
-                if (owner.Config.DefaultPanelFiles == 1)
+                if (owner.Config.DefaultPanelFiles == ConfigStore.DefaultPanelKind.Vertical)
                 {
                     owner.BottomDock.AddPage(Panel.DockPane);
                     owner.BottomDock.SelectPage(Panel.DockPane);
                 }
-                else if (owner.Config.DefaultPanelFiles == 2)
+                else if (owner.Config.DefaultPanelFiles == ConfigStore.DefaultPanelKind.Horizontal)
                 {
                     owner.RightDock.AddPage(Panel.DockPane);
                     owner.RightDock.SelectPage(Panel.DockPane);
                 }
-                else if (owner.Config.DefaultPanelFiles == 0)
+                else if (owner.Config.DefaultPanelFiles == ConfigStore.DefaultPanelKind.Main)
                 {
                     owner.LeftDock.AddPage(Panel.DockPane);
                     owner.LeftDock.SelectPage(Panel.DockPane);
                 }
                 else
-                    if (owner.Config.DefaultPanelFiles == 3)
+                    if (owner.Config.DefaultPanelFiles == ConfigStore.DefaultPanelKind.Free)
                     {
                         owner.BottomDock.AddPage(Panel.DockPane);
                         Panel.DockPane.PopOutAtHost();

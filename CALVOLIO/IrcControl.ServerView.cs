@@ -16,22 +16,22 @@ namespace CALVOLIO
 			{
 				Panel = owner;
 				View = new IrcTreeControl(new ClientContext(this));
-				if (owner.Config.DefaultPanelTree == 1)
+				if (owner.Config.DefaultPanelTree == ConfigStore.DefaultPanelKind.Vertical)
 				{
 					owner.BottomDock.AddPage(View.HostDock);
 					owner.BottomDock.SelectPage(View.HostDock);
 				}
-				else if (owner.Config.DefaultPanelTree == 2)
+				else if (owner.Config.DefaultPanelTree == ConfigStore.DefaultPanelKind.Horizontal)
 				{
 					owner.RightDock.AddPage(View.HostDock);
 					owner.RightDock.SelectPage(View.HostDock);
 				}
-				else if (owner.Config.DefaultPanelTree == 0)
+				else if (owner.Config.DefaultPanelTree == ConfigStore.DefaultPanelKind.Main)
 				{
 					owner.LeftDock.AddPage(View.HostDock);
 					owner.LeftDock.SelectPage(View.HostDock);
 				}
-				else if (owner.Config.DefaultPanelTree == 3)
+				else if (owner.Config.DefaultPanelTree == ConfigStore.DefaultPanelKind.Free)
 				{
 					owner.BottomDock.AddPage(View.HostDock);
 					View.HostDock.PopOutAtHost();

@@ -775,11 +775,11 @@ namespace CALVOLIO
 					TabPanelButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
 					// Tab style is pushed only when style and max lines are both 0 and the tab
 					// style matches the dock side: 1 for Bottom, 0 for Top.
-					if		(owner.Config.GetStyle()==0 && owner.Config.GetVerticalPanelStyle()==0)
+					if		(owner.Config.GetStyle()==ConfigStore.PanelDocking.TopTab && owner.Config.GetVerticalPanelStyle()==ConfigStore.PanelDocking.TopTab)
 					{
 						if		(
-								(owner.Config.GetHorizontalPanelDocking()==DockStyle.Bottom && owner.Config.GetHorizontalPanelStyle()==1)	||
-								(owner.Config.GetHorizontalPanelDocking()==DockStyle.Top	&& owner.Config.GetHorizontalPanelStyle()==0)
+								(owner.Config.GetHorizontalPanelDocking()==DockStyle.Bottom && owner.Config.GetHorizontalPanelStyle()==ConfigStore.PanelDocking.BottomTab)	||
+								(owner.Config.GetHorizontalPanelDocking()==DockStyle.Top	&& owner.Config.GetHorizontalPanelStyle()==ConfigStore.PanelDocking.TopTab)
 								)
 									TabPanelButton.Pushed	=	true;
 					}
@@ -791,7 +791,7 @@ namespace CALVOLIO
 					ButtonPanelButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
 					// Button style and flat style each need style, max lines and tab style to hold
 					// the same value, 2 or 4 respectively.
-					if		(owner.Config.GetStyle()==2 && owner.Config.GetVerticalPanelStyle()==2 && owner.Config.GetHorizontalPanelStyle()==2)
+					if		(owner.Config.GetStyle()==ConfigStore.PanelDocking.TopButton && owner.Config.GetVerticalPanelStyle()==ConfigStore.PanelDocking.TopButton && owner.Config.GetHorizontalPanelStyle()==ConfigStore.PanelDocking.TopButton)
 						ButtonPanelButton.Pushed	=	true;
 					owner.ToolBar.Buttons.		Add (ButtonPanelButton)						;
 
@@ -799,7 +799,7 @@ namespace CALVOLIO
 					FlatPanelButton				.ImageIndex		= 50				;
 					FlatPanelButton				.ToolTipText		=							"FlatButton Panel Style"	;
 					FlatPanelButton				.Style			=	ToolBarButtonStyle.ToggleButton					;
-					if		(owner.Config.GetStyle()==4 && owner.Config.GetVerticalPanelStyle()==4 && owner.Config.GetHorizontalPanelStyle()==4)
+					if		(owner.Config.GetStyle()==ConfigStore.PanelDocking.TopFlatButton && owner.Config.GetVerticalPanelStyle()==ConfigStore.PanelDocking.TopFlatButton && owner.Config.GetHorizontalPanelStyle()==ConfigStore.PanelDocking.TopFlatButton)
 						FlatPanelButton.Pushed	=	true;
 					owner.ToolBar.Buttons.		Add (FlatPanelButton)						;
 

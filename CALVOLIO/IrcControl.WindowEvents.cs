@@ -404,7 +404,7 @@ namespace CALVOLIO {
 				}
 				foreach(ButtonItem chat in DccChats)
 				{
-					if(chat.State==2) theChatCount++;
+					if(chat.State==ButtonItem.ChatStates.Connected) theChatCount++;
 				}
 				foreach(DccTransfer transfer in DccTransfers)
 				{
@@ -489,18 +489,18 @@ namespace CALVOLIO {
 				// but only from the matching pair of values.
 				if(RightDock.Dock==DockStyle.Top)
 				{
-					if(Config.GetHorizontalPanelStyle()==1 && Config.GetStyle()==0)
+					if(Config.GetHorizontalPanelStyle()==ConfigStore.PanelDocking.BottomTab && Config.GetStyle()==ConfigStore.PanelDocking.TopTab)
 					{
-						Config.SetHorizontalPanelStyle(0);
-						Config.SetStyle(1);
+						Config.SetHorizontalPanelStyle(ConfigStore.PanelDocking.TopTab);
+						Config.SetStyle(ConfigStore.PanelDocking.BottomTab);
 					}
 				}
 				else if(RightDock.Dock==DockStyle.Bottom)
 				{
-					if(Config.GetHorizontalPanelStyle()==0 && Config.GetStyle()==1)
+					if(Config.GetHorizontalPanelStyle()==ConfigStore.PanelDocking.TopTab && Config.GetStyle()==ConfigStore.PanelDocking.BottomTab)
 					{
-						Config.SetHorizontalPanelStyle(1);
-						Config.SetStyle(0);
+						Config.SetHorizontalPanelStyle(ConfigStore.PanelDocking.BottomTab);
+						Config.SetStyle(ConfigStore.PanelDocking.TopTab);
 					}
 				}
 			}

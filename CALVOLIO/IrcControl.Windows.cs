@@ -21,22 +21,22 @@ public partial class IrcControl : UserControl
 
             // Placement values: 0 left, 1 bottom, 2 right, 3 docked and then popped out. Any other
             // value adds the tab to no dock.
-            if (owner.Config.DefaultPanelRaw == 1)
+            if (owner.Config.DefaultPanelRaw == ConfigStore.DefaultPanelKind.Vertical)
             {
                 owner.BottomDock.AddPage(this.Tab.HostDock);
                 owner.BottomDock.SelectPage(this.Tab.HostDock);
             }
-            else if (owner.Config.DefaultPanelRaw == 2)
+            else if (owner.Config.DefaultPanelRaw == ConfigStore.DefaultPanelKind.Horizontal)
             {
                 owner.RightDock.AddPage(this.Tab.HostDock);
                 owner.RightDock.SelectPage(this.Tab.HostDock);
             }
-            else if (owner.Config.DefaultPanelRaw == 0)
+            else if (owner.Config.DefaultPanelRaw == ConfigStore.DefaultPanelKind.Main)
             {
                 owner.LeftDock.AddPage(this.Tab.HostDock);
                 owner.LeftDock.SelectPage(this.Tab.HostDock);
             }
-            else if (owner.Config.DefaultPanelRaw == 3)
+            else if (owner.Config.DefaultPanelRaw == ConfigStore.DefaultPanelKind.Free)
             {
                 owner.RightDock.AddPage(this.Tab.HostDock);
                 this.Tab.HostDock.PopOutAtHost();
@@ -132,22 +132,22 @@ public partial class IrcControl : UserControl
             this.sorter = new UrlComparer(1);
             this.view = new IrcUrlListControl(new ClientContext(this));
 
-            if (owner.Config.DefaultPanelUrl == 1)
+            if (owner.Config.DefaultPanelUrl == ConfigStore.DefaultPanelKind.Vertical)
             {
                 owner.BottomDock.AddPage(this.view.HostDock);
                 owner.BottomDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelUrl == 2)
+            else if (owner.Config.DefaultPanelUrl == ConfigStore.DefaultPanelKind.Horizontal)
             {
                 owner.RightDock.AddPage(this.view.HostDock);
                 owner.RightDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelUrl == 0)
+            else if (owner.Config.DefaultPanelUrl == ConfigStore.DefaultPanelKind.Main)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 owner.LeftDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelUrl == 3)
+            else if (owner.Config.DefaultPanelUrl == ConfigStore.DefaultPanelKind.Free)
             {
                 owner.RightDock.AddPage(this.view.HostDock);
                 this.view.HostDock.PopOutAtHost();
@@ -466,22 +466,22 @@ public partial class IrcControl : UserControl
             this.view = new IrcLinksControl(new ClientContext(this));
 
             IrcControl owner = connection.Owner;
-            if (owner.Config.DefaultPanelLinkList == 1)
+            if (owner.Config.DefaultPanelLinkList == ConfigStore.DefaultPanelKind.Vertical)
             {
                 owner.BottomDock.AddPage(this.view.HostDock);
                 owner.BottomDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelLinkList == 2)
+            else if (owner.Config.DefaultPanelLinkList == ConfigStore.DefaultPanelKind.Horizontal)
             {
                 owner.RightDock.AddPage(this.view.HostDock);
                 owner.RightDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelLinkList == 0)
+            else if (owner.Config.DefaultPanelLinkList == ConfigStore.DefaultPanelKind.Main)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 owner.LeftDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelLinkList == 3)
+            else if (owner.Config.DefaultPanelLinkList == ConfigStore.DefaultPanelKind.Free)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 this.view.HostDock.PopOutAtHost();
@@ -754,22 +754,22 @@ public partial class IrcControl : UserControl
             this.view = new IrcChannelListControl(new ClientContext(this));
 
             IrcControl owner = connection.Owner;
-            if (owner.Config.DefaultPanelChannelList == 1)
+            if (owner.Config.DefaultPanelChannelList == ConfigStore.DefaultPanelKind.Vertical)
             {
                 owner.BottomDock.AddPage(this.view.HostDock);
                 owner.BottomDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelChannelList == 2)
+            else if (owner.Config.DefaultPanelChannelList == ConfigStore.DefaultPanelKind.Horizontal)
             {
                 owner.RightDock.AddPage(this.view.HostDock);
                 owner.RightDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelChannelList == 0)
+            else if (owner.Config.DefaultPanelChannelList == ConfigStore.DefaultPanelKind.Main)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 owner.LeftDock.SelectPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelChannelList == 3)
+            else if (owner.Config.DefaultPanelChannelList == ConfigStore.DefaultPanelKind.Free)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 this.view.HostDock.PopOutAtHost();
@@ -1062,19 +1062,19 @@ public partial class IrcControl : UserControl
             this.history = new InputHistory(owner.Config.GetRecallLines());
             this.view = new ChatForm(new ClientContext(this));
 
-            if (owner.Config.DefaultPanelQuery == 1)
+            if (owner.Config.DefaultPanelQuery == ConfigStore.DefaultPanelKind.Vertical)
             {
                 owner.BottomDock.AddPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelQuery == 2)
+            else if (owner.Config.DefaultPanelQuery == ConfigStore.DefaultPanelKind.Horizontal)
             {
                 owner.RightDock.AddPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelQuery == 0)
+            else if (owner.Config.DefaultPanelQuery == ConfigStore.DefaultPanelKind.Main)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
             }
-            else if (owner.Config.DefaultPanelQuery == 3)
+            else if (owner.Config.DefaultPanelQuery == ConfigStore.DefaultPanelKind.Free)
             {
                 owner.LeftDock.AddPage(this.view.HostDock);
                 if (owner.Config.NewQueryToBack)
@@ -1114,7 +1114,7 @@ public partial class IrcControl : UserControl
 
                 // The pop-out for placement 3 has already happened above, so it is not repeated
                 // here.
-                if (!attached && owner.Config.DefaultPanelQuery != 3)
+                if (!attached && owner.Config.DefaultPanelQuery != ConfigStore.DefaultPanelKind.Free)
                 {
                     if (owner.Config.NewQueryToBack)
                     {

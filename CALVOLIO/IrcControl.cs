@@ -102,7 +102,7 @@ namespace CALVOLIO
 			// Tab completion walks the command names in sorted order.
 			CommandTable.SortCommandTable();
 			// Only one ident server is created, and only when the minimum width setting equals 1.
-			if (Config.GetIdentMode() == 1 && IdentServer == null)
+			if (Config.GetIdentMode() == IdentServer2.IdentFormats.ModeAlways && IdentServer == null)
 				IdentServer = new IdentServer2(this, new MethodInvoker(this.HandleIdentEvent), this.Config.GetUserName());
 			if (form != null)
 			{

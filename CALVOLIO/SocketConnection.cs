@@ -210,7 +210,7 @@ namespace CALVOLIO {
 				}
 
 				// Outside State 2, nothing is sent and 0 is returned.
-				if (State == 2) {
+				if (State == ConnectionState.Connected) {
 					string text;
 					if (!LineMode) {
 						text = (o.Length == 0 ? format : String.Format(format, o));
@@ -235,7 +235,7 @@ namespace CALVOLIO {
 		/// short count is not retried.
 		/// </summary>
 		public int SendBytes(byte[] data, int length) {
-			if (State == 2) {
+			if (State == ConnectionState.Connected) {
 				int a = 0;
 				try {
 					if (!UseSsl) {
@@ -358,7 +358,7 @@ namespace CALVOLIO {
 				string connectHost = null;
 				int connectPort = 0;
 
-				State = 0;
+				State = ConnectionState.Idle;
 
 				// With SOCKS, the target name is resolved here, on the client side, because the
 				// requests below send only a 4-byte address. HTTP passes the name itself in
@@ -1626,7 +1626,7 @@ namespace CALVOLIO {
 						return;	// Abort connection thread if failed.
 					}
 				} else {	// Direct listening.
-					State = 0;
+					State = ConnectionState.Idle;
 
 					ListenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 
