@@ -19,7 +19,7 @@ namespace CALVOLIO
             /// <summary>Sets the appearance of the tab strip of the docked tab control.</summary>
             public void SetVerticalPanelStyle(int value)
             {
-                // The style index is stored in maxLines. An unchanged value skips all layout work,
+                // An unchanged style index skips all layout work,
                 // and any value outside 0..5 falls through to the style for 0.
                 if (verticalPanelStyle != value)
                 {
@@ -103,8 +103,8 @@ namespace CALVOLIO
             }
             public void SetHorizontalPanelStyle(int value)
             {
-                // Same scheme as SetTabLayout, applied to RightDock and tracked in
-                // bottomTabStyleIndex. Indices outside 0..5 use the style for 0.
+                // Same scheme as SetVerticalPanelStyle, applied to RightDock and tracked in
+                // horizontalPanelStyle. Indices outside 0..5 use the style for 0.
                 if (horizontalPanelStyle != value)
                 {
                     owner.RightDock.SaveTabs();
@@ -316,7 +316,7 @@ namespace CALVOLIO
             public void SetTopMost(bool value)
             {
                 Form F = this.owner.FindForm();
-                // TopMost is tracked in the loaded field and is only applied when a form exists.
+                // windowOnTop and the form's TopMost change together, and only when a form exists.
                 if (F != null && windowOnTop != value)
                 {
                     windowOnTop = value;

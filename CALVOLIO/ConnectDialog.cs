@@ -7,7 +7,7 @@ namespace CALVOLIO
 	/// <summary>
 	/// The lock password prompt, shown modally by LoadConf (LockOnStart), by IrcControl.Lock and
 	/// by the Options dialog before the Restrict fields can be changed. It closes with OK only
-	/// when the typed text's IrcControl.LockCode equals Config.Sequence, the lock code the
+	/// when the typed text's IrcControl.LockCode equals Config.LockCode, the lock code the
 	/// Options dialog stores for the password; Cancel closes it with Cancel.
 	/// </summary>
 	public class ConnectDialog : Form

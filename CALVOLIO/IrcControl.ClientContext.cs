@@ -105,7 +105,7 @@ namespace CALVOLIO
 				}
 
 				if( e.Button == LockButton) {
-					// Sequence 0 means this click starts the restrict flow. Any other value locks the
+					// A LockCode of 0 means this click starts the restrict flow. Any other value locks the
 					// program at once.
 					if( Owner.Config.LockCode == 0) {
 						Owner.SendCommand("/config Restrict");

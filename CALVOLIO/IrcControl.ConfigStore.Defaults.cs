@@ -55,9 +55,6 @@ namespace CALVOLIO
         this.DefaultPanelBrowser = 0;
         this.DefaultPanelFiles = 0;
         this.DefaultPanelStatus = 0;
-        // BufferSize and ChannelLimit hold the default-panel values that are read back under
-        // "DefaultPanelChannel" and "DefaultPanelLinkList", so they must stay valid
-        // DefaultPanelKind indexes.
         this.DefaultPanelChannel = 0;
         this.DefaultPanelQuery = 0;
         this.DefaultPanelChannelList = 0;
@@ -70,8 +67,6 @@ namespace CALVOLIO
         this.DefaultPanelUrl = 2;
         this.GroupChannel = false;
         this.GroupQuery = false;
-        // AutoAway2 is the field read back as "GroupChat", and AlwaysOnTop is the one read back as
-        // "GroupChannel".
         this.GroupChat = false;
         this.GroupUserWindow = false;
         this.panelLinked = false;
@@ -102,8 +97,6 @@ namespace CALVOLIO
         this.windowShowInTaskBar = true;
         this.windowTrayIcon = true;
         this.useProxy = false;
-        // FontSize and FontName are read back as ProxyType and ProxyHost. A FontSize of 0 is
-        // passed unchanged to SocketConnection.ProxyType.GetName.
         this.ProxyType = CALVOLIO.SocketConnection.ProxyType.None;
         this.ProxyHost = null;
         // A ProxyPort of 0 means "no port". GetSetting returns null for it instead of "0".
@@ -145,8 +138,6 @@ namespace CALVOLIO
         this.FilterChannelMode = false;
         this.FilterChannelNickChange = false;
         this.FilterChannelUserHost = false;
-        // minWidth is a format index that IdentFormats.ToName turns into the "Ident" text. The
-        // starting value of 1 matches identType.
         this.nickList = 1;
         this.nickListWidth = IrcControl.DefaultColumnCount;
         this.nickListColors = true;
@@ -208,7 +199,6 @@ namespace CALVOLIO
         this.directorySend = null;
         this.TransfersClearCompleted = true;
         this.TransfersClearIncomplete = false;
-        // Level holds the transfer timeout and is reported under "TransfersTimeout".
         this.TransfersTimeout = IrcControl.DefaultIdleTimeout;
         // With both listening ports at 0, no DCC port range is configured. The values are still
         // reported as "0" and not as null.
@@ -227,14 +217,12 @@ namespace CALVOLIO
         this.browserShowFavorites = false;
         this.browserSortFavoritesByName = false;
         this.browserShowStatusBar = true;
-        // Sequence holds the lock code. A value of 0 means no lock code is set, and any other
+        // A LockCode of 0 means no lock code is set, and any other
         // value is written in upper-case hex. For example, 255 becomes "FF".
         this.LockCode = 0;
         this.LockOnStart = false;
         this.WhoisOnQuery = false;
         this.NewQueryToBack = false;
-        // Offset is a HostMaskLevelKind value, and Step is the limit reported as "WhoOnJoinLimit"
-        // (200 by default).
         this.HostMaskLevel = 1;
         this.WhoOnJoinLimit = 200;
         this.ConfirmExit = false;
@@ -244,10 +232,10 @@ namespace CALVOLIO
         this.baseFolder = null;
         this.LicenseType = null;
         this.LicenseNumber = null;
-        // Channels always starts as an empty list and is never left null, so callers can add to it
+        // Groups always starts as an empty list and is never left null, so callers can add to it
         // at once.
         this.Groups = new ArrayList();
-        // With no first, second or fallback server set, the server entries start out null.
+        // The Highlight, DoubleClick and Alias groups are not loaded yet, so their fields start null.
         this.HighlightGroup = null;
         this.DoubleClickGroup = null;
         this.AliasGroup = null;
@@ -279,8 +267,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "LicenseKey", true ) == 0 ) { return this.GetKey(); }
         if ( String.Compare( name, "LicenseType", true ) == 0 ) { return this.LicenseType; }
         if ( String.Compare( name, "LicenseNumber", true ) == 0 ) { return this.LicenseNumber; }
-        // "Beginner" reads the AutoConnect field. The key and the field name differ, and only the
-        // key is visible to callers.
         if ( String.Compare( name, "Beginner", true ) == 0 ) { return BoolToOnOff( this.Beginner ); }
         if ( String.Compare( name, "LoadServers", true ) == 0 ) { return BoolToOnOff( this.LoadServers ); }
 
@@ -293,7 +279,6 @@ namespace CALVOLIO
 
         // Main -------------------------------
         if ( String.Compare( name, "MainPanelStyle", true ) == 0 ) { return ConfigStore.PanelDocking.GetName( this.GetStyle() ); }
-        // "VerticalPanelStyle" is built from GetMaxLines through PanelDocking.GetName.
         if ( String.Compare( name, "VerticalPanelStyle", true ) == 0 ) { return ConfigStore.PanelDocking.GetName( this.GetVerticalPanelStyle() ); }
         if ( String.Compare( name, "VerticalPanelDocking", true ) == 0 ) { if ( this.GetVerticalPanelDocking() == DockStyle.Right ) { return "Right"; } return "Left"; }
         if ( String.Compare( name, "VerticalPanelWidth", true ) == 0 ) { return this.GetPanelWidth().ToString(); }
@@ -307,8 +292,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "DefaultPanelBrowser", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelBrowser ); }
         if ( String.Compare( name, "DefaultPanelFiles", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelFiles ); }
         if ( String.Compare( name, "DefaultPanelStatus", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelStatus ); }
-        // From here on several keys map to fields with different names. Follow the field named on
-        // each line, not the key text, when tracing a value.
         if ( String.Compare( name, "DefaultPanelChannel", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelChannel ); }
         if ( String.Compare( name, "DefaultPanelQuery", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelQuery ); }
         if ( String.Compare( name, "DefaultPanelChannelList", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( this.DefaultPanelChannelList ); }
@@ -322,8 +305,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "DefaultPanelEvents", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( DefaultPanelEvents ); }
         if ( String.Compare( name, "DefaultPanelURL", true ) == 0 ) { return ConfigStore.DefaultPanelKind.GetName( DefaultPanelUrl ); }
 
-        // The Group keys report the AlwaysOnTop, GroupQuery, AutoAway2 and GroupUserWindow fields
-        // in that order.
         if( String.Compare( name, "GroupChannel", true ) == 0 ) { return BoolToOnOff( this.GroupChannel ); }
         if ( String.Compare( name, "GroupQuery", true ) == 0 ) { return BoolToOnOff( this.GroupQuery ); }
         if ( String.Compare( name, "GroupChat", true ) == 0 ) { return BoolToOnOff( this.GroupChat ); }
@@ -367,8 +348,6 @@ namespace CALVOLIO
 
         // Proxy -------------------------------
         if ( String.Compare( name, "Proxy", true ) == 0 ) { return BoolToOnOff( this.GetUseProxy() ); }
-        // ProxyType is built from FontSize, ProxyHost from FontName, and ProxyUser from
-        // BackgroundImage.
         if ( String.Compare( name, "ProxyType", true ) == 0 ) { return CALVOLIO.SocketConnection.ProxyType.GetName( this.ProxyType ); }
         // A ProxyPort of 0 is reported as null, so a missing key and an unset port read the same
         // to callers.
@@ -381,19 +360,15 @@ namespace CALVOLIO
         // Connection -------------------------------
         if ( String.Compare( name, "ServerThroughProxy", true ) == 0 ) { return BoolToOnOff( this.ServerThroughProxy ); }
         if ( String.Compare( name, "ChatThroughProxy", true ) == 0 ) { return BoolToOnOff( this.ChatThroughProxy ); }
-        // "Ident" and "IdentPort" come from GetMinimumWidth and GetRefreshInterval.
         if ( String.Compare( name, "Ident", true ) == 0 ) { return CALVOLIO.IrcControl.IdentServer2.IdentFormats.ToName( this.GetIdentMode() ); }
         if ( String.Compare( name, "IdentPort", true ) == 0 ) { return this.GetIdentPort().ToString(); }
         if ( String.Compare( name, "IdentShowRequests", true ) == 0 ) { return BoolToOnOff( this.IdentShowRequests ); }
         if ( String.Compare( name, "ConnectionRetry", true ) == 0 ) { return this.ConnectionRetry.ToString(); }
         if ( String.Compare( name, "ConnectionRetryTimeout", true ) == 0 ) { return this.ConnectionRetryTimeout.ToString(); }
-        // "TransfersThroughProxy" reports the ShowStatusBar field.
         if ( String.Compare( name, "TransfersThroughProxy", true ) == 0 ) { return BoolToOnOff( this.TransfersThroughProxy ); }
         if ( String.Compare( name, "AutoReconnect", true ) == 0 ) { return BoolToOnOff( this.AutoReconnect ); }
         if ( String.Compare( name, "AutoAway", true ) == 0 ) { return BoolToOnOff( this.AutoAway ); }
         if ( String.Compare( name, "AutoAwayTimeout", true ) == 0 ) { return this.AutoAwayTimeout.ToString(); }
-        // Several RedirectToActive, Ping and SkipMOTD keys read fields with other names, such as
-        // AutoReconnect2, IsCollapsible, LogChannels, LogQueries, LogServer and ColorNicks.
         if ( String.Compare( name, "RedirectToActiveInvite", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveInvite ); }
         if ( String.Compare( name, "RedirectToActiveNotice", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveNotice ); }
         if ( String.Compare( name, "RedirectToActiveNotify", true ) == 0 ) { return BoolToOnOff( this.RedirectToActiveNotify ); }
@@ -410,8 +385,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "RecoverNick", true ) == 0 ) { return BoolToOnOff( this.GetRecoverNick() ); }
 
         if ( String.Compare( name, "FilterChannelTopic", true ) == 0 ) { return BoolToOnOff( this.FilterChannelTopic ); }
-        // FilterChannelQuit, Join, Kick and Mode read ConfirmQuit, ConfirmClose, AutoSave and
-        // AutoOpenDcc.
         if ( String.Compare( name, "FilterChannelQuit", true ) == 0 ) { return BoolToOnOff( this.FilterChannelQuit ); }
         if ( String.Compare( name, "FilterChannelJoin", true ) == 0 ) { return BoolToOnOff( this.FilterChannelJoin ); }
         if ( String.Compare( name, "FilterChannelPart", true ) == 0 ) { return BoolToOnOff( this.FilterChannelPart ); }
@@ -420,8 +393,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "FilterChannelNickChange", true ) == 0 ) { return BoolToOnOff( this.FilterChannelNickChange ); }
         if ( String.Compare( name, "FilterChannelUserHost", true ) == 0 ) { return BoolToOnOff( this.FilterChannelUserHost ); }
 
-        // "NickList" is built from GetViewMode through DockSide.GetName, and its width from
-        // GetColumnCount.
         if ( String.Compare( name, "NickList", true ) == 0 ) { return ConfigStore.DockSide.GetName( this.GetNickList() ); }
         if ( String.Compare( name, "NickListWidth", true ) == 0 ) { return this.GetNickListWidth().ToString(); }
         if ( String.Compare( name, "NickListColors", true ) == 0 ) { return BoolToOnOff( this.GetNickListColors() ); }
@@ -436,7 +407,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "HideChannelKey", true ) == 0 ) { return BoolToOnOff( this.GetHideChannelKey() ); }
         if ( String.Compare( name, "IgnoreKick", true ) == 0 ) { return BoolToOnOff( this.IgnoreKick ); }
 
-        // The line counts come from GetItemHeightFactor, GetMaxItems and GetSortOrder.
         if ( String.Compare( name, "InputLines", true ) == 0 ) { return this.GetInputLines().ToString(); }
         if ( String.Compare( name, "RecallLines", true ) == 0 ) { return this.GetRecallLines().ToString(); }
         if ( String.Compare( name, "BufferedLines", true ) == 0 ) { return this.GetBufferedLines().ToString(); }
@@ -444,7 +414,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "AutoLog", true ) == 0 ) { return BoolToOnOff( this.GetAutoLog() ); }
         if ( String.Compare( name, "DirectoryLog", true ) == 0 ) { return this.GetLogFolder(); }
 
-        // "CatchURL" reads AutoCollapse, and "MaximumURL" comes from GetHistoryCount.
         if ( String.Compare( name, "CatchURL", true ) == 0 ) { return BoolToOnOff( this.CatchUrl ); }
         if ( String.Compare( name, "MaximumURL", true ) == 0 ) { return this.GetMaximumUrl().ToString(); }
         if ( String.Compare( name, "LogURL", true ) == 0 ) { return BoolToOnOff( this.LogUrl ); }
@@ -458,8 +427,7 @@ namespace CALVOLIO
 
         // Audio -------------------------------
         if ( String.Compare( name, "FileSoundOne", true ) == 0 ) { return this.FileSoundOne; }
-        // FileSoundTwo and FileSoundFour are stored in AwayMessage and BanMask. A null file means
-        // no sound is set and is returned as null.
+        // A null sound file means no sound is set and is returned as null.
         if ( String.Compare( name, "FileSoundTwo", true ) == 0 ) { return this.FileSoundTwo; }
         if ( String.Compare( name, "FileSoundThree", true ) == 0 ) { return this.FileSoundThree; }
         if ( String.Compare( name, "FileSoundFour", true ) == 0 ) { return this.FileSoundFour; }
@@ -467,7 +435,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "FileSoundSix", true ) == 0 ) { return this.FileSoundSix; }
         if ( String.Compare( name, "PCSpeaker", true ) == 0 ) { return BoolToOnOff( this.PcSpeaker ); }
 
-        // "AlarmNewData" is taken from GetPageCount, not from the AlarmNewData field.
         if ( String.Compare( name, "AlarmNewData", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.GetAlarmNewData() ); }
         if ( String.Compare( name, "AlarmHighlight", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.AlarmHighlight ); }
         if ( String.Compare( name, "AlarmNotice", true ) == 0 ) { return IrcControl.ConfigStore.AlarmKind.DescribeFlags( this.AlarmNotice ); }
@@ -491,8 +458,6 @@ namespace CALVOLIO
         // Transfers -------------------------------
         if ( String.Compare( name, "DirectoryReceive", true ) == 0 ) { return this.GetInFolder(); }
         if ( String.Compare( name, "DirectorySend", true ) == 0 ) { return this.GetOutFolder(); }
-        // TransfersClearCompleted, TransfersClearIncomplete and TransfersTimeout read
-        // AllowReconnect, Muted and Level.
         if ( String.Compare( name, "TransfersClearCompleted", true ) == 0 ) { return BoolToOnOff( this.TransfersClearCompleted ); }
         if ( String.Compare( name, "TransfersClearIncomplete", true ) == 0 ) { return BoolToOnOff( this.TransfersClearIncomplete ); }
         if ( String.Compare( name, "TransfersTimeout", true ) == 0 ) { return this.TransfersTimeout.ToString(); }
@@ -502,7 +467,6 @@ namespace CALVOLIO
         if ( String.Compare( name, "ListeningPortLast", true ) == 0 ) { return this.ListeningPortLast.ToString(); }
 
         if ( String.Compare( name, "DCCServer", true ) == 0 ) { return BoolToOnOff( this.GetDccServer() ); }
-        // "DCCServerPort" is taken from GetRetryLimit.
         if ( String.Compare( name, "DCCServerPort", true ) == 0 ) { return this.GetDccServerPort().ToString(); }
         if ( String.Compare( name, "DCCServerChat", true ) == 0 ) { return BoolToOnOff( this.GetDccServerChat() ); }
         if ( String.Compare( name, "DCCServerSend", true ) == 0 ) { return BoolToOnOff( this.GetDccServerSend() ); }
@@ -530,14 +494,12 @@ namespace CALVOLIO
         if ( String.Compare( name, "WhoisOnQuery", true ) == 0 ) { return BoolToOnOff( this.WhoisOnQuery ); }
         if ( String.Compare( name, "NewQueryToBack", true ) == 0 ) { return BoolToOnOff( this.NewQueryToBack ); }
 
-        // Offset is turned into a field name by HostMaskLevelKind.FieldName.
         if ( String.Compare( name, "HostMaskLevel", true ) == 0 ) { return IrcControl.ConfigStore.HostMaskLevelKind.FieldName( this.HostMaskLevel ); }
         if ( String.Compare( name, "WhoOnJoinLimit", true ) == 0 ) { return this.WhoOnJoinLimit.ToString(); }
 
         if ( String.Compare( name, "ConfirmExit", true ) == 0 ) { return BoolToOnOff( this.ConfirmExit ); }
 
         if ( String.Compare( name, "SpareMemory", true ) == 0 ) { return BoolToOnOff( this.SpareMemory ); }
-        // "SocketKeepAlive" and "SaveOnExit" read the Bold and Italic fields.
         if ( String.Compare( name, "SocketKeepAlive", true ) == 0 ) { return BoolToOnOff( this.SocketKeepAlive ); }
 
         if ( String.Compare( name, "SaveOnExit", true ) == 0 ) { return BoolToOnOff( this.SaveOnExit ); }

@@ -15,7 +15,7 @@ namespace CALVOLIO
 
 			/// <summary>
 			/// Case-insensitive search for any of the given terms. After that, the items of
-			/// FirstServer are checked against the lowercased text exactly as stored, so only
+			/// HighlightGroup are checked against the lowercased text exactly as stored, so only
 			/// lowercase items can match there.
 			/// </summary>
 			public bool ContainsAnyTerm(string text, params string[] terms) {
@@ -395,7 +395,7 @@ namespace CALVOLIO
 				ResetColor(null);
 			}
 			/// <summary>
-			/// Returns the text after "name " in the matching SecondServer entry, or null if there
+			/// Returns the text after "name " in the matching DoubleClickGroup entry, or null if there
 			/// is none.
 			/// </summary>
 			public string GetOptionValue(string name) {

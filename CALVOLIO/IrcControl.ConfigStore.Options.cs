@@ -443,7 +443,7 @@ namespace CALVOLIO
 
             // Removing a group also clears the field that points to it for the Highlight,
             // DoubleClick and Alias labels, so those fields never keep a group that has left
-            // Channels.
+            // Groups.
             if (!hasItems && group != null)
             {
                // Remove..
@@ -455,7 +455,7 @@ namespace CALVOLIO
                else if (String.Compare (label, "Alias", true) == 0)
                   AliasGroup = null;
 
-               // The group is taken out of Channels before it is released, so a lookup never finds
+               // The group is taken out of Groups before it is released, so a lookup never finds
                // a released group.
                Groups.Remove (group);
                group.Release ();
@@ -474,7 +474,7 @@ namespace CALVOLIO
                else
                {
                   // A new group for Highlight, DoubleClick or Alias is also stored in its own
-                  // field, so AddAlias and RemoveAlias work on the same object that Channels
+                  // field, so AddAlias and RemoveAlias work on the same object that Groups
                   // holds.
                   group = new ConfigStore.ConfigValue (label);
 
@@ -845,7 +845,7 @@ namespace CALVOLIO
             if (alias == null || alias == "" || alias [0] != '/' || alias.IndexOf (" /") == -1)
                return false;
 
-            // The Alias group is created on first use and added to Channels, as SetGroup would do.
+            // The Alias group is created on first use and added to Groups, as SetGroup would do.
             if (AliasGroup == null)
             {
                AliasGroup = new CALVOLIO.IrcControl.ConfigStore.ConfigValue ("Alias");
@@ -873,7 +873,7 @@ namespace CALVOLIO
 
          /// <summary>
          /// Removes the first entry whose first word matches the alias. When the group becomes
-         /// empty it is taken out of Channels, released and cleared, so the next AddAlias creates a
+         /// empty it is taken out of Groups, released and cleared, so the next AddAlias creates a
          /// new one.
          /// </summary>
          public bool RemoveAlias (string alias)

@@ -82,8 +82,6 @@ namespace CALVOLIO
 					}
 				}
 
-				// The listening port comes from the configuration value returned by
-				// GetRefreshInterval.
 				IPEndPoint v_ip = new IPEndPoint(IPAddress.Any,
 												 owner.Config.GetIdentPort());
 				// bind listening port
@@ -485,8 +483,6 @@ namespace CALVOLIO
 					}
 				}
 
-				// The DCC listening port comes from the configuration value returned by
-				// GetRetryLimit.
 				IPEndPoint v_ip = new IPEndPoint(IPAddress.Any,
 												 owner.Config.
 												 GetDccServerPort());

@@ -42,7 +42,7 @@ namespace CALVOLIO
 		}
 
 		/// <summary>
-		/// The lock code kept in Config.Sequence for a lock password: the first four bytes of its
+		/// The lock code kept in Config.LockCode for a lock password: the first four bytes of its
 		/// SHA-256, the same on every run and runtime.
 		/// </summary>
 		internal static int LockCode(string password)

@@ -273,7 +273,7 @@ namespace CALVOLIO {
 				{
 					if(transfer.NeedsRefresh) transfer.UpdateListItem();
 					// A phase 2 transfer is aborted if it has not ticked for more than
-					// Config.Level seconds.
+					// Config.TransfersTimeout seconds.
 					if(transfer.Phase==2)
 					{
 						TimeSpan t = DateTime.Now - transfer.LastTick;
@@ -285,7 +285,7 @@ namespace CALVOLIO {
 					if(transfer.Phase==3)
 					{
 						// && binds tighter than ||. A finished transfer is cleared when it
-						// succeeded and AllowReconnect is set, or when it failed and Muted is set.
+						// succeeded and TransfersClearCompleted is set, or failed and TransfersClearIncomplete is set.
 						if(transfer.ErrorCode==0 && Config.TransfersClearCompleted || transfer.ErrorCode != 0 && Config.TransfersClearIncomplete)
 						{
 							if(killqueue==null) killqueue = new ArrayList();
@@ -391,7 +391,7 @@ namespace CALVOLIO {
 		}
 		void ConfirmExit(object sender, CancelEventArgs e)
 		{
-			// The exit confirmation appears only when AutoHide is set and at least one connection,
+			// The exit confirmation appears only when ConfirmExit is set and at least one connection,
 			// chat or active transfer exists.
 			if(Config.ConfirmExit)
 			{

@@ -354,7 +354,7 @@ namespace CALVOLIO
 			aliasBox.Lines = GroupLines("Alias");
 			onStartBox.Lines = GroupLines("OnStart");
 
-			// The save pass takes an unchanged Sequence.ToString() as "no new password"; with a
+			// The save pass takes an unchanged LockCode.ToString() as "no new password"; with a
 			// password set, the restrict fields open locked.
 			if (config.LockCode != 0)
 			{
