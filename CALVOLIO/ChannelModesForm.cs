@@ -444,7 +444,7 @@ namespace CALVOLIO
 				StringBuilder removeModes = new StringBuilder();
 				StringBuilder extraModes = new StringBuilder();
 				StringBuilder command = new StringBuilder();
-				int limit = 0;
+				int limit;
 				// With no attached context nothing is sent, but OK still closes the dialog and
 				// Apply still resets the title.
 				if (context.IsAttached())
@@ -712,7 +712,6 @@ namespace CALVOLIO
 							o.Remove();
 						}
 						items.Clear();
-						items = null;
 					}
 				}
 				else if (sender.Equals(editButton))
@@ -798,7 +797,6 @@ namespace CALVOLIO
 					o.Remove();
 				}
 				items.Clear();
-				items = null;
 				e.Handled = true;
 			}
 		}

@@ -221,7 +221,7 @@ namespace CALVOLIO
                     {
                         // 複数行の入力は1行ずつ送信する
                         int from = 0;
-                        int index = 0;
+                        int index;
                         int sent = 0;
                         // At most ten lines go out per Enter. Each CRLF-terminated piece is sent
                         // alone and empty pieces between consecutive CRLFs are skipped. The tail

@@ -139,8 +139,7 @@ public static int ResolveCommand(CALVOLIO.IrcControl.ClientContext context,int p
 	// The table names are all lower case and NameHash was taken from them, so the input must be
 	// lowered before hashing or no hash would match.
 	name=name.ToLower();
-	int hash;
-	hash=name.GetHashCode();
+	int hash=name.GetHashCode();
 	foreach(IrcControl.CommandTable.CommandEntry entry in commandTable) {
 		// The int hash comparison rejects most entries cheaply. The string comparison still
 		// decides, because two different names can share a hash.
@@ -182,10 +181,8 @@ public static int ResolveCommand(CALVOLIO.IrcControl.ClientContext context,int p
 /// null when no name qualifies. An empty filter matches every name.
 /// </summary>
 public static string CycleCommandName(bool forward,string current,string prefix,string filter) {
-	int start;
-	start=0;
-	int count;
-	count=commandTable.Length;
+	int start=0;
+	int count=commandTable.Length;
 	// When current equals filter, the user is pressing the key again on a name that was already
 	// completed. The search then resumes just past that name, and the original prefix becomes the
 	// filter again. If current is not a table name, the search starts at index 0.
@@ -217,8 +214,7 @@ public static string CycleCommandName(bool forward,string current,string prefix,
 		// A null prefix becomes "", which matches every non-disabled name.
 		filter=prefix==null?"":prefix;
 	}
-	int i;
-	i=start;
+	int i=start;
 	// The loop visits each entry at most once, so it ends even when everything is filtered out or
 	// disabled.
 	for(int remaining=count;remaining>0;remaining--) {

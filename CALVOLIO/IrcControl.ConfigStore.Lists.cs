@@ -214,7 +214,7 @@ namespace CALVOLIO
 					// Each stored link is appended to URL.log in the log folder, falling back to
 					// the base folder.
 					string path = (GetLogFolder() != null ? GetLogFolder() : GetBaseFolder()) + "URL.log";
-					StreamWriter writer = null;
+					StreamWriter writer;
 					try {
 						writer = new StreamWriter(path, true, Encoding.Default);
 					} catch {

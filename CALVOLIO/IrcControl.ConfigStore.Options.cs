@@ -512,7 +512,7 @@ namespace CALVOLIO
          {
             string line;
 
-            ConfigStore.ConfigValue group = null;
+            ConfigStore.ConfigValue group;
 
             while (reader.Peek () > -1)
             {

@@ -180,7 +180,6 @@ public void SortBy(int column) {
 	// The rows are sorted in an array and added back, because the list is not given the comparer.
 	this.ListPanel.transferList.Items.Clear();
 	this.ListPanel.transferList.Items.AddRange(items);
-	items=null;
 }
 public class TransferSorter: IComparer {
 	public int Column;

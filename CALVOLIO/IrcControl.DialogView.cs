@@ -154,7 +154,6 @@ public void SortBy(int column) {
 		System.Array.Sort(items, Sorter);
 		this.ListPanel.eventList.Items.Clear();
 		this.ListPanel.eventList.Items.AddRange(items);
-		items=null;
 		this.UpdateSummary();
 	}
 }
@@ -181,8 +180,8 @@ public class TriggerSorter: System.Collections.IComparer {
 			else if(((ListViewItem) y).SubItems[index].Text==null) {
 				return -1;
 			}
-			int first=0;
-			int second=0;
+			int first;
+			int second;
 			try {
 				first=int.Parse(((ListViewItem) x).SubItems[index].Text);
 			}

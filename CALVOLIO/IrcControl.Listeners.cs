@@ -701,7 +701,7 @@ namespace CALVOLIO
 									{
 										// An offset that is not a valid number becomes 0, and a
 										// zero offset means the offer is refused.
-										long skip = 0;
+										long skip;
 										try { skip = long.Parse(v_incoming.Words[2]); }
 										catch { skip = 0; }
 
@@ -750,7 +750,6 @@ namespace CALVOLIO
 									}
 								}
 								v_incoming.Clear();
-								v_incoming = null;
 
 								if (!recognized)
 								{
@@ -893,8 +892,7 @@ namespace CALVOLIO
 
 					if (Socket != null)
 					{
-						string s = null;
-						s = (o.Length ==
+						string s = (o.Length ==
 							 0 ? pointer : string.Format(pointer, o)) + '\n';
 
 						byte[] buffer = Encoding.Default.GetBytes(s);

@@ -548,7 +548,6 @@ namespace CALVOLIO
 					SubmenuName = null;
 
 					int pos;
-					pos = 0;
 
 					int end;
 
@@ -1035,7 +1034,7 @@ namespace CALVOLIO
 				// can be sized exactly. A null line fails here, before the null check below.
 				if( maxWords == 0 )
 				{
-					for ( pos=0, quoted=false, letters=0; pos < length; pos++ )
+					for ( pos=0, letters=0; pos < length; pos++ )
 					{
 					// skip leading space(s)
 
@@ -1071,8 +1070,7 @@ namespace CALVOLIO
 
 				Words = new string[maxWords];
 				Rest = new string[maxWords];
-				int[] starts;
-				starts = new int[maxWords];
+				int[] starts = new int[maxWords];
 
 				Count = 0;
 
@@ -1084,7 +1082,7 @@ namespace CALVOLIO
 				if( line == null ) return;	// nothing to process
 
 				StringBuilder word = new StringBuilder();
-				for( pos=0, quoted=false; Count < maxWords && pos < length; )
+				for( pos=0; Count < maxWords && pos < length; )
 				{
 				// skip leading space(s)
 
@@ -1145,9 +1143,6 @@ namespace CALVOLIO
 				{
 					Rest[pos] = "";
 				}
-
-				word = null;
-				starts = null;
 			}
 			public CommandLine()
 			{
@@ -1157,8 +1152,7 @@ namespace CALVOLIO
 			}
 			public CommandLine Clone()
 			{
-				CommandLine copy;
-				copy = new CommandLine();
+				CommandLine copy = new CommandLine();
 
 				// Clone needs Words and Rest to be non-null. Calling it after Clear fails.
 				copy.Words = new string[ this.Words.Length ];

@@ -530,7 +530,7 @@ namespace CALVOLIO
             {
                 string title = "Notify";
                 int total;
-                int offline = 0;
+                int offline;
                 int online = 0;
 
                 // Every top-level node is counted offline first, then each group holding entries
@@ -922,7 +922,6 @@ namespace CALVOLIO
                 Array.Sort(items, Comparer);
                 Host.IgnoreList.Items.Clear();
                 Host.IgnoreList.Items.AddRange(items);
-                items = null;
 
                 UpdateTitle();
             }

@@ -46,7 +46,6 @@ public static RegexTrigger FromConfigLine(IrcControl owner, string line) {
 			}
 		}
 	words.Clear();
-	words=null;
 	
 	return trigger;
 }
@@ -124,7 +123,6 @@ public string Update(bool enabled, string sender, string regstr, string cmd) {
 			regex=new Regex(regstr, RegexOptions.IgnoreCase | RegexOptions.Compiled);
 		}
 		catch(Exception ex) {
-			regex=null;
 			return ex.Message.Replace("\r\n", " ");
 		}
 		this.Pattern=regstr;
@@ -188,7 +186,6 @@ public void Evaluate(IrcControl.IrcConnection session, string text) {
 			}
         	this.Owner.SendMessage(line, new CALVOLIO.IrcControl.ClientContext(session), this.Command);
         	line.Clear();
-        	line=null;
 		}
 	}
 }

@@ -97,7 +97,6 @@ namespace CALVOLIO
 				//
 
 				string				line;
-				line=null;
 				// With timestamps on, a line reads "[09:05] text", using two-digit hour and minute
 				// on a 24-hour clock.
 				if		(ShowTimestamps)		line=String.Format ("[{0:00}:{1:00}] {2}", System.DateTime.Now.Hour, System.DateTime.Now.Minute, IrcControl.FilterText (0==args.Length?format:String.Format (format, args)));

@@ -106,7 +106,6 @@ namespace CALVOLIO {
 							connection.TimedCommands.Remove(tc);
 						}
 						killqueue.Clear();
-						killqueue = null;
 					}
 				}
 				if(Config.PingServer && connection.IsConnected())
@@ -151,7 +150,6 @@ namespace CALVOLIO {
 						pendingRequests.Remove(request);
 					}
 					killqueue.Clear();
-					killqueue = null;
 				}
 			}
 			if(nickLists.Count>0)
@@ -224,7 +222,6 @@ namespace CALVOLIO {
 							}
 						}
 						killqueue.Clear();
-						killqueue = null;
 					}
 					// The title and state are refreshed once after all removals, not once per
 					// entry.
@@ -302,7 +299,6 @@ namespace CALVOLIO {
 						transfer.Close();
 					}
 					killqueue.Clear();
-					killqueue = null;
 				}
 				if(transferWindow!=null) transferWindow.UpdateSummary();
 			}

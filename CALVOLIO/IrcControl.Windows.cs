@@ -290,7 +290,6 @@ public partial class IrcControl : UserControl
 
                 this.view.UrlListView.Items.Clear();
                 this.view.UrlListView.Items.AddRange(iList);
-                iList = null;
                 this.UpdateTitle();
                 return;
             }
@@ -884,7 +883,6 @@ public partial class IrcControl : UserControl
             // pass instead of being reordered item by item.
             this.view.Channels.Items.Clear();
             this.view.Channels.Items.AddRange(iList);
-            iList = null;
             this.UpdateTitle();
         }
 

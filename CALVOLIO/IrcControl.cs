@@ -301,7 +301,6 @@ namespace CALVOLIO
 				if(wp.Words[j] != "")
 					this.SendCommand(me, line.Replace(block, '"' + wp.Words[j] + '"'));
 			wp.Clear();
-			wp = null;
 		}
 		public void SendMessage(string theShortCut)
 		{

@@ -183,8 +183,7 @@ namespace CALVOLIO
 						// node's kind matches none of the checks below.
 						menuName = "Tree";
 						
-						ClientContext target;
-						target = null;
+						ClientContext target = null;
 						
 						// determine which childclass we have
 						if(this.clickedNode != null)

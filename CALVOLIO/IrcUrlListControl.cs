@@ -192,7 +192,6 @@ namespace CALVOLIO
 							this.context.Irc.SendMessage(line, this.context, command);
 							// The command line is cleared once SendMessage returns.
 							line.Clear();
-							line = null;
 						}
 					}
 				}
@@ -297,8 +296,7 @@ namespace CALVOLIO
 						// handled.
 						if(this.UrlListView.SelectedItems.Count > 0)
 						{
-							System.Text.StringBuilder urls;
-							urls = new System.Text.StringBuilder();
+							System.Text.StringBuilder urls = new System.Text.StringBuilder();
 							foreach(System.Windows.Forms.ListViewItem item in this.UrlListView.SelectedItems)
 							{
 								// URLs are joined with spaces and leave a trailing space, e.g. two
@@ -308,7 +306,6 @@ namespace CALVOLIO
 							}
 							// removes the URLs
 							this.context.Irc.SendCommand(this.context, "/url -r " + urls.ToString());
-							urls = null;
 							e.Handled = true;
 						}
 					}

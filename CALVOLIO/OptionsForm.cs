@@ -16,8 +16,7 @@ namespace CALVOLIO {
 		// @param name String with the name of the node to be selected.  
 		//============================================================  
 		public void SelectNodeByName(string name) {
-			bool found;
-			found = false;
+			bool found = false;
 			foreach (TreeNode node in this.sectionTree.Nodes) {
 				// search node name in root nodes
 				if (string.Compare(name, node.Text, true) == 0) {

@@ -160,8 +160,8 @@ namespace CALVOLIO
 		{
 			int x = richText.SelectionStart;
 			int y = richText.SelectionLength;
-			int z = 0;
-			string w = null;
+			int z;
+			string w;
 
 			// A null search string repeats the previous search with its saved options.
 			if (s==null) {if (lastSearch==null) {return false;}else {s = lastSearch;icase = lastIgnoreCase;down = lastSearchDown;}}

@@ -263,7 +263,7 @@ namespace CALVOLIO {
 		/// Exceptions from the handler are swallowed.
 		/// </summary>
 		private void Run() {	// Connection thread.
-			int count = 0;	// Transferred byte count.
+			int count;	// Transferred byte count.
 			string error = null;	// Error or reply message.
 			string proxyText;
 			string location;
@@ -355,8 +355,8 @@ namespace CALVOLIO {
 				}
 			} else if (!IsListener) {	// New client-side connection.
 				IPAddress targetAddress = null;	// SOCKS target IP address.
-				string connectHost = null;
-				int connectPort = 0;
+				string connectHost;
+				int connectPort;
 
 				State = ConnectionState.Idle;
 
@@ -639,7 +639,7 @@ namespace CALVOLIO {
 							proxyText = null;
 							for (int h = 0; h < BufferedCount; h++) {
 								if (buffer[h] == '\n') {
-									bool hasCr = false;
+									bool hasCr;
 									if (h > 0 && buffer[h - 1] == '\r') {
 										hasCr = true;
 									} else {
@@ -659,7 +659,7 @@ namespace CALVOLIO {
 							// starts at offset 9, as in "HTTP/1.0 200 OK". Too short or
 							// non-numeric input gives -1 through the catch.
 							if (proxyText.StartsWith("HTTP/1.0 ") && proxyText.Length > 9) {
-								int code = -1;
+								int code;
 
 								try {
 									code = Int32.Parse(proxyText.Substring(9, 3));
@@ -1848,7 +1848,7 @@ namespace CALVOLIO {
 					// equals BufferSize, this writes index 32768.
 					buffer[BufferedCount] = 0x00;
 
-					bool end = false;	// EOL signal.
+					bool end;	// EOL signal.
 					for (int index = 0; index < BufferedCount; index++) {
 						if (buffer[index] == '\n') {
 							if (index > 0 && buffer[index - 1] == '\r') {
