@@ -44,7 +44,6 @@ namespace CALVOLIO
 			/// Contexts without a session of their own (DCC chats, panels, the owner) fall back to
 			/// the chat's server session, then to the status session.
 			/// </summary>
-			[System.Runtime.CompilerServices.SpecialName]
 			public IrcControl.IrcConnection GetSession() {
 				if( session != null) {
 					return session;

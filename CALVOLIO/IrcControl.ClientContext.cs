@@ -992,7 +992,6 @@ namespace CALVOLIO
 				}
 			}
 			
-			[System.Runtime.CompilerServices.SpecialName]
 			public void SetSession(IrcControl.IrcConnection value) {
 				session = value;
 			}
@@ -1002,7 +1001,6 @@ namespace CALVOLIO
 			/// first flag that is set, in this order, decides the answer. With no flag set the
 			/// answer is false.
 			/// </summary>
-			[System.Runtime.CompilerServices.SpecialName]
 			public bool IsAttached() {
 				if( IsOwner == true) {
 					if(Irc != null) {
@@ -1140,7 +1138,6 @@ namespace CALVOLIO
 			/// Reads the stored window number for the entry's kind. Server, Main, Dcc and Dialog
 			/// entries have no such number and get 0.
 			/// </summary>
-			[System.Runtime.CompilerServices.SpecialName]
 			public int GetSortValue() {
 				
 				if( IsSession == true) {
@@ -1199,7 +1196,6 @@ namespace CALVOLIO
 			/// This is the counterpart of GetSortValue and writes the same fields. For kinds with
 			/// no field it does nothing.
 			/// </summary>
-			[System.Runtime.CompilerServices.SpecialName]
 			public void SetSortValue(int value) {
 				
 				if( IsSession == true) {
@@ -1269,7 +1265,6 @@ namespace CALVOLIO
 			/// Finds the dock host that shows this entry's window. It returns null when no flag is
 			/// set, so callers must check before use.
 			/// </summary>
-			[System.Runtime.CompilerServices.SpecialName]
 			public CALVOLIO.TabPageHost GetControl() {
 				
 				if( IsSession == true) {
@@ -1346,7 +1341,6 @@ namespace CALVOLIO
 			/// always sort ahead of any session entry, which starts at one RetryDelayMs. Entries
 			/// that match no flag get 0 and sort first of all.
 			/// </summary>
-			[System.Runtime.CompilerServices.SpecialName]
 			public int GetOrder() {
 				
 				if( IsServer == true) {

@@ -265,9 +265,9 @@ namespace CALVOLIO
 		//////////////////////////////////
 		#region ClientQueue structure
 
-		internal partial class DialogQueue			// structure
+		internal partial class DialogQueue
 		{
-			public class DialogRequest		// structure
+			public class DialogRequest
 			{
 				public class RequestKind
 				{
@@ -529,9 +529,9 @@ namespace CALVOLIO
 
 		#region RChooserStruct structure
 
-		internal partial class MenuSection		// structure
+		internal partial class MenuSection
 		{
-			public class MenuEntry		// structure
+			public class MenuEntry
 			{
 				public int Indent;				// the number of leading spaces
 				public string SubmenuName;		// the name of the config block this entry expands to
@@ -1011,7 +1011,7 @@ namespace CALVOLIO
 		//////////////////////////////////
 		#region commandargs class
 
-		internal class CommandLine		// class
+		internal class CommandLine
 		{
 			public string[] Words;
 			public string[] Rest;
@@ -1187,7 +1187,7 @@ namespace CALVOLIO
 		// hostmask class
 		//////////////////////////////////
 		#region hostmask class
-		private class UserMask		// class
+		private class UserMask
 		{
 			public string Nick;
 			public string User;
@@ -1228,7 +1228,7 @@ namespace CALVOLIO
 		//////////////////////////////////
 		#region previousmemory class
 
-		internal class InputHistory		// class
+		internal class InputHistory
 		{
 			private string[] entries;		// the recently input commands
 			private int cursor;				// pointer
@@ -1305,7 +1305,7 @@ namespace CALVOLIO
 		////////////////////////////////
 		#region streamsocket class
 
-		internal partial class IdentServer2		// class
+		internal partial class IdentServer2
 		{
 			private const int BufferSize = 1024;
 
