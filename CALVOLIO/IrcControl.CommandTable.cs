@@ -33,7 +33,7 @@ static ColorPalette(){
 	normal[IrcControl.ColorPalette.StatusIndex]=System.Drawing.Color.DarkBlue;
 	normal[13]=System.Drawing.Color.Red;
 	normal[IrcControl.ColorPalette.InviteIndex]=System.Drawing.Color.DarkGreen;
-	normal[IrcControl.ColorPalette.MAROON]=System.Drawing.Color.FromArgb(127,0,0);
+	normal[IrcControl.ColorPalette.NoticeIndex]=System.Drawing.Color.FromArgb(127,0,0);
 	normal[IrcControl.ColorPalette.DnsIndex]=System.Drawing.Color.FromArgb(159,0,159);
 	normal[IrcControl.ColorPalette.ErrorIndex]=System.Drawing.Color.Red;
 	normal[IrcControl.ColorPalette.ImportantIndex]=System.Drawing.Color.Red;
@@ -58,7 +58,7 @@ static ColorPalette(){
 	alt[IrcControl.ColorPalette.StatusIndex]=System.Drawing.Color.DarkBlue;
 	alt[13]=System.Drawing.Color.Red;
 	alt[IrcControl.ColorPalette.InviteIndex]=System.Drawing.Color.DarkGreen;
-	alt[IrcControl.ColorPalette.MAROON]=System.Drawing.Color.FromArgb(127,0,0);
+	alt[IrcControl.ColorPalette.NoticeIndex]=System.Drawing.Color.FromArgb(127,0,0);
 	alt[IrcControl.ColorPalette.DnsIndex]=System.Drawing.Color.FromArgb(159,0,159);
 	alt[IrcControl.ColorPalette.ErrorIndex]=System.Drawing.Color.Red;
 	alt[IrcControl.ColorPalette.ImportantIndex]=System.Drawing.Color.Red;

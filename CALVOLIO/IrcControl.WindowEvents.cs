@@ -642,26 +642,26 @@ namespace CALVOLIO {
 
 		public partial class ColorPalette
 		{
-			public const int BLACK = 0;
-			public const int GREEN = 1;
-			public const int RED = 2;
-			public const int BROWN = 3;
-			public const int BLUE = 4;
-			public const int CYAN = 5;
-			public const int MAGENTA = 6;
-			public const int GRAY = 7;
-			public const int WHITE = 8;
-			public const int LIGHTGRAY = 9;
-			public const int LIGHTGREEN = 10;
+			public const int UserIndex = 0;
+			public const int QuitIndex = 1;
+			public const int TopicIndex = 2;
+			public const int JoinIndex = 3;
+			public const int PartIndex = 4;
+			public const int KickIndex = 5;
+			public const int ModeIndex = 6;
+			public const int ActionIndex = 7;
+			public const int OwnIndex = 8;
+			public const int InfoIndex = 9;
+			public const int NickChangeIndex = 10;
 			public const int ServerIndex = 11;
 			public const int StatusIndex = 12;
-			public const int LIGHTRED = 13;
+			public const int CtcpIndex = 13;
 			public const int InviteIndex = 14;
-			public const int MAROON = 15;
+			public const int NoticeIndex = 15;
 			public const int DnsIndex = 16;
 			public const int ErrorIndex = 17;
 			public const int ImportantIndex = 18;
-			public const int VIOLET = 19;
+			public const int IdentIndex = 19;
 			public const int DccIndex = 20;
 			public const int StyleCount = 21;
 			public static string[] EventNames=null;
